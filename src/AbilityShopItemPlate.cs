@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Ability plate adds nothing to the common plate.
+/// </summary>
+public class AbilityShopItemPlate : CommonShopItemPlate {
+
+	public AbilityShopItemPlate () {
+		
+	}
+}

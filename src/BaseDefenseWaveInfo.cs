@@ -1,0 +1,6 @@
+/// <summary>
+/// A data type with no fields of its own.
+/// </summary>
+public class BaseDefenseWaveInfo : BaseData
+{
+}

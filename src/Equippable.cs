@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Equippable consumables. Strategy interface.
+/// </summary>
+public class Equippable : Item
+{
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class FieldModification
+{
+	public string field;
+
+	public string component;
+
+	public string value;
+}

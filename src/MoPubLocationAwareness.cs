@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum MoPubLocationAwareness
+{
+	TRUNCATED,
+	DISABLED,
+	NORMAL,
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ShopOrExit : MonoBehaviour
+{
+	/// <summary>
+	/// Activating this object has no effect.
+	/// </summary>
+	private void OnActivate()
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Only holds references to wave objects; other components read this list.
+/// </summary>
+public class WavesList : MonoBehaviour
+{
+    public GameObject[] waves;
+}

@@ -1,0 +1,7 @@
+namespace Zenmetor.VideoAds
+{
+	public interface IProvider
+	{
+		Zenmetor.VideoAds.Providers.IProviderImpl Init();
+	}
+}
