@@ -1,0 +1,31 @@
+// Stand-in for the engine's Behaviour: a component that can be enabled and disabled.
+namespace UnityEngine
+{
+	public class Behaviour : Component
+	{
+		private bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value)
+				{
+					return;
+				}
+				m_Enabled = value;
+				EnabledChanged();
+			}
+		}
+
+		public bool isActiveAndEnabled
+		{
+			get { return m_Enabled && (object)gameObject != null && gameObject.activeInHierarchy; }
+		}
+
+		internal virtual void EnabledChanged()
+		{
+		}
+	}
+}
