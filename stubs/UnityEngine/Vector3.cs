@@ -1,0 +1,175 @@
+// Stand-in for the game engine's Vector3 (4.x scripting API): a 3D value (left-handed, y up), computed for real.
+using System;
+
+namespace UnityEngine
+{
+	public struct Vector3
+	{
+		public const float kEpsilon = 1E-05f;
+
+		public float x;
+		public float y;
+		public float z;
+
+		public Vector3(float x, float y, float z)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
+
+		public Vector3(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+			z = 0f;
+		}
+
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+				case 0: return x;
+				case 1: return y;
+				case 2: return z;
+				default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+				case 0: x = value; break;
+				case 1: y = value; break;
+				case 2: z = value; break;
+				default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+		}
+
+		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
+		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
+		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
+		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
+		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
+		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
+
+		public float magnitude { get { return Mathf.Sqrt(x * x + y * y + z * z); } }
+		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
+		public Vector3 normalized { get { return Normalize(this); } }
+
+		public void Set(float new_x, float new_y, float new_z)
+		{
+			x = new_x;
+			y = new_y;
+			z = new_z;
+		}
+
+		public void Normalize() { this = Normalize(this); }
+
+		public void Scale(Vector3 scale)
+		{
+			x *= scale.x;
+			y *= scale.y;
+			z *= scale.z;
+		}
+
+		public static Vector3 Normalize(Vector3 value)
+		{
+			float m = Magnitude(value);
+			if (m > kEpsilon) return value / m;
+			return zero;
+		}
+
+		public static float Magnitude(Vector3 a) { return Mathf.Sqrt(a.x * a.x + a.y * a.y + a.z * a.z); }
+		public static float SqrMagnitude(Vector3 a) { return a.x * a.x + a.y * a.y + a.z * a.z; }
+		public static float Dot(Vector3 lhs, Vector3 rhs) { return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z; }
+		public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
+		{
+			return new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
+		}
+		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
+		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
+		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
+		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
+
+		public static Vector3 Lerp(Vector3 from, Vector3 to, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, from.z + (to.z - from.z) * t);
+		}
+
+		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+		{
+			Vector3 d = target - current;
+			float m = d.magnitude;
+			if (m <= maxDistanceDelta || m == 0f) return target;
+			return current + d / m * maxDistanceDelta;
+		}
+
+		// Turns the direction of current towards target by at most maxRadiansDelta and moves its length by at most maxMagnitudeDelta.
+		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
+		{
+			float curMag = current.magnitude;
+			float tgtMag = target.magnitude;
+			if (curMag < kEpsilon || tgtMag < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
+			float angle = Angle(current, target) * Mathf.Deg2Rad;
+			Vector3 dir;
+			if (angle <= maxRadiansDelta) dir = target / tgtMag;
+			else dir = Quaternion.AngleAxis(maxRadiansDelta * Mathf.Rad2Deg, RotationAxis(current, target)) * (current / curMag);
+			return dir * Mathf.MoveTowards(curMag, tgtMag, maxMagnitudeDelta);
+		}
+
+		private static Vector3 RotationAxis(Vector3 from, Vector3 to)
+		{
+			Vector3 axis = Cross(from, to);
+			if (axis.sqrMagnitude > 1E-12f) return axis;
+			axis = Cross(from, right);
+			if (axis.sqrMagnitude < 1E-12f) axis = Cross(from, up);
+			return axis;
+		}
+
+		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+		{
+			if (vector.sqrMagnitude > maxLength * maxLength) return vector.normalized * maxLength;
+			return vector;
+		}
+
+		public static float Angle(Vector3 from, Vector3 to)
+		{
+			return Mathf.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
+		}
+
+		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+		{
+			float num = Dot(onNormal, onNormal);
+			if (num < float.Epsilon) return zero;
+			return onNormal * Dot(vector, onNormal) / num;
+		}
+
+		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
+		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
+		public static bool operator ==(Vector3 lhs, Vector3 rhs) { return SqrMagnitude(lhs - rhs) < 9.99999944E-11f; }
+		public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
+
+		public override bool Equals(object other)
+		{
+			if (!(other is Vector3)) return false;
+			Vector3 v = (Vector3)other;
+			return x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
+		}
+
+		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
+
+		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
+		public string ToString(string format) { return string.Format("({0}, {1}, {2})", x.ToString(format), y.ToString(format), z.ToString(format)); }
+	}
+}
