@@ -94,6 +94,15 @@ namespace UnityEngine
 			return Cloner.Instantiate(original, null);
 		}
 
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+		{
+			return Cloner.Instantiate(original, delegate(Transform t)
+			{
+				t.position = position;
+				t.rotation = rotation;
+			});
+		}
+
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Cloner.Instantiate(original, null);
