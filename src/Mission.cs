@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using Controllers;
-using Holoville.HOTween;
 using Spin2DSpace;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
-using ZenmetorFacebook;
 using Zenmetor.SoundManager;
 using System.Linq;
 /// <summary>

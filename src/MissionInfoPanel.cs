@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DarkMatter;
-using Mopub.Json;
 using UnityEngine;
 
 public class MissionInfoPanel : MonoBehaviour

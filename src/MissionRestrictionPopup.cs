@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using TMPro;
 
 /// <summary>
 /// Warning popup shown before a mission with a recommended weapon, suit or power. From here the
