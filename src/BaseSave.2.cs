@@ -3,6 +3,7 @@ using System.IO;
 using UnityEngine;
 using System.Xml;
 using System.Xml.Serialization;
+using Zenmetor;
 
 public class SaveLogger : LoggerSingleton<SaveLogger> {
 	public SaveLogger() {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using Zenmetor.Plugins.ASocial;
 using Zenmetor.Plugins.AStats;
-using Zenmetor.Plugins.AUtils;
 using UnityEngine;
 
 public class Bootup_Root : MonoBehaviour {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenmetor.ZenmetorAnalytic;
 using Zenmetor.Plugins.AStats;
-using Zenmetor.TierSpender;
 using Zenmetor.UnityBuildSystem;
 using UnityEngine;
 

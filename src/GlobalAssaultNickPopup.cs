@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Zenmetor.GameEntityManager;
-using Zenmetor.PluginManager;
 using Zenmetor.Localization;
 using Zenmetor.SoundManager;
 

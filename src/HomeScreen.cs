@@ -7,7 +7,7 @@ using WeaponData = WeaponDataController.WeaponData;
 using Zenmetor.Plugins.ACustomerSupport;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.Plugins.ASocial;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.SoundManager;
 
 public class HomeScreen : BaseHomeScreen

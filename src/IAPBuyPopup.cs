@@ -1,10 +1,5 @@
 using UnityEngine;
-using Zenmetor.PluginManager;
 using Zenmetor.Localization;
-using Zenmetor.QAWidgets;
-using Zenmetor.Plugins.AUser;
-using Zenmetor.Plugins.ApplicationUtils;
-using Zenmetor.Plugins.UserDeviceManager;
 using ActivityThrustersPluginItf;
 
 /// <summary>

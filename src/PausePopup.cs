@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zenmetor.Plugins.AHelpShiftTools;
 
 /// <summary>
 /// Pause menu that lists sections on the left and shows the selected section's container on the

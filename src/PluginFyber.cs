@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zenmetor;
 using System.Xml;
-using Zenmetor.ZenmetorVersion;
 using HdLocalization;
 using Zenmetor.SoundManager;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenmetor;
-using Zenmetor.ZenmetorVersion;
 using System.Xml;
 using Zenmetor.Plugins.ACustomerSupport;
 

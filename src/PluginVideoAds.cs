@@ -5,7 +5,7 @@ using System.Xml;
 using UnityEngine;
 
 using Zenmetor.Plugins.AAds;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.SoundManager;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Zenmetor.IAP;
 using UnityEngine;
-using Zenmetor.Plugins.AStats.Errors;
 
 public class ShopData
 {

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using PatchCheck;
 using UnityEngine;
+using Zenmetor;
 
 [ExecuteInEditMode]
 public static class Util
