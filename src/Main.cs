@@ -1891,8 +1891,8 @@ public class Main : MonoBehaviour
 		VideoAds.RewardsReceived += new EventHandler<RewardsReceivedEventArgs>(this.OnVideoAdsReward);
 		VideoAds.PlacementStatusChanged += new EventHandler<PlacementStatusChangedEventArgs>(this.OnPlacementStatusChanged);
 		AAds.Tapjoy.Init(base.gameObject.name, null);
-		SponsorPay.Init();
-		SponsorPay.RewardsReceived += new EventHandler<RewardsReceivedEventArgs>(this.OnSponsorPayRewardsReceived);
+		Zenmetor.Plugins.AAds.SponsorPay.Init();
+		Zenmetor.Plugins.AAds.SponsorPay.RewardsReceived += new EventHandler<RewardsReceivedEventArgs>(this.OnSponsorPayRewardsReceived);
 		MoPub.Init();
 		string emailAccount = AJavaTools.DeviceInfo.GetEmailAccount();
 		GWalletHelper.Init(base.gameObject, emailAccount);

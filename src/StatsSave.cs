@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
-using Zenmetor;
+using ZenmetorAnalytic = Zenmetor.ZenmetorAnalytic;
 using Zenmetor.Plugins.AStats;
 using Zenmetor.RuntimeDataProtection;
 using System.Linq;
