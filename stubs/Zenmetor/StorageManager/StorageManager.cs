@@ -50,7 +50,6 @@ namespace Zenmetor
 
 		public static void WriteXml(string fileName, object data)
 		{
-			Directory.CreateDirectory(PersistentDataPath);
 			using (FileStream stream = File.Create(Path.Combine(PersistentDataPath, fileName)))
 			{
 				new XmlSerializer(data.GetType()).Serialize(stream, data);
