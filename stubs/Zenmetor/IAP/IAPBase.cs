@@ -82,11 +82,6 @@ namespace Zenmetor.IAP
 
 		public void StartTransaction(string product, int quantity)
 		{
-			if (!IsEnabled())
-			{
-				transactionFailed(product, "In-app purchases are disabled.", 0);
-				return;
-			}
 			BuyIAPWithProductID(product, quantity);
 		}
 
