@@ -562,6 +562,14 @@ public partial class Data
 		return res;
 	}
 
+	public static Dictionary<string, BaseType> LoadIntoDictionary<ActualType, BaseType>(object assetData, string filePath, string grain)
+		where ActualType : BaseData, BaseType, new()
+		where BaseType : BaseData
+	{
+		// Reads the file the bundle manager loaded; ToDictionary throws on duplicate ids.
+		return DataLoader.Load<ActualType>(assetData, filePath, grain).ToDictionary(x => x.id, x => (BaseType)x);
+	}
+
 	private static void Test<T, A>(Dictionary<string, T> oldDict, Dictionary<string, T> newDict) where A : class
 	{
 		foreach (string key in oldDict.Keys)

@@ -27,284 +27,284 @@ public class CommonData
 
 
     [System.Xml.Serialization.XmlAttribute]
-    public int maxDiffID { get; private set; }
+    public int maxDiffID { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float maxEnergy { get; private set; }
+    public float maxEnergy { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float maxPossibleEnergy { get; private set; }
+    public float maxPossibleEnergy { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float maxFuryEnergy { get; private set; }
+    public float maxFuryEnergy { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float maxChasisHealth { get; private set; }
+    public float maxChasisHealth { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float energyIncreasePerMin { get; private set; }
+    public float energyIncreasePerMin { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float furyEnergyIncreasePerMin { get; private set; }
+    public float furyEnergyIncreasePerMin { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float chasisHealthIncreasePerMin { get; private set; }
+    public float chasisHealthIncreasePerMin { get; set; }
 
 
 	[System.Xml.Serialization.XmlAttribute]
-    public int startHard { get; private set; }
+    public int startHard { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public int startSoft { get; private set; }
+    public int startSoft { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public int startRp { get; private set; }
+    public int startRp { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public int startHp { get; private set; }
+    public int startHp { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public int maxWeaponsEquipped { get; private set; }
+    public int maxWeaponsEquipped { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public string startShortRangeWeapon { get; private set; }
+    public string startShortRangeWeapon { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public string startMediumRangeWeapon { get; private set; }
+    public string startMediumRangeWeapon { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public string startLongRangeWeapon { get; private set; }
+    public string startLongRangeWeapon { get; set; }
      [System.Xml.Serialization.XmlAttribute]
-    public string unlockTheseWeapons { get; private set; }
+    public string unlockTheseWeapons { get; set; }
 
 	[System.Xml.Serialization.XmlAttribute]
-    public float minReloadTimeForPlayer { get; private set; }
+    public float minReloadTimeForPlayer { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float maxReloadTimeForPlayer { get; private set; }
+    public float maxReloadTimeForPlayer { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float rangeEnforcementShortMin { get; private set; }
+    public float rangeEnforcementShortMin { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float rangeEnforcementShortMax { get; private set; }
+    public float rangeEnforcementShortMax { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float rangeEnforcementMidMin { get; private set; }
+    public float rangeEnforcementMidMin { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float rangeEnforcementMidMax { get; private set; }
+    public float rangeEnforcementMidMax { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float rangeEnforcementLong { get; private set; }
+    public float rangeEnforcementLong { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float lowOnAmmoPercentage { get; private set; }
+    public float lowOnAmmoPercentage { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float weaponSwitchHUDAnimDuration { get; private set; }
+    public float weaponSwitchHUDAnimDuration { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float sniperBaseZoomSensitivity { get; private set; }
+    public float sniperBaseZoomSensitivity { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float sniperMaxZoomSensitivity { get; private set; }
+    public float sniperMaxZoomSensitivity { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float playerFidgetIntervalMin { get; private set; }
+    public float playerFidgetIntervalMin { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float playerFidgetIntervalMax { get; private set; }
+    public float playerFidgetIntervalMax { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public float empDamagePercentForEnemiesOutsideRadius { get; private set; }
+    public float empDamagePercentForEnemiesOutsideRadius { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string startCostume { get; private set; }
+    public string startCostume { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public int startMedkits { get; private set; }
+    public int startMedkits { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public int startRockets { get; private set; }
+    public int startRockets { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public int startEMPs { get; private set; }
+    public int startEMPs { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public int startGrenades { get; private set; }
+    public int startGrenades { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public int starsToBlackSuit { get; private set; }
+    public int starsToBlackSuit { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public int tutorialSCReward { get; private set; }
-
-
-    [System.Xml.Serialization.XmlAttribute]
-    public int energyRefillHard { get; private set; }
-    [System.Xml.Serialization.XmlAttribute]
-    public int furyRefillHard { get; private set; }
+    public int tutorialSCReward { get; set; }
 
 
     [System.Xml.Serialization.XmlAttribute]
-    public int countBannerMissions { get; private set; }
+    public int energyRefillHard { get; set; }
+    [System.Xml.Serialization.XmlAttribute]
+    public int furyRefillHard { get; set; }
 
 
     [System.Xml.Serialization.XmlAttribute]
-    public bool enabledWeaponRotation{ get; private set; }
+    public int countBannerMissions { get; set; }
 
 
-	[System.Xml.Serialization.XmlAttribute]
-    public float crossHairSize { get; private set; }
-	[System.Xml.Serialization.XmlAttribute]
-    public float crossHairRecoilDistance { get; private set; }
-	[System.Xml.Serialization.XmlAttribute]
-    public float crossHairSettleTime { get; private set; }
+    [System.Xml.Serialization.XmlAttribute]
+    public bool enabledWeaponRotation{ get; set; }
 
 
 	[System.Xml.Serialization.XmlAttribute]
-    public float grenadeBeaconAnimationSpeed { get; private set; }
-
-
-    [System.Xml.Serialization.XmlAttribute]
-    public int installedVIPEventDurationInDays { get; private set; }
+    public float crossHairSize { get; set; }
+	[System.Xml.Serialization.XmlAttribute]
+    public float crossHairRecoilDistance { get; set; }
+	[System.Xml.Serialization.XmlAttribute]
+    public float crossHairSettleTime { get; set; }
 
 
 	[System.Xml.Serialization.XmlAttribute]
-    public int videoRewardMultiplier { get; private set; }
+    public float grenadeBeaconAnimationSpeed { get; set; }
+
+
+    [System.Xml.Serialization.XmlAttribute]
+    public int installedVIPEventDurationInDays { get; set; }
+
+
 	[System.Xml.Serialization.XmlAttribute]
-    public DateTime videoRewardMultiplierStartDateUtc { get; private set; }
+    public int videoRewardMultiplier { get; set; }
 	[System.Xml.Serialization.XmlAttribute]
-    public DateTime videoRewardMultiplierFinishDateUtc { get; private set; }
+    public DateTime videoRewardMultiplierStartDateUtc { get; set; }
+	[System.Xml.Serialization.XmlAttribute]
+    public DateTime videoRewardMultiplierFinishDateUtc { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string instantUpgradeTimers { get; private set; }
+    public string instantUpgradeTimers { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string defaultPvEWeapon { get; private set; }
+    public string defaultPvEWeapon { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public string defaultVipWeapon { get; private set; }
+    public string defaultVipWeapon { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string secondaryDamageMultipliers { get; private set; }
+    public string secondaryDamageMultipliers { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float secondaryOuterRadiusMultiplier { get; private set; }
+    public float secondaryOuterRadiusMultiplier { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float secondaryDamagePercentForBossInInnerRadius { get; private set; }
+    public float secondaryDamagePercentForBossInInnerRadius { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float secondaryDamagePercentForBossInOuterRadius { get; private set; }
+    public float secondaryDamagePercentForBossInOuterRadius { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float secondaryDamagePercentForNormalInOuterRadius { get; private set; }
+    public float secondaryDamagePercentForNormalInOuterRadius { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public int newBadgeShowTimer { get; private set; }
+    public int newBadgeShowTimer { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string defaultMysteryBoxId { get; private set; }
+    public string defaultMysteryBoxId { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float minigunBarrelRotationSpeed { get; private set; }
+    public float minigunBarrelRotationSpeed { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float minigunBarrelRotationAcceleration { get; private set; }
+    public float minigunBarrelRotationAcceleration { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float minigunBarrelRotationDeacceleration { get; private set; }
+    public float minigunBarrelRotationDeacceleration { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldBaseDistanceAim { get; private set; }
+    public float mArnoldBaseDistanceAim { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldFOVAim { get; private set; }
+    public float mArnoldFOVAim { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldFOVRun { get; private set; }   
+    public float mArnoldFOVRun { get; set; }   
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldBaseDistanceSniper { get; private set; }
+    public float mArnoldBaseDistanceSniper { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldBaseDistanceFirstPerson { get; private set; }
+    public float mArnoldBaseDistanceFirstPerson { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldMiniGunShootingSensitivityOverride { get; private set; }
+    public float mArnoldMiniGunShootingSensitivityOverride { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldRPGShootingSensitivityOverride { get; private set; }
+    public float mArnoldRPGShootingSensitivityOverride { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldRPGPitchHeightModifier { get; private set; }
+    public float mArnoldRPGPitchHeightModifier { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldMinigunPitchHeightModifier { get; private set; }
+    public float mArnoldMinigunPitchHeightModifier { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldShotgunPitchHeightModifier { get; private set; }
+    public float mArnoldShotgunPitchHeightModifier { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldRPGBaseHeight { get; private set; }
+    public float mArnoldRPGBaseHeight { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldMeleeRightAdjustment { get; private set; }
+    public float mArnoldMeleeRightAdjustment { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldMeleeUpAdjustment { get; private set; }
+    public float mArnoldMeleeUpAdjustment { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldMeleeForwardAdjustment { get; private set; }
+    public float mArnoldMeleeForwardAdjustment { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldT800MeleeUpAdjustment { get; private set; }
+    public float mArnoldT800MeleeUpAdjustment { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string mArnoldTrailWeapons { get; private set; }
+    public string mArnoldTrailWeapons { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public string mArnoldTrailHelmet { get; private set; }
+    public string mArnoldTrailHelmet { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldDistanceRun { get; private set; }
+    public float mArnoldDistanceRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldHeightRun { get; private set; }
+    public float mArnoldHeightRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldPitchDistanceCoeffiecientRun { get; private set; }
+    public float mArnoldPitchDistanceCoeffiecientRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldPithcHeightCoeffiecientRun { get; private set; }
+    public float mArnoldPithcHeightCoeffiecientRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldAmplitudeRun { get; private set; }
+    public float mArnoldAmplitudeRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldFrequencyRun { get; private set; }
+    public float mArnoldFrequencyRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldRollAmplitudeRun { get; private set; }
+    public float mArnoldRollAmplitudeRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldRollFrequencyRun { get; private set; }
+    public float mArnoldRollFrequencyRun { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float mArnoldRightOffsetRun { get; private set; }
+    public float mArnoldRightOffsetRun { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string defaultDailyBonusMysteryBoxId { get; private set; }
+    public string defaultDailyBonusMysteryBoxId { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public int defaultDailyBonusMysteryBoxSpins { get; private set; }
+    public int defaultDailyBonusMysteryBoxSpins { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string defaultPlayerHelmet { get; private set; }
+    public string defaultPlayerHelmet { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public string defaultArnoldHelmet { get; private set; }
+    public string defaultArnoldHelmet { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public string defaultT800Helmet { get; private set; }
+    public string defaultT800Helmet { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float arnoldVOIntervalInSec { get; private set; }
+    public float arnoldVOIntervalInSec { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public string basedefenseInitialWaitTime { get; private set; }
+    public string basedefenseInitialWaitTime { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public string basedefensePrepTime { get; private set; }
+    public string basedefensePrepTime { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public string basedefenseActiveTime { get; private set; }
+    public string basedefenseActiveTime { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public string basedefensePenalizeTime { get; private set; }
+    public string basedefensePenalizeTime { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public int basedefensePenalizeProbability { get; private set; }
+    public int basedefensePenalizeProbability { get; set; }
 
 
     [System.Xml.Serialization.XmlAttribute]
-    public float perkPlayerHealthMax { get; private set; }
+    public float perkPlayerHealthMax { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float perkSquadmateHealthMax { get; private set; }
+    public float perkSquadmateHealthMax { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float perkCoverPointHealthMax { get; private set; }
+    public float perkCoverPointHealthMax { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float perkTurretHealthMax { get; private set; }
+    public float perkTurretHealthMax { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float perkDamageMaxPercentage { get; private set; }
+    public float perkDamageMaxPercentage { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float perkSquadMateCountMax { get; private set; }
+    public float perkSquadMateCountMax { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float perkTurretCountMax { get; private set; }
+    public float perkTurretCountMax { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float perk3CVaultMax { get; private set; }
+    public float perk3CVaultMax { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float perk3CVaultRefillMax { get; private set; }
+    public float perk3CVaultRefillMax { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float playerReloadDelayTimer { get; private set; }
+    public float playerReloadDelayTimer { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float meleeBotKillExitDelay { get; private set; }
+    public float meleeBotKillExitDelay { get; set; }
     [System.Xml.Serialization.XmlAttribute]
-    public float meleeSpiderBotKillExitDelay { get; private set; }
+    public float meleeSpiderBotKillExitDelay { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public int bankVaultInitialValue { get; private set; }
+    public int bankVaultInitialValue { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float turretAngularSpeed { get; private set; }
+    public float turretAngularSpeed { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float cameraShakeMinDistanceOnEndoDrop { get; private set; }
+    public float cameraShakeMinDistanceOnEndoDrop { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public float muzzleForceForRocket { get; private set; }
+    public float muzzleForceForRocket { get; set; }
 
     [System.Xml.Serialization.XmlAttribute]
-    public int minValueHCForArnoldVO { get; private set; }
+    public int minValueHCForArnoldVO { get; set; }
 
 
     /// <summary>

@@ -11,15 +11,15 @@ using System.Linq;
 /// </summary>
 public class EventData
 {
-    [XmlAttribute]     public string id                 { get; private set; }
-    [XmlAttribute]     public bool   enabled            { get; private set; }
-    [XmlAttribute]     public DateTime startDateUtc     { get; private set; }
-    [XmlAttribute]     public DateTime finishDateUtc    { get; private set; }
-    [XmlAttribute]     public string startAfterMission  { get; private set; }
-    [XmlAttribute]     public string logoImage          { get; private set; }
-    [XmlAttribute]     public int rewardValue           { get; private set; }
-    [XmlAttribute]     public string rewardCurrency     { get; private set; }
-    [XmlAttribute]     public int missionsToCompleteForReward { get; private set; }
+    [XmlAttribute]     public string id                 { get; set; }
+    [XmlAttribute]     public bool   enabled            { get; set; }
+    [XmlAttribute]     public DateTime startDateUtc     { get; set; }
+    [XmlAttribute]     public DateTime finishDateUtc    { get; set; }
+    [XmlAttribute]     public string startAfterMission  { get; set; }
+    [XmlAttribute]     public string logoImage          { get; set; }
+    [XmlAttribute]     public int rewardValue           { get; set; }
+    [XmlAttribute]     public string rewardCurrency     { get; set; }
+    [XmlAttribute]     public int missionsToCompleteForReward { get; set; }
 
     public Texture logoImageTexture
     {

@@ -9,20 +9,20 @@ public class MGMCodes
 	public List<MGMCode> codes;
 
 	[XmlAttribute]
-    public bool enabled { get; private set; }
+    public bool enabled { get; set; }
 }
 
 public class MGMCode
 {
 	[XmlAttribute]
-    public string id { get; private set; }
+    public string id { get; set; }
 
     [XmlAttribute]
-    public int sc { get; private set; }
+    public int sc { get; set; }
 	
     [XmlAttribute]
-    public int rp { get; private set; }
+    public int rp { get; set; }
 
     [XmlAttribute]
-    public int hc { get; private set; }
+    public int hc { get; set; }
 }

@@ -461,14 +461,14 @@ public class StoreConfig
 
 	public List<Type> ShopConfigItemTypes {
 		get {
-			// Built once and cached. It covers only the assembly that defines ShopConfigItem, and
-			// IsSubclassOf leaves out ShopConfigItem itself.
+			// Built once and cached. It covers only the assembly that defines StoreConfigItem, and
+			// IsSubclassOf leaves out StoreConfigItem itself.
 			if (mShopConfigItemTypes == null) {
 				mShopConfigItemTypes = new List<Type>();
-				Assembly assm = Assembly.GetAssembly(typeof(ShopConfigItem));
+				Assembly assm = Assembly.GetAssembly(typeof(StoreConfigItem));
 				var types = assm.GetTypes ();
 				foreach(var type in types) {
-					if(type.IsSubclassOf(typeof(ShopConfigItem))) {
+					if(type.IsSubclassOf(typeof(StoreConfigItem))) {
 						mShopConfigItemTypes.Add(type);
 					}
 				}

@@ -1,0 +1,6 @@
+/// <summary>
+/// One row of the colour table, keyed by id.
+/// </summary>
+public class ColorData : BaseData
+{
+}

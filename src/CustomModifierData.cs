@@ -1,0 +1,6 @@
+/// <summary>
+/// One custom modifier, keyed by id inside its group.
+/// </summary>
+public class CustomModifierData : BaseData
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// One downloadable content pack, keyed by id.
+/// </summary>
+public class DLCPackData : BaseData
+{
+}
