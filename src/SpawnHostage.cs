@@ -1,0 +1,7 @@
+public class SpawnHostage : Locator
+{
+	public override bool IsFreeToOccupy()
+	{
+		return true;
+	}
+}
