@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A group of animations played, polled and stopped together. Null entries, such as a
+/// GetComponent that found nothing, are skipped.
+/// </summary>
+public class UIAnimationList : List<UIAnimation>
+{
+	public UIAnimationList(int capacity) : base(capacity)
+	{
+	}
+
+	public void Play()
+	{
+		foreach (UIAnimation animation in this)
+		{
+			if (animation != null)
+			{
+				animation.Play();
+			}
+		}
+	}
+
+	public void Stop()
+	{
+		foreach (UIAnimation animation in this)
+		{
+			if (animation != null)
+			{
+				animation.Stop();
+			}
+		}
+	}
+
+	public void StopAndClear()
+	{
+		Stop();
+		Clear();
+	}
+
+	public bool IsPlaying()
+	{
+		foreach (UIAnimation animation in this)
+		{
+			if (animation != null && animation.isPlaying)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// The animation that ends last when all start together, delay included; the first of equals
+	/// wins, and an empty list gives null.
+	/// </summary>
+	public UIAnimation GetLongest()
+	{
+		UIAnimation longest = null;
+		foreach (UIAnimation animation in this)
+		{
+			if (animation != null && (longest == null || animation.totalDuration > longest.totalDuration))
+			{
+				longest = animation;
+			}
+		}
+		return longest;
+	}
+}
