@@ -54,8 +54,7 @@ public static class UIUtil
 	/// </summary>
 	public static string ToNGUIString(Color c)
 	{
-		Color32 c2 = c;
-		return string.Format("[{0:X2}{1:X2}{2:X2}]", c2.r, c2.g, c2.b);
+		return string.Format("[{0:X2}{1:X2}{2:X2}]", ToByte(c.r), ToByte(c.g), ToByte(c.b));
 	}
 
 	public static void SetTexture(UITexture texture, Texture image)
@@ -279,6 +278,11 @@ public static class UIUtil
 	public static string FormatRpCurrencyString(int amount, bool withSymbol)
 	{
 		return FormatCurrencyString(amount, "rp", withSymbol);
+	}
+
+	private static int ToByte(float value)
+	{
+		return Mathf.RoundToInt(Mathf.Clamp01(value) * 255f);
 	}
 
 	private static string GetCurrencySymbol(string currency)
