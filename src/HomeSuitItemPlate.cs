@@ -89,7 +89,7 @@ public class HomeSuitItemPlate : HomeItemPlate
 		anims.Add(costumeLevelLabel.gameObject.AddComponent<UIAnimationTypingText>().Setup(delay + 0.5f, 0.4f));
 		anims.Add(AnimationPresets.SetupPresetForText(Util.GetOrAddComponent<UIAnimationShaderDistortionTextureLabel>(costumeLevelLabel.gameObject)).Setup(delay + 0.7f, 0.4f));
 
-		anims.Add(costumeBack.gameObject.AddComponent<UIAnimationScaleRelative>().Setup(new Vector2(0.001f, 0.001f), Vector2.one, delay, 0.4f));
+		anims.Add(costumeBack.gameObject.AddComponent<UIAnimationScaleRelative>().Setup(new Vector2(0.001f, 0.001f), Vector2.one, delay, 0.4f, Interpolators.EasingType.Linear));
 
 		// Costume widgets join the shared alpha fade before the base plate adds its own; the name
 		// and level type in at delay+0.3 and delay+0.5, each followed by a distortion pass.

@@ -1834,7 +1834,7 @@ public class HudScreen : NUIScreen
     {
         if(!string.IsNullOrEmpty(text))
         {
-            if (mOverlay.State == ControlState.hidden)
+            if (mOverlay.State == ControlStateController.ControlState.NotActive)
             {
                 mOverlay.BringIn();
                 mOverlayText.text = Singleton<HdLocalizationManager>.Instance.Localize(text);

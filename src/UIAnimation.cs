@@ -78,7 +78,7 @@ public abstract class UIAnimation : MonoBehaviour
 		}
 	}
 
-	public UIAnimation Setup(float delay, float duration, Interpolators.EasingType easingType)
+	public UIAnimation Setup(float delay, float duration, Interpolators.EasingType easingType = Interpolators.EasingType.Linear)
 	{
 		delayBeforeStart = delay;
 		this.duration = duration;

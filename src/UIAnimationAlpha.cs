@@ -19,6 +19,10 @@ public class UIAnimationAlpha : UIAnimation
 
 	private UIWidget[] _widgets;
 
+	private List<UIWidget> _addedWidgets = new List<UIWidget>();
+
+	private List<UIWidget> _excludedWidgets = new List<UIWidget>();
+
 	private Dictionary<UIWidget, float> _originalAlphas = new Dictionary<UIWidget, float>();
 
 	public UIAnimationAlpha Setup(float from, float to, float delay, float duration, Interpolators.EasingType easingType)
@@ -28,6 +32,28 @@ public class UIAnimationAlpha : UIAnimation
 		return base.Setup(delay, duration, easingType) as UIAnimationAlpha;
 	}
 
+	/// <summary>
+	/// Fades widget too, wherever it is; null is ignored.
+	/// </summary>
+	public void AddWidget(UIWidget widget)
+	{
+		if (widget != null && !_addedWidgets.Contains(widget))
+		{
+			_addedWidgets.Add(widget);
+		}
+	}
+
+	/// <summary>
+	/// Leaves widget out of the fade.
+	/// </summary>
+	public void ExcludeWidget(UIWidget widget)
+	{
+		if (widget != null && !_excludedWidgets.Contains(widget))
+		{
+			_excludedWidgets.Add(widget);
+		}
+	}
+
 	protected virtual UIWidget[] CollectWidgets()
 	{
 		return animateChildren ? GetComponentsInChildren<UIWidget>(includeInactive) : GetComponents<UIWidget>();
@@ -35,7 +61,16 @@ public class UIAnimationAlpha : UIAnimation
 
 	protected override void OnPlay()
 	{
-		_widgets = CollectWidgets();
+		List<UIWidget> widgets = new List<UIWidget>(CollectWidgets());
+		foreach (UIWidget widget in _addedWidgets)
+		{
+			if (!widgets.Contains(widget))
+			{
+				widgets.Add(widget);
+			}
+		}
+		widgets.RemoveAll((UIWidget w) => w == null || _excludedWidgets.Contains(w));
+		_widgets = widgets.ToArray();
 		foreach (UIWidget widget in _widgets)
 		{
 			if (!_originalAlphas.ContainsKey(widget))
