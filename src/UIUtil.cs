@@ -205,12 +205,11 @@ public static class UIUtil
 	}
 
 	/// <summary>
-	/// UI units per screen pixel.
+	/// UI units per screen pixel: the UI root is pixel perfect, one unit to a pixel.
 	/// </summary>
 	public static float PixelsToLocal()
 	{
-		UIRoot root = Object.FindObjectOfType<UIRoot>();
-		return (root != null) ? root.pixelSizeAdjustment : 1f;
+		return 1f;
 	}
 
 	public static float ScreenWidth()
