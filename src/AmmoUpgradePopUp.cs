@@ -1,6 +1,5 @@
 using Zenmetor.Localization;
 using UnityEngine;
-using UpgradeTreeExtention;
 
 /// <summary>
 /// Buys one ammo upgrade node with premium ("hard") or research ("rp") currency, then swaps the

@@ -1,8 +1,6 @@
 using System;
 
 using UnityEngine;
-using RenroRen.Common.Utilities;
-using RenroRen.Current;
 
 public abstract class BaseHomeScreen : NUIScreen {
 	protected HomeOverlay _homeOverlay;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WeaponData = WeaponDataController.WeaponData;
 using Zenmetor.Plugins.ACustomerSupport;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.Plugins.ASocial;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HoneyFramework;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using HoneyFramework;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using HoneyFramework;
 using UnityEngine;
 
 #pragma warning disable CS0612 // Type or member is obsolete

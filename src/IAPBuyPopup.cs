@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenmetor.Localization;
-using ActivityThrustersPluginItf;
 
 /// <summary>
 /// Transparent "please wait" popup that starts a purchase and closes when the store reports a

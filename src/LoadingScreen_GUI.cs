@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using m4k64;
 using Zenmetor.Localization;
 
 /// <summary>

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Code;
 using Hive;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Controllers;
-using Spin2DSpace;
 using UnityEngine;
 
 public class Mission : MonoBehaviourExt

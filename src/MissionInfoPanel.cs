@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DarkMatter;
 using UnityEngine;
 
 public class MissionInfoPanel : MonoBehaviour

@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Centaur;
-using Floats.HDGameAnalyticsSDK;
-using Floats.NinjaCrisis.Analytics;
-using Heroes;
 using UnityEngine;
 public class MysteryBoxItem : NUIElement
 	{

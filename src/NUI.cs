@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using SoundManagerLibrary;
 
 /// <summary>
 /// Owns the single current full screen plus the shop overlay and death overlay that sit on top of

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Constants;
 
 /// <summary>
 /// Player-controlled character. It adds HUD-driven aiming, cover in/out, secondary fire with sniper

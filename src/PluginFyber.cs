@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zenmetor;
 using System.Xml;
-using HdLocalization;
 using Zenmetor.SoundManager;
 
 //sets up and manages Fyber SDK for getting rewards.

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Linq;
 using Zenmetor.SoundManager;
-using Mfg.Inapp;
 
 public class ResistanceBaseScreen : BaseHomeScreen
 {

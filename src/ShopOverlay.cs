@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using RenroRen.Common.Utilities;
-using RenroRen.Current;
 
 /// <summary>
 /// Bottom-bar shop overlay whose five buttons sit in one centred row under root; showing or hiding

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using StatsSave;
+using static StatsSave;
 
 /// <summary>
 /// One row of a shop pack; a pack is every row sharing the same pack id.

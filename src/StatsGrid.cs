@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using RenroRen.Common.Utilities;
 
 /// <summary>
 /// Keeps a fixed pool of stat rows in a vertical UIGrid and shows them in the order they are added.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RenroRen.Common.Utilities;
 
 /// <summary>
 /// A single stat row: a label, a current value, a compared value and a two-value progress bar that

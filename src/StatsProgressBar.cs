@@ -1,6 +1,5 @@
 
 using UnityEngine;
-using RenroRen.Common.Utilities;
 
 /// <summary>
 /// Draws the difference between the current and the compared value: a plus bar for a gain, and a

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using SimpleUI;
 
 /// <summary>
 /// Base plate for one upgrade tree node. The concrete subclass supplies the state-change animations

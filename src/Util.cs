@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using PatchCheck;
 using UnityEngine;
 using Zenmetor;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 
 using UnityEngine;
-using RenroRen.Common.Utilities;
 
 public class XPProgressBar : UIProgressBarWithBack {
 	private UISprite _arrow;
