@@ -366,4 +366,5 @@ namespace UnityEngine
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2)
 		{
-		}
+		}	}
+}
