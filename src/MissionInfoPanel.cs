@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using DarkMatter;
-using Mopub.Json;
 using UnityEngine;
 
 public class MissionInfoPanel : MonoBehaviour

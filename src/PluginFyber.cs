@@ -1,8 +1,6 @@
 using UnityEngine;
 using Zenmetor;
 using System.Xml;
-using Zenmetor.ZenmetorVersion;
-using HdLocalization;
 using Zenmetor.SoundManager;
 
 //sets up and manages Fyber SDK for getting rewards.

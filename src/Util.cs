@@ -6,8 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using PatchCheck;
 using UnityEngine;
+using Zenmetor;
 
 [ExecuteInEditMode]
 public static class Util
