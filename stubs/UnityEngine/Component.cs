@@ -34,6 +34,48 @@ namespace UnityEngine
 			}
 		}
 
+		// The 4.x shortcuts to a component of the object.
+
+		public Collider collider
+		{
+			get { return m_GameObject.GetComponent<Collider>(); }
+		}
+
+		public Renderer renderer
+		{
+			get { return m_GameObject.GetComponent<Renderer>(); }
+		}
+
+		public Rigidbody rigidbody
+		{
+			get { return m_GameObject.GetComponent<Rigidbody>(); }
+		}
+
+		public Animation animation
+		{
+			get { return m_GameObject.GetComponent<Animation>(); }
+		}
+
+		public Camera camera
+		{
+			get { return m_GameObject.GetComponent<Camera>(); }
+		}
+
+		public Light light
+		{
+			get { return m_GameObject.GetComponent<Light>(); }
+		}
+
+		public ParticleSystem particleSystem
+		{
+			get { return m_GameObject.GetComponent<ParticleSystem>(); }
+		}
+
+		public ConstantForce constantForce
+		{
+			get { return m_GameObject.GetComponent<ConstantForce>(); }
+		}
+
 		public string tag
 		{
 			get { return m_GameObject.tag; }

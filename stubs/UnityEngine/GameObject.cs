@@ -69,6 +69,48 @@ namespace UnityEngine
 			get { return this; }
 		}
 
+		// The 4.x shortcuts to a component of the object.
+
+		public Collider collider
+		{
+			get { return GetComponent<Collider>(); }
+		}
+
+		public Renderer renderer
+		{
+			get { return GetComponent<Renderer>(); }
+		}
+
+		public Rigidbody rigidbody
+		{
+			get { return GetComponent<Rigidbody>(); }
+		}
+
+		public Animation animation
+		{
+			get { return GetComponent<Animation>(); }
+		}
+
+		public Camera camera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
+		public Light light
+		{
+			get { return GetComponent<Light>(); }
+		}
+
+		public ParticleSystem particleSystem
+		{
+			get { return GetComponent<ParticleSystem>(); }
+		}
+
+		public ConstantForce constantForce
+		{
+			get { return GetComponent<ConstantForce>(); }
+		}
+
 		public int layer { get; set; }
 
 		public bool isStatic { get; set; }
