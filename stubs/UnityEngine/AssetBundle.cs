@@ -1,8 +1,8 @@
 // Stand-in for the engine's asset bundles, in the stand-in's own format: a zip archive of plain
 // files (the build makes it, e.g. with MSBuild's ZipDirectory task). An entry's path in the archive
-// is its asset name. Load(name) finds the entry whose path equals the name, or ends the name
-// after a '/', or equals it without the extension, or whose file name without extension equals
-// it (case ignored); the entry is read as under Resources (Resources.cs): *.prefab as a
+// is its asset name. Load(name) finds the entry whose path equals the name, or whose path and
+// the name end one with the other after a '/' (with or without the extensions), or whose file
+// name without extension equals the name (case ignored); the entry is read as under Resources (Resources.cs): *.prefab as a
 // GameObject, other files as TextAssets, art as placeholders.
 using System;
 using System.Collections.Generic;
@@ -72,13 +72,14 @@ namespace UnityEngine
 			string wanted = name.Replace('\\', '/');
 			string wantedBare = StripExtension(wanted);
 			List<string> found = new List<string>();
-			foreach (int pass in new int[] { 0, 1, 2, 3 })
+			for (int pass = 0; pass < 4; pass++)
 			{
 				foreach (string entry in m_Entries.Keys)
 				{
+					string bare = StripExtension(entry);
 					bool match = pass == 0 ? string.Equals(entry, wanted, StringComparison.OrdinalIgnoreCase)
-						: pass == 1 ? wanted.EndsWith("/" + entry, StringComparison.OrdinalIgnoreCase)
-						: pass == 2 ? string.Equals(StripExtension(entry), wantedBare, StringComparison.OrdinalIgnoreCase)
+						: pass == 1 ? IsSuffix(entry, wanted) || IsSuffix(wanted, entry)
+						: pass == 2 ? string.Equals(bare, wantedBare, StringComparison.OrdinalIgnoreCase) || IsSuffix(bare, wantedBare) || IsSuffix(wantedBare, bare)
 						: string.Equals(Path.GetFileNameWithoutExtension(entry), wantedBare, StringComparison.OrdinalIgnoreCase);
 					if (match)
 					{
@@ -91,6 +92,12 @@ namespace UnityEngine
 				}
 			}
 			return found;
+		}
+
+		// True when `path` ends with "/" + `tail`.
+		private static bool IsSuffix(string path, string tail)
+		{
+			return path.EndsWith("/" + tail, StringComparison.OrdinalIgnoreCase);
 		}
 
 		private static string StripExtension(string path)
@@ -115,16 +122,16 @@ namespace UnityEngine
 				return null;
 			}
 			type = type ?? typeof(Object);
-			string key = name + "|" + type.FullName;
-			Object cached;
-			if (m_Loaded.TryGetValue(key, out cached) && Object.IsAlive(cached))
-			{
-				return cached;
-			}
 			List<string> entries = Find(name);
 			if (entries.Count == 0 && !Assets.IsArt(type))
 			{
 				return null;
+			}
+			string key = (entries.Count > 0 ? entries[0] : name) + "|" + type.FullName;
+			Object cached;
+			if (m_Loaded.TryGetValue(key, out cached) && Object.IsAlive(cached))
+			{
+				return cached;
 			}
 			Object result = Assets.Load(entries, Path.GetFileNameWithoutExtension(name), type, (string entry) => m_Entries[entry]);
 			if ((object)result != null)
