@@ -2,6 +2,7 @@
 // folders set by EngineHost, and level loading (levels are not written: loading one destroys the
 // objects not kept by DontDestroyOnLoad and lets the host build the level's objects).
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -37,11 +38,16 @@ namespace UnityEngine
 
 		private static int s_LoadedLevel = -1;
 
-		private static string s_PendingLevel;
+		private sealed class PendingLoad
+		{
+			public string Name;
 
-		private static bool s_PendingAdditive;
+			public bool Additive;
 
-		private static AsyncOperation s_PendingOperation;
+			public AsyncOperation Operation;
+		}
+
+		private static readonly List<PendingLoad> s_Pending = new List<PendingLoad>();
 
 		public static RuntimePlatform platform
 		{
@@ -156,7 +162,7 @@ namespace UnityEngine
 
 		public static bool isLoadingLevel
 		{
-			get { return s_PendingLevel != null; }
+			get { return s_Pending.Count > 0; }
 		}
 
 		public static void LoadLevel(int index)
@@ -209,7 +215,7 @@ namespace UnityEngine
 			return EngineHost.Levels[index];
 		}
 
-		// The load happens at the end of the current frame.
+		// Loads happen in turn at the end of the frame.
 		private static AsyncOperation Queue(string name, bool additive)
 		{
 			AsyncOperation op = new AsyncOperation();
@@ -218,51 +224,41 @@ namespace UnityEngine
 				op.m_Done = true;
 				return op;
 			}
-			if (s_PendingOperation != null)
-			{
-				s_PendingOperation.m_Done = true;
-			}
-			s_PendingLevel = name;
-			s_PendingAdditive = additive;
-			s_PendingOperation = op;
+			s_Pending.Add(new PendingLoad { Name = name, Additive = additive, Operation = op });
 			return op;
 		}
 
 		internal static void RunPendingLoad()
 		{
-			if (s_PendingLevel == null || !s_PendingOperation.allowSceneActivation)
+			while (s_Pending.Count > 0 && s_Pending[0].Operation.allowSceneActivation)
 			{
-				return;
-			}
-			string name = s_PendingLevel;
-			bool additive = s_PendingAdditive;
-			AsyncOperation op = s_PendingOperation;
-			s_PendingLevel = null;
-			s_PendingOperation = null;
-			int index = EngineHost.Levels.IndexOf(name);
-			if (index < 0)
-			{
-				EngineHost.Levels.Add(name);
-				index = EngineHost.Levels.Count - 1;
-			}
-			if (!additive)
-			{
-				foreach (GameObject go in GameObject.SceneObjects())
+				PendingLoad load = s_Pending[0];
+				s_Pending.RemoveAt(0);
+				int index = EngineHost.Levels.IndexOf(load.Name);
+				if (index < 0)
 				{
-					if (!go.m_Destroyed && (object)go.transform.parent == null && !go.m_DontDestroyOnLoad)
-					{
-						go.DestroyTree();
-					}
+					EngineHost.Levels.Add(load.Name);
+					index = EngineHost.Levels.Count - 1;
 				}
-				s_LoadedLevelName = name;
-				s_LoadedLevel = index;
-				Time.s_LevelLoadTime = Time.s_Time;
-			}
-			EngineHost.RaiseLevelLoading(name);
-			op.m_Done = true;
-			if (!additive)
-			{
-				EngineHost.SendToAll("OnLevelWasLoaded", index);
+				if (!load.Additive)
+				{
+					foreach (GameObject go in GameObject.SceneObjects())
+					{
+						if (!go.m_Destroyed && (object)go.transform.parent == null && !go.m_DontDestroyOnLoad)
+						{
+							go.DestroyTree();
+						}
+					}
+					s_LoadedLevelName = load.Name;
+					s_LoadedLevel = index;
+					Time.s_LevelLoadTime = Time.s_Time;
+				}
+				EngineHost.RaiseLevelLoading(load.Name);
+				load.Operation.m_Done = true;
+				if (!load.Additive)
+				{
+					EngineHost.SendToAll("OnLevelWasLoaded", index);
+				}
 			}
 		}
 
@@ -270,8 +266,7 @@ namespace UnityEngine
 		{
 			s_LoadedLevelName = string.Empty;
 			s_LoadedLevel = -1;
-			s_PendingLevel = null;
-			s_PendingOperation = null;
+			s_Pending.Clear();
 		}
 	}
 }

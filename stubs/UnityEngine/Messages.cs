@@ -12,12 +12,12 @@ namespace UnityEngine
 	{
 		private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		private static readonly Dictionary<string, MethodInfo> s_Cache = new Dictionary<string, MethodInfo>();
+		private static readonly Dictionary<(Type, string, int), MethodInfo> s_Cache = new Dictionary<(Type, string, int), MethodInfo>();
 
 		// A method named `name` on `type` or its bases taking `args` parameters (-1: 0 or 1, fewest first).
 		internal static MethodInfo Find(Type type, string name, int args)
 		{
-			string key = type.AssemblyQualifiedName + ":" + name + ":" + args;
+			(Type, string, int) key = (type, name, args);
 			MethodInfo found;
 			if (s_Cache.TryGetValue(key, out found))
 			{

@@ -91,7 +91,7 @@ namespace UnityEngine
 			}
 			if (m_Destroyed || !gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
 			return EngineHost.StartCoroutine(this, routine, null);
@@ -112,7 +112,7 @@ namespace UnityEngine
 			}
 			if (m_Destroyed || !gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
 			IEnumerator routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new object[] { value } : null);
