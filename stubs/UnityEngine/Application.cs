@@ -109,11 +109,21 @@ namespace UnityEngine
 			return path;
 		}
 
-		// The player's own call that extracts a streaming asset from the package so that it can be
-		// read as a file under streamingAssetsPath; here the streaming assets are already plain files.
+		// The player's own call that extracts a streaming asset from the package into
+		// streamingAssetsPath (overwriting a copy already there when asked). The package's files are
+		// under EngineHost.PackagedStreamingAssetsFolder; when the host sets none, the streaming
+		// assets are used in place and nothing is copied.
 		public static void PreCacheStreamingAssets(string path, bool overwrite)
 		{
-			if (!File.Exists(Path.Combine(streamingAssetsPath, path)))
+			string target = Path.Combine(streamingAssetsPath, path);
+			string package = EngineHost.PackagedStreamingAssetsFolder;
+			string source = package == null ? null : Path.Combine(package, path);
+			if (source != null && File.Exists(source) && (overwrite || !File.Exists(target)))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(source, target, true);
+			}
+			else if (!File.Exists(target))
 			{
 				Debug.LogWarning("Streaming asset not found: " + path);
 			}

@@ -66,6 +66,10 @@ namespace UnityEngine
 			set { s_StreamingAssetsFolder = value; }
 		}
 
+		// The streaming assets as shipped in the package, which Application.PreCacheStreamingAssets
+		// copies into StreamingAssetsFolder (null: none; the streaming assets are used in place).
+		public static string PackagedStreamingAssetsFolder { get; set; }
+
 		public static string PersistentDataFolder
 		{
 			get { return s_PersistentDataFolder ?? Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"); }
