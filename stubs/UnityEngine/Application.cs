@@ -30,10 +30,6 @@ namespace UnityEngine
 
 	public sealed class Application
 	{
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-		private static LogCallback s_LogCallback;
-
 		private static string s_LoadedLevelName = string.Empty;
 
 		private static int s_LoadedLevel = -1;
@@ -64,11 +60,6 @@ namespace UnityEngine
 			get { return true; }
 		}
 
-		public static bool isMobilePlatform
-		{
-			get { return true; }
-		}
-
 		public static NetworkReachability internetReachability
 		{
 			get { return NetworkReachability.NotReachable; }
@@ -80,8 +71,6 @@ namespace UnityEngine
 		}
 
 		public static int targetFrameRate { get; set; } = -1;
-
-		public static bool runInBackground { get; set; }
 
 		public static string dataPath
 		{
@@ -139,20 +128,6 @@ namespace UnityEngine
 			Debug.Log("Application.Quit");
 		}
 
-		public static void RegisterLogCallback(LogCallback handler)
-		{
-			s_LogCallback = handler;
-		}
-
-		internal static void RaiseLog(string condition, string stackTrace, LogType type)
-		{
-			LogCallback handler = s_LogCallback;
-			if (handler != null)
-			{
-				handler(condition, stackTrace, type);
-			}
-		}
-
 		// Levels
 
 		public static string loadedLevelName
@@ -163,16 +138,6 @@ namespace UnityEngine
 		public static int loadedLevel
 		{
 			get { return s_LoadedLevel; }
-		}
-
-		public static int levelCount
-		{
-			get { return EngineHost.Levels.Count; }
-		}
-
-		public static bool isLoadingLevel
-		{
-			get { return s_Pending.Count > 0; }
 		}
 
 		public static void LoadLevel(int index)
@@ -203,11 +168,6 @@ namespace UnityEngine
 		public static void LoadLevelAdditive(string name)
 		{
 			Queue(name, true);
-		}
-
-		public static AsyncOperation LoadLevelAdditiveAsync(int index)
-		{
-			return Queue(LevelName(index), true);
 		}
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)

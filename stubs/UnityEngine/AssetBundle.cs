@@ -62,11 +62,6 @@ namespace UnityEngine
 			return FromBytes(File.ReadAllBytes(path), Path.GetFileNameWithoutExtension(path));
 		}
 
-		public Object mainAsset
-		{
-			get { return null; }
-		}
-
 		private List<string> Find(string name)
 		{
 			string wanted = name.Replace('\\', '/');

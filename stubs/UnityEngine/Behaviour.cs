@@ -19,11 +19,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled
-		{
-			get { return m_Enabled && (object)gameObject != null && gameObject.activeInHierarchy; }
-		}
-
 		internal virtual void EnabledChanged()
 		{
 		}

@@ -97,11 +97,6 @@ namespace UnityEngine
 			return m_GameObject.GetComponent<T>();
 		}
 
-		public Component GetComponent(string type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
 		public Component[] GetComponents(Type type)
 		{
 			return m_GameObject.GetComponents(type);
@@ -155,16 +150,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>()
 		{
 			return m_GameObject.GetComponentInParent<T>();
-		}
-
-		public Component[] GetComponentsInParent(Type t, bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentsInParent(t, includeInactive);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentsInParent<T>(includeInactive);
 		}
 
 		public void SendMessage(string methodName)

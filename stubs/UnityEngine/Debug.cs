@@ -92,10 +92,6 @@ namespace UnityEngine
 		{
 		}
 
-		public static void Break()
-		{
-		}
-
 		internal static void Write(LogType type, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();
@@ -107,7 +103,6 @@ namespace UnityEngine
 			{
 				Console.Error.WriteLine(type + ": " + text);
 			}
-			Application.RaiseLog(text, type == LogType.Exception ? message.ToString() : string.Empty, type);
 		}
 	}
 }

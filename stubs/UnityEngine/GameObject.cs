@@ -166,14 +166,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in m_Transform.GetComponentsInChildren<Transform>(true))
-			{
-				t.gameObject.SetActive(state);
-			}
-		}
-
 		// Runs Awake/OnEnable (or OnDisable) on the part of this tree whose activeInHierarchy changed to `now`.
 		internal void ActivationChanged(bool now)
 		{
@@ -252,11 +244,6 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
-		public Component AddComponent(string className)
-		{
-			return AddComponent(Types.Find(className));
-		}
-
 		// Adds a component without any callback (prefab loading and cloning).
 		internal Component AddComponentQuiet(Type componentType)
 		{
@@ -304,12 +291,6 @@ namespace UnityEngine
 				}
 			}
 			return default(T);
-		}
-
-		public Component GetComponent(string type)
-		{
-			Type t = Types.Find(type);
-			return t == null ? null : GetComponent(t);
 		}
 
 		public Component[] GetComponents(Type type)
@@ -397,22 +378,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>()
 		{
 			return (T)(object)GetComponentInParent(typeof(T));
-		}
-
-		public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-		{
-			return Collect(type, false, includeInactive).ToArray();
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			List<Component> found = Collect(typeof(T), false, includeInactive);
-			T[] result = new T[found.Count];
-			for (int i = 0; i < result.Length; i++)
-			{
-				result[i] = (T)(object)found[i];
-			}
-			return result;
 		}
 
 		// Components of `type` on this object and its descendants (depth first) or its ancestors.
@@ -572,11 +537,6 @@ namespace UnityEngine
 		}
 
 		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			foreach (GameObject go in s_Scene)
 			{

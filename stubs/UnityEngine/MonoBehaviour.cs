@@ -119,11 +119,6 @@ namespace UnityEngine
 			return EngineHost.StartCoroutine(this, routine, methodName);
 		}
 
-		public Coroutine StartCoroutine_Auto(IEnumerator routine)
-		{
-			return StartCoroutine(routine);
-		}
-
 		public void StopCoroutine(string methodName)
 		{
 			EngineHost.StopCoroutines(this, methodName);
@@ -177,11 +172,6 @@ namespace UnityEngine
 		public bool IsInvoking(string methodName)
 		{
 			return EngineHost.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

@@ -28,11 +28,6 @@ namespace UnityEngine
 			m_InstanceId = s_NextId++;
 		}
 
-		public int GetInstanceID()
-		{
-			return m_InstanceId;
-		}
-
 		internal Object ShallowCopy()
 		{
 			return (Object)MemberwiseClone();
@@ -133,11 +128,6 @@ namespace UnityEngine
 		}
 
 		public static void DestroyImmediate(Object obj)
-		{
-			DestroyNow(obj);
-		}
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
 		{
 			DestroyNow(obj);
 		}

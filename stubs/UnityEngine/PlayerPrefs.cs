@@ -110,25 +110,6 @@ namespace UnityEngine
 			return Values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue;
 		}
 
-		public static bool HasKey(string key)
-		{
-			return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			if (Values.Remove(key))
-			{
-				Save();
-			}
-		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
-			Save();
-		}
-
 		public static void Save()
 		{
 			StringBuilder sb = new StringBuilder();

@@ -43,11 +43,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		public static T Load<T>(string path) where T : Object
-		{
-			return (T)Load(path, typeof(T));
-		}
-
 		public static Object[] LoadAll(string path)
 		{
 			return LoadAll(path, typeof(Object));
@@ -86,24 +81,9 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			Object[] all = LoadAll(path, typeof(T));
-			T[] result = new T[all.Length];
-			for (int i = 0; i < all.Length; i++)
-			{
-				result[i] = (T)all[i];
-			}
-			return result;
-		}
-
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			return new AsyncOperation { m_Done = true };
-		}
-
-		public static void UnloadAsset(Object assetToUnload)
-		{
 		}
 
 		internal static void ClearCache()

@@ -7,10 +7,6 @@ namespace UnityEngine
 {
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(string className)
-		{
-			return CreateInstance(Types.Find(className));
-		}
 
 		public static ScriptableObject CreateInstance(Type type)
 		{

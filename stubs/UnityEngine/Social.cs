@@ -21,28 +21,12 @@ namespace UnityEngine
 			}
 		}
 
-		public static void ReportScore(long score, string board, Action<bool> callback)
-		{
-			if (callback != null)
-			{
-				callback(false);
-			}
-		}
-
 		public static void LoadAchievements(Action<SocialPlatforms.IAchievement[]> callback)
 		{
 			if (callback != null)
 			{
 				callback(new SocialPlatforms.IAchievement[0]);
 			}
-		}
-
-		public static void ShowAchievementsUI()
-		{
-		}
-
-		public static void ShowLeaderboardUI()
-		{
 		}
 	}
 }

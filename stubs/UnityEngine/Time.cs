@@ -32,16 +32,6 @@ namespace UnityEngine
 			get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; }
 		}
 
-		public static float smoothDeltaTime
-		{
-			get { return s_DeltaTime; }
-		}
-
-		public static float unscaledTime
-		{
-			get { return s_UnscaledTime; }
-		}
-
 		public static float unscaledDeltaTime
 		{
 			get { return s_UnscaledDeltaTime; }
@@ -57,21 +47,15 @@ namespace UnityEngine
 			get { return s_Time - s_LevelLoadTime; }
 		}
 
-		public static float fixedTime
-		{
-			get { return s_FixedTime; }
-		}
-
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 
-		public static float maximumDeltaTime { get; set; } = 1f / 3f;
+		// The longest step one frame advances the game clock.
+		private const float MaximumDeltaTime = 1f / 3f;
 
 		public static int frameCount
 		{
 			get { return s_FrameCount; }
 		}
-
-		public static int captureFramerate { get; set; }
 
 		public static float timeScale
 		{
@@ -84,7 +68,7 @@ namespace UnityEngine
 			s_FrameCount++;
 			s_UnscaledDeltaTime = frameTime;
 			s_UnscaledTime += frameTime;
-			s_DeltaTime = System.Math.Min(frameTime, maximumDeltaTime) * s_TimeScale;
+			s_DeltaTime = System.Math.Min(frameTime, MaximumDeltaTime) * s_TimeScale;
 			s_Time += s_DeltaTime;
 		}
 
@@ -95,7 +79,6 @@ namespace UnityEngine
 			s_InFixedStep = false;
 			s_TimeScale = 1f;
 			fixedDeltaTime = 0.02f;
-			maximumDeltaTime = 1f / 3f;
 		}
 	}
 }

@@ -160,16 +160,6 @@ namespace UnityEngine
 			return InverseTransformDirection(new Vector3(x, y, z));
 		}
 
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			return rotation * Vector3.Scale(lossyScale, vector);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 vector)
-		{
-			return Divide(Quaternion.Inverse(rotation) * vector, lossyScale);
-		}
-
 		private static Vector3 Divide(Vector3 v, Vector3 scale)
 		{
 			return new Vector3(scale.x == 0f ? 0f : v.x / scale.x, scale.y == 0f ? 0f : v.y / scale.y, scale.z == 0f ? 0f : v.z / scale.z);
@@ -397,40 +387,6 @@ namespace UnityEngine
 				}
 			}
 			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in Children.ToArray())
-			{
-				child.SetParent(null, true);
-			}
-		}
-
-		public int GetSiblingIndex()
-		{
-			return (object)m_Parent == null ? 0 : m_Parent.Children.IndexOf(this);
-		}
-
-		public void SetSiblingIndex(int index)
-		{
-			if ((object)m_Parent == null)
-			{
-				return;
-			}
-			List<Transform> list = m_Parent.Children;
-			list.Remove(this);
-			list.Insert(System.Math.Max(0, System.Math.Min(index, list.Count)), this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
 		}
 
 		public IEnumerator GetEnumerator()

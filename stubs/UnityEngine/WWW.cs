@@ -43,7 +43,6 @@ namespace UnityEngine
 			{
 				m_Bytes = File.ReadAllBytes(path);
 			}
-			responseHeaders = new Dictionary<string, string>();
 		}
 
 		// The file a URL names, or null for a remote URL.
@@ -80,11 +79,6 @@ namespace UnityEngine
 			get { return 1f; }
 		}
 
-		public float uploadProgress
-		{
-			get { return 1f; }
-		}
-
 		public string error
 		{
 			get { return m_Error; }
@@ -99,8 +93,6 @@ namespace UnityEngine
 		{
 			get { return m_Bytes == null ? string.Empty : Encoding.UTF8.GetString(m_Bytes); }
 		}
-
-		public Dictionary<string, string> responseHeaders { get; private set; }
 
 		public AssetBundle assetBundle
 		{
