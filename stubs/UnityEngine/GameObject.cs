@@ -502,35 +502,31 @@ namespace UnityEngine
 
 		// Lookups over the scene
 
+		// An active object by name, or by path "a/b" from a root object ("/a" names a root object).
 		public static GameObject Find(string name)
 		{
 			if (name == null)
 			{
 				return null;
 			}
+			bool rootOnly = name.StartsWith("/");
 			string path = name.TrimStart('/');
 			int slash = path.IndexOf('/');
 			string first = slash < 0 ? path : path.Substring(0, slash);
 			foreach (GameObject go in s_Scene)
 			{
-				if (!go.activeInHierarchy)
+				if (!go.activeInHierarchy || go.name != first || ((rootOnly || slash >= 0) && (object)go.m_Transform.parent != null))
 				{
 					continue;
 				}
 				if (slash < 0)
 				{
-					if (go.name == first)
-					{
-						return go;
-					}
+					return go;
 				}
-				else if ((object)go.m_Transform.parent == null && go.name == first)
+				Transform t = go.m_Transform.Find(path.Substring(slash + 1));
+				if ((object)t != null && t.gameObject.activeInHierarchy)
 				{
-					Transform t = go.m_Transform.Find(path.Substring(slash + 1));
-					if ((object)t != null && t.gameObject.activeInHierarchy)
-					{
-						return t.gameObject;
-					}
+					return t.gameObject;
 				}
 			}
 			return null;
