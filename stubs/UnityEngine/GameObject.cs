@@ -515,7 +515,7 @@ namespace UnityEngine
 			string first = slash < 0 ? path : path.Substring(0, slash);
 			foreach (GameObject go in s_Scene)
 			{
-				if (!go.activeInHierarchy || go.name != first || ((rootOnly || slash >= 0) && (object)go.m_Transform.parent != null))
+				if (!go.activeInHierarchy || go.name != first || (rootOnly && (object)go.m_Transform.parent != null))
 				{
 					continue;
 				}
