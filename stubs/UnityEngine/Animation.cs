@@ -292,6 +292,8 @@ namespace UnityEngine
 
 		public AnimationState this[string name] { get { return State(name); } }
 
+		public AnimationClip GetClip(string name) { return State(name).clip; }
+
 		public bool isPlaying
 		{
 			get

@@ -58,6 +58,12 @@ namespace UnityEngine
 	{
 		public static GUISkin skin { get; set; } = new GUISkin();
 
+		public static Color color { get; set; } = Color.white;
+
+		public static void Box(Rect position, string text)
+		{
+		}
+
 		public static void Label(Rect position, string text, GUIStyle style)
 		{
 		}

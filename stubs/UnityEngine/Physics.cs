@@ -280,9 +280,38 @@ namespace UnityEngine
 
 	public class ConstantForce : Behaviour
 	{
+		public Vector3 force { get; set; }
+
 		public Vector3 relativeForce { get; set; }
 
+		public Vector3 torque { get; set; }
+
 		public Vector3 relativeTorque { get; set; }
+	}
+
+	public struct JointLimits
+	{
+		public float min { get; set; }
+
+		public float max { get; set; }
+	}
+
+	public class Joint : Component
+	{
+		public Rigidbody connectedBody { get; set; }
+
+		public float breakForce { get; set; } = Mathf.Infinity;
+
+		public float breakTorque { get; set; } = Mathf.Infinity;
+	}
+
+	public class FixedJoint : Joint
+	{
+	}
+
+	public class HingeJoint : Joint
+	{
+		public JointLimits limits { get; set; }
 	}
 
 	public struct ContactPoint

@@ -75,6 +75,8 @@ namespace UnityEngine
 		public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 		public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
 		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
+		public float SqrMagnitude() { return x * x + y * y; }
+
 		public static float SqrMagnitude(Vector2 a) { return a.x * a.x + a.y * a.y; }
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
 		{
