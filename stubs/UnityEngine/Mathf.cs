@@ -132,6 +132,11 @@ namespace UnityEngine
 			return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
 		}
 
+		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
+		{
+			return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
+		}
+
 		// Critically damped spring towards target; velocity carries over between calls.
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
 		{
