@@ -12,21 +12,10 @@ namespace UnityEngine
 	public sealed class AudioClip : Object
 	{
 		public float length { get; set; }
-
-		public int samples { get; set; }
-
-		public int channels { get; set; } = 1;
-
-		public int frequency { get; set; } = 44100;
-
-		public bool isReadyToPlay { get { return true; } }
 	}
 
 	public class AudioListener : Behaviour
 	{
-		public static float volume { get; set; } = 1f;
-
-		public static bool pause { get; set; }
 	}
 
 	public class AudioSource : Behaviour
@@ -46,10 +35,6 @@ namespace UnityEngine
 
 		public bool mute { get; set; }
 
-		public bool playOnAwake { get; set; } = true;
-
-		public bool ignoreListenerVolume { get; set; }
-
 		public float minDistance { get; set; } = 1f;
 
 		public float maxDistance { get; set; } = 500f;
@@ -59,8 +44,6 @@ namespace UnityEngine
 		public float dopplerLevel { get; set; } = 1f;
 
 		public float panLevel { get; set; } = 1f;
-
-		public float spread { get; set; }
 
 		public int priority { get; set; } = 128;
 
@@ -91,16 +74,6 @@ namespace UnityEngine
 			else m_Start = Time.time;
 			m_Paused = false;
 			m_Playing = true;
-		}
-
-		public void Play(ulong delay) { Play(); }
-
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
 		}
 
 		public void Pause()

@@ -73,6 +73,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
+		[System.NonSerialized]
 		private PhysicMaterial m_Material;
 
 		public bool enabled { get; set; } = true;

@@ -7,6 +7,7 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		private Material[] m_Materials = new Material[1];
+		[System.NonSerialized]
 		private bool m_Instanced;
 
 		public bool enabled { get; set; } = true;

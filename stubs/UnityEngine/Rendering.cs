@@ -6,41 +6,18 @@ namespace UnityEngine
 {
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0,
-		Depth = 1,
-		ARGBHalf = 2,
-		Shadowmap = 3,
-		RGB565 = 4,
-		ARGB4444 = 5,
-		ARGB1555 = 6,
-		Default = 7,
-		DefaultHDR = 9,
-		RFloat = 14,
-		RHalf = 15,
-		R8 = 16
+		ARGB32 = 0
 	}
 
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
-		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7
+		ARGB32 = 5
 	}
 
 	public enum TextureWrapMode
 	{
 		Repeat = 0,
 		Clamp = 1
-	}
-
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
 	}
 
 	public enum MeshTopology
@@ -61,10 +38,6 @@ namespace UnityEngine
 		internal static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
 
 		public static int globalMaximumLOD { get; set; } = int.MaxValue;
-
-		public int maximumLOD { get; set; } = int.MaxValue;
-
-		public bool isSupported { get { return true; } }
 
 		// No shader files exist here: every name finds the one placeholder shader of that name.
 		public static Shader Find(string name)
@@ -100,8 +73,6 @@ namespace UnityEngine
 
 		public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
 
-		public static bool IsKeywordEnabled(string keyword) { return s_Keywords.Contains(keyword); }
-
 		public static void SetGlobalFloat(string propertyName, float value) { s_Globals[propertyName] = value; }
 
 		public static void SetGlobalFloat(int nameID, float value) { SetGlobalFloat(IDToProperty(nameID), value); }
@@ -117,8 +88,6 @@ namespace UnityEngine
 		public static void SetGlobalTexture(string propertyName, Texture tex) { s_Globals[propertyName] = tex; }
 
 		public static void SetGlobalTexture(int nameID, Texture tex) { SetGlobalTexture(IDToProperty(nameID), tex); }
-
-		public static void SetGlobalMatrix(string propertyName, Matrix4x4 mat) { s_Globals[propertyName] = mat; }
 	}
 
 	public class Material : Object
@@ -136,7 +105,6 @@ namespace UnityEngine
 			if ((object)source == null) return;
 			name = source.name;
 			shader = source.shader;
-			renderQueue = source.renderQueue;
 			m_Values = new Dictionary<string, object>(source.m_Values);
 			m_Keywords = new List<string>(source.m_Keywords);
 		}
@@ -151,8 +119,6 @@ namespace UnityEngine
 		}
 
 		public Shader shader { get; set; }
-
-		public int renderQueue { get; set; }
 
 		public string[] shaderKeywords
 		{
@@ -187,10 +153,6 @@ namespace UnityEngine
 
 		public float GetFloat(int nameID) { return GetFloat(Shader.IDToProperty(nameID)); }
 
-		public void SetInt(string propertyName, int value) { SetFloat(propertyName, value); }
-
-		public int GetInt(string propertyName) { return (int)GetFloat(propertyName); }
-
 		public void SetColor(string propertyName, Color color) { m_Values[propertyName] = color; }
 
 		public void SetColor(int nameID, Color color) { SetColor(Shader.IDToProperty(nameID), color); }
@@ -203,10 +165,6 @@ namespace UnityEngine
 
 		public void SetVector(int nameID, Vector4 vector) { SetVector(Shader.IDToProperty(nameID), vector); }
 
-		public Vector4 GetVector(string propertyName) { return Get(propertyName, Vector4.zero); }
-
-		public Vector4 GetVector(int nameID) { return GetVector(Shader.IDToProperty(nameID)); }
-
 		public void SetTexture(string propertyName, Texture texture) { m_Values[propertyName] = texture; }
 
 		public void SetTexture(int nameID, Texture texture) { SetTexture(Shader.IDToProperty(nameID), texture); }
@@ -215,10 +173,6 @@ namespace UnityEngine
 
 		public Texture GetTexture(int nameID) { return GetTexture(Shader.IDToProperty(nameID)); }
 
-		public void SetMatrix(string propertyName, Matrix4x4 matrix) { m_Values[propertyName] = matrix; }
-
-		public Matrix4x4 GetMatrix(string propertyName) { return Get(propertyName, Matrix4x4.identity); }
-
 		public void SetTextureOffset(string propertyName, Vector2 offset) { m_Values[propertyName + "#offset"] = offset; }
 
 		public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "#offset", Vector2.zero); }
@@ -226,21 +180,6 @@ namespace UnityEngine
 		public void SetTextureScale(string propertyName, Vector2 scale) { m_Values[propertyName + "#scale"] = scale; }
 
 		public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "#scale", Vector2.one); }
-
-		public void EnableKeyword(string keyword)
-		{
-			if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword);
-		}
-
-		public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-
-		public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
-
-		public void CopyPropertiesFromMaterial(Material mat)
-		{
-			m_Values = new Dictionary<string, object>(mat.m_Values);
-			m_Keywords = new List<string>(mat.m_Keywords);
-		}
 	}
 
 	public class Texture : Object
@@ -250,12 +189,6 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 
 		public TextureWrapMode wrapMode { get; set; }
-
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
-		public int anisoLevel { get; set; } = 1;
-
-		public float mipMapBias { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -271,13 +204,8 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-			this.format = format;
 			m_Pixels = new Color[width * height];
 		}
-
-		public TextureFormat format { get; private set; }
-
-		public int mipmapCount { get { return 1; } }
 
 		public void SetPixel(int x, int y, Color color)
 		{
@@ -334,54 +262,23 @@ namespace UnityEngine
 			this.format = format;
 		}
 
-		public RenderTexture(int width, int height, int depth)
-			: this(width, height, depth, RenderTextureFormat.Default)
-		{
-		}
-
 		public static RenderTexture active { get; set; }
 
 		public int depth { get; set; }
 
 		public RenderTextureFormat format { get; set; }
 
-		public bool isPowerOfTwo { get; set; }
-
-		public bool useMipMap { get; set; }
-
-		public bool isCreated { get; private set; }
-
 		public RenderBuffer colorBuffer { get { return new RenderBuffer(); } }
 
 		public RenderBuffer depthBuffer { get { return new RenderBuffer(); } }
 
-		public bool Create()
-		{
-			isCreated = true;
-			return true;
-		}
-
-		public void Release() { isCreated = false; }
-
-		public bool IsCreated() { return isCreated; }
-
-		public void DiscardContents()
+		public void Release()
 		{
 		}
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
 		{
 			return new RenderTexture(width, height, depthBuffer, format);
-		}
-
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-		{
-			return new RenderTexture(width, height, depthBuffer, RenderTextureFormat.Default);
-		}
-
-		public static RenderTexture GetTemporary(int width, int height)
-		{
-			return new RenderTexture(width, height, 0, RenderTextureFormat.Default);
 		}
 
 		public static void ReleaseTemporary(RenderTexture temp)
