@@ -127,6 +127,42 @@ namespace UnityEngine
 			}
 		}
 
+		// As after the engine's deserialization: a serialized field of the game's scripts is never
+		// null (strings are empty, arrays and lists empty, [Serializable] classes new instances).
+		internal static void FillNulls(object target, int depth)
+		{
+			for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					if (!IsSerialized(f, false) || f.GetValue(target) != null)
+					{
+						continue;
+					}
+					Type ft = f.FieldType;
+					if (ft == typeof(string))
+					{
+						f.SetValue(target, string.Empty);
+					}
+					else if (ft.IsArray && ft.GetArrayRank() == 1)
+					{
+						f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					}
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+					{
+						f.SetValue(target, Activator.CreateInstance(ft));
+					}
+					else if (depth < 7 && ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false)
+						&& ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+					{
+						object value = Activator.CreateInstance(ft, true);
+						FillNulls(value, depth + 1);
+						f.SetValue(target, value);
+					}
+				}
+			}
+		}
+
 		internal static bool IsSerialized(FieldInfo f, bool engine)
 		{
 			if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
@@ -153,7 +189,7 @@ namespace UnityEngine
 			{
 				return true;
 			}
-			if (typeof(Delegate).IsAssignableFrom(type) || type.IsPointer || depth > 8)
+			if (typeof(Delegate).IsAssignableFrom(type) || type.IsPointer || depth > 8 || (!engine && (type.IsInterface || type.IsAbstract || type == typeof(object))))
 			{
 				return false;
 			}

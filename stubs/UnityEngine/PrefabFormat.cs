@@ -13,7 +13,8 @@
 //     position <x> <y> <z>     local position
 //     rotation <x> <y> <z>     local rotation as Euler angles in degrees
 //     scale <x> <y> <z>        local scale
-//     component <Type>         adds a component; the type by full or short name
+//     component <Type>         adds a component; the type by full or short name (its serialized
+//                              fields that stay unset are never null, as after the engine's loading)
 //       <field> = <value>      sets a field (or a settable property) of that component
 //       <field> += <value>     appends an element to an array or List field
 //       <a>.<b> = <value>      sets a field of a nested value; <a>[<i>].<b> for an element
@@ -149,6 +150,7 @@ namespace UnityEngine
 						break;
 					}
 					Component c = type == typeof(Transform) ? go.transform : go.AddComponentQuiet(type);
+					Cloner.FillNulls(c, 0);
 					foreach (Line field in child.Children)
 					{
 						assignments.Add(new Assignment { Target = c, Line = field });
