@@ -282,10 +282,10 @@ namespace UnityEngine
 					resume = phase == Coroutine.Wait.NextFrame && Time.frameCount >= c.m_ResumeFrame;
 					break;
 				case Coroutine.Wait.Seconds:
-					resume = phase == Coroutine.Wait.NextFrame && Time.s_Time >= c.m_ResumeTime;
+					resume = phase == Coroutine.Wait.NextFrame && Time.frameCount >= c.m_ResumeFrame && Time.s_Time >= c.m_ResumeTime;
 					break;
 				case Coroutine.Wait.Other:
-					resume = phase == Coroutine.Wait.NextFrame && c.OtherIsDone();
+					resume = phase == Coroutine.Wait.NextFrame && Time.frameCount >= c.m_ResumeFrame && c.OtherIsDone();
 					break;
 				default:
 					resume = c.m_Wait == phase;
