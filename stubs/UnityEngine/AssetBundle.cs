@@ -43,6 +43,17 @@ namespace UnityEngine
 						}
 					}
 				}
+				// A bundle packed once more (an archive whose one entry is a bundle) is read through.
+				if (bundle.m_Entries.Count == 1)
+				{
+					foreach (byte[] inner in bundle.m_Entries.Values)
+					{
+						if (inner.Length > 4 && inner[0] == 'P' && inner[1] == 'K' && inner[2] == 3 && inner[3] == 4)
+						{
+							return FromBytes(inner, name);
+						}
+					}
+				}
 				return bundle;
 			}
 			catch (InvalidDataException)
