@@ -13,6 +13,11 @@ public class UIDraggablePanel : MonoBehaviour
 
 	public Vector3 currentMomentum = Vector3.zero;
 
+	/// <summary>
+	/// When set, drags do nothing while the content fits inside the clipping rectangle.
+	/// </summary>
+	public bool disableDragIfFits;
+
 	private UIPanel mPanel;
 
 	public UIPanel panel
@@ -82,7 +87,7 @@ public class UIDraggablePanel : MonoBehaviour
 	/// </summary>
 	public void Drag(Vector2 delta)
 	{
-		if (!base.enabled)
+		if (!base.enabled || (this.disableDragIfFits && this.Fits()))
 		{
 			return;
 		}
@@ -107,6 +112,18 @@ public class UIDraggablePanel : MonoBehaviour
 		Vector3 offset = new Vector3((cr.x - cr.z * 0.5f) - b.min.x, (cr.y + cr.w * 0.5f) - b.max.y, 0f);
 		this.currentMomentum = Vector3.zero;
 		this.MoveRelative(Vector3.Scale(offset, this.scale));
+	}
+
+	private bool Fits()
+	{
+		UIPanel p = this.panel;
+		if (p == null)
+		{
+			return true;
+		}
+		Vector3 size = this.bounds.size;
+		Vector4 cr = p.clipRange;
+		return (this.scale.x == 0f || size.x <= cr.z) && (this.scale.y == 0f || size.y <= cr.w);
 	}
 
 	/// <summary>

@@ -13,6 +13,11 @@ public class UISprite : UIWidget
 	[SerializeField]
 	private float mFillAmount = 1f;
 
+	/// <summary>
+	/// The studio's flag for drawing the sprite in greyscale; kept as set.
+	/// </summary>
+	public bool DrawnInGrey;
+
 	public UIAtlas atlas
 	{
 		get

@@ -152,14 +152,15 @@ public class UIWidget : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Where the transform's origin sits on the rectangle, from (0, 0) bottom left to (1, 1) top right.
+	/// Where the rectangle's top left corner sits from the transform's origin, in units of the
+	/// widget's size: (0, 0) for a top left pivot, (-0.5, 0.5) for a centred one.
 	/// </summary>
-	internal Vector2 pivotFraction
+	public Vector2 pivotOffset
 	{
 		get
 		{
 			int p = (int)this.mPivot;
-			return new Vector2((float)(p % 3) * 0.5f, 1f - (float)(p / 3) * 0.5f);
+			return new Vector2(-(float)(p % 3) * 0.5f, (float)(p / 3) * 0.5f);
 		}
 	}
 
@@ -171,11 +172,11 @@ public class UIWidget : MonoBehaviour
 		get
 		{
 			Vector2 size = this.relativeSize;
-			Vector2 f = this.pivotFraction;
-			float x0 = -f.x * size.x;
-			float y0 = -f.y * size.y;
+			Vector2 offset = this.pivotOffset;
+			float x0 = offset.x * size.x;
+			float y1 = offset.y * size.y;
 			float x1 = x0 + size.x;
-			float y1 = y0 + size.y;
+			float y0 = y1 - size.y;
 			Transform t = this.cachedTransform;
 			return new Vector3[]
 			{
