@@ -4,6 +4,13 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
+	public enum Effect
+	{
+		None,
+		Shadow,
+		Outline
+	}
+
 	[SerializeField]
 	private UIFont mFont;
 
@@ -18,6 +25,15 @@ public class UILabel : UIWidget
 
 	[SerializeField]
 	private bool mShrinkToFit;
+
+	[SerializeField]
+	private UILabel.Effect mEffectStyle;
+
+	[SerializeField]
+	private Color mEffectColor = Color.black;
+
+	[SerializeField]
+	private Vector2 mEffectDistance = Vector2.one;
 
 	public UIFont font
 	{
@@ -76,6 +92,42 @@ public class UILabel : UIWidget
 		set
 		{
 			this.mShrinkToFit = value;
+		}
+	}
+
+	public UILabel.Effect effectStyle
+	{
+		get
+		{
+			return this.mEffectStyle;
+		}
+		set
+		{
+			this.mEffectStyle = value;
+		}
+	}
+
+	public Color effectColor
+	{
+		get
+		{
+			return this.mEffectColor;
+		}
+		set
+		{
+			this.mEffectColor = value;
+		}
+	}
+
+	public Vector2 effectDistance
+	{
+		get
+		{
+			return this.mEffectDistance;
+		}
+		set
+		{
+			this.mEffectDistance = value;
 		}
 	}
 
