@@ -52,7 +52,7 @@ public abstract class UITweener : MonoBehaviour
 
 	private float mDelayLeft;
 
-	private float mDuration;
+	private float mDuration = -1f;
 
 	private float mAmountPerDelta = 1f;
 
@@ -106,7 +106,7 @@ public abstract class UITweener : MonoBehaviour
 		this.mFactor += this.amountPerDelta * delta;
 		if (this.style == UITweener.Style.Loop)
 		{
-			if (this.mFactor > 1f)
+			if (this.mFactor > 1f || this.mFactor < 0f)
 			{
 				this.mFactor -= Mathf.Floor(this.mFactor);
 			}
