@@ -125,7 +125,7 @@ public abstract class UITweener : MonoBehaviour
 				this.mAmountPerDelta = -this.mAmountPerDelta;
 			}
 		}
-		if (this.style == UITweener.Style.Once && (this.mFactor > 1f || this.mFactor < 0f))
+		if (this.style == UITweener.Style.Once && ((this.mAmountPerDelta > 0f) ? (this.mFactor >= 1f) : (this.mFactor <= 0f)))
 		{
 			this.mFactor = Mathf.Clamp01(this.mFactor);
 			this.Sample(this.mFactor, true);
