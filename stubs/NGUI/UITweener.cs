@@ -52,7 +52,7 @@ public abstract class UITweener : MonoBehaviour
 
 	private float mDelayLeft;
 
-	private float mDuration;
+	private float mDuration = -1f;
 
 	private float mAmountPerDelta = 1f;
 
@@ -106,7 +106,7 @@ public abstract class UITweener : MonoBehaviour
 		this.mFactor += this.amountPerDelta * delta;
 		if (this.style == UITweener.Style.Loop)
 		{
-			if (this.mFactor > 1f)
+			if (this.mFactor > 1f || this.mFactor < 0f)
 			{
 				this.mFactor -= Mathf.Floor(this.mFactor);
 			}
@@ -125,7 +125,7 @@ public abstract class UITweener : MonoBehaviour
 				this.mAmountPerDelta = -this.mAmountPerDelta;
 			}
 		}
-		if (this.style == UITweener.Style.Once && (this.mFactor > 1f || this.mFactor < 0f))
+		if (this.style == UITweener.Style.Once && ((this.mAmountPerDelta > 0f) ? (this.mFactor >= 1f) : (this.mFactor <= 0f)))
 		{
 			this.mFactor = Mathf.Clamp01(this.mFactor);
 			this.Sample(this.mFactor, true);
