@@ -3,11 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WeaponData = WeaponDataController.WeaponData;
 using Zenmetor.Plugins.ACustomerSupport;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.Plugins.ASocial;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.SoundManager;
 
 public class HomeScreen : BaseHomeScreen

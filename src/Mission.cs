@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Controllers;
-using Holoville.HOTween;
-using Spin2DSpace;
 using UnityEngine;
 
 public class Mission : MonoBehaviourExt

@@ -1,7 +1,5 @@
-using Spine;
 
 using UnityEngine;
-using RenroRen.Common.Utilities;
 
 /// <summary>
 /// Draws the difference between the current and the compared value: a plus bar for a gain, and a
