@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Hive;
+using static Hive;
 using UnityEngine;
 
 public class Human : Character, IShooter

@@ -193,7 +193,7 @@ public class HunterKillerAerial : Character, IShooter
         }
     }
 
-    public override void Init(EnemyInfo newEnemyInfo)
+    public override void Init(Hive.EnemyInfo newEnemyInfo)
     {
         _movementType = MovementType.CharController;
 

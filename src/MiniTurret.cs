@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Code;
-using Hive;
+using static Hive;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
