@@ -910,7 +910,7 @@ public class Character
         {
             bool canShowMainCamera = true;
 
-            if (this is Tank)
+            if (this is Chicken)
             {
                 canShowMainCamera = false;
             }

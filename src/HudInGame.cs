@@ -830,7 +830,7 @@ public class HudDamageFeedback : HudComponent
             }
 
             // Damage Indicators
-            if (info.type != DamageInfo.DamageType.Witness && info.source != null && info.source.transform != null)
+            if (info.type != DamageInfo.Type.Witness && info.source != null && info.source.transform != null)
             {
                 _damageIndicatorTopLeftAnim.Play();
                 _damageIndicatorTopRightAnim.Play();

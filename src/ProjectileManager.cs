@@ -60,7 +60,7 @@ public partial class ProjectileManager : MonoBehaviour
         }
         else if (val < -1.0f)
         {
-            val = Mathf.PI;
+            val = 180.0f;
         }
         else
         {

@@ -93,7 +93,7 @@ public class PulseWall : MonoBehaviourExt
 		Reset();
 		_isRunning = true;
 
-		List<Cover> covers = Singleton<MissionManager>.Instance.CurrentSceneInfo.GetCovers(IMission.CoverFilter.Enemy);
+		List<Cover> covers = Singleton<MissionManager>.Instance.CurrentSceneInfo.GetCovers(Mission1.CoverFilter.Enemy);
 		int count = covers.Count;
 		
 		for (int i = 0; i < count; i ++)
@@ -102,7 +102,7 @@ public class PulseWall : MonoBehaviourExt
 			_coversDestructibles.AddRange(cover.GetDestructibles());
 		}
 
-		List<Cover> playerCovers = Singleton<MissionManager>.Instance.CurrentSceneInfo.GetCovers(IMission.CoverFilter.Player);
+		List<Cover> playerCovers = Singleton<MissionManager>.Instance.CurrentSceneInfo.GetCovers(Mission1.CoverFilter.Player);
 		count = playerCovers.Count;
 		
 		List<Destructible> playerCoversDestructibles = new List<Destructible>(count * 2);

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// Runs one current state and a plan of states to come. Done leaves the current state for the
 /// next planned one, or for a fresh copy of the first state when nothing is planned; Change drops
-/// the plan; Interrupt puts the current state back at the head of the plan, marked interrupted.
+/// the plan (all but keepPlan states of it); Interrupt puts the current state back at the head of the plan, marked interrupted.
 /// The callbacks may call Change, Plan, Done or Interrupt themselves; a state is left only once.
 /// States of the types given as ignoreStates are never taken from Change, Plan or Interrupt.
 /// </summary>
@@ -127,13 +127,23 @@ public class StateMachine<T> where T : State
 
 	public void Change(params T[] states)
 	{
+		Change(0, states);
+	}
+
+	/// <summary>
+	/// Like Change, but the first keepPlan states of the old plan stay planned after the new ones.
+	/// </summary>
+	public void Change(int keepPlan, params T[] states)
+	{
 		List<T> list = states.Where(s => s != null && !IsIgnored(s)).ToList();
 		if (list.Count == 0)
 		{
 			return;
 		}
+		List<T> kept = _plan.Take(keepPlan).ToList();
 		_plan.Clear();
 		_plan.AddRange(list.Skip(1));
+		_plan.AddRange(kept);
 		int entries = _entries;
 		Leave();
 		if (_entries != entries)

@@ -5,7 +5,7 @@ using System.Linq;
 using Zenmetor;
 using Zenmetor.SoundManager;
 
-public class Tank : Character, IShooter
+public class Chicken : Character, IShooter
 {
     protected class Sleeping : Staying
     {
@@ -118,7 +118,7 @@ public class Tank : Character, IShooter
 
     bool _isMainGunAimed = false;
 
-    public Tank(GameObject gameObject, LODObject characterPoolObject)
+    public Chicken(GameObject gameObject, LODObject characterPoolObject)
         : base(gameObject, characterPoolObject)
     {
         CreateLasers();
