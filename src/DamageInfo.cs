@@ -41,6 +41,8 @@ public class DamageInfo
 
 	public Weapon firingWeapon;
 
+	public DamageInfo.HitZone hitZone;
+
 	/// <summary>
 	/// The chances are percents, as Util.Chance takes them: 100 always stuns or pains, 0 never.
 	/// </summary>
@@ -56,5 +58,6 @@ public class DamageInfo
 		this.stunTime = stunTime;
 		this.pained = painChance > 0f && Util.Chance(painChance);
 		this.firingWeapon = firingWeapon;
+		this.hitZone = DamageInfo.HitZone.Body;
 	}
 }

@@ -32,7 +32,7 @@ public class HdPathLocator : MonoBehaviour
 		{
 			Vector3 a = path.GetPointPositionByIndex(i);
 			Vector3 b = path.GetPointPositionByIndex(i + 1);
-			float distance = (position.ClosestPointOnSegment(a, b) - position).magnitude;
+			float distance = (Util.ClosestPointOnSegment(position, a, b) - position).magnitude;
 			if (distance < best)
 			{
 				best = distance;

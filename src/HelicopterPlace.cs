@@ -11,6 +11,11 @@ public class HelicopterPlace : MonoBehaviour
 	/// </summary>
 	public float precision = 1f;
 
+	/// <summary>
+	/// The flying speed toward this place; it blends from the previous place's on the way.
+	/// </summary>
+	public float speed = 10f;
+
 	public bool attackPoint;
 
 	public HelicopterPlace loopPlace;

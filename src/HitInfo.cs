@@ -11,8 +11,6 @@ public class HitInfo : DamageInfo
 
 	public float criticalDamage;
 
-	public DamageInfo.HitZone hitZone;
-
 	public float weakSpotDistance;
 
 	/// <summary>
@@ -25,7 +23,6 @@ public class HitInfo : DamageInfo
 		this.hitPoint = hitPoint;
 		this.hitObject = hitObject;
 		this.criticalDamage = (criticalChance > 0f && Util.Chance(criticalChance)) ? damage * criticalPercent / 100f : 0f;
-		this.hitZone = DamageInfo.HitZone.Body;
 		this.weakSpotDistance = weakSpotDistance;
 	}
 }

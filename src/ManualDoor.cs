@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A door opened and closed by level events (OpenDoor, CloseDoor). It plays its "Open" or "Close"
-/// animation when it has one; its obstacle blocks the way only while it is shut.
+/// A door opened and closed by level events (OpenDoor, CloseDoor), playing its "Open" or "Close"
+/// animation.
 /// </summary>
 public class ManualDoor : MonoBehaviour
 {
@@ -22,14 +22,9 @@ public class ManualDoor : MonoBehaviour
 	{
 		isOpen = open;
 		Animation anim = GetComponent<Animation>();
-		if (anim != null && anim.GetClip(clip) != null)
+		if (anim != null)
 		{
 			anim.Play(clip);
-		}
-		NavMeshObstacle obstacle = GetComponent<NavMeshObstacle>();
-		if (obstacle != null)
-		{
-			obstacle.enabled = !open;
 		}
 	}
 }

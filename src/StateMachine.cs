@@ -153,9 +153,12 @@ public class StateMachine<T> where T : State
 		Enter(list[0]);
 	}
 
-	public void Plan(params T[] states)
+	/// <summary>
+	/// Takes any states, as owners pass arrays of a base state class; each must be a T.
+	/// </summary>
+	public void Plan(params State[] states)
 	{
-		_plan.AddRange(states.Where(s => s != null && !IsIgnored(s)));
+		_plan.AddRange(states.Cast<T>().Where(s => s != null && !IsIgnored(s)));
 	}
 
 	public void Interrupt(T state)
