@@ -49,7 +49,7 @@ public class DamageInfo
 	public DamageInfo(float damage, DamageInfo.Type type, WeaponData.AmmoType ammoType, Character source, Vector3 momentum, float stunChance, float stunTime, float painChance, Weapon firingWeapon)
 	{
 		this.damage = damage;
-		this.actualDamage = damage;
+		this.actualDamage = 0f;
 		this.type = type;
 		this.ammoType = ammoType;
 		this.source = source;
