@@ -42,7 +42,7 @@ public class CharacterStatus
 				info.statusLabel = AddChild<UILabel>(obj, "Status", 0.6f);
 				info.messageLabel = AddChild<UILabel>(obj, "Message", 0.9f);
 				info.healthBar = AddChild<UISlider>(obj, "HealthBar", 0f);
-				info.healthBar.foreground = info.healthBar.transform;
+				info.healthBar.foreground = AddChild<UISprite>(info.healthBar.gameObject, "Fill", 0f).transform;
 			}
 			info.SetLayerToGUI3D();
 			return info;
