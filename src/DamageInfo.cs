@@ -41,13 +41,15 @@ public class DamageInfo
 
 	public Weapon firingWeapon;
 
+	public DamageInfo.HitZone hitZone;
+
 	/// <summary>
 	/// The chances are percents, as Util.Chance takes them: 100 always stuns or pains, 0 never.
 	/// </summary>
 	public DamageInfo(float damage, DamageInfo.Type type, WeaponData.AmmoType ammoType, Character source, Vector3 momentum, float stunChance, float stunTime, float painChance, Weapon firingWeapon)
 	{
 		this.damage = damage;
-		this.actualDamage = damage;
+		this.actualDamage = 0f;
 		this.type = type;
 		this.ammoType = ammoType;
 		this.source = source;
@@ -56,5 +58,6 @@ public class DamageInfo
 		this.stunTime = stunTime;
 		this.pained = painChance > 0f && Util.Chance(painChance);
 		this.firingWeapon = firingWeapon;
+		this.hitZone = DamageInfo.HitZone.Body;
 	}
 }

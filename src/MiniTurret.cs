@@ -2,7 +2,7 @@
 
 using System.Collections.Generic;
 using System.Linq;
-using Hive;
+using static Hive;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
