@@ -53,7 +53,7 @@ public class EventReminderScreen : BaseHomeScreen
 		MissionData missionData = Main.Instance.Data.missions.Where((KeyValuePair<string, MissionData> p) => p.Value.IsEvent()).Select((KeyValuePair<string, MissionData> p) => p.Value).Last();
 		EventMissionRewardPlate eventMissionRewardPlate = AttachElement<EventMissionRewardPlate>(cachedTransform);
 		Util.SetLocal(eventMissionRewardPlate.cachedTransform, -300f, -130f, 0f);
-		MissionReward missionReward = new MissionReward(Mission.ExitReason.Success, missionData, Mission.Difficulty.Easy);
+		MissionReward missionReward = new MissionReward(Mission1.ExitReason.Success, missionData, Mission.Difficulty.Easy);
 		eventMissionRewardPlate.Init(missionReward, true);
 		// Called once here so the countdown is filled before the first frame renders.
 		Update();

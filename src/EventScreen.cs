@@ -182,7 +182,7 @@ public class EventScreen : BaseHomeScreen
 		_caption.text = string.Empty;
 		if (missionData != null)
 		{
-			MissionReward missionReward = new MissionReward(Mission.ExitReason.Success, missionData, Mission.Difficulty.Easy);
+			MissionReward missionReward = new MissionReward(Mission1.ExitReason.Success, missionData, Mission.Difficulty.Easy);
 			_finalMissionRewardPlate = EventMissionRewardPlate.Create();
 			Util.SetParentAndReset(_finalMissionRewardPlate.cachedTransform, _center);
 			Util.SetLocal(_finalMissionRewardPlate.cachedTransform, 175f, -250f, 0f);

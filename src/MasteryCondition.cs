@@ -87,7 +87,7 @@ public class MasteryCondition : MonoBehaviour
     {
     }
 
-    protected virtual void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected virtual void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
     }
 

@@ -44,7 +44,7 @@ public class MasteryConditionCaptureAllInformants : MasteryCondition
         }
     }
 
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         if(Mission.IsSuccess(reason))
         {

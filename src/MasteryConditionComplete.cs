@@ -15,7 +15,7 @@ public class MasteryConditionComplete : MasteryCondition
         return Singleton<HdLocalizationManager>.Instance.Localize("Complete mission.");
     }
 
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         if(Mission.IsSuccess(reason))
         {

@@ -26,7 +26,7 @@ public class MasteryConditionCompleteInTime : MasteryCondition
         return Singleton<HdLocalizationManager>.Instance.LocalizeFormat("Complete mission in {0:mm}:{0:ss}.", new DateTime(1, 1, 1, 0, minutes, totalSeconds));
     }
 
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         if(Mission.IsSuccess(reason))
         {

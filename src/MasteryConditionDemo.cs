@@ -61,7 +61,7 @@ public class MasteryConditionDemo : MasteryCondition
         base.OnMissionStarted(mission);
     }
 
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         base.OnMissionFinished(reason, mission, difficulty);
     }

@@ -32,7 +32,7 @@ public class MasteryConditionDestroyCovers : MasteryCondition
     /// <summary>
     /// The count is compared only once, when the mission ends in success.
     /// </summary>
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         if(Mission.IsSuccess(reason))
         {

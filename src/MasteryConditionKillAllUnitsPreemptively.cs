@@ -38,7 +38,7 @@ public class MasteryConditionKillAllUnitsPreemptively :  MasteryCondition
         }
     }
 
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         if(Mission.IsSuccess(reason))
         {

@@ -26,7 +26,7 @@ public class MasteryConditionKillWithTapToFire : MasteryCondition
         base.OnKill(damager, victim, damage);
     }
 
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         if(Mission.IsSuccess(reason))
         {

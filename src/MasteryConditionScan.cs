@@ -18,7 +18,7 @@ public class MasteryConditionScan : MasteryCondition
         return Singleton<HdLocalizationManager>.Instance.LocalizeFormat("Use scan {0} times.", arguments[0]);
     }
 
-    protected override void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    protected override void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         // Both the start and the stop of a scan are counted, so 7 events give 3 full scans. A scan
         // still running when the mission ends does not count.

@@ -63,12 +63,12 @@ public class MissionLog : MonoBehaviour
     {
     }
 
-    void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         LogEnd(mission, reason);
     }
 
-    void LogEnd(MissionData mission, Mission.ExitReason reason)
+    void LogEnd(MissionData mission, Mission1.ExitReason reason)
     {
     }
 

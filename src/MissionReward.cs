@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class MissionReward
 {
-    public Mission.ExitReason reason { get; protected set; }
+    public Mission1.ExitReason reason { get; protected set; }
     public MissionData mission { get; protected set; }
     public Mission.Difficulty difficulty { get; protected set; }
 
@@ -33,7 +33,7 @@ public class MissionReward
     bool _itemCanBeRewarded;
     public bool ItemCanBeRewarded {get{ return _itemCanBeRewarded;}}
 
-    public MissionReward(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    public MissionReward(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         // With a null mission every field keeps its default, and GiveRewards later does nothing.
         if (mission == null)
@@ -90,7 +90,7 @@ public class MissionReward
         }
     }
 
-    public MissionReward(BaseDefenseWaveInfo waveInfo, MissionData missionData, Mission.ExitReason reason)
+    public MissionReward(BaseDefenseWaveInfo waveInfo, MissionData missionData, Mission1.ExitReason reason)
     {
 
     }

@@ -86,7 +86,7 @@ public class MissionScore : MonoBehaviour
     {
     }
 
-    void OnMissionFinished(Mission.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
+    void OnMissionFinished(Mission1.ExitReason reason, MissionData mission, Mission.Difficulty difficulty)
     {
         // Needs a float division; if health is an int this truncates to 0 or 1.
         float health = Scene.Player.health / Scene.Player.healthTotal;
