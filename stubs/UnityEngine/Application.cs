@@ -2,6 +2,7 @@
 // folders set by EngineHost, and level loading (levels are not written: loading one destroys the
 // objects not kept by DontDestroyOnLoad and lets the host build the level's objects).
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -29,19 +30,20 @@ namespace UnityEngine
 
 	public sealed class Application
 	{
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-		private static LogCallback s_LogCallback;
-
 		private static string s_LoadedLevelName = string.Empty;
 
 		private static int s_LoadedLevel = -1;
 
-		private static string s_PendingLevel;
+		private sealed class PendingLoad
+		{
+			public string Name;
 
-		private static bool s_PendingAdditive;
+			public bool Additive;
 
-		private static AsyncOperation s_PendingOperation;
+			public AsyncOperation Operation;
+		}
+
+		private static readonly List<PendingLoad> s_Pending = new List<PendingLoad>();
 
 		public static RuntimePlatform platform
 		{
@@ -58,11 +60,6 @@ namespace UnityEngine
 			get { return true; }
 		}
 
-		public static bool isMobilePlatform
-		{
-			get { return true; }
-		}
-
 		public static NetworkReachability internetReachability
 		{
 			get { return NetworkReachability.NotReachable; }
@@ -74,8 +71,6 @@ namespace UnityEngine
 		}
 
 		public static int targetFrameRate { get; set; } = -1;
-
-		public static bool runInBackground { get; set; }
 
 		public static string dataPath
 		{
@@ -103,11 +98,21 @@ namespace UnityEngine
 			return path;
 		}
 
-		// The player's own call that extracts a streaming asset from the package so that it can be
-		// read as a file under streamingAssetsPath; here the streaming assets are already plain files.
+		// The player's own call that extracts a streaming asset from the package into
+		// streamingAssetsPath (overwriting a copy already there when asked). The package's files are
+		// under EngineHost.PackagedStreamingAssetsFolder; when the host sets none, the streaming
+		// assets are used in place and nothing is copied.
 		public static void PreCacheStreamingAssets(string path, bool overwrite)
 		{
-			if (!File.Exists(Path.Combine(streamingAssetsPath, path)))
+			string target = Path.Combine(streamingAssetsPath, path);
+			string package = EngineHost.PackagedStreamingAssetsFolder;
+			string source = package == null ? null : Path.Combine(package, path);
+			if (source != null && File.Exists(source) && (overwrite || !File.Exists(target)))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(source, target, true);
+			}
+			else if (!File.Exists(target))
 			{
 				Debug.LogWarning("Streaming asset not found: " + path);
 			}
@@ -123,20 +128,6 @@ namespace UnityEngine
 			Debug.Log("Application.Quit");
 		}
 
-		public static void RegisterLogCallback(LogCallback handler)
-		{
-			s_LogCallback = handler;
-		}
-
-		internal static void RaiseLog(string condition, string stackTrace, LogType type)
-		{
-			LogCallback handler = s_LogCallback;
-			if (handler != null)
-			{
-				handler(condition, stackTrace, type);
-			}
-		}
-
 		// Levels
 
 		public static string loadedLevelName
@@ -147,16 +138,6 @@ namespace UnityEngine
 		public static int loadedLevel
 		{
 			get { return s_LoadedLevel; }
-		}
-
-		public static int levelCount
-		{
-			get { return EngineHost.Levels.Count; }
-		}
-
-		public static bool isLoadingLevel
-		{
-			get { return s_PendingLevel != null; }
 		}
 
 		public static void LoadLevel(int index)
@@ -189,11 +170,6 @@ namespace UnityEngine
 			Queue(name, true);
 		}
 
-		public static AsyncOperation LoadLevelAdditiveAsync(int index)
-		{
-			return Queue(LevelName(index), true);
-		}
-
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
 		{
 			return Queue(levelName, true);
@@ -209,7 +185,7 @@ namespace UnityEngine
 			return EngineHost.Levels[index];
 		}
 
-		// The load happens at the end of the current frame.
+		// Loads happen in turn at the end of the frame.
 		private static AsyncOperation Queue(string name, bool additive)
 		{
 			AsyncOperation op = new AsyncOperation();
@@ -218,51 +194,41 @@ namespace UnityEngine
 				op.m_Done = true;
 				return op;
 			}
-			if (s_PendingOperation != null)
-			{
-				s_PendingOperation.m_Done = true;
-			}
-			s_PendingLevel = name;
-			s_PendingAdditive = additive;
-			s_PendingOperation = op;
+			s_Pending.Add(new PendingLoad { Name = name, Additive = additive, Operation = op });
 			return op;
 		}
 
 		internal static void RunPendingLoad()
 		{
-			if (s_PendingLevel == null || !s_PendingOperation.allowSceneActivation)
+			while (s_Pending.Count > 0 && s_Pending[0].Operation.allowSceneActivation)
 			{
-				return;
-			}
-			string name = s_PendingLevel;
-			bool additive = s_PendingAdditive;
-			AsyncOperation op = s_PendingOperation;
-			s_PendingLevel = null;
-			s_PendingOperation = null;
-			int index = EngineHost.Levels.IndexOf(name);
-			if (index < 0)
-			{
-				EngineHost.Levels.Add(name);
-				index = EngineHost.Levels.Count - 1;
-			}
-			if (!additive)
-			{
-				foreach (GameObject go in GameObject.SceneObjects())
+				PendingLoad load = s_Pending[0];
+				s_Pending.RemoveAt(0);
+				int index = EngineHost.Levels.IndexOf(load.Name);
+				if (index < 0)
 				{
-					if (!go.m_Destroyed && (object)go.transform.parent == null && !go.m_DontDestroyOnLoad)
-					{
-						go.DestroyTree();
-					}
+					EngineHost.Levels.Add(load.Name);
+					index = EngineHost.Levels.Count - 1;
 				}
-				s_LoadedLevelName = name;
-				s_LoadedLevel = index;
-				Time.s_LevelLoadTime = Time.s_Time;
-			}
-			EngineHost.RaiseLevelLoading(name);
-			op.m_Done = true;
-			if (!additive)
-			{
-				EngineHost.SendToAll("OnLevelWasLoaded", index);
+				if (!load.Additive)
+				{
+					foreach (GameObject go in GameObject.SceneObjects())
+					{
+						if (!go.m_Destroyed && (object)go.transform.parent == null && !go.m_DontDestroyOnLoad)
+						{
+							go.DestroyTree();
+						}
+					}
+					s_LoadedLevelName = load.Name;
+					s_LoadedLevel = index;
+					Time.s_LevelLoadTime = Time.s_Time;
+				}
+				EngineHost.RaiseLevelLoading(load.Name);
+				load.Operation.m_Done = true;
+				if (!load.Additive)
+				{
+					EngineHost.SendToAll("OnLevelWasLoaded", index);
+				}
 			}
 		}
 
@@ -270,8 +236,7 @@ namespace UnityEngine
 		{
 			s_LoadedLevelName = string.Empty;
 			s_LoadedLevel = -1;
-			s_PendingLevel = null;
-			s_PendingOperation = null;
+			s_Pending.Clear();
 		}
 	}
 }

@@ -34,6 +34,48 @@ namespace UnityEngine
 			}
 		}
 
+		// The 4.x shortcuts to a component of the object.
+
+		public Collider collider
+		{
+			get { return m_GameObject.GetComponent<Collider>(); }
+		}
+
+		public Renderer renderer
+		{
+			get { return m_GameObject.GetComponent<Renderer>(); }
+		}
+
+		public Rigidbody rigidbody
+		{
+			get { return m_GameObject.GetComponent<Rigidbody>(); }
+		}
+
+		public Animation animation
+		{
+			get { return m_GameObject.GetComponent<Animation>(); }
+		}
+
+		public Camera camera
+		{
+			get { return m_GameObject.GetComponent<Camera>(); }
+		}
+
+		public Light light
+		{
+			get { return m_GameObject.GetComponent<Light>(); }
+		}
+
+		public ParticleSystem particleSystem
+		{
+			get { return m_GameObject.GetComponent<ParticleSystem>(); }
+		}
+
+		public ConstantForce constantForce
+		{
+			get { return m_GameObject.GetComponent<ConstantForce>(); }
+		}
+
 		public string tag
 		{
 			get { return m_GameObject.tag; }
@@ -53,11 +95,6 @@ namespace UnityEngine
 		public T GetComponent<T>()
 		{
 			return m_GameObject.GetComponent<T>();
-		}
-
-		public Component GetComponent(string type)
-		{
-			return m_GameObject.GetComponent(type);
 		}
 
 		public Component[] GetComponents(Type type)
@@ -113,16 +150,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>()
 		{
 			return m_GameObject.GetComponentInParent<T>();
-		}
-
-		public Component[] GetComponentsInParent(Type t, bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentsInParent(t, includeInactive);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentsInParent<T>(includeInactive);
 		}
 
 		public void SendMessage(string methodName)

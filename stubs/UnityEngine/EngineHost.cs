@@ -66,6 +66,10 @@ namespace UnityEngine
 			set { s_StreamingAssetsFolder = value; }
 		}
 
+		// The streaming assets as shipped in the package, which Application.PreCacheStreamingAssets
+		// copies into StreamingAssetsFolder (null: none; the streaming assets are used in place).
+		public static string PackagedStreamingAssetsFolder { get; set; }
+
 		public static string PersistentDataFolder
 		{
 			get { return s_PersistentDataFolder ?? Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"); }
@@ -278,10 +282,10 @@ namespace UnityEngine
 					resume = phase == Coroutine.Wait.NextFrame && Time.frameCount >= c.m_ResumeFrame;
 					break;
 				case Coroutine.Wait.Seconds:
-					resume = phase == Coroutine.Wait.NextFrame && Time.s_Time >= c.m_ResumeTime;
+					resume = phase == Coroutine.Wait.NextFrame && Time.frameCount >= c.m_ResumeFrame && Time.s_Time >= c.m_ResumeTime;
 					break;
 				case Coroutine.Wait.Other:
-					resume = phase == Coroutine.Wait.NextFrame && c.OtherIsDone();
+					resume = phase == Coroutine.Wait.NextFrame && Time.frameCount >= c.m_ResumeFrame && c.OtherIsDone();
 					break;
 				default:
 					resume = c.m_Wait == phase;

@@ -69,6 +69,48 @@ namespace UnityEngine
 			get { return this; }
 		}
 
+		// The 4.x shortcuts to a component of the object.
+
+		public Collider collider
+		{
+			get { return GetComponent<Collider>(); }
+		}
+
+		public Renderer renderer
+		{
+			get { return GetComponent<Renderer>(); }
+		}
+
+		public Rigidbody rigidbody
+		{
+			get { return GetComponent<Rigidbody>(); }
+		}
+
+		public Animation animation
+		{
+			get { return GetComponent<Animation>(); }
+		}
+
+		public Camera camera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
+		public Light light
+		{
+			get { return GetComponent<Light>(); }
+		}
+
+		public ParticleSystem particleSystem
+		{
+			get { return GetComponent<ParticleSystem>(); }
+		}
+
+		public ConstantForce constantForce
+		{
+			get { return GetComponent<ConstantForce>(); }
+		}
+
 		public int layer { get; set; }
 
 		public bool isStatic { get; set; }
@@ -121,14 +163,6 @@ namespace UnityEngine
 			if (was != now)
 			{
 				ActivationChanged(now);
-			}
-		}
-
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform t in m_Transform.GetComponentsInChildren<Transform>(true))
-			{
-				t.gameObject.SetActive(state);
 			}
 		}
 
@@ -210,11 +244,6 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
-		public Component AddComponent(string className)
-		{
-			return AddComponent(Types.Find(className));
-		}
-
 		// Adds a component without any callback (prefab loading and cloning).
 		internal Component AddComponentQuiet(Type componentType)
 		{
@@ -262,12 +291,6 @@ namespace UnityEngine
 				}
 			}
 			return default(T);
-		}
-
-		public Component GetComponent(string type)
-		{
-			Type t = Types.Find(type);
-			return t == null ? null : GetComponent(t);
 		}
 
 		public Component[] GetComponents(Type type)
@@ -355,22 +378,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>()
 		{
 			return (T)(object)GetComponentInParent(typeof(T));
-		}
-
-		public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-		{
-			return Collect(type, false, includeInactive).ToArray();
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			List<Component> found = Collect(typeof(T), false, includeInactive);
-			T[] result = new T[found.Count];
-			for (int i = 0; i < result.Length; i++)
-			{
-				result[i] = (T)(object)found[i];
-			}
-			return result;
 		}
 
 		// Components of `type` on this object and its descendants (depth first) or its ancestors.
@@ -495,46 +502,37 @@ namespace UnityEngine
 
 		// Lookups over the scene
 
+		// An active object by name, or by path "a/b" from a root object ("/a" names a root object).
 		public static GameObject Find(string name)
 		{
 			if (name == null)
 			{
 				return null;
 			}
+			bool rootOnly = name.StartsWith("/");
 			string path = name.TrimStart('/');
 			int slash = path.IndexOf('/');
 			string first = slash < 0 ? path : path.Substring(0, slash);
 			foreach (GameObject go in s_Scene)
 			{
-				if (!go.activeInHierarchy)
+				if (!go.activeInHierarchy || go.name != first || (rootOnly && (object)go.m_Transform.parent != null))
 				{
 					continue;
 				}
 				if (slash < 0)
 				{
-					if (go.name == first)
-					{
-						return go;
-					}
+					return go;
 				}
-				else if ((object)go.m_Transform.parent == null && go.name == first)
+				Transform t = go.m_Transform.Find(path.Substring(slash + 1));
+				if ((object)t != null && t.gameObject.activeInHierarchy)
 				{
-					Transform t = go.m_Transform.Find(path.Substring(slash + 1));
-					if ((object)t != null && t.gameObject.activeInHierarchy)
-					{
-						return t.gameObject;
-					}
+					return t.gameObject;
 				}
 			}
 			return null;
 		}
 
 		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			foreach (GameObject go in s_Scene)
 			{

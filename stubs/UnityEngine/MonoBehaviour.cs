@@ -91,7 +91,7 @@ namespace UnityEngine
 			}
 			if (m_Destroyed || !gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
 			return EngineHost.StartCoroutine(this, routine, null);
@@ -112,16 +112,11 @@ namespace UnityEngine
 			}
 			if (m_Destroyed || !gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
 			IEnumerator routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new object[] { value } : null);
 			return EngineHost.StartCoroutine(this, routine, methodName);
-		}
-
-		public Coroutine StartCoroutine_Auto(IEnumerator routine)
-		{
-			return StartCoroutine(routine);
 		}
 
 		public void StopCoroutine(string methodName)
@@ -177,11 +172,6 @@ namespace UnityEngine
 		public bool IsInvoking(string methodName)
 		{
 			return EngineHost.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }
