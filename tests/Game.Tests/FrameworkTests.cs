@@ -28,8 +28,8 @@ public class FrameworkTests
 			Assert.Null(settings.GetBool("ShowConsole"));
 
 			// A later load (the cache update reloads Settings.xml) reaches handles already taken.
-			File.WriteAllText(Path.Combine(folder, "Debug", "DebugSettings.xml"), "<settings><fury_per_pve>7</fury_per_pve></settings>");
-			settings.Load("Debug/DebugSettings.xml");
+			File.WriteAllText(Path.Combine(folder, "Debug", "Settings.xml"), "<settings><fury_per_pve>7</fury_per_pve></settings>");
+			settings.Load("Debug/Settings.xml");
 			Assert.Equal(7f, fury.Value);
 			Assert.Same(fury, settings.GetFloat("fury_per_pve"));
 		}
