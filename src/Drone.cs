@@ -68,15 +68,15 @@ public class Drone : Character, IShooter
 	{
 		if (state is Drone.Waiting)
 		{
-			state.duration = data.tCovered.ApplyRandomness(data.rCovered);
+			state.duration = Util.ApplyRandomness(data.tCovered, data.rCovered);
 		}
 		else if (state is Drone.PreShoot)
 		{
-			state.duration = data.tPreShoot.ApplyRandomness(data.rPreShoot);
+			state.duration = Util.ApplyRandomness(data.tPreShoot, data.rPreShoot);
 		}
 		else if (state is Drone.Shoot && !state.interrupted)
 		{
-			state.duration = data.tShoot.ApplyRandomness(data.rShoot);
+			state.duration = Util.ApplyRandomness(data.tShoot, data.rShoot);
 			PlanShooting(data.dps * (data.tCovered + data.tPreShoot + data.tShoot), 0f, mWeapon);
 		}
 		base.OnEnter(state);

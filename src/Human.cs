@@ -1676,7 +1676,7 @@ public class Human : Character, IShooter
 		}
 		else
 		{
-			target = Hive.Hive.GetTarget(this);
+			target = Hive.GetTarget(this);
 		}
 
 		// Aims at the cover slot of a Human target that is in cover, otherwise at the target's

@@ -205,7 +205,7 @@ public partial class ProjectileManager : MonoBehaviour
         if (player != null || firearm.owner as GenericFighter != null)
         {
         }
-        else if (!firearm.data.IsLauncher() && firearm.data.type != WeaponData.Type.Shotgun && firearm.data.type != WeaponData.Type.MachineGun)
+        else if (!firearm.data.IsLauncher() && firearm.data.type != WeaponData.Type.Shotgun && firearm.data.type != WeaponData.Type.Machinegun)
         {
             if(_zipSoundEffects == null)
             {
