@@ -23,7 +23,7 @@ public class ThrowerProjectile : ExplosiveProjectile
 		
 		Util.ExplosionDealsDamage(this.MaxDamage, this.MinDamage, this.DamageRandomness,
 			WeaponData.AmmoType.Rocket, this.transform.position, this.ActionRadius, 0f, Source,
-			this.Consumable, this.MaxImpulse, c => true);
+			this.Consumable, this.MaxImpulse, c => true, null);
 
 		//Destroy all the mesh and rigidbody
 		Destroy(base.gameObject.GetComponent<MeshRenderer>());
