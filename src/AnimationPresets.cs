@@ -14,7 +14,7 @@ public static class AnimationPresets
         anim.distortionFactor = new Vector2(0.159f, 0.0f);
         anim.textureShiftFactor = 4.0f;
         anim.textureMoveDirection = new Vector2(1.0f, 0.0f);
-        anim.delayAfterStart = 0.0f;
+        anim.delayBeforeStart = 0.0f;
         anim.duration = 0.3f;
         anim.destroyOnFinish = false;
         anim.easingType = Interpolators.EasingType.Linear;

@@ -87,7 +87,7 @@ public class StoryBossPlate : NUIElement
 		this._alphaAnim.to = 1f;
 		this._alphaAnim.onFinish = null;
 		this._alphaAnim.duration = 0.3f;
-		this._alphaAnim.delayAfterStart = 0f;
+		this._alphaAnim.delayBeforeStart = 0f;
 		this._alphaAnim.Play();
 	}
 
@@ -116,7 +116,7 @@ public class StoryBossPlate : NUIElement
 		this._alphaAnim.to = 0f;
 		this._alphaAnim.duration = 0.3f;
 		this._alphaAnim.onFinish = onHidden;
-		this._alphaAnim.delayAfterStart = delay;
+		this._alphaAnim.delayBeforeStart = delay;
 		this._alphaAnim.Play();
 	}
 }
