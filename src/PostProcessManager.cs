@@ -54,14 +54,16 @@ public class PostProcessManager : MonoBehaviour
 	/// </summary>
 	private void LateUpdate()
 	{
-		// A new configuration, or an effect that asked for it, builds the pipeline again.
-		if (_pipelineConfiguration != CurrentConfiguration || _resetPipeline)
+		// A new or destroyed configuration, or an effect that asked for it, builds the pipeline
+		// again.
+		PostProcessConfiguration configuration = CurrentConfiguration;
+		if (configuration == null || configuration != _pipelineConfiguration || _resetPipeline)
 		{
 			DestroyPipeline();
-			_pipelineConfiguration = CurrentConfiguration;
+			_pipelineConfiguration = configuration;
 			_resetPipeline = false;
 		}
-		if (_pipelineConfiguration == null)
+		if (configuration == null)
 		{
 			return;
 		}
