@@ -1,11 +1,145 @@
-// Does the engine's part: starts the game's first scene on the engine stand-in.
+// Does the engine's part and no more: points the engine stand-in at the project's assets and at a
+// data folder, starts the time server stand-in on this machine, creates the objects of the first
+// scene (Fe_Bootup) with the game's own components that boot looks up, and runs frames until boot
+// has finished and the game mode of the scene it chose exists. The game's own log lines show the
+// way.
+//
+//   dotnet run --project example [-- --keep-data]
+//
+// --keep-data keeps the data folder of the last run (persistent data, cache, streaming assets), so
+// the saved profile is loaded instead of created.
 using System;
+using System.IO;
+using System.Xml;
+using UnityEngine;
 
 public static class Program
 {
+	public const string FirstScene = "Fe_Bootup";
+
+	public const int FrameLimit = 5000;
+
 	public static int Main(string[] args)
 	{
-		Console.WriteLine("The start is filled in by the start issue.");
+		bool keepData = Array.IndexOf(args, "--keep-data") >= 0;
+		string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
+		SetUp(FindProjectFolder(AppContext.BaseDirectory), dataFolder, keepData);
+		using (SntpServer timeServer = StartTimeServer())
+		{
+			int frames = Boot(FrameLimit);
+			if (frames < 0)
+			{
+				Console.WriteLine("Boot did not reach the game mode of its first scene in {0} frames.", FrameLimit);
+				return 1;
+			}
+			Console.WriteLine("Boot finished in {0} frames: scene {1}, game mode {2}; data folder {3}.", frames, Application.loadedLevelName, Main.Instance.CurrentGameMode.Mode, dataFolder);
+		}
 		return 0;
+	}
+
+	/// <summary>
+	/// The folder that holds Assets/, found upwards from the given one.
+	/// </summary>
+	public static string FindProjectFolder(string start)
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+		{
+			if (Directory.Exists(Path.Combine(dir.FullName, "Assets", "Resources")))
+			{
+				return dir.FullName;
+			}
+		}
+		throw new DirectoryNotFoundException("No Assets/Resources above " + start);
+	}
+
+	/// <summary>
+	/// The engine's folders: the project's assets, the package's streaming assets (built beside
+	/// this program), and under the data folder the persistent data, the cache and the installed
+	/// copy of the streaming assets. A fresh data folder unless keepData.
+	/// </summary>
+	public static void SetUp(string projectFolder, string dataFolder, bool keepData)
+	{
+		if (!keepData && Directory.Exists(dataFolder))
+		{
+			Directory.Delete(dataFolder, true);
+		}
+		EngineHost.ProjectFolder = projectFolder;
+		EngineHost.PackagedStreamingAssetsFolder = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+		EngineHost.StreamingAssetsFolder = Path.Combine(dataFolder, "StreamingAssets");
+		EngineHost.PersistentDataFolder = Path.Combine(dataFolder, "Persistent");
+		EngineHost.TemporaryCacheFolder = Path.Combine(dataFolder, "Cache");
+		Directory.CreateDirectory(EngineHost.StreamingAssetsFolder);
+		Directory.CreateDirectory(EngineHost.PersistentDataFolder);
+		Directory.CreateDirectory(EngineHost.TemporaryCacheFolder);
+	}
+
+	/// <summary>
+	/// The time server on the port that the shipped settings name (servertime_plugin_sntp_url).
+	/// </summary>
+	public static SntpServer StartTimeServer()
+	{
+		XmlDocument settings = new XmlDocument();
+		settings.Load(Path.Combine(EngineHost.ResourcesFolder, "BundleData", "Config", "Core", "Settings.xml"));
+		string url = settings.DocumentElement["servertime_plugin_sntp_url"].InnerText.Trim();
+		SntpServer server = new SntpServer(int.Parse(url.Substring(url.LastIndexOf(':') + 1)));
+		server.Start();
+		return server;
+	}
+
+	/// <summary>
+	/// Loads the first scene and runs frames until boot has finished and the game mode of the
+	/// scene it chose exists: the number of frames, or -1 past the limit.
+	/// </summary>
+	public static int Boot(int frameLimit)
+	{
+		EngineHost.Levels.Clear();
+		EngineHost.Levels.Add(FirstScene);
+		EngineHost.LevelLoading -= CreateLevelObjects;
+		EngineHost.LevelLoading += CreateLevelObjects;
+		Application.LoadLevel(FirstScene);
+		for (int frame = 1; frame <= frameLimit; frame++)
+		{
+			EngineHost.RunFrame();
+			if (Main.Instance != null && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentSceneData != null
+				&& Application.loadedLevelName == Main.Instance.CurrentSceneData.Scene && !Main.Instance.IsShowingLoadingScreen)
+			{
+				return frame;
+			}
+		}
+		return -1;
+	}
+
+	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
+	// holds the UI root with NUI, its camera and one anchor per side, and the bundle manager;
+	// Bootup_Root runs the boot.
+	private static void CreateLevelObjects(string levelName)
+	{
+		if (levelName != FirstScene)
+		{
+			return;
+		}
+		GameObject main = new GameObject("Main");
+		main.SetActive(false);
+		GameObject uiRoot = AddChild(main, "UI Root");
+		uiRoot.AddComponent<UIRoot>();
+		uiRoot.AddComponent<NUI>();
+		GameObject camera = AddChild(uiRoot, "Camera");
+		camera.AddComponent<Camera>();
+		camera.AddComponent<UICamera>();
+		foreach (UIAnchor.Side side in Enum.GetValues(typeof(UIAnchor.Side)))
+		{
+			AddChild(camera, "Anchor" + side).AddComponent<UIAnchor>().side = side;
+		}
+		AddChild(main, "BundleManager").AddComponent<BundleManager>();
+		main.AddComponent<Main>();
+		main.SetActive(true);
+		new GameObject("Bootup_Root").AddComponent<Bootup_Root>();
+	}
+
+	private static GameObject AddChild(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child;
 	}
 }

@@ -810,7 +810,7 @@ public abstract class WeaponData : BaseDataWithDLC
 	public void RefreshUpgrades()
 	{
 		// Takes the sum of what the player has bought in this weapon's upgrade tree.
-		upgradeSumNode = Main.Instance.PlayerInfo.upgrades.GetSummaryWeaponUpgrade(upgradeTreeId);
+		upgradeSumNode = Main.Instance.PlayerInfo.upgrades.GetSummaryWeaponUpgrade(id);
 	}
 
 	public void SetupFullUpgradedWeapon()
