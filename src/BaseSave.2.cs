@@ -124,8 +124,8 @@ public class PlayerInfo
 	public void Update()
 	{
 		stats.Update();
-        upgrades.Update(forceInstantUnlock: false);
-		baseDefenseUpgrades.Update(forceInstantUnlock: false);
+        upgrades.Update(false);
+		baseDefenseUpgrades.Update(false);
 		
 		// Dirty controllers only cause a write when autoSaveEnabled is set; a forced Save writes
 		// regardless.

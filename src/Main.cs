@@ -424,7 +424,7 @@ public class Main : MonoBehaviour
 				// until another component clears the flag.
 				this.mPlayerInfo.resetting = true;
 				this.mNui.CloseShopOverlay();
-				this.mAppGame.SetCurrentMission(null, Mission.Difficulty.Easy);
+				this.mAppGame.SetCurrentMission((MissionData)null, Mission.Difficulty.Easy);
 				Bootup_Root.GotToMainGame("Tutorial01");
 			}
 			else if (this.mGameMode.Mode == GameMode.eMode.MainGame)
@@ -1471,7 +1471,7 @@ public class Main : MonoBehaviour
 				num = this.mSceneLoader.GetProgress();
 				break;
 			}
-			if (Singleton<AssetValidator>.Instance.State == AssetValidator.eState.Done && this.mIsLoadingScene)
+			if (Singleton<AssetValidator>.Instance.State == AssetValidator.eState.Idle && this.mIsLoadingScene)
 			{
 				this.mLoadingScreen.UpdateSceneProgress(num);
 			}

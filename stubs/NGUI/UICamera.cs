@@ -25,6 +25,11 @@ public class UICamera : MonoBehaviour
 	/// </summary>
 	public static GameObject genericEventHandler;
 
+	/// <summary>
+	/// Whether touches are taken; the game switches it off while a level starts.
+	/// </summary>
+	public bool useTouch = true;
+
 	private Camera mCam;
 
 	public Camera cachedCamera
