@@ -1,10 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
-public class GameplayTests : IDisposable
+public class GameplayTests
 {
 	private class Step : State
 	{
@@ -25,16 +23,6 @@ public class GameplayTests : IDisposable
 		public Stun() : base("stun")
 		{
 		}
-	}
-
-	public GameplayTests()
-	{
-		EngineHost.Reset();
-	}
-
-	public void Dispose()
-	{
-		EngineHost.Reset();
 	}
 
 	[Fact]
