@@ -24,7 +24,7 @@ public class MemoryFiller : MonoBehaviour
 	/// Each entry is exactly 1024 × 1024 bytes, so the entry count equals megabytes.
 	/// </summary>
 	int _fillMeg { get { return _fill.Count * KILO_STEP / KILO_STEP; } }
-	int _totalMeg { get { return NativeUtils.GetCurrentMemoryBytes() >> 20; } }
+	int _totalMeg { get { return HdNativeUtils.CurrentUsedMemory() >> 20; } }
 
 	IEnumerator FillMemoryCoroutine()
 	{
