@@ -817,6 +817,8 @@ public class PlayerSpawn : HdEventAction
 		playerObject.SetActive(true);
 
 		Player player = new Player(playerObject, null);
+		// The tuning comes from the model's player data once the player exists.
+		player.InitFromData();
 		Scene.inst.StartGame(player);
 		player.TeleportToNextStage();
 		Singleton<MissionManager>.Instance.CurrentMission.PlayerCover = player.StartCover as PlayerCover;

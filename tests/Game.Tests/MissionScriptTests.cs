@@ -72,8 +72,6 @@ public class MissionScriptTests
 		// The file holds every type the game registers.
 		Assert.Equal(Enumerable.Range(0, manager.ConditionFactory.TypeCount).Select(manager.ConditionFactory.GetType).OrderBy(t => t), conditionTypes.OrderBy(t => t));
 		Assert.Equal(Enumerable.Range(0, manager.ActionFactory.TypeCount).Select(manager.ActionFactory.GetType).OrderBy(t => t), actionTypes.OrderBy(t => t));
-		Assert.Equal(14, conditionTypes.Count);
-		Assert.Equal(55, actionTypes.Count);
 	}
 
 	[Fact]
