@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// A group of animations played, polled and stopped together. Null entries, such as a
@@ -8,6 +9,14 @@ public class UIAnimationList : List<UIAnimation>
 {
 	public UIAnimationList(int capacity) : base(capacity)
 	{
+	}
+
+	/// <summary>
+	/// Adds the animations on the object.
+	/// </summary>
+	public void PopulateFrom(GameObject go)
+	{
+		AddRange(go.GetComponents<UIAnimation>());
 	}
 
 	public void Play()
