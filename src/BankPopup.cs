@@ -251,7 +251,7 @@ public class BankPopup : NUIPopup {
     {
         if ((bool)App.Instance )
         {
-			App.Instance.WatchVideo();
+			App.Instance.WatchVideo(null);
 		}
     }
 

@@ -118,7 +118,7 @@ public class BoxPopup : NUIPopup
 			// nothing.
 			for (int i = 0; i < item.amount; i++)
 			{
-				commonShopItem.Give(grantImmediately: true);
+				commonShopItem.Give(true);
 			}
 		}
 		GameAnalytics.LogMysteryBoxContent(boxName, string.Empty, contentName);

@@ -23,6 +23,8 @@ public class BundleJob
 		Audio,
 		Misc,
 		Image,
+		ITEM = Item,
+		MODEL = Character,
 	}
 
 	public static void DebugInitialise()

@@ -1,6 +1,7 @@
 public enum CVAPlacementType
 {
     MissionEnd = 0,
+    MissionComplete = MissionEnd,
     TutorialEnd,
     LTMEnd1,
     LTMEnd2,

@@ -195,7 +195,7 @@ public class ChanceUpgradePopup : NUIPopup
 		UpgradesSave.Upgrade upgrade = Main.Instance.PlayerInfo.upgrades.GetUpgrade(_plate.entityId, _plate.node);
 		if (upgrade == null)
 		{
-			upgrade = Main.Instance.PlayerInfo.upgrades.InitUpgrade(_plate.entityId, _plate.node, applyUpgradeBeforeAttempt: false);
+			upgrade = Main.Instance.PlayerInfo.upgrades.InitUpgrade(_plate.entityId, _plate.node, false);
 		}
 		if (upgrade != null)
 		{

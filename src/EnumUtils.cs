@@ -55,7 +55,7 @@ public static class EnumUtils
     /// <summary>
     /// Any int is accepted, even one matching no member; it does not fail.
     /// </summary>
-    public static T intToEnum<T>(int intValue)
+    public static T intToEnum<T>(this int intValue)
     {        
         return (T)Enum.ToObject(typeof(T), intValue);
     }

@@ -279,7 +279,7 @@ public class Hive
     public Dictionary<Character, CountdownTimer> snipering = new Dictionary<Character, CountdownTimer>();
 
     #region Spawn
-    public Character Spawn(string what, GameObject parent, Action<EnemyInfo> preProcess, Action<Character> postProcess)
+    public Character Spawn(string what, GameObject parent = null, Action<EnemyInfo> preProcess = null, Action<Character> postProcess = null)
     {
         if (!Main.Instance.Data.enemies.ContainsKey(what))
         {

@@ -1124,7 +1124,7 @@ public class HomeScreen : BaseHomeScreen
 					}
 					else
 					{
-						weaponItem.Give();
+						weaponItem.Give(true);
 						
 						Main.Instance.Events.onItemPurchased.Invoke(weaponItem.id);
 						weaponItem.onStateChange.Invoke();

@@ -1827,7 +1827,7 @@ public class Human : Character, IShooter
 	}
 	public bool IsActuallyShooting(Weapon weapon) => isShooting && CanActuallyShoot();
 	public Vector3 ShootingTo() => shootingTo;
-	public Transform GetMuzzle(Weapon weapon, int barrel) => humanWeapon.GetMuzzle(weapon, barrel);
+	public Transform GetMuzzle(Weapon weapon, int barrel = 0) => humanWeapon.GetMuzzle(weapon, barrel);
 
 	protected override void UpdateColliderSizes()
 	{

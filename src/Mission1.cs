@@ -11,6 +11,7 @@ public class Mission1 {
     #region definitions
     public enum CoverFilter {
         All, Enemy, Player, Ally,
+        Assault = Enemy, Defend = Player,
     };
 
     public enum ExitReason

@@ -276,6 +276,13 @@ public class NUIElement : MonoBehaviour
         Util.GetComponent<T>(this, ref component, path);
     }
 
+    // The same lookup for the callers that pass out; the unused default parameter only keeps its
+    // signature apart from the ref form.
+    protected void GetComponent<T>(out T component, string path, bool outForm = true) where T : Component
+    {
+        Util.GetComponent<T>(this, out component, path);
+    }
+
     /// <summary>
     /// Caches transform of the NUIElement (which is anyway very often requested and used)
     /// </summary>

@@ -69,7 +69,7 @@ public class PerkManager
         return null;
     }
 
-    public IPerk GetPerk(PerkPropsTableData.ePerkTypes type, bool isGlobalPerk)
+    public IPerk GetPerk(PerkPropsTableData.ePerkTypes type, bool isGlobalPerk = false)
     {
         if (m_perkInventory.ContainsKey(type))
         {

@@ -15,7 +15,9 @@ public class Tutorial : MonoBehaviour
 	{
 		None,
 		Kim,
-		Maddox
+		Maddox,
+		Roger,
+		Lopez
 	}
 	
 	public enum Step

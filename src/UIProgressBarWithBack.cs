@@ -17,6 +17,11 @@ public class UIProgressBarWithBack : UIProgressBar {
 		SetWidth(UIUtil.GetWidth(_back));
 	}
 		
+	protected void GetComponent<T>(ref T component, string path) where T : Component
+	{
+		Util.GetComponent(this, ref component, path);
+	}
+
 	public virtual void SetWidth(float width)
 	{
 		// For example width 200 with offset 5 gives a 190 maximum.

@@ -28,7 +28,7 @@ public static class UIUtil
 
 	public const string SuitSymbol = "\ue005";
 
-	public static void SetActive(Component component, bool active)
+	public static void SetActive(this Component component, bool active)
 	{
 		if (component != null)
 		{
@@ -120,7 +120,7 @@ public static class UIUtil
 		return widget.cachedTransform.localScale.y;
 	}
 
-	public static void SetWidth(UIWidget widget, float width)
+	public static void SetWidth(this UIWidget widget, float width)
 	{
 		Vector3 scale = widget.cachedTransform.localScale;
 		scale.x = width;
@@ -134,7 +134,7 @@ public static class UIUtil
 		widget.cachedTransform.localScale = scale;
 	}
 
-	public static void SetSize(UIWidget widget, float width, float height)
+	public static void SetSize(this UIWidget widget, float width, float height)
 	{
 		Vector3 scale = widget.cachedTransform.localScale;
 		scale.x = width;

@@ -189,7 +189,7 @@ public static class Util
         return angle;
     }
 
-    public static float PingPong(float time, float period, float from, float to, bool sinus)
+    public static float PingPong(float time, float period, float from, float to, bool sinus = true)
     {
         float diff = to - from;
 
@@ -726,7 +726,7 @@ public static class Util
         return InCircle(UnityEngine.Random.Range(0f, 360f));
     }
 
-    public static float ApplyRandomness(float number, float randomness)
+    public static float ApplyRandomness(this float number, float randomness)
     {
         // Scales by a random factor in [1-r, 1+r]. For example, 100 with r=0.2 gives 80 to 120.
         return number * (1f + UnityEngine.Random.Range(-1f, 1f) * randomness);
@@ -1497,7 +1497,7 @@ public static class Util
         return FindOrCreate(null, name);
     }
 
-    public static GameObject FindOrCreate(GameObject parent, string name)
+    public static GameObject FindOrCreate(this GameObject parent, string name)
     {
         // A leading '/' is accepted for root-level names and is removed before searching a child
         // or naming a new object.
@@ -1784,6 +1784,19 @@ public static class Util
 
     public static void GetComponent<T>(this MonoBehaviour obj, ref T component, string path) where T : Component
     {
+        GetComponent(obj.transform, ref component, path);
+    }
+
+    // The out forms of the two lookups above (a Component, so that their signatures differ from the ref forms).
+    public static void TryGetComponent<T>(this Component obj, out T component, string path) where T : Component
+    {
+        component = null;
+        TryGetComponent(obj.transform, ref component, path);
+    }
+
+    public static void GetComponent<T>(this Component obj, out T component, string path) where T : Component
+    {
+        component = null;
         GetComponent(obj.transform, ref component, path);
     }
 
@@ -2478,7 +2491,7 @@ public static class Util
         return en.FirstOrDefault(e => e is V && predicate(e as V)) as V;
     }
 
-    public static Vector3 ClosestPointOnSegment(Vector3 point, Vector3 from, Vector3 to)
+    public static Vector3 ClosestPointOnSegment(this Vector3 point, Vector3 from, Vector3 to)
     {
         var segment = to - from;
         var vp = point - from;
