@@ -29,7 +29,7 @@ public class Character
 		public float speed = -1;
 
 		public Moving(Vector3 to) { this.to = to; }
-		public Moving(Vector3 to, bool stayOnEnd, float speed) { this.to = to; this.stayOnEnd = stayOnEnd; this.speed = speed; }
+		public Moving(Vector3 to, bool stayOnEnd, float speed = -1) { this.to = to; this.stayOnEnd = stayOnEnd; this.speed = speed; }
 	}
 
 	protected class Jumping : Alive

@@ -203,7 +203,7 @@ public class TimeControl {
 		RunBulletTime (duration, timeScale, fadeInDuration, fadeOutDuration, _timeScale, defaultTimeScale, playSound);
 	}
 
-	public void RunBulletTime (float duration, float timeScale, float fadeInDuration, float fadeOutDuration, float startTimeScale, float endTimeScale, bool playSound) {
+	public void RunBulletTime (float duration, float timeScale, float fadeInDuration, float fadeOutDuration, float startTimeScale, float endTimeScale, bool playSound = defaultSounding) {
 		// The cue plays only when slow-motion starts, not when a running one is extended. The
 		// effect is fetched once and kept until Destroy.
 		if (playSound && !IsBulletTime()) {

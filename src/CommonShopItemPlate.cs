@@ -15,7 +15,10 @@ public class CommonShopItemPlate : BaseShopItemPlate
 		Experimental,
 		AllTiers,
 		Event,
-		None
+		None,
+		EventOnly,
+		EventOnlySoft,
+		TwoHanded
 	}
 
 	/// <summary>
@@ -649,7 +652,7 @@ public class CommonShopItemPlate : BaseShopItemPlate
 			if (packShopItem.isSpecialPack && !packShopItem.IsOnSpecialActive())
 			{
 				MysteryBoxPopup mysteryBoxPopup = Main.Instance.Nui.windowManager.FindActiveWindowOfType<MysteryBoxPopup>();
-				if (mysteryBoxPopup != null && mysteryBoxPopup.mBoxState == MysteryBoxPopup.MysteryBoxState.NEW_OFFER)
+				if (mysteryBoxPopup != null && mysteryBoxPopup.mBoxState == MysteryBoxPopup.State.Idle)
 				{
 					Main.Instance.Nui.ReloadShopScreen();
 				}

@@ -254,7 +254,7 @@ public class CostumesPageUI : MonoBehaviour {
         // with the previous one recorded here.
         SetAsCurrentCostumeItem(costumeItem);
 
-        m_pageIndicator.Initialize(m_costumeItemList.Count, GetCostumeIndex(m_currentCostumeItem), PageIndicator.eAlignment.CENTER, 10f);
+        m_pageIndicator.Initialize(m_costumeItemList.Count, GetCostumeIndex(m_currentCostumeItem), PageIndicator.eAlignment.CENTER, 10);
         gameObject.SetActive(true);
         avatarInfo.SetActive(true);
         weaponItemRoot.SetActive(true);
@@ -398,7 +398,7 @@ public class CostumesPageUI : MonoBehaviour {
         ClearUI();
         SetAsCurrentHelmetItem(item);
 
-        m_pageIndicator.Initialize(m_helmetListForCurrentCostume.Count, GetHelmetIndex(m_currentHelmetItem), PageIndicator.eAlignment.CENTER, 10f);
+        m_pageIndicator.Initialize(m_helmetListForCurrentCostume.Count, GetHelmetIndex(m_currentHelmetItem), PageIndicator.eAlignment.CENTER, 10);
 
         if (m_helmetModelLoadDelegate != null)
         {

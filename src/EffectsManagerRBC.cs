@@ -806,7 +806,7 @@ public class EffectsManagerRBC : MonoBehaviour
 
         // Surface effects also run for character hits even when an ammo-type effect has already
         // played, so both sets of effects can appear together.
-        if (!hit || character)
+        if (!hit || character != null)
         {
             if (info != null)
             {
@@ -814,7 +814,7 @@ public class EffectsManagerRBC : MonoBehaviour
                     info.type == DamageInfo.Type.StrongBullet)
                 {
                     PhysicMaterial hitMaterial = collider.material;
-                    if (character)
+                    if (character != null)
                     {
                         // Characters are matched by substituting a human or robot material for the
                         // collider's own.
@@ -845,7 +845,7 @@ public class EffectsManagerRBC : MonoBehaviour
                                 foreach (EmissionByMaterial emitter in effect.emitters)
                                     if (emitter.mWeapon == weapon.data.id || emitter.mWeapon == "Any" || emitter.mWeapon == string.Empty)
                                         EmitObjectParticles(emitter.emitter, emitter.numParticles, point, normal, true);
-                                if (!character)
+                                if (character == null)
                                 {
                                     // Note: DecalLayerCullDistance should be at least 1 bigger as this is the radius of the model.
                                     if (Main.Instance.QualitySetter.DecalsOnScene &&

@@ -96,7 +96,7 @@ public class EventMissionFinalPopUp : NUIPopup
             // rewardVp is overwritten with the multiplied total and awarded here, so running this
             // again for the same mission would multiply and award it again.
             Singleton<MissionManager>.Instance.CurrentMissionData.rewardVp = total;
-            Main.Instance.PlayerInfo.stats.EarnVictoryPoints (total, "PvE", Singleton<MissionManager>.Instance.CurrentMissionData.GetMID ());
+            Main.Instance.PlayerInfo.stats.EarnVictoryPoints (total, "PvE", GameAnalytics.GetMID (Singleton<MissionManager>.Instance.CurrentMissionData));
         }
         mRewardAnimations.Clear();
 

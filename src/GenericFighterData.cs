@@ -3,6 +3,7 @@ public class GenericFighterData : EnemyData
     public enum eType
     {
         Generic = 0,
+        Regular = Generic,
         Squadmate,
         MiniTurret,
         Count

@@ -32,7 +32,7 @@ public static class HdXmlUtils
     /// Returns the first matching child's inner XML. An empty element gives an empty string, not
     /// the default.
     /// </summary>
-    public static string GetString(XmlNode node, string key, string defaultValue)
+    public static string GetString(XmlNode node, string key, string defaultValue = null)
     {
         XmlNode child = node.FirstChild;
 
@@ -168,7 +168,7 @@ public static class HdXmlUtils
         return defaultValue;
     }
 
-    public static bool GetBool(XmlNode node, string key, bool defaultValue)
+    public static bool GetBool(XmlNode node, string key, bool defaultValue = false)
     {
         XmlNode child = node.FirstChild;
 

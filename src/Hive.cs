@@ -119,7 +119,7 @@ public class Hive
             return 1;
         }
 
-        Mission mi = Main.Instance.PlayerInfo.missions;
+        MissionsSave.Controller mi = Main.Instance.PlayerInfo.missions;
         return mi.storyTier;
     }
 

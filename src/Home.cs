@@ -83,7 +83,7 @@ public class Home : MonoBehaviourExt
 		}
 
 		
-		if (Util.DoRarely(this, "upgrades_notify"))
+		if (Util.DoRarely(this, "upgrades_notify", 1f))
 		{			
 		}
 

@@ -644,7 +644,7 @@ public class HomeScreen : BaseHomeScreen
 		// Unity's Color takes 0..1 components, so values of 255 clamp to opaque white.
 		Home.instance.robocopView.bgTexture.color = new Color(255f, 255f, 255f, 255f);
 
-		SetBackButtonAction();
+		SetBackButtonAction(null);
 		_homeOverlay.ShowBlackSuitInfo(true);
 
 		Home.instance.SwitchView( Home.Views.Robocop );
@@ -863,8 +863,8 @@ public class HomeScreen : BaseHomeScreen
 		Main.Instance.AppGame.missionFailPopupWasShown = true;
 		
 		int challengeInt = 1;
-		int difficultyPower = (int)MissionRecommendations.DifficultyPower(lastMission);
-		int difficultyStat = (int)MissionRecommendations.DifficultySuit(lastMission);
+		int difficultyPower = (int)MissionRecommendations.DifficultyPower(lastMission, Main.Instance.AppGame.lastDifficulty);
+		int difficultyStat = (int)MissionRecommendations.DifficultySuit(lastMission, Main.Instance.AppGame.lastDifficulty);
 
 		// challengeInt is the threshold the two recommendation levels are compared against. Story
 		// missions always get the upgrade prompt.

@@ -240,7 +240,7 @@ public class HudCrossHair : HudComponent
         // Red while the timer says a target is being hit, white otherwise.
         var c = !inSight ? Color.white : Color.red;
 
-        if (weapon.data.GetRange() == Weapon.Range.Short) {
+        if (weapon.data.GetRange() == WeaponData.RangeType.Short) {
             // The "D" sprites get half-brightness shades: mid grey when idle and dark red when
             // active.
             var inactiveColorD = Color.Lerp(Color.white, Color.black, 0.5f);
@@ -417,7 +417,7 @@ public class HudCrossHair : HudComponent
         if (on)
         {
 
-            if (weapon.data.GetRange() == Weapon.Range.Short)
+            if (weapon.data.GetRange() == WeaponData.RangeType.Short)
             {
                 UIUtil.SetActive(mShortLeftBottom, on);
                 UIUtil.SetActive(mShortLeftBottomD, on);
@@ -592,7 +592,7 @@ public class HudCrossHair : HudComponent
         var bottomEnd = new Vector2(0, -minPixel);
 
         // set up the animations and eventually play them
-        if (weapon.data.GetRange() == Weapon.Range.Short) {
+        if (weapon.data.GetRange() == WeaponData.RangeType.Short) {
             mShortAnimLeftBottom.Setup(shortLeftBottomStart, shortLeftBottomEnd, 0.0f, settleTime, Interpolators.EasingType.ExponentialIn);
             mShortAnimLeftTop.Setup(shortLeftTopStart, shortLeftTopEnd, 0.0f, settleTime, Interpolators.EasingType.ExponentialIn);
             mShortAnimRightBottom.Setup(shortRightBottomStart, shortRightBottomEnd, 0.0f, settleTime, Interpolators.EasingType.ExponentialIn);

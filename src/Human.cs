@@ -943,7 +943,7 @@ public class Human : Character, IShooter
 					float dstToPlayer = Vector3.Distance(Scene.Player.transform.position, transform.position);
 					if (dstToPlayer < Main.Instance.Data.common.cameraShakeMinDistanceOnEndoDrop)
 					{
-						Scene.Camera.Shake(shakeAmount: .8f, shakeDuration: .1f, shakeSpeed: 20f, cameraReturnSpeed: 3f);
+						Scene.Camera.Shake(amplitude: .8f, time: .1f, frequency: 20f, decrease: 3f);
 					}
 					
 					// Play landing sound
@@ -1147,7 +1147,7 @@ public class Human : Character, IShooter
 					bool shootingLayerIsStunned   = baseLayerState.tagHash == _isStunningHash || shootingLayerState.tagHash == _isStunningHash;
 					bool isInAnimationTransition = _animator.IsInTransition(0) || _animator.IsInTransition(1);
 				
-					if((state is Character.Stunned || upperState is Human.MoveStunned))
+					if((state is Stunned || upperState is Human.MoveStunned))
 					{
 						AnimatorTransitionInfo transitionInfoBaseLayer 	 = _animator.GetAnimatorTransitionInfo(0);
 						AnimatorTransitionInfo transitionInfoShootingLayer = _animator.GetAnimatorTransitionInfo(1);

@@ -136,7 +136,7 @@ public class HunterKillerMini : Character, IShooter {
         foreach (GameObject effect in mEffects)
         {
             if (effect != null)
-                Destroy(effect);
+                UnityEngine.Object.Destroy(effect);
         }
     }
 
@@ -221,7 +221,7 @@ public class HunterKillerMini : Character, IShooter {
             // The damage budget covers the time window up to this shot. On the first shot it is a
             // flat 3 plus the lead-in phases; on later shots it covers the whole previous cycle.
             // Minimum damage is half the recommended amount, capped by plannedDamage.
-            if (Util.FirstOfType<Shoot>(states.xhistory) == null)
+            if (Util.FirstOfType<Shoot, FullState>(states.xhistory) == null)
             {//if not shooting earlier, it is actually a preshoot
                 weaponCalculation = 3 + data.tBeforeShoot + data.tPreShoot * (Scene.Mission.PreShootTimeMod(true) + 1) + data.tShoot;
             }
@@ -237,7 +237,7 @@ public class HunterKillerMini : Character, IShooter {
         if (state is Dying)
         {
             foreach (KeyValuePair<LensFlare, float> pair in flares)
-                Destroy(pair.Key.gameObject);
+                UnityEngine.Object.Destroy(pair.Key.gameObject);
             flares.Clear();
 
             if (!isNonAggressive)
@@ -259,7 +259,7 @@ public class HunterKillerMini : Character, IShooter {
                         prop.transform.position = go.transform.position;
                         prop.transform.rotation = go.transform.rotation;
                         Util.SetParent(prop, null);
-                        prop.AddComponent<MiniScript>().Charge(3, null, null, null, (s) => Destroy(s.gameObject));
+                        prop.AddComponent<MiniScript>().Charge(3, null, null, null, (s) => UnityEngine.Object.Destroy(s.gameObject));
                         var rb = prop.AddComponent<Rigidbody>();
                         rb.mass = 30;
                         rb.drag = 0.1f;
@@ -287,7 +287,7 @@ public class HunterKillerMini : Character, IShooter {
             {
                 GameObject dl = Util.AttachInstantiated(transform.gameObject, dieLook);
                 Util.SetParent(dl, null);
-                dl.AddComponent<MiniScript>().Charge(3, null, null, null, (s) => Destroy(s.gameObject));
+                dl.AddComponent<MiniScript>().Charge(3, null, null, null, (s) => UnityEngine.Object.Destroy(s.gameObject));
             }
             Scene.Camera.Shake(0.5f, 0.055f, 20, 3);
 
@@ -298,7 +298,7 @@ public class HunterKillerMini : Character, IShooter {
         if (state is Vanishing)
         {
             MarkPenAsFree();
-            Destroy(gameObject);
+            UnityEngine.Object.Destroy(gameObject);
         }
 
         base.OnEnter(state);
@@ -403,7 +403,7 @@ public class HunterKillerMini : Character, IShooter {
                 // snapping onto the orbit. This needs a MovingToCover in the history, which the
                 // first state set in PostInit always provides.
                 location += Quaternion.FromToRotation(Vector3.forward, transform.forward) *
-                    Mathf.Clamp01((Time.time - Util.FirstOfType<MovingToCover>(states.xhistory).endTime) / 1f) *
+                    Mathf.Clamp01((Time.time - Util.FirstOfType<MovingToCover, FullState>(states.xhistory).endTime) / 1f) *
                     new Vector3(1.5f * Mathf.Cos(a1 + a2),
                     0.3f * Mathf.Sin(2 * a1 + a2),
                     0);
@@ -576,7 +576,7 @@ public class HunterKillerMini : Character, IShooter {
         if (!isNonAggressive)
         {
             GameObject go1 = Util.AttachInstantiated(gameObject, "FxExplosion_HKMini_Explosion");
-            go1.AddComponent<MiniScript>().Charge(3, null, null, null, (s) => Destroy(s.gameObject));
+            go1.AddComponent<MiniScript>().Charge(3, null, null, null, (s) => UnityEngine.Object.Destroy(s.gameObject));
             GameObject go2 = Util.AttachInstantiated(gameObject, "DroneDying");
             mEffects.Add(go1);
             mEffects.Add(go2);
@@ -781,8 +781,8 @@ public class HunterKillerMini : Character, IShooter {
     public bool WillShoot()
     {
         // Also true right after a Shoot, when it is the most recent history entry.
-        return Util.FirstOfType<Shoot>(states.xplan) != null ||
-            Util.FirstOfType<Shoot>(states.xhistory.Take(1)) != null;
+        return Util.FirstOfType<Shoot, FullState>(states.xplan) != null ||
+            Util.FirstOfType<Shoot, FullState>(states.xhistory.Take(1)) != null;
     }
 
     public override void Scan(float damageModifier, bool scanExplosivePoints)
@@ -831,7 +831,7 @@ public class HunterKillerMini : Character, IShooter {
                 damage *= _weakSpotDamageModifier;
                 ++_weakSpotHits;
                 ++Main.Instance.Statistics.missionStatistics.weakSpotHits;
-                Scene.EffectsManager.PlayCachedSound("weak_spot");
+                Scene.EffectsManager.PlayCachedSound("weak_spot", Vector3.zero);
                 if (_status != null)
                 {
                     _status.ReportQuick(UIUtil.ToNGUIString(Color.red)+

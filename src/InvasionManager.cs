@@ -113,6 +113,35 @@ public partial class InvasionManager : Singleton<InvasionManager> {
         return lastPlayedTimeAfterPenalty;
     }
 
+    /// <summary>
+    /// Once invasions are active, time runs in cycles of prep then invasion, counted from the last
+    /// invasion won (or from the system start before any win). True while the invasion part runs;
+    /// timeLeft is what remains of the current part, either way.
+    /// </summary>
+    public bool IsBeingInvaded(out TimeSpan timeLeft) {
+        timeLeft = TimeSpan.Zero;
+        string start = Main.Instance.PlayerInfo.stats.InvasionSystemStartTime;
+        if (mInvasionState != eInvasionManagerState.Active || string.IsNullOrEmpty(start)) {
+            return false;
+        }
+
+        DateTime from = DateTime.Parse(start);
+        string won = Main.Instance.PlayerInfo.stats.lastInvasionWonTime;
+        if (!string.IsNullOrEmpty(won) && DateTime.Parse(won) > from) {
+            from = DateTime.Parse(won);
+        }
+
+        double cycle = mPrepTime.TotalMilliseconds + mInvasionActiveTime.TotalMilliseconds;
+        double elapsed = Math.Max(0.0, (Util.UnReliableUtcNow - from).TotalMilliseconds);
+        double pos = cycle > 0.0 ? elapsed % cycle : elapsed;
+        if (pos < mPrepTime.TotalMilliseconds) {
+            timeLeft = TimeSpan.FromMilliseconds(mPrepTime.TotalMilliseconds - pos);
+            return false;
+        }
+        timeLeft = TimeSpan.FromMilliseconds(Math.Max(0.0, cycle - pos));
+        return true;
+    }
+
     public int GetSquadMatesForCurrentLevel() {
         IPerk perk = Main.Instance.perkManager.GetPerk(PerkPropsTableData.ePerkTypes.SQUAD_MATE_COUNT_INV, true);
         if (perk != null) {

@@ -837,7 +837,7 @@ public class Mission : MonoBehaviourExt
         if (character.IsFriend ())
         {
             // player or a friendly character is dead
-            MissionFailed(character is Player ? Mission1.ExitReason.FailurePlayer : Mission1.ExitReason.FailureInnocent);
+            MissionFailed(character is Player ? Mission1.ExitReason.FailurePlayerKilled : Mission1.ExitReason.FailureFriendKilled);
         }
     }
 

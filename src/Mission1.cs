@@ -829,7 +829,7 @@ public class Mission1 {
         if (Main.Instance.PlayerInfo.resetting) 
         {
             Main.Instance.PlayerInfo.resetting = false;
-            Main.Instance.AppGame.SetCurrentMission(null, Mission.Difficulty.Easy);
+            Main.Instance.AppGame.SetCurrentMission((MissionData)null, Mission.Difficulty.Easy);
             Main.Instance.PlayerInfo.FirstStart();
             Main.Instance.PlayerInfo.CheckSavePersistence();
             Bootup_Root.GotToMainGame("Tutorial01");

@@ -2,5 +2,7 @@
 public enum MissionEndResult
 {
 	Win,
-	Fail
+	Fail,
+	Success = Win,
+	Failure = Fail
 }

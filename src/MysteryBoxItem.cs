@@ -121,13 +121,7 @@ public class MysteryBoxItem : NUIElement
 				{
 					this._label.text = item.amount.ToString() + " " + Singleton<HdLocalizationManager>.Instance.Localize("loc_xp");
 					this._bigLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_xp");
-					this._bigLabel.color = Util.ColorFromBytes(new byte[]
-					{
-						230,
-						64,
-						64,
-						255
-					});
+					this._bigLabel.color = Util.ColorFromBytes(230, 64, 64, 255);
 					this._bigLabelShadow.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_xp");
 					this._itemTexture.gameObject.SetActive(false);
 				}

@@ -205,7 +205,7 @@ public class NUI : MonoBehaviour
     /// button.
     /// </summary>
     Action _lastBackActionPVE = null;
-    public void OpenPvEScreen(Action backAction)
+    public void OpenPvEScreen(Action backAction = null)
     {
         if(backAction != null)
         {
@@ -535,7 +535,7 @@ public class NUI : MonoBehaviour
         });
     }
     
-    public void OpenShopScreenCostumes(Action backAction, string selectItem = "")
+    public void OpenShopScreenCostumes(Action backAction = null, string selectItem = "")
     {
         if(!string.IsNullOrEmpty(selectItem))
         {
@@ -618,7 +618,7 @@ public class NUI : MonoBehaviour
         return screen;
     }
     
-    public void OpenShopScreenAndSelectItem(string groupName, string itemName, Action action)
+    public void OpenShopScreenAndSelectItem(string groupName, string itemName, Action action = null)
     {
         // Captured before OpenShopScreen replaces _currentScreen.
         NUIScreen lastScr = _currentScreen;

@@ -26,6 +26,7 @@ public class RDSWrapper : Singleton<RDSWrapper>
     {
         caughtException = -1,
         none,
+        success = none,
         failed,
         timeout,
         nickNameTaken,
@@ -175,7 +176,7 @@ public class RDSWrapper : Singleton<RDSWrapper>
         });
     }
 
-    public void SetScore(string eventName, long bucketId, string nick, double score, System.Action<bool, ServerResult> callback)
+    public void SetScore(string eventName, long bucketId, string nick, double score, System.Action<bool, ServerResult> callback = null)
     {
         string formattedEventName = ValidateEventName(eventName);
 

@@ -62,7 +62,7 @@ public sealed class TierSpenderScreen : BaseHomeScreen
 	{
 		this.comingSoonBG.gameObject.SetActive(false);
 		this.comingSoonLabel.text = string.Empty;
-		this.topTextOfList.text = Singleton<HdLocalizationManager>.Instance.Localize("COLLECT_ALL_REWARDS_BY_SPENDING", true, true, false, "", "");
+		this.topTextOfList.text = Singleton<HdLocalizationManager>.Instance.Localize("COLLECT_ALL_REWARDS_BY_SPENDING");
 		this.tierSpenderDetailButton.SetDelegateForButtonClicked(new UIImageButton.OnButtonClicked(this.OnDetailButtonClicked), this.tierSpenderDetailButton.gameObject.name);
 	}
 
@@ -92,7 +92,7 @@ public sealed class TierSpenderScreen : BaseHomeScreen
 		if (!this.comingSoonBG.gameObject.activeSelf)
 		{
 			this.comingSoonBG.gameObject.SetActive(true);
-			this.comingSoonLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("coming_soon", true, true, false, "", "");
+			this.comingSoonLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("coming_soon");
 		}
 		if (this.rewardRoot.activeSelf)
 		{
@@ -141,9 +141,9 @@ public sealed class TierSpenderScreen : BaseHomeScreen
 			child.parent = null;
 			UnityEngine.Object.Destroy(child.gameObject);
 		}
-		this.spentLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("spent", true, true, false, "", "");
-		this.detailButtonLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("details", true, true, false, "", "");
-		this.topleftTitle.text = Singleton<HdLocalizationManager>.Instance.Localize("vip_event", true, true, false, "", "");
+		this.spentLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("spent");
+		this.detailButtonLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("details");
+		this.topleftTitle.text = Singleton<HdLocalizationManager>.Instance.Localize("vip_event");
 		float barStartX = this.progressBarYellowForeground.transform.localPosition.x;
 		float barEndX = this.progressBarYellowForeground.transform.localPosition.x + UIUtil.GetWidth(this.progressBarYellowForeground);
 		int maxTargetHC = this.FindMaxTargetHCInTieredSpenderData(currentActiveVIPEventData.GetRewards(true).Values.ToList<TierSpenderData>());

@@ -817,7 +817,7 @@ public class Turret : Character, IShooter
         ActivateSecondLayer();
         SetState(eState.Dead);
 
-        var particle = Singleton<ParticlePool>.Instance.GetParticle();
+        var particle = Singleton<ParticlePool>.Instance.GetParticle(deathEffect, -1);
         // With no particle available, the death state is still set but no effect is shown.
         if (particle == null)
         {

@@ -69,6 +69,7 @@ public class Tutorial : MonoBehaviour
 		LoadingScreen5,
 		Cinematic3,
 		SkynetPopUp,
+		PacksPopUpTutorialStart,
 		PacksPopUpTutorialEnd,
 		SkipFirstCutscene,
 		SkipSecondCutscene,

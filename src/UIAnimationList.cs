@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// A group of animations played, polled and stopped together. Null entries, such as a
@@ -30,6 +31,14 @@ public class UIAnimationList : List<UIAnimation>
 				animation.Stop();
 			}
 		}
+	}
+
+	/// <summary>
+	/// Adds the animations set on the object itself (not on its children).
+	/// </summary>
+	public void PopulateFrom(GameObject obj)
+	{
+		AddRange(obj.GetComponents<UIAnimation>());
 	}
 
 	public void StopAndClear()

@@ -134,7 +134,7 @@ public class UILandingDownloadGlowButton : UILandingGlowButton
         MissionsScreen missionsScreen = Main.Instance.Nui.windowManager.FindActiveWindowOfType<MissionsScreen>();
         if (missionsScreen != null)
         {
-            missionsScreen.OnMissionDownloadFinished(finished: false);
+            missionsScreen.OnMissionDownloadFinished(isInterrupted: true);
         }
     }
 
@@ -204,7 +204,7 @@ public class UILandingDownloadGlowButton : UILandingGlowButton
             MissionsScreen missionsScreen = Main.Instance.Nui.windowManager.FindActiveWindowOfType<MissionsScreen>();
             if (missionsScreen != null)
             {
-                missionsScreen.OnMissionDownloadFinished(finished: true);
+                missionsScreen.OnMissionDownloadFinished(isInterrupted: false);
             }
             GameAnalytics.LogDLCCompleted(mPackageName);
         }

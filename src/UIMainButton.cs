@@ -28,6 +28,8 @@ public class UIMainButton : UIBaseButton
 		Swap,
 		Gold,
 		ThirdCurrency,
+		green = Positive,
+		brown = Normal,
 	}
 	
 	private const float _defaultWidth  = 324f;

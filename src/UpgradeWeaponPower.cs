@@ -114,7 +114,7 @@ public class UpgradeWeaponPower : MonoBehaviour
 
 	private void PlayLockAnimation()
 	{
-		this._powerTitleLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_attack_required", true, true, false, "", "");
+		this._powerTitleLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_attack_required");
 		this._badge.color = Main.Instance.Nui.colors.fontNegative;
 		this._badgeBorder.color = Main.Instance.Nui.colors.fontNegative;
 		this._badgeBorder.alpha = 0.398f;
@@ -125,7 +125,7 @@ public class UpgradeWeaponPower : MonoBehaviour
 
 	private void PlayUnlockAnimation()
 	{
-		this._powerTitleLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_unlocked", true, true, false, "", "");
+		this._powerTitleLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_unlocked");
 		this._badge.color = Main.Instance.Nui.colors.fontPositive;
 		this._badgeBorder.color = Main.Instance.Nui.colors.fontPositive;
 		this._badgeBorder.alpha = 0.398f;

@@ -379,6 +379,37 @@ public class UpgradesSave : BaseSave<UpgradesSave, UpgradesSave.Controller>
 			}
 		}
 
+		/// <summary>
+		/// Like UpgradeTreeData.GetMaxUpgrade, but only the entity's completed nodes are summed;
+		/// summedNodesMax still counts the whole tree, so summedNodes over summedNodesMax is the
+		/// progress. An unknown tree gives an empty summary.
+		/// </summary>
+		public T GetSummaryUpgrade<T>(string treeId, string entityId) where T : UpgradeTreeData.NodeData, new()
+		{
+			T summary = new T();
+			UpgradeTreeData tree = null;
+			if (treeId == null || !Main.Instance.Data.upgradeTrees.TryGetValue(treeId, out tree))
+			{
+				return summary;
+			}
+			foreach (UpgradeTreeData.NodeData node in tree.GetAllNodes())
+			{
+				if (node.GetUpgradeType() == UpgradeTreeData.UpgradeType.BreakThrough)
+				{
+					continue;
+				}
+				if (node.ShouldCountThisNode())
+				{
+					summary.summedNodesMax++;
+				}
+				if (IsUpgraded(entityId, node))
+				{
+					summary.Sum(node);
+				}
+			}
+			return summary;
+		}
+
 		public UpgradeTreeData.WeaponNodeData GetSummaryWeaponUpgrade(string weaponId)
 		{
 			return GetSummaryUpgrade<UpgradeTreeData.WeaponNodeData>(Main.Instance.Data.weapons[weaponId].upgradeTreeId, weaponId);

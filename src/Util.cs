@@ -293,7 +293,7 @@ public static class Util
     public static void ExplosionDealsDamage(float damageInCenter, float damageOnBorder, float damageRandomness,
         WeaponData.AmmoType ammoType,
         Vector3 center, float radius, float innerRadius, Character source, Consumable consumable, float impulse,
-        Func<Character, bool> charFilter, Func<Destructible, bool> destructibleFilter,
+        Func<Character, bool> charFilter, Func<Destructible, bool> destructibleFilter = null,
         bool triggeredByPlayer = false)
     {
         // Warning
@@ -2330,7 +2330,7 @@ public static class Util
         return res.ToString().Trim('_');
     }
 
-    public static string ToStringShort(object value)
+    public static string ToStringShort(this object value)
     {
         return ToStringShort(value.ToString());
     }

@@ -32,6 +32,7 @@ public abstract class WeaponData : BaseDataWithDLC
 		/// </summary>
 		None = -1,
 		Jacketed,
+		DroneGun = Jacketed,
 		ArmorPiercing,
 		Incendiary,
 		Electric,
@@ -65,6 +66,7 @@ public abstract class WeaponData : BaseDataWithDLC
 	public enum CartridgeType
 	{
 		NoCartridge,
+		None = NoCartridge,
 		PistolCartridge,
 		SMGCartridge,
 		AssaultRifleCartridge,

@@ -156,7 +156,7 @@ public class WeaponShopItem : CommonShopItem
         if (!Main.Instance.PlayerInfo.weapons.HasWeapon(weapon))
         {
             Main.Instance.PlayerInfo.weapons.AddWeaponParts(weapon, itemPart);
-            GameAnalytics.LogRewardReceived(weapon + "_part", GetCategory(), "Shop", "Shop", itemPart);
+            GameAnalytics.LogRewardReceived(weapon + "_part", GetCategory(), "Shop", "Shop", itemPart, 0);
         }
     }
 

@@ -1224,7 +1224,7 @@ public static void HidePrevInstance(string nameList)
 /// Checks both own and hierarchy activity. When excludeDead is true, the character must also be
 /// alive.
 /// </summary>
-public static bool FilterChar(Character c, bool excludeDead)
+public static bool FilterChar(Character c, bool excludeDead = true)
 {
     return c.gameObject != null && c.gameObject.activeSelf &&
            c.gameObject.activeInHierarchy &&

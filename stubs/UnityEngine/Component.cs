@@ -92,6 +92,11 @@ namespace UnityEngine
 			return m_GameObject.GetComponent(type);
 		}
 
+		public Component GetComponent(string type)
+		{
+			return m_GameObject.GetComponent(type);
+		}
+
 		public T GetComponent<T>()
 		{
 			return m_GameObject.GetComponent<T>();

@@ -239,6 +239,12 @@ namespace UnityEngine
 			return c;
 		}
 
+		// By class name, as the engine allows.
+		public Component AddComponent(string className)
+		{
+			return AddComponent(Types.Find(className));
+		}
+
 		public T AddComponent<T>() where T : Component
 		{
 			return (T)AddComponent(typeof(T));
@@ -279,6 +285,12 @@ namespace UnityEngine
 				}
 			}
 			return null;
+		}
+
+		public Component GetComponent(string type)
+		{
+			Type t = Types.Find(type);
+			return t == null ? null : GetComponent(t);
 		}
 
 		public T GetComponent<T>()

@@ -20,6 +20,11 @@ namespace UnityEngine
 
 		public bool useGUILayout { get; set; }
 
+		public static void print(object message)
+		{
+			Debug.Log(message);
+		}
+
 		// Lifecycle, driven by GameObject activation, enabled and Destroy.
 
 		internal void AwakeAndEnable()

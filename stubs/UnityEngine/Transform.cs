@@ -242,6 +242,13 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 
+		// The older form: turns about a world axis through the transform's own position, by an
+		// angle in radians.
+		public void RotateAround(Vector3 axis, float angle)
+		{
+			rotation = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis) * rotation;
+		}
+
 		public void LookAt(Transform target)
 		{
 			LookAt(target.position, Vector3.up);

@@ -119,5 +119,10 @@ namespace UnityEngine
 		{
 			return Uri.UnescapeDataString((s ?? string.Empty).Replace('+', ' '));
 		}
+
+		public static string UnEscapeURL(string s, Encoding e)
+		{
+			return System.Web.HttpUtility.UrlDecode(s ?? string.Empty, e);
+		}
 	}
 }
