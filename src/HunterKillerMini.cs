@@ -403,10 +403,10 @@ public class HunterKillerMini : Character, IShooter {
                 // snapping onto the orbit. This needs a MovingToCover in the history, which the
                 // first state set in PostInit always provides.
                 location += Quaternion.FromToRotation(Vector3.forward, transform.forward) *
-                    Mathf.Clamp01((Time.time - Util.FirstOfType<MovingToCover, FullState>(states.xhistory).endTime) / 1f) *
+                    (Mathf.Clamp01((Time.time - Util.FirstOfType<MovingToCover, FullState>(states.xhistory).endTime) / 1f) *
                     new Vector3(1.5f * Mathf.Cos(a1 + a2),
                     0.3f * Mathf.Sin(2 * a1 + a2),
-                    0);
+                    0));
             }
             Debug.DrawLine(transform.position, location, Color.green);
 

@@ -1056,6 +1056,34 @@ public static class Util
         Reset(obj);
     }
 
+    /// <summary>
+    /// Puts target in source's pose: the root takes source's world position and rotation, and each
+    /// transform under target takes the local position, rotation and scale of the transform of the
+    /// same name under source (names found only on one side are left alone). Used when a character
+    /// swaps its model for another of a different detail level.
+    /// </summary>
+    public static void SetTransformsFromSource(this GameObject source, GameObject target)
+    {
+        var sourceByName = new Dictionary<string, Transform>();
+        foreach (var t in source.GetComponentsInChildren<Transform>(true))
+        {
+            if (!sourceByName.ContainsKey(t.name))
+                sourceByName.Add(t.name, t);
+        }
+
+        target.transform.position = source.transform.position;
+        target.transform.rotation = source.transform.rotation;
+        foreach (var t in target.GetComponentsInChildren<Transform>(true))
+        {
+            Transform from;
+            if (t == target.transform || !sourceByName.TryGetValue(t.name, out from) || from == source.transform)
+                continue;
+            t.localPosition = from.localPosition;
+            t.localRotation = from.localRotation;
+            t.localScale = from.localScale;
+        }
+    }
+
     public static void ResetAllChildTransforms(this Transform obj)
     {
         foreach (Transform t in obj)

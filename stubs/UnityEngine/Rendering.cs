@@ -213,6 +213,15 @@ namespace UnityEngine
 			m_Pixels[y * width + x] = color;
 		}
 
+		// Coordinates outside the texture are clamped to its edge.
+		public Color GetPixel(int x, int y)
+		{
+			if (width <= 0 || height <= 0) return Color.clear;
+			x = Mathf.Clamp(x, 0, width - 1);
+			y = Mathf.Clamp(y, 0, height - 1);
+			return m_Pixels[y * width + x];
+		}
+
 		public void Apply()
 		{
 		}
