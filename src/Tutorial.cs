@@ -15,7 +15,9 @@ public class Tutorial : MonoBehaviour
 	{
 		None,
 		Kim,
-		Maddox
+		Maddox,
+		Roger,
+		Lopez
 	}
 	
 	public enum Step
@@ -67,6 +69,7 @@ public class Tutorial : MonoBehaviour
 		LoadingScreen5,
 		Cinematic3,
 		SkynetPopUp,
+		PacksPopUpTutorialStart,
 		PacksPopUpTutorialEnd,
 		SkipFirstCutscene,
 		SkipSecondCutscene,

@@ -189,7 +189,7 @@ public static class Util
         return angle;
     }
 
-    public static float PingPong(float time, float period, float from, float to, bool sinus)
+    public static float PingPong(float time, float period, float from, float to, bool sinus = true)
     {
         float diff = to - from;
 
@@ -293,7 +293,7 @@ public static class Util
     public static void ExplosionDealsDamage(float damageInCenter, float damageOnBorder, float damageRandomness,
         WeaponData.AmmoType ammoType,
         Vector3 center, float radius, float innerRadius, Character source, Consumable consumable, float impulse,
-        Func<Character, bool> charFilter, Func<Destructible, bool> destructibleFilter,
+        Func<Character, bool> charFilter, Func<Destructible, bool> destructibleFilter = null,
         bool triggeredByPlayer = false)
     {
         // Warning
@@ -726,7 +726,7 @@ public static class Util
         return InCircle(UnityEngine.Random.Range(0f, 360f));
     }
 
-    public static float ApplyRandomness(float number, float randomness)
+    public static float ApplyRandomness(this float number, float randomness)
     {
         // Scales by a random factor in [1-r, 1+r]. For example, 100 with r=0.2 gives 80 to 120.
         return number * (1f + UnityEngine.Random.Range(-1f, 1f) * randomness);
@@ -1054,6 +1054,34 @@ public static class Util
     {
         obj.SetParent(newParent);
         Reset(obj);
+    }
+
+    /// <summary>
+    /// Puts target in source's pose: the root takes source's world position and rotation, and each
+    /// transform under target takes the local position, rotation and scale of the transform of the
+    /// same name under source (names found only on one side are left alone). Used when a character
+    /// swaps its model for another of a different detail level.
+    /// </summary>
+    public static void SetTransformsFromSource(this GameObject source, GameObject target)
+    {
+        var sourceByName = new Dictionary<string, Transform>();
+        foreach (var t in source.GetComponentsInChildren<Transform>(true))
+        {
+            if (!sourceByName.ContainsKey(t.name))
+                sourceByName.Add(t.name, t);
+        }
+
+        target.transform.position = source.transform.position;
+        target.transform.rotation = source.transform.rotation;
+        foreach (var t in target.GetComponentsInChildren<Transform>(true))
+        {
+            Transform from;
+            if (t == target.transform || !sourceByName.TryGetValue(t.name, out from) || from == source.transform)
+                continue;
+            t.localPosition = from.localPosition;
+            t.localRotation = from.localRotation;
+            t.localScale = from.localScale;
+        }
     }
 
     public static void ResetAllChildTransforms(this Transform obj)
@@ -1497,7 +1525,7 @@ public static class Util
         return FindOrCreate(null, name);
     }
 
-    public static GameObject FindOrCreate(GameObject parent, string name)
+    public static GameObject FindOrCreate(this GameObject parent, string name)
     {
         // A leading '/' is accepted for root-level names and is removed before searching a child
         // or naming a new object.
@@ -1784,6 +1812,19 @@ public static class Util
 
     public static void GetComponent<T>(this MonoBehaviour obj, ref T component, string path) where T : Component
     {
+        GetComponent(obj.transform, ref component, path);
+    }
+
+    // The out forms of the two lookups above (a Component, so that their signatures differ from the ref forms).
+    public static void TryGetComponent<T>(this Component obj, out T component, string path) where T : Component
+    {
+        component = null;
+        TryGetComponent(obj.transform, ref component, path);
+    }
+
+    public static void GetComponent<T>(this Component obj, out T component, string path) where T : Component
+    {
+        component = null;
         GetComponent(obj.transform, ref component, path);
     }
 
@@ -2317,7 +2358,7 @@ public static class Util
         return res.ToString().Trim('_');
     }
 
-    public static string ToStringShort(object value)
+    public static string ToStringShort(this object value)
     {
         return ToStringShort(value.ToString());
     }
@@ -2478,7 +2519,7 @@ public static class Util
         return en.FirstOrDefault(e => e is V && predicate(e as V)) as V;
     }
 
-    public static Vector3 ClosestPointOnSegment(Vector3 point, Vector3 from, Vector3 to)
+    public static Vector3 ClosestPointOnSegment(this Vector3 point, Vector3 from, Vector3 to)
     {
         var segment = to - from;
         var vp = point - from;
