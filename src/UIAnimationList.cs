@@ -44,11 +44,6 @@ public class UIAnimationList : List<UIAnimation>
 	/// <summary>
 	/// Adds the animations set on the object itself (not on its children).
 	/// </summary>
-	public void PopulateFrom(GameObject obj)
-	{
-		AddRange(obj.GetComponents<UIAnimation>());
-	}
-
 	public void StopAndClear()
 	{
 		Stop();
