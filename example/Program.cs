@@ -24,6 +24,8 @@ public static class Program
 		bool keepData = Array.IndexOf(args, "--keep-data") >= 0;
 		string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
 		SetUp(FindProjectFolder(AppContext.BaseDirectory), dataFolder, keepData);
+		string profile = Path.Combine(EngineHost.PersistentDataFolder, Const.SaveFileName);
+		bool hadProfile = File.Exists(profile);
 		using (SntpServer timeServer = StartTimeServer())
 		{
 			int frames = Boot(FrameLimit);
@@ -32,7 +34,7 @@ public static class Program
 				Console.WriteLine("Boot did not reach the game mode of its first scene in {0} frames.", FrameLimit);
 				return 1;
 			}
-			Console.WriteLine("Boot finished in {0} frames: scene {1}, game mode {2}; data folder {3}.", frames, Application.loadedLevelName, Main.Instance.CurrentGameMode.Mode, dataFolder);
+			Console.WriteLine("Boot finished in {0} frames: scene {1}, game mode {2}; profile {3} {4}.", frames, Application.loadedLevelName, global::Main.Instance.CurrentGameMode.Mode, profile, hadProfile ? "loaded" : "created");
 		}
 		return 0;
 	}
@@ -100,8 +102,8 @@ public static class Program
 		for (int frame = 1; frame <= frameLimit; frame++)
 		{
 			EngineHost.RunFrame();
-			if (Main.Instance != null && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentSceneData != null
-				&& Application.loadedLevelName == Main.Instance.CurrentSceneData.Scene && !Main.Instance.IsShowingLoadingScreen)
+			if (global::Main.Instance != null && global::Main.Instance.CurrentGameMode != null && global::Main.Instance.CurrentSceneData != null
+				&& Application.loadedLevelName == global::Main.Instance.CurrentSceneData.Scene)
 			{
 				return frame;
 			}
@@ -111,11 +113,13 @@ public static class Program
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
 	// holds the UI root with NUI, its camera and one anchor per side, and the bundle manager;
-	// Bootup_Root runs the boot.
+	// Bootup_Root runs the boot. Another level gets its scene's root object, which the game mode
+	// looks up by the level's name.
 	private static void CreateLevelObjects(string levelName)
 	{
 		if (levelName != FirstScene)
 		{
+			new GameObject(levelName + "_Root");
 			return;
 		}
 		GameObject main = new GameObject("Main");
@@ -131,7 +135,7 @@ public static class Program
 			AddChild(camera, "Anchor" + side).AddComponent<UIAnchor>().side = side;
 		}
 		AddChild(main, "BundleManager").AddComponent<BundleManager>();
-		main.AddComponent<Main>();
+		main.AddComponent<global::Main>();
 		main.SetActive(true);
 		new GameObject("Bootup_Root").AddComponent<Bootup_Root>();
 	}

@@ -27,6 +27,8 @@ public partial class Data
 		itemAttrs.XmlArrayItems.Add(new XmlArrayItemAttribute(typeof(MedkitConsumableData)));
 		itemAttrs.XmlArrayItems.Add(new XmlArrayItemAttribute(typeof(SecondaryAmmoConsumableData)));
 		attrOverrides.Add(typeof(ConsumablesData), "consumables", itemAttrs); 
+		// ConsumableData.id hides BaseData.id as an attribute; the serializer wants the two alike.
+		attrOverrides.Add(typeof(BaseData), "id", new XmlAttributes { XmlAttribute = new XmlAttributeAttribute() });
 
 		TextAsset file = assetData as TextAsset;
 

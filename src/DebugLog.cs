@@ -38,6 +38,7 @@ public class DebugLog : Singleton<DebugLog>
 
     public static void Print(Type type, string message)
     {
+        Singleton<DebugLog>.Instance.InternalPrint(type, message, true);
     }
 
     public static void Print(string message)
@@ -61,6 +62,14 @@ public class DebugLog : Singleton<DebugLog>
 
     private void InternalPrint(Type type, string message, bool echo)
     {
+        if (OnPrintEvent != null)
+        {
+            OnPrintEvent(type, message);
+        }
+        if (echo)
+        {
+            Debug.Log(string.Format("{0}: {1}", type, message));
+        }
     }
     
     private void LogCallback(string logString, string stackTrace, LogType type)
