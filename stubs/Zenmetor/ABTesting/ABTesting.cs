@@ -19,8 +19,8 @@ namespace Zenmetor.ABTesting
 {
 	public static class ABTesting
 	{
-		public const string AssetBundlesUrlsKey = "AssetBundlesUrls";
-		public const string DefaultGroup = "A";
+		private const string AssetBundlesUrlsKey = "AssetBundlesUrls";
+		private const string DefaultGroup = "A";
 
 		private static readonly Parameters sParameters = new Parameters();
 		private static IABTestingResolver sResolver;
