@@ -66,6 +66,7 @@ public static class Program
 			Directory.Delete(dataFolder, true);
 		}
 		EngineHost.ProjectFolder = projectFolder;
+		EngineHost.ResourcesFolder = Path.Combine(projectFolder, "Assets", "Resources");
 		EngineHost.PackagedStreamingAssetsFolder = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 		EngineHost.StreamingAssetsFolder = Path.Combine(dataFolder, "StreamingAssets");
 		EngineHost.PersistentDataFolder = Path.Combine(dataFolder, "Persistent");
@@ -99,16 +100,23 @@ public static class Program
 		EngineHost.LevelLoading -= CreateLevelObjects;
 		EngineHost.LevelLoading += CreateLevelObjects;
 		Application.LoadLevel(FirstScene);
-		for (int frame = 1; frame <= frameLimit; frame++)
+		try
 		{
-			EngineHost.RunFrame();
-			if (global::Main.Instance != null && global::Main.Instance.CurrentGameMode != null && global::Main.Instance.CurrentSceneData != null
-				&& Application.loadedLevelName == global::Main.Instance.CurrentSceneData.Scene)
+			for (int frame = 1; frame <= frameLimit; frame++)
 			{
-				return frame;
+				EngineHost.RunFrame();
+				if (global::Main.Instance != null && global::Main.Instance.CurrentGameMode != null && global::Main.Instance.CurrentSceneData != null
+					&& Application.loadedLevelName == global::Main.Instance.CurrentSceneData.Scene)
+				{
+					return frame;
+				}
 			}
+			return -1;
 		}
-		return -1;
+		finally
+		{
+			EngineHost.LevelLoading -= CreateLevelObjects;
+		}
 	}
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
