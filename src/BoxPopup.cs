@@ -118,7 +118,7 @@ public class BoxPopup : NUIPopup
 			// nothing.
 			for (int i = 0; i < item.amount; i++)
 			{
-				commonShopItem.Give(true);
+				commonShopItem.Give(false);
 			}
 		}
 		GameAnalytics.LogMysteryBoxContent(boxName, string.Empty, contentName);

@@ -110,7 +110,7 @@ public class HomeSaleItemPlate : MonoBehaviour
 				// filling the space the timer would take.
 				if (overrideTimeLeft.TotalSeconds > 0.0)
 				{
-					timerLabel.text = Util.ToRBCStyleString(overrideTimeLeft);
+					timerLabel.text = Util.ToRBCStyleString(overrideTimeLeft, false);
 					Util.SetLocalY(saleLabel.cachedTransform, 0f);
 				}
 				else
