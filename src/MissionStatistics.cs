@@ -28,9 +28,9 @@ public class MissionStatistics
 	/// These three are properties, not fields, so Merge (which only reads public fields) never adds
 	/// them into the global totals.
 	/// </summary>
-	public int genericFighterskilled { get; private set; }
-	public int squadMateskilled { get; private set; }
-	public int hostagesKilled { get; private set; }
+	public int genericFighterskilled { get; set; }
+	public int squadMateskilled { get; set; }
+	public int hostagesKilled { get; set; }
 
 	/// <summary>
 	/// Reads the game-time stopwatch, which runs from OnMissionStarted until OnMissionExit stops
