@@ -74,14 +74,6 @@ public abstract class UITweener : MonoBehaviour
 		}
 	}
 
-	public float tweenFactor
-	{
-		get
-		{
-			return this.mFactor;
-		}
-	}
-
 	public Direction direction
 	{
 		get

@@ -33,11 +33,5 @@ namespace UnityEngine
 			layerNames.Add(layerName);
 			return layerNames.Count - 1;
 		}
-
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer >= layerNames.Count) return "";
-			return layerNames[layer];
-		}
 	}
 }

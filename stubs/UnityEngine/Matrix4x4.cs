@@ -91,14 +91,6 @@ namespace UnityEngine
 			this[3, i] = v.w;
 		}
 
-		public void SetRow(int i, Vector4 v)
-		{
-			this[i, 0] = v.x;
-			this[i, 1] = v.y;
-			this[i, 2] = v.z;
-			this[i, 3] = v.w;
-		}
-
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			Matrix4x4 m = new Matrix4x4();
@@ -122,18 +114,6 @@ namespace UnityEngine
 			m.m22 = v.z;
 			m.m33 = 1f;
 			return m;
-		}
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 t = new Matrix4x4();
-				for (int r = 0; r < 4; r++)
-					for (int c = 0; c < 4; c++)
-						t[r, c] = this[c, r];
-				return t;
-			}
 		}
 
 		// General inverse by Gauss-Jordan elimination; a singular matrix gives zero.

@@ -42,20 +42,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				Vector2 v;
-				do
-				{
-					v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-				}
-				while (v.sqrMagnitude > 1f);
-				return v;
-			}
-		}
-
 		public static Vector3 onUnitSphere
 		{
 			get
