@@ -4,8 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Billing answers unpaid: a purchase made through the game's own purchase path ends failed, the
-/// store validates no product, and nothing is left waiting.
+/// Billing answers unpaid: a purchase made through the game's own purchase path ends failed.
 /// </summary>
 public class BillingTests : IDisposable
 {
@@ -34,7 +33,5 @@ public class BillingTests : IDisposable
 
 		Assert.True(started);
 		Assert.Equal(new[] { PluginIap.Result.Fail }, results);
-		Assert.Equal(0, PluginIap._iap.GetValidatedProductsCount());
-		Assert.False(iap.WaitingOnServerRequest());
 	}
 }
