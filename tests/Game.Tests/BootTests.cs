@@ -29,6 +29,7 @@ public class BootTests
 			Assert.Equal(Main.Instance.Data.common.startSoft, Main.Instance.PlayerInfo.stats.softCurrency);
 			Assert.True(Main.Instance.Data.common.startSoft > 0);
 			Assert.Equal(new string[] { "SG_T1_01", "AR_T1_01", "SR_T1_DU_SRT1DU" }, Main.Instance.PlayerInfo.weapons.EnumerateWeaponsInInventory(CostumeData.eCostumeType.Player));
+			Assert.Equal(Main.Instance.Data.common.startGrenades, Main.Instance.PlayerInfo.consumables.GetConsumableCount("LAUNCHER_G52"));
 			Assert.Equal("Tutorial01", Application.loadedLevelName);
 			Assert.Equal(GameMode.eMode.MainGame, Main.Instance.CurrentGameMode.Mode);
 		}
