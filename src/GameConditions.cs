@@ -597,6 +597,39 @@ public class EnemyCountByTypeData : HdEventConditionData
 }
 
 /// <summary>
+/// Editor-side data shared by the conditions that compare one mission statistic against a count:
+/// "count" and "comparison".
+/// </summary>
+public abstract class MissionStatisticCountData : HdEventConditionData
+{
+	[SerializeField]
+	private int m_count;
+
+	[SerializeField]
+	private HdMaths.Comparison m_comparison;
+
+	public int                Count      { get { return m_count; } }
+	public HdMaths.Comparison Comparison { get { return m_comparison; } }
+
+	public override void ParseNode(XmlNode node)
+	{
+		base.ParseNode(node);
+		m_count = HdXmlUtils.GetInt(node, "count", 0);
+		EnumUtils.stringToEnum(HdXmlUtils.GetString(node, "comparison", HdMaths.Comparison.EqualTo.ToString()), out m_comparison);
+	}
+
+	public override XmlNode EmitXml(XmlDocument xmlDoc)
+	{
+		XmlNode node = EmitXmlCommon(xmlDoc);
+
+		HdXmlUtils.AddItem(node, xmlDoc, "count", m_count.ToString());
+		HdXmlUtils.AddItem(node, xmlDoc, "comparison", m_comparison.ToString());
+
+		return node;
+	}
+}
+
+/// <summary>
 /// Compares the mission's head shots against the configured count.
 /// </summary>
 public class HeadShotCounter : MissionStatisticCondition
@@ -618,19 +651,10 @@ public class HeadShotCounter : MissionStatisticCondition
 /// <summary>
 /// Editor-side data for the head shot condition: "count" and "comparison".
 /// </summary>
-public class HeadShotCounterData : HdEventConditionData
+public class HeadShotCounterData : MissionStatisticCountData
 {
-	[SerializeField]
-	private int m_count;
-
-	[SerializeField]
-	private HdMaths.Comparison m_comparison;
-
 	public static string TypeName { get { return "HeadShotCounter"; } }
 	public override string Type    { get { return TypeName; } }
-
-	public int                Count      { get { return m_count; } }
-	public HdMaths.Comparison Comparison { get { return m_comparison; } }
 
 	public HeadShotCounterData()
 	{
@@ -646,26 +670,9 @@ public class HeadShotCounterData : HdEventConditionData
 		return new HeadShotCounter(this);
 	}
 
-	public override void ParseNode(XmlNode node)
-	{
-		base.ParseNode(node);
-		m_count = HdXmlUtils.GetInt(node, "count", 0);
-		EnumUtils.stringToEnum(HdXmlUtils.GetString(node, "comparison", HdMaths.Comparison.EqualTo.ToString()), out m_comparison);
-	}
-
-	public override XmlNode EmitXml(XmlDocument xmlDoc)
-	{
-		XmlNode node = EmitXmlCommon(xmlDoc);
-
-		HdXmlUtils.AddItem(node, xmlDoc, "count", m_count.ToString());
-		HdXmlUtils.AddItem(node, xmlDoc, "comparison", m_comparison.ToString());
-
-		return node;
-	}
-
 	public override string GetDebugText()
 	{
-		return string.Format("Head shots {0} {1}", m_comparison, m_count);
+		return string.Format("Head shots {0} {1}", Comparison, Count);
 	}
 }
 
@@ -777,19 +784,10 @@ public class ExplosionKillCount : MissionStatisticCondition
 /// <summary>
 /// Editor-side data for the explosion kill condition: "count" and "comparison".
 /// </summary>
-public class ExplosionKillCountData : HdEventConditionData
+public class ExplosionKillCountData : MissionStatisticCountData
 {
-	[SerializeField]
-	private int m_count;
-
-	[SerializeField]
-	private HdMaths.Comparison m_comparison;
-
 	public static string TypeName { get { return "ExplosionKillCount"; } }
 	public override string Type    { get { return TypeName; } }
-
-	public int                Count      { get { return m_count; } }
-	public HdMaths.Comparison Comparison { get { return m_comparison; } }
 
 	public ExplosionKillCountData()
 	{
@@ -805,26 +803,9 @@ public class ExplosionKillCountData : HdEventConditionData
 		return new ExplosionKillCount(this);
 	}
 
-	public override void ParseNode(XmlNode node)
-	{
-		base.ParseNode(node);
-		m_count = HdXmlUtils.GetInt(node, "count", 0);
-		EnumUtils.stringToEnum(HdXmlUtils.GetString(node, "comparison", HdMaths.Comparison.EqualTo.ToString()), out m_comparison);
-	}
-
-	public override XmlNode EmitXml(XmlDocument xmlDoc)
-	{
-		XmlNode node = EmitXmlCommon(xmlDoc);
-
-		HdXmlUtils.AddItem(node, xmlDoc, "count", m_count.ToString());
-		HdXmlUtils.AddItem(node, xmlDoc, "comparison", m_comparison.ToString());
-
-		return node;
-	}
-
 	public override string GetDebugText()
 	{
-		return string.Format("Explosion kills {0} {1}", m_comparison, m_count);
+		return string.Format("Explosion kills {0} {1}", Comparison, Count);
 	}
 }
 
@@ -939,19 +920,10 @@ public class DismemberCount : MissionStatisticCondition
 /// <summary>
 /// Editor-side data for the dismember condition: "count" and "comparison".
 /// </summary>
-public class DismemberCountData : HdEventConditionData
+public class DismemberCountData : MissionStatisticCountData
 {
-	[SerializeField]
-	private int m_count;
-
-	[SerializeField]
-	private HdMaths.Comparison m_comparison;
-
 	public static string TypeName { get { return "DismemberCount"; } }
 	public override string Type    { get { return TypeName; } }
-
-	public int                Count      { get { return m_count; } }
-	public HdMaths.Comparison Comparison { get { return m_comparison; } }
 
 	public DismemberCountData()
 	{
@@ -967,26 +939,9 @@ public class DismemberCountData : HdEventConditionData
 		return new DismemberCount(this);
 	}
 
-	public override void ParseNode(XmlNode node)
-	{
-		base.ParseNode(node);
-		m_count = HdXmlUtils.GetInt(node, "count", 0);
-		EnumUtils.stringToEnum(HdXmlUtils.GetString(node, "comparison", HdMaths.Comparison.EqualTo.ToString()), out m_comparison);
-	}
-
-	public override XmlNode EmitXml(XmlDocument xmlDoc)
-	{
-		XmlNode node = EmitXmlCommon(xmlDoc);
-
-		HdXmlUtils.AddItem(node, xmlDoc, "count", m_count.ToString());
-		HdXmlUtils.AddItem(node, xmlDoc, "comparison", m_comparison.ToString());
-
-		return node;
-	}
-
 	public override string GetDebugText()
 	{
-		return string.Format("Dismembered {0} {1}", m_comparison, m_count);
+		return string.Format("Dismembered {0} {1}", Comparison, Count);
 	}
 }
 
