@@ -60,6 +60,17 @@ public class CharacterStatus
 		{
 			Util.SetLayer(gameObject, Const.LayerGui3d);
 		}
+
+		/// <summary>
+		/// The bar grows with the square root of the total health against a reference, so a boss's
+		/// bar is longer.
+		/// </summary>
+		public void SetHealthBarWidth(float total, float reference)
+		{
+			Vector3 scale = healthBar.transform.localScale;
+			scale.x = Mathf.Clamp(Mathf.Sqrt(total / reference), 0.5f, 3f);
+			healthBar.transform.localScale = scale;
+		}
 	}
 
 	private const float ReportTime = 2f;
@@ -147,15 +158,9 @@ public class CharacterStatus
 		Update();
 	}
 
-	/// <summary>
-	/// The bar grows with the square root of the total health, so a boss's bar is longer.
-	/// </summary>
 	public void SetHealthBarWidth()
 	{
-		float width = Mathf.Clamp(Mathf.Sqrt(_owner.healthTotal / ReferenceHealth), 0.5f, 3f);
-		Vector3 scale = charInfo.healthBar.transform.localScale;
-		scale.x = width;
-		charInfo.healthBar.transform.localScale = scale;
+		charInfo.SetHealthBarWidth(_owner.healthTotal, ReferenceHealth);
 	}
 
 	public void Update()

@@ -26,10 +26,7 @@ public class DestructibleStatus
 
 	public void SetHealthBarWidth()
 	{
-		float width = Mathf.Clamp(Mathf.Sqrt(_owner.maxHitPoints / ReferenceHitPoints), 0.5f, 3f);
-		Vector3 scale = _info.healthBar.transform.localScale;
-		scale.x = width;
-		_info.healthBar.transform.localScale = scale;
+		_info.SetHealthBarWidth(_owner.maxHitPoints, ReferenceHitPoints);
 	}
 
 	public void Update()
