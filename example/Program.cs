@@ -34,6 +34,11 @@ public static class Program
 				Console.WriteLine("Boot did not reach the game mode of its first scene in {0} frames.", FrameLimit);
 				return 1;
 			}
+			if (EngineHost.Exceptions.Count > 0)
+			{
+				Console.WriteLine("Boot finished with {0} exceptions thrown by scripts.", EngineHost.Exceptions.Count);
+				return 1;
+			}
 			Console.WriteLine("Boot finished in {0} frames: scene {1}, game mode {2}; profile {3} {4}.", frames, Application.loadedLevelName, global::Main.Instance.CurrentGameMode.Mode, profile, hadProfile ? "loaded" : "created");
 		}
 		return 0;

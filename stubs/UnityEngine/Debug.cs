@@ -94,6 +94,10 @@ namespace UnityEngine
 
 		internal static void Write(LogType type, object message)
 		{
+			if (type == LogType.Exception)
+			{
+				EngineHost.Exceptions.Add((Exception)message);
+			}
 			string text = message == null ? "Null" : message.ToString();
 			if (type == LogType.Log)
 			{

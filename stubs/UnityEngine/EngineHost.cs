@@ -93,6 +93,10 @@ namespace UnityEngine
 		// that is not in it is added at its end.
 		public static List<string> Levels { get; } = new List<string>();
 
+		// Every exception that a script callback threw (and the engine logged) since the last Reset,
+		// so that the host can tell a run that went wrong.
+		public static List<Exception> Exceptions { get; } = new List<Exception>();
+
 		// Called when a level loads, after the old level's objects are destroyed and before
 		// OnLevelWasLoaded: the host creates the level's objects here (scenes are not written).
 		public static event Action<string> LevelLoading;
@@ -149,6 +153,7 @@ namespace UnityEngine
 			s_Invokes.Clear();
 			s_Destroys.Clear();
 			Application.ResetLevel();
+			Exceptions.Clear();
 			Resources.ClearCache();
 			PlayerPrefs.Unload();
 			Time.ResetClock();
