@@ -125,13 +125,19 @@ public static class Program
 	}
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
-	// holds the UI root with NUI, its camera and one anchor per side, and the bundle manager;
-	// Bootup_Root runs the boot. Another level gets its scene's root object, which the game mode
-	// looks up by the level's name.
+	// holds the UI root with NUI (its effects, colours and map icon settings), its camera and one
+	// anchor per side, and the bundle manager; Bootup_Root runs the boot. Another level gets the
+	// objects of its layout prefab (Resources/Levels/<level>) when there is one, and its scene's
+	// root object, which the game mode looks up by the level's name.
 	private static void CreateLevelObjects(string levelName)
 	{
 		if (levelName != FirstScene)
 		{
+			GameObject layout = Resources.Load("Levels/" + levelName) as GameObject;
+			if (layout != null)
+			{
+				UnityEngine.Object.Instantiate(layout).name = layout.name;
+			}
 			new GameObject(levelName + "_Root");
 			return;
 		}
@@ -140,6 +146,9 @@ public static class Program
 		GameObject uiRoot = AddChild(main, "UI Root");
 		uiRoot.AddComponent<UIRoot>();
 		uiRoot.AddComponent<NUI>();
+		uiRoot.AddComponent<NUIEffectsManager>();
+		uiRoot.AddComponent<UIColors>();
+		uiRoot.AddComponent<MapIconsSetting>();
 		GameObject camera = AddChild(uiRoot, "Camera");
 		camera.AddComponent<Camera>();
 		camera.AddComponent<UICamera>();
