@@ -1,4 +1,5 @@
-// Stand-in for the engine's Application: the Android player's facts (no network, not the editor),
+// Stand-in for the engine's Application: the Android player's facts (the network as the host
+// reports it, EngineHost.InternetReachability; not the editor),
 // folders set by EngineHost, and level loading (levels are not written: loading one destroys the
 // objects not kept by DontDestroyOnLoad and lets the host build the level's objects).
 using System;
@@ -62,7 +63,7 @@ namespace UnityEngine
 
 		public static NetworkReachability internetReachability
 		{
-			get { return NetworkReachability.NotReachable; }
+			get { return EngineHost.InternetReachability; }
 		}
 
 		public static string unityVersion

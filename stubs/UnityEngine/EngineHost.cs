@@ -86,6 +86,10 @@ namespace UnityEngine
 			set { s_TemporaryCacheFolder = value; }
 		}
 
+		// The network as Application.internetReachability reports it, and whether WWW sends HTTP
+		// requests (default and after Reset: not reachable, as this machine is offline).
+		public static NetworkReachability InternetReachability { get; set; }
+
 		// Simulated seconds one frame lasts.
 		public static float FrameTime { get; set; } = 1f / 30f;
 
@@ -157,6 +161,7 @@ namespace UnityEngine
 			Resources.ClearCache();
 			PlayerPrefs.Unload();
 			Time.ResetClock();
+			InternetReachability = NetworkReachability.NotReachable;
 		}
 
 		// Scripts

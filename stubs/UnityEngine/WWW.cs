@@ -1,8 +1,12 @@
 // Stand-in for the engine's WWW: a local file (file:// URL, jar:file:// URL or plain path) is read
-// at once; any other URL fails with an error, as on a device with no network.
+// at once. Any other URL is sent as a real HTTP request (GET, or POST with the data and headers
+// given) when the host reports the network reachable (EngineHost.InternetReachability), and the
+// answer is waited for at once, as frames run on a simulated clock; an HTTP error status gives its
+// status line as the error. With no network such a URL fails with an error.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using System.Text;
 
 namespace UnityEngine
@@ -16,6 +20,8 @@ namespace UnityEngine
 		private readonly string m_Error;
 
 		private AssetBundle m_AssetBundle;
+
+		private static readonly HttpClient s_Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
 		public WWW(string url)
 			: this(url, null, null)
@@ -31,7 +37,11 @@ namespace UnityEngine
 		{
 			m_Url = url;
 			string path = LocalPath(url);
-			if (path == null)
+			if (path == null && EngineHost.InternetReachability != NetworkReachability.NotReachable)
+			{
+				m_Error = Send(url, postData, headers, out m_Bytes);
+			}
+			else if (path == null)
 			{
 				m_Error = "Could not resolve host: no network";
 			}
@@ -42,6 +52,47 @@ namespace UnityEngine
 			else
 			{
 				m_Bytes = File.ReadAllBytes(path);
+			}
+		}
+
+		// Sends the request and waits for the answer: null and its body, or the error.
+		private static string Send(string url, byte[] postData, Dictionary<string, string> headers, out byte[] body)
+		{
+			body = null;
+			HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+			if (postData != null)
+			{
+				request.Content = new ByteArrayContent(postData);
+			}
+			if (headers != null)
+			{
+				foreach (KeyValuePair<string, string> header in headers)
+				{
+					if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
+					{
+						request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+					}
+				}
+			}
+			try
+			{
+				using (HttpResponseMessage response = s_Http.Send(request))
+				{
+					if (!response.IsSuccessStatusCode)
+					{
+						return (int)response.StatusCode + " " + response.ReasonPhrase;
+					}
+					using (MemoryStream stream = new MemoryStream())
+					{
+						response.Content.ReadAsStream().CopyTo(stream);
+						body = stream.ToArray();
+					}
+					return null;
+				}
+			}
+			catch (Exception e) when (e is HttpRequestException || e is OperationCanceledException || e is IOException)
+			{
+				return e.Message;
 			}
 		}
 
