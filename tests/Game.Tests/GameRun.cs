@@ -1,13 +1,14 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
-/// saved, kept under Profiles/), the time server, the boot of the first scene, then frames and the
-/// messages that a player's taps send to a widget's object. Dispose puts the engine's folders back
-/// and removes the data folder.
+/// The start as a test drives it: the game's static state as in a new process, a fresh data folder
+/// (holding, when named, a profile that the game saved, kept under Profiles/), the time server, the
+/// boot of the first scene, then frames and the messages that a player's taps send to a widget's
+/// object. Dispose puts the engine's folders back and removes the data folder.
 /// </summary>
 public sealed class GameRun : IDisposable
 {
@@ -20,6 +21,7 @@ public sealed class GameRun : IDisposable
 	public GameRun(string profile = null)
 	{
 		EngineHost.Reset();
+		ResetGameStatics();
 		Program.SetUp(Program.FindProjectFolder(AppContext.BaseDirectory), m_Data, false);
 		if (profile != null)
 		{
@@ -32,6 +34,23 @@ public sealed class GameRun : IDisposable
 		m_TimeServer = Program.StartTimeServer();
 		Assert.True(Program.Boot(Program.FrameLimit) > 0, "boot did not reach the first scene's game mode");
 		AssertNoExceptions();
+	}
+
+	// Each run of the start is a new process for the game: its singletons are made anew.
+	private static void ResetGameStatics()
+	{
+		foreach (Type type in typeof(Main).Assembly.GetTypes())
+		{
+			Type singleton = type.BaseType;
+			while (singleton != null && !(singleton.IsGenericType && singleton.GetGenericTypeDefinition() == typeof(Singleton<>)))
+			{
+				singleton = singleton.BaseType;
+			}
+			if (singleton != null && !singleton.ContainsGenericParameters)
+			{
+				singleton.GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			}
+		}
 	}
 
 	public string PersistentFolder
