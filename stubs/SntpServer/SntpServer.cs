@@ -13,11 +13,15 @@ public class SntpServer : IDisposable
 	private Thread mThread;
 
 	/// <summary>
-	/// Binds 127.0.0.1 on the port; port 0 takes any free port, which Port then gives.
+	/// Binds 127.0.0.1 on the port; port 0 takes any free port, which Port then gives. The port is
+	/// shared with other servers of this kind on the machine (several runs at once): whichever
+	/// gets a request answers it from the same clock.
 	/// </summary>
 	public SntpServer(int port)
 	{
-		mSocket = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+		mSocket = new UdpClient(AddressFamily.InterNetwork);
+		mSocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+		mSocket.Client.Bind(new IPEndPoint(IPAddress.Loopback, port));
 	}
 
 	public int Port

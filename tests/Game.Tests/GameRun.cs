@@ -1,13 +1,18 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
 /// saved, kept under Profiles/), the time server, the boot of the first scene, then frames and the
-/// messages that a player's taps send to a widget's object. Dispose puts the engine's folders back
-/// and removes the data folder.
+/// messages that a player's taps send to a widget's object. Each run starts with the game's static
+/// state as a new process has it. Dispose puts the engine's folders back and removes the data
+/// folder.
 /// </summary>
 public sealed class GameRun : IDisposable
 {
@@ -20,6 +25,7 @@ public sealed class GameRun : IDisposable
 	public GameRun(string profile = null)
 	{
 		EngineHost.Reset();
+		ResetStatics();
 		Program.SetUp(Program.FindProjectFolder(AppContext.BaseDirectory), m_Data, false);
 		if (profile != null)
 		{
@@ -30,8 +36,97 @@ public sealed class GameRun : IDisposable
 			}
 		}
 		m_TimeServer = Program.StartTimeServer();
-		Assert.True(Program.Boot(Program.FrameLimit) > 0, "boot did not reach the first scene's game mode");
-		AssertNoExceptions();
+		try
+		{
+			Assert.True(Program.Boot(Program.FrameLimit) > 0, "boot did not reach the first scene's game mode");
+			AssertNoExceptions();
+		}
+		catch
+		{
+			Dispose();
+			throw;
+		}
+	}
+
+	// The game's static fields (singletons, the Main instance, caches, events) as the test process
+	// loaded them, and the contents of the collections they held then.
+	private static readonly List<KeyValuePair<FieldInfo, object>> s_Statics = new List<KeyValuePair<FieldInfo, object>>();
+
+	private static readonly Dictionary<object, object[]> s_Contents = new Dictionary<object, object[]>();
+
+	[ModuleInitializer]
+	internal static void CaptureStatics()
+	{
+		foreach (Type type in typeof(Main).Assembly.GetTypes())
+		{
+			if (type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type.GetConstructor(Type.EmptyTypes) != null)
+			{
+				s_Statics.Add(new KeyValuePair<FieldInfo, object>(typeof(Singleton<>).MakeGenericType(type).GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic), null));
+			}
+			if (type.ContainsGenericParameters)
+			{
+				continue;
+			}
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.IsLiteral)
+				{
+					continue;
+				}
+				object value = field.GetValue(null);
+				s_Statics.Add(new KeyValuePair<FieldInfo, object>(field, value));
+				if (value is IEnumerable && !s_Contents.ContainsKey(value) && (value is IDictionary || Add(value) != null))
+				{
+					List<object> items = new List<object>();
+					IDictionary dictionary = value as IDictionary;
+					for (IEnumerator e = dictionary != null ? dictionary.GetEnumerator() : ((IEnumerable)value).GetEnumerator(); e.MoveNext();)
+					{
+						items.Add(e.Current);
+					}
+					s_Contents[value] = items.ToArray();
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Puts the game's static state back as a new process has it, as a device starts each run.
+	/// </summary>
+	private static void ResetStatics()
+	{
+		foreach (KeyValuePair<FieldInfo, object> pair in s_Statics)
+		{
+			if (!pair.Key.IsInitOnly)
+			{
+				pair.Key.SetValue(null, pair.Value);
+			}
+		}
+		foreach (KeyValuePair<object, object[]> pair in s_Contents)
+		{
+			IDictionary dictionary = pair.Key as IDictionary;
+			pair.Key.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(pair.Key, null);
+			foreach (object item in pair.Value)
+			{
+				if (dictionary != null)
+				{
+					dictionary.Add(((DictionaryEntry)item).Key, ((DictionaryEntry)item).Value);
+				}
+				else
+				{
+					Add(pair.Key).Invoke(pair.Key, new object[] { item });
+				}
+			}
+		}
+	}
+
+	// The one-argument Add of a collection (list, set), with its Clear.
+	private static MethodInfo Add(object collection)
+	{
+		if (collection.GetType().GetMethod("Clear", Type.EmptyTypes) == null)
+		{
+			return null;
+		}
+		return Array.Find(collection.GetType().GetMethods(), (MethodInfo m) => m.Name == "Add" && m.GetParameters().Length == 1);
 	}
 
 	public string PersistentFolder
