@@ -1,13 +1,15 @@
 // Does the engine's part and no more: points the engine stand-in at the project's assets and at a
 // data folder, starts the time server stand-in on this machine, creates the objects of the first
-// scene (Fe_Bootup) with the game's own components that boot looks up, and runs frames until boot
-// has finished and the game mode of the scene it chose exists. The game's own log lines show the
-// way.
+// scene (Fe_Bootup, or the scene named) with the game's own components that boot looks up, and
+// runs frames until boot has finished and the game mode of the scene it chose exists. The game's
+// own log lines show the way.
 //
-//   dotnet run --project example [-- --keep-data]
+//   dotnet run --project example [-- [--keep-data] [<first scene>]]
 //
 // --keep-data keeps the data folder of the last run (persistent data, cache, streaming assets), so
-// the saved profile is loaded instead of created.
+// the saved profile is loaded instead of created. A first scene other than Fe_Bootup is one of
+// SceneData.xml's (such as the debug LevelSelect), as when the engine's player starts at the scene
+// open in the editor: the game boots from there and builds that scene's game mode.
 using System;
 using System.IO;
 using System.Xml;
@@ -22,13 +24,14 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		bool keepData = Array.IndexOf(args, "--keep-data") >= 0;
+		string firstScene = Array.Find(args, (string arg) => !arg.StartsWith("--")) ?? FirstScene;
 		string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
 		SetUp(FindProjectFolder(AppContext.BaseDirectory), dataFolder, keepData);
 		string profile = Path.Combine(EngineHost.PersistentDataFolder, Const.SaveFileName);
 		bool hadProfile = File.Exists(profile);
 		using (SntpServer timeServer = StartTimeServer())
 		{
-			int frames = Boot(FrameLimit);
+			int frames = Boot(FrameLimit, firstScene);
 			if (frames < 0)
 			{
 				Console.WriteLine("Boot did not reach the game mode of its first scene in {0} frames.", FrameLimit);
@@ -94,17 +97,20 @@ public static class Program
 		return server;
 	}
 
+	private static string s_FirstScene;
+
 	/// <summary>
 	/// Loads the first scene and runs frames until boot has finished and the game mode of the
 	/// scene it chose exists: the number of frames, or -1 past the limit.
 	/// </summary>
-	public static int Boot(int frameLimit)
+	public static int Boot(int frameLimit, string firstScene = FirstScene)
 	{
+		s_FirstScene = firstScene;
 		EngineHost.Levels.Clear();
-		EngineHost.Levels.Add(FirstScene);
+		EngineHost.Levels.Add(firstScene);
 		EngineHost.LevelLoading -= CreateLevelObjects;
 		EngineHost.LevelLoading += CreateLevelObjects;
-		Application.LoadLevel(FirstScene);
+		Application.LoadLevel(firstScene);
 		try
 		{
 			for (int frame = 1; frame <= frameLimit; frame++)
@@ -126,11 +132,11 @@ public static class Program
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
 	// holds the UI root with NUI, its camera and one anchor per side, and the bundle manager;
-	// Bootup_Root runs the boot. Another level gets its scene's root object, which the game mode
-	// looks up by the level's name.
+	// Bootup_Root runs the boot (Main makes it itself when the first scene is another). Another
+	// level gets its scene's root object, which the game mode looks up by the level's name.
 	private static void CreateLevelObjects(string levelName)
 	{
-		if (levelName != FirstScene)
+		if (levelName != s_FirstScene || global::Main.Exists)
 		{
 			new GameObject(levelName + "_Root");
 			return;
@@ -150,7 +156,10 @@ public static class Program
 		AddChild(main, "BundleManager").AddComponent<BundleManager>();
 		main.AddComponent<global::Main>();
 		main.SetActive(true);
-		new GameObject("Bootup_Root").AddComponent<Bootup_Root>();
+		if (levelName == FirstScene)
+		{
+			new GameObject("Bootup_Root").AddComponent<Bootup_Root>();
+		}
 	}
 
 	private static GameObject AddChild(GameObject parent, string name)

@@ -1781,6 +1781,11 @@ public class Main : MonoBehaviour
 	{
 	}
 
+	private void OnGUI()
+	{
+		this.DebugRenderInfo2d();
+	}
+
 	private void StartGC(Main.GCCompletedDelegate onGCCompleted)
 	{
 		base.StartCoroutine(this.ProcessGarbageCollection(onGCCompleted));

@@ -1,7 +1,7 @@
 // Stand-in for the engine's player loop. Not an engine API: the host (example/, tests) sets the
 // folders and runs frames. One frame: Start of new scripts, FixedUpdate steps, Update, Invoke,
-// coroutines, LateUpdate, WaitForEndOfFrame coroutines, the destroys that are due, a pending
-// level load.
+// coroutines, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, the destroys that are due, a
+// pending level load.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -101,6 +101,9 @@ namespace UnityEngine
 		// OnLevelWasLoaded: the host creates the level's objects here (scenes are not written).
 		public static event Action<string> LevelLoading;
 
+		// The texts that OnGUI drew (GUI.Label) in the last frame, in drawing order.
+		public static List<string> GuiText { get; } = new List<string>();
+
 		public static void RunFrame()
 		{
 			Time.BeginFrame(FrameTime);
@@ -125,6 +128,8 @@ namespace UnityEngine
 			RunInvokes();
 			ResumeCoroutines(Coroutine.Wait.NextFrame);
 			CallAll("LateUpdate");
+			GuiText.Clear();
+			CallAll("OnGUI");
 			ResumeCoroutines(Coroutine.Wait.EndOfFrame);
 			RunDestroys();
 			Application.RunPendingLoad();
@@ -154,6 +159,7 @@ namespace UnityEngine
 			s_Destroys.Clear();
 			Application.ResetLevel();
 			Exceptions.Clear();
+			GuiText.Clear();
 			Resources.ClearCache();
 			PlayerPrefs.Unload();
 			Time.ResetClock();

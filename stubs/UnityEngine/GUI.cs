@@ -1,5 +1,6 @@
 // Stand-in for the game engine's immediate-mode GUI (4.x scripting API): styles and skins hold their
-// values; nothing is drawn and no button is ever pressed.
+// values; nothing is drawn and no button is ever pressed. A label's text is kept for the host
+// (EngineHost.GuiText).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -66,10 +67,12 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text)
 		{
+			EngineHost.GuiText.Add(text);
 		}
 
 		public static void Label(Rect position, string text, GUIStyle style)
 		{
+			EngineHost.GuiText.Add(text);
 		}
 	}
 

@@ -9,10 +9,11 @@ using Xunit;
 
 /// <summary>
 /// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
-/// saved, kept under Profiles/), the time server, the boot of the first scene, then frames and the
-/// messages that a player's taps send to a widget's object. Each run starts with the game's static
-/// state as a new process has it. Dispose puts the engine's folders back and removes the data
-/// folder.
+/// saved, kept under Profiles/), the time server, the boot of the first scene (Fe_Bootup, or the
+/// scene named), then frames and the messages that a player's taps send to a widget's object.
+/// Given debug settings, the run's resources are a copy of the project's with that
+/// Debug/DebugSettings.xml, as a build ships it. Each run starts with the game's static state as a
+/// new process has it. Dispose puts the engine's folders back and removes the data folder.
 /// </summary>
 public sealed class GameRun : IDisposable
 {
@@ -22,11 +23,23 @@ public sealed class GameRun : IDisposable
 
 	private readonly SntpServer m_TimeServer;
 
-	public GameRun(string profile = null)
+	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null)
 	{
 		EngineHost.Reset();
 		ResetStatics();
 		Program.SetUp(Program.FindProjectFolder(AppContext.BaseDirectory), m_Data, false);
+		if (debugSettings != null)
+		{
+			string resources = Path.Combine(m_Data, "Resources");
+			foreach (string file in Directory.GetFiles(EngineHost.ResourcesFolder, "*", SearchOption.AllDirectories))
+			{
+				string copy = Path.Combine(resources, Path.GetRelativePath(EngineHost.ResourcesFolder, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			File.WriteAllText(Path.Combine(resources, "Debug", "DebugSettings.xml"), debugSettings);
+			EngineHost.ResourcesFolder = resources;
+		}
 		if (profile != null)
 		{
 			string saved = Path.Combine(AppContext.BaseDirectory, "Profiles", profile);
@@ -38,7 +51,7 @@ public sealed class GameRun : IDisposable
 		m_TimeServer = Program.StartTimeServer();
 		try
 		{
-			Assert.True(Program.Boot(Program.FrameLimit) > 0, "boot did not reach the first scene's game mode");
+			Assert.True(Program.Boot(Program.FrameLimit, scene) > 0, "boot did not reach the first scene's game mode");
 			AssertNoExceptions();
 		}
 		catch
@@ -170,7 +183,11 @@ public sealed class GameRun : IDisposable
 	/// </summary>
 	public void Tap(string path)
 	{
-		GameObject go = Find(path);
+		Tap(Find(path));
+	}
+
+	public void Tap(GameObject go)
+	{
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);

@@ -1,0 +1,99 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The debug jobs that the start reaches: the overlay that DebugSettings.xml's switches turn on,
+/// and the game modes built for a first scene whose SceneData mode names them, each with a button
+/// that loads what it lists.
+/// </summary>
+public class DebugModeTests
+{
+	private const string SwitchesOn = "<settings><ShowFps>true</ShowFps><ShowMemory>true</ShowMemory><ShowDebugInfo>true</ShowDebugInfo>"
+		+ "<ShowConsole>false</ShowConsole><ShowCurrentLanguage>true</ShowCurrentLanguage></settings>";
+
+	[Fact]
+	public void DebugSwitchesShowFpsMemoryScreenGroupAndLanguage()
+	{
+		using (GameRun run = new GameRun(debugSettings: SwitchesOn))
+		{
+			run.Frames(1);
+			string overlay = string.Join("\n", EngineHost.GuiText);
+			Assert.Matches("fps:[0-9.]+\\([0-9.]+\\)", overlay);
+			Assert.Matches("Memory :[0-9.]+ mb", overlay);
+			Assert.Contains("Screen :" + Screen.width + "x" + Screen.height, overlay);
+			Assert.Contains("AB Group :A", overlay);
+			Assert.Contains("Lang:" + Singleton<HdLocalizationManager>.Instance.GetLanguage(), overlay);
+		}
+		using (GameRun run = new GameRun())
+		{
+			run.Frames(1);
+			Assert.Empty(EngineHost.GuiText);
+		}
+	}
+
+	[Fact]
+	public void LevelSelectButtonLoadsItsScene()
+	{
+		using (GameRun run = new GameRun(scene: "LevelSelect"))
+		{
+			Assert.Equal(GameMode.eMode.LevelSelect, Main.Instance.CurrentGameMode.Mode);
+			GameObject button = WaitForButton(run, "Mission01");
+			Assert.Null(LabelledButton("Home"));
+			run.Tap(button);
+			WaitForGameMode(run, "Mission01", GameMode.eMode.MainGame);
+			Assert.Equal("Mission01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
+		}
+	}
+
+	[Fact]
+	public void MissionSelectTierGroupAndMissionButtonsStartTheMission()
+	{
+		using (GameRun run = new GameRun(scene: "MissionSelect"))
+		{
+			Assert.Equal(GameMode.eMode.StoryMissionSelect, Main.Instance.CurrentGameMode.Mode);
+			run.Tap(WaitForButton(run, "1"));
+			run.Tap(WaitForButton(run, "Group01\n"));
+			run.Tap(WaitForButton(run, "Mission01\nloc_mission_mission01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_mission01")));
+			WaitForGameMode(run, "Mission01", GameMode.eMode.MainGame);
+			Assert.Equal("Mission01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
+		}
+	}
+
+	[Fact]
+	public void LTMMissionSelectTierAndMissionButtonsStartTheMission()
+	{
+		using (GameRun run = new GameRun(scene: "LTMMissionSelect"))
+		{
+			Assert.Equal(GameMode.eMode.LTMMissionSelect, Main.Instance.CurrentGameMode.Mode);
+			run.Tap(WaitForButton(run, "1", "LTMTierGrid"));
+			string rare = "LTM_RARE_01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_ltm_rare_01");
+			Assert.NotNull(WaitForButton(run, rare));
+			Assert.Null(LabelledButton("GRIND_SHORT_01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_grind_short_01")));
+			run.Tap(LabelledButton(rare));
+			WaitForGameMode(run, "Mission01", GameMode.eMode.MainGame);
+			Assert.Equal("LTM_RARE_01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
+		}
+	}
+
+	/// <summary>
+	/// The active button whose label reads the text (in the grid named, if one is), or null.
+	/// </summary>
+	private static GameObject LabelledButton(string text, string grid = null)
+	{
+		UILabel label = Object.FindObjectsOfType<UILabel>().FirstOrDefault((UILabel l) => l.text == text && l.gameObject.activeInHierarchy
+			&& (grid == null || l.transform.parent.parent.name == grid));
+		return label == null ? null : label.transform.parent.gameObject;
+	}
+
+	private static GameObject WaitForButton(GameRun run, string text, string grid = null)
+	{
+		run.RunUntil(() => LabelledButton(text, grid) != null, "a button " + text);
+		return LabelledButton(text, grid);
+	}
+
+	private static void WaitForGameMode(GameRun run, string scene, GameMode.eMode mode)
+	{
+		run.RunUntil(() => Application.loadedLevelName == scene && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == mode, scene + "'s game mode");
+	}
+}
