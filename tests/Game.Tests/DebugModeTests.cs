@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -35,44 +36,49 @@ public class DebugModeTests
 	[Fact]
 	public void LevelSelectButtonLoadsItsScene()
 	{
-		using (GameRun run = new GameRun(scene: "LevelSelect"))
+		PickAndPlay("LevelSelect", GameMode.eMode.LevelSelect, "Mission01", (GameRun run) =>
 		{
-			Assert.Equal(GameMode.eMode.LevelSelect, Main.Instance.CurrentGameMode.Mode);
 			GameObject button = WaitForButton(run, "Mission01");
 			Assert.Null(LabelledButton("Home"));
 			run.Tap(button);
-			WaitForGameMode(run, "Mission01", GameMode.eMode.MainGame);
-			Assert.Equal("Mission01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
-		}
+		});
 	}
 
 	[Fact]
 	public void MissionSelectTierGroupAndMissionButtonsStartTheMission()
 	{
-		using (GameRun run = new GameRun(scene: "MissionSelect"))
+		PickAndPlay("MissionSelect", GameMode.eMode.StoryMissionSelect, "Mission01", (GameRun run) =>
 		{
-			Assert.Equal(GameMode.eMode.StoryMissionSelect, Main.Instance.CurrentGameMode.Mode);
 			run.Tap(WaitForButton(run, "1"));
 			run.Tap(WaitForButton(run, "Group01\n"));
 			run.Tap(WaitForButton(run, "Mission01\nloc_mission_mission01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_mission01")));
-			WaitForGameMode(run, "Mission01", GameMode.eMode.MainGame);
-			Assert.Equal("Mission01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
-		}
+		});
 	}
 
 	[Fact]
 	public void LTMMissionSelectTierAndMissionButtonsStartTheMission()
 	{
-		using (GameRun run = new GameRun(scene: "LTMMissionSelect"))
+		PickAndPlay("LTMMissionSelect", GameMode.eMode.LTMMissionSelect, "LTM_RARE_01", (GameRun run) =>
 		{
-			Assert.Equal(GameMode.eMode.LTMMissionSelect, Main.Instance.CurrentGameMode.Mode);
 			run.Tap(WaitForButton(run, "1", "LTMTierGrid"));
-			string rare = "LTM_RARE_01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_ltm_rare_01");
-			Assert.NotNull(WaitForButton(run, rare));
+			GameObject rare = WaitForButton(run, "LTM_RARE_01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_ltm_rare_01"));
 			Assert.Null(LabelledButton("GRIND_SHORT_01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_grind_short_01")));
-			run.Tap(LabelledButton(rare));
-			WaitForGameMode(run, "Mission01", GameMode.eMode.MainGame);
-			Assert.Equal("LTM_RARE_01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
+			run.Tap(rare);
+		});
+	}
+
+	/// <summary>
+	/// Starts at the debug scene, checks its game mode, picks with the taps given, and waits for the
+	/// mission's level with the game mode that plays it.
+	/// </summary>
+	private static void PickAndPlay(string scene, GameMode.eMode mode, string mission, Action<GameRun> pick)
+	{
+		using (GameRun run = new GameRun(scene: scene))
+		{
+			Assert.Equal(mode, Main.Instance.CurrentGameMode.Mode);
+			pick(run);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
+			Assert.Equal(mission, Singleton<MissionManager>.Instance.CurrentMissionData.id);
 		}
 	}
 
@@ -81,7 +87,7 @@ public class DebugModeTests
 	/// </summary>
 	private static GameObject LabelledButton(string text, string grid = null)
 	{
-		UILabel label = Object.FindObjectsOfType<UILabel>().FirstOrDefault((UILabel l) => l.text == text && l.gameObject.activeInHierarchy
+		UILabel label = UnityEngine.Object.FindObjectsOfType<UILabel>().FirstOrDefault((UILabel l) => l.text == text && l.gameObject.activeInHierarchy
 			&& (grid == null || l.transform.parent.parent.name == grid));
 		return label == null ? null : label.transform.parent.gameObject;
 	}
@@ -90,10 +96,5 @@ public class DebugModeTests
 	{
 		run.RunUntil(() => LabelledButton(text, grid) != null, "a button " + text);
 		return LabelledButton(text, grid);
-	}
-
-	private static void WaitForGameMode(GameRun run, string scene, GameMode.eMode mode)
-	{
-		run.RunUntil(() => Application.loadedLevelName == scene && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == mode, scene + "'s game mode");
 	}
 }
