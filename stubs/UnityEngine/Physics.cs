@@ -1,5 +1,11 @@
 // Stand-in for the game engine's physics types (4.x scripting API): colliders, rigidbodies and
-// character controllers hold their settings; nothing is simulated and every physics query finds no hit.
+// character controllers hold their settings; nothing is simulated (no forces, no contacts). The
+// queries (rays, line, sphere and capsule casts, sphere overlaps) are answered against the shapes
+// of the enabled colliders of the active objects whose layer is in the mask, nearest first; as in
+// the engine, a cast does not hit a collider it starts inside. A mesh collider counts as its
+// mesh's box.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public enum ForceMode
@@ -131,7 +137,184 @@ namespace UnityEngine
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
 		{
 			hitInfo = new RaycastHit();
+			return Cast(ray.origin, ray.direction.normalized, distance, 0f, ref hitInfo);
+		}
+
+		// The cast of a sphere of the given radius (0: a ray) from origin along the unit direction:
+		// the distance travelled to the first touch, the surface point and its normal.
+		internal bool Cast(Vector3 origin, Vector3 direction, float distance, float radius, ref RaycastHit hit)
+		{
+			float t;
+			Vector3 normal;
+			Vector3 a, b;
+			float r;
+			if (Capsule(out a, out b, out r))
+			{
+				if (!CastCapsule(origin, direction, a, b, r + radius, out t, out normal))
+				{
+					return false;
+				}
+			}
+			else if (!CastBox(origin, direction, radius, out t, out normal))
+			{
+				return false;
+			}
+			if (t > distance)
+			{
+				return false;
+			}
+			hit.distance = t;
+			hit.normal = normal;
+			hit.point = origin + direction * t - normal * radius;
+			hit.collider = this;
+			return true;
+		}
+
+		// Whether any part of the shape is within radius of the point.
+		internal bool Overlaps(Vector3 point, float radius)
+		{
+			Vector3 a, b;
+			float r;
+			if (Capsule(out a, out b, out r))
+			{
+				return (ClosestOnSegment(point, a, b) - point).magnitude <= r + radius;
+			}
+			Bounds local = LocalBounds;
+			Vector3 closest = transform.TransformPoint(local.ClosestPoint(transform.InverseTransformPoint(point)));
+			return (closest - point).magnitude <= radius;
+		}
+
+		// The round shapes as a segment and a radius in world space (a sphere is a segment of no
+		// length); false for a box.
+		internal virtual bool Capsule(out Vector3 a, out Vector3 b, out float radius)
+		{
+			a = b = Vector3.zero;
+			radius = 0f;
 			return false;
+		}
+
+		internal bool Capsule(Vector3 center, float radius, float height, int axis, out Vector3 a, out Vector3 b, out float worldRadius)
+		{
+			Vector3 scale = transform.lossyScale;
+			float s = Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
+			Vector3 half = Vector3.zero;
+			half[axis] = Mathf.Max(0f, height * 0.5f - radius);
+			a = transform.TransformPoint(center - half);
+			b = transform.TransformPoint(center + half);
+			worldRadius = radius * s;
+			return true;
+		}
+
+		private static Vector3 ClosestOnSegment(Vector3 p, Vector3 a, Vector3 b)
+		{
+			Vector3 ab = b - a;
+			float len = ab.sqrMagnitude;
+			return len <= 0f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len);
+		}
+
+		// The local box grown by the radius (in world units along each scaled axis), crossed in
+		// local space; the parameter of the affine local ray is the world distance.
+		private bool CastBox(Vector3 origin, Vector3 direction, float radius, out float t, out Vector3 normal)
+		{
+			t = 0f;
+			normal = Vector3.zero;
+			Bounds box = LocalBounds;
+			Vector3 scale = transform.lossyScale;
+			Vector3 lo = transform.InverseTransformPoint(origin);
+			Vector3 ld = transform.InverseTransformPoint(origin + direction) - lo;
+			float enter = float.NegativeInfinity;
+			float exit = float.PositiveInfinity;
+			int enterAxis = 0;
+			for (int i = 0; i < 3; i++)
+			{
+				float grow = scale[i] != 0f ? radius / Mathf.Abs(scale[i]) : 0f;
+				float min = box.min[i] - grow;
+				float max = box.max[i] + grow;
+				if (Mathf.Abs(ld[i]) < 1e-8f)
+				{
+					if (lo[i] < min || lo[i] > max)
+					{
+						return false;
+					}
+					continue;
+				}
+				float t1 = (min - lo[i]) / ld[i];
+				float t2 = (max - lo[i]) / ld[i];
+				if (t1 > t2)
+				{
+					float swap = t1;
+					t1 = t2;
+					t2 = swap;
+				}
+				if (t1 > enter)
+				{
+					enter = t1;
+					enterAxis = i;
+				}
+				exit = Mathf.Min(exit, t2);
+			}
+			if (enter > exit || enter < 0f)
+			{
+				return false;
+			}
+			Vector3 localNormal = Vector3.zero;
+			localNormal[enterAxis] = ld[enterAxis] > 0f ? -1f : 1f;
+			t = enter;
+			normal = transform.TransformDirection(localNormal).normalized;
+			return true;
+		}
+
+		private static bool CastCapsule(Vector3 origin, Vector3 direction, Vector3 a, Vector3 b, float r, out float t, out Vector3 normal)
+		{
+			t = float.PositiveInfinity;
+			normal = Vector3.zero;
+			if ((ClosestOnSegment(origin, a, b) - origin).magnitude < r)
+			{
+				return false;
+			}
+			Vector3 ab = b - a;
+			float length = ab.magnitude;
+			if (length > 0f)
+			{
+				// The side of the cylinder between the two caps.
+				Vector3 n = ab / length;
+				Vector3 dp = direction - n * Vector3.Dot(direction, n);
+				Vector3 op = (origin - a) - n * Vector3.Dot(origin - a, n);
+				float qa = Vector3.Dot(dp, dp);
+				float qb = 2f * Vector3.Dot(op, dp);
+				float qc = Vector3.Dot(op, op) - r * r;
+				float disc = qb * qb - 4f * qa * qc;
+				if (qa > 1e-12f && disc >= 0f)
+				{
+					float root = (-qb - Mathf.Sqrt(disc)) / (2f * qa);
+					float along = Vector3.Dot(origin + direction * root - a, n);
+					if (root >= 0f && along >= 0f && along <= length)
+					{
+						t = root;
+					}
+				}
+			}
+			foreach (Vector3 c in new[] { a, b })
+			{
+				Vector3 oc = origin - c;
+				float half = Vector3.Dot(oc, direction);
+				float disc = half * half - (Vector3.Dot(oc, oc) - r * r);
+				if (disc >= 0f)
+				{
+					float root = -half - Mathf.Sqrt(disc);
+					if (root >= 0f && root < t)
+					{
+						t = root;
+					}
+				}
+			}
+			if (float.IsPositiveInfinity(t))
+			{
+				return false;
+			}
+			Vector3 p = origin + direction * t;
+			normal = (p - ClosestOnSegment(p, a, b)).normalized;
+			return true;
 		}
 	}
 
@@ -151,6 +334,11 @@ namespace UnityEngine
 		public float radius { get; set; } = 0.5f;
 
 		internal override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * radius * 2f); } }
+
+		internal override bool Capsule(out Vector3 a, out Vector3 b, out float worldRadius)
+		{
+			return Capsule(center, radius, 0f, 1, out a, out b, out worldRadius);
+		}
 	}
 
 	public class CapsuleCollider : Collider
@@ -173,6 +361,11 @@ namespace UnityEngine
 				return new Bounds(center, size);
 			}
 		}
+
+		internal override bool Capsule(out Vector3 a, out Vector3 b, out float worldRadius)
+		{
+			return Capsule(center, radius, height, direction, out a, out b, out worldRadius);
+		}
 	}
 
 	public class MeshCollider : Collider
@@ -191,6 +384,11 @@ namespace UnityEngine
 		public float height { get; set; } = 2f;
 
 		internal override Bounds LocalBounds { get { return new Bounds(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f)); } }
+
+		internal override bool Capsule(out Vector3 a, out Vector3 b, out float worldRadius)
+		{
+			return Capsule(center, radius, height, 1, out a, out b, out worldRadius);
+		}
 
 		// Nothing blocks the move: the object goes the whole way.
 		public CollisionFlags Move(Vector3 motion)
@@ -360,39 +558,109 @@ namespace UnityEngine
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask) { return false; }
+		public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask)
+		{
+			RaycastHit hitInfo;
+			return Raycast(origin, direction, out hitInfo, distance, layerMask);
+		}
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			RaycastHit[] hits = SphereCastAll(origin, 0f, direction, distance, layerMask);
+			hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
+			return hits.Length > 0;
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray.origin, ray.direction, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
 
-		public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
+		public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray.origin, ray.direction, Mathf.Infinity, DefaultRaycastLayers); }
 
-		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask) { return new RaycastHit[0]; }
+		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask) { return RaycastAll(ray.origin, ray.direction, distance, layerMask); }
 
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layermask) { return new RaycastHit[0]; }
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layermask) { return SphereCastAll(origin, 0f, direction, distance, layermask); }
 
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { return false; }
+		public static bool Linecast(Vector3 start, Vector3 end, int layerMask)
+		{
+			RaycastHit hitInfo;
+			return Linecast(start, end, out hitInfo, layerMask);
+		}
 
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask)
 		{
-			hitInfo = new RaycastHit();
-			return false;
+			return Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask);
 		}
 
-		public static bool SphereCast(Ray ray, float radius, float distance, int layerMask) { return false; }
+		public static bool SphereCast(Ray ray, float radius, float distance, int layerMask) { return SphereCastAll(ray.origin, radius, ray.direction, distance, layerMask).Length > 0; }
 
-		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float distance, int layerMask) { return new RaycastHit[0]; }
+		// Every collider that the moving sphere touches, nearest first.
+		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float distance, int layerMask)
+		{
+			List<RaycastHit> hits = new List<RaycastHit>();
+			if (direction.sqrMagnitude > 0f)
+			{
+				Vector3 unit = direction.normalized;
+				foreach (Collider c in Colliders(layerMask))
+				{
+					RaycastHit hit = new RaycastHit();
+					if (c.Cast(origin, unit, distance, radius, ref hit))
+					{
+						hits.Add(hit);
+					}
+				}
+				hits.Sort((RaycastHit x, RaycastHit y) => x.distance.CompareTo(y.distance));
+			}
+			return hits.ToArray();
+		}
 
-		public static RaycastHit[] CapsuleCastAll(Vector3 point1, Vector3 point2, float radius, Vector3 direction, float distance, int layermask) { return new RaycastHit[0]; }
+		// The capsule between the two points, swept: each collider counts with the nearest of the
+		// sweeps of spheres along the capsule's axis.
+		public static RaycastHit[] CapsuleCastAll(Vector3 point1, Vector3 point2, float radius, Vector3 direction, float distance, int layermask)
+		{
+			Dictionary<Collider, RaycastHit> nearest = new Dictionary<Collider, RaycastHit>();
+			int steps = Mathf.Max(1, Mathf.CeilToInt((point2 - point1).magnitude / Mathf.Max(radius, 0.01f)));
+			for (int i = 0; i <= steps; i++)
+			{
+				foreach (RaycastHit hit in SphereCastAll(Vector3.Lerp(point1, point2, (float)i / steps), radius, direction, distance, layermask))
+				{
+					RaycastHit known;
+					if (!nearest.TryGetValue(hit.collider, out known) || hit.distance < known.distance)
+					{
+						nearest[hit.collider] = hit;
+					}
+				}
+			}
+			List<RaycastHit> hits = new List<RaycastHit>(nearest.Values);
+			hits.Sort((RaycastHit x, RaycastHit y) => x.distance.CompareTo(y.distance));
+			return hits.ToArray();
+		}
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius) { return new Collider[0]; }
+		public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, DefaultRaycastLayers); }
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) { return new Collider[0]; }
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
+		{
+			return Colliders(layerMask).FindAll((Collider c) => c.Overlaps(position, radius)).ToArray();
+		}
+
+		private static List<Collider> Colliders(int layerMask)
+		{
+			List<Collider> result = new List<Collider>();
+			foreach (GameObject go in GameObject.SceneObjects())
+			{
+				if (((1 << go.layer) & layerMask) == 0 || !go.activeInHierarchy)
+				{
+					continue;
+				}
+				foreach (Component component in go.ComponentList)
+				{
+					Collider c = component as Collider;
+					if ((object)c != null && c.enabled)
+					{
+						result.Add(c);
+					}
+				}
+			}
+			return result;
+		}
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2)
 		{
