@@ -1,5 +1,6 @@
 // Stand-in for the engine's Resources: assets are files under EngineHost.ResourcesFolder, loaded
-// by path without extension. A *.prefab file (PrefabFormat.cs) is a GameObject; any other file is
+// by path without extension. A *.prefab file (PrefabFormat.cs) is a GameObject, and so is a model
+// file (.fbx, .obj), which holds its placeholder hierarchy in the same format; any other file is
 // a TextAsset (text and bytes), or, for a file with an art extension (.png, .mat, .wav, ...), a
 // blank placeholder of that art type. A load that asks for an art type (textures, materials,
 // shaders, meshes, audio and animation clips, fonts, ...) gets a blank placeholder of that type
@@ -130,7 +131,10 @@ namespace UnityEngine
 		// `entries` are the stored files named like the asset (any extension); `read` gets one's bytes.
 		internal static Object Load(List<string> entries, string name, Type type, Func<string, byte[]> read)
 		{
-			string prefab = entries.Find((string e) => e.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase));
+			// A model file (.fbx, .obj) holds its placeholder hierarchy in the prefab format: its main
+			// asset is the model's GameObject, as the engine imports it.
+			string prefab = entries.Find((string e) => e.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase))
+				?? entries.Find((string e) => s_ArtExtensions.TryGetValue(Path.GetExtension(e), out string art) && art == "Mesh");
 			string other = entries.Find((string e) => !e.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase));
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || (type == typeof(Object) && prefab != null))
 			{
