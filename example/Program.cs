@@ -19,6 +19,9 @@ public static class Program
 
 	public const int FrameLimit = 5000;
 
+	// The layout of a mission scene's objects, shared by the mission scenes.
+	public const string MissionLevel = "Levels/MissionLevel";
+
 	public static int Main(string[] args)
 	{
 		bool keepData = Array.IndexOf(args, "--keep-data") >= 0;
@@ -105,40 +108,36 @@ public static class Program
 		EngineHost.LevelLoading -= CreateLevelObjects;
 		EngineHost.LevelLoading += CreateLevelObjects;
 		Application.LoadLevel(FirstScene);
-		try
+		for (int frame = 1; frame <= frameLimit; frame++)
 		{
-			for (int frame = 1; frame <= frameLimit; frame++)
+			EngineHost.RunFrame();
+			if (global::Main.Instance != null && global::Main.Instance.CurrentGameMode != null && global::Main.Instance.CurrentSceneData != null
+				&& Application.loadedLevelName == global::Main.Instance.CurrentSceneData.Scene)
 			{
-				EngineHost.RunFrame();
-				if (global::Main.Instance != null && global::Main.Instance.CurrentGameMode != null && global::Main.Instance.CurrentSceneData != null
-					&& Application.loadedLevelName == global::Main.Instance.CurrentSceneData.Scene)
-				{
-					return frame;
-				}
+				return frame;
 			}
-			return -1;
 		}
-		finally
-		{
-			EngineHost.LevelLoading -= CreateLevelObjects;
-		}
+		return -1;
 	}
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
-	// holds the UI root with NUI, its camera and one anchor per side, and the bundle manager;
-	// Bootup_Root runs the boot. Another level gets its scene's root object, which the game mode
-	// looks up by the level's name.
+	// holds the UI root with NUI and its colours, its camera and one anchor per side, and the bundle manager;
+	// Bootup_Root runs the boot. A mission scene (mode MainGame in SceneData.xml) gets the mission
+	// level layout as its scene's root object; another level gets an empty root. The game mode
+	// looks the root up by the level's name.
 	private static void CreateLevelObjects(string levelName)
 	{
 		if (levelName != FirstScene)
 		{
-			new GameObject(levelName + "_Root");
+			GameObject root = IsMissionScene(levelName) ? (GameObject)UnityEngine.Object.Instantiate(Resources.Load(MissionLevel)) : new GameObject();
+			root.name = levelName + "_Root";
 			return;
 		}
 		GameObject main = new GameObject("Main");
 		main.SetActive(false);
 		GameObject uiRoot = AddChild(main, "UI Root");
 		uiRoot.AddComponent<UIRoot>();
+		uiRoot.AddComponent<UIColors>();
 		uiRoot.AddComponent<NUI>();
 		GameObject camera = AddChild(uiRoot, "Camera");
 		camera.AddComponent<Camera>();
@@ -151,6 +150,20 @@ public static class Program
 		main.AddComponent<global::Main>();
 		main.SetActive(true);
 		new GameObject("Bootup_Root").AddComponent<Bootup_Root>();
+	}
+
+	private static bool IsMissionScene(string levelName)
+	{
+		XmlDocument scenes = new XmlDocument();
+		scenes.Load(Path.Combine(EngineHost.ResourcesFolder, "BundleData", "Config", "Core", "SceneData.xml"));
+		foreach (XmlNode scene in scenes.DocumentElement.SelectNodes("scene"))
+		{
+			if (scene["Scene"].InnerText.Trim() == levelName)
+			{
+				return scene["Mode"].InnerText.Trim() == "MainGame";
+			}
+		}
+		return false;
 	}
 
 	private static GameObject AddChild(GameObject parent, string name)

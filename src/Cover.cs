@@ -75,8 +75,13 @@ public class Cover : Locator
 
   //-Locals-----------------------
 
+  /// <summary>
+  /// Every out place starts Auto, so ReInit decides each by probing for obstacles.
+  /// </summary>
   protected virtual void FillOutPlaces()
   {
+    foreach (Place p in Enum.GetValues(typeof(Place)))
+      places[p] = Presence.Auto;
   }
 
   protected virtual void PostPlaceIn()

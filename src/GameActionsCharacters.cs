@@ -819,8 +819,9 @@ public class PlayerSpawn : HdEventAction
 		Player player = new Player(playerObject, null);
 		// The tuning comes from the model's player data once the player exists.
 		player.InitFromData();
-		Scene.inst.StartGame(player);
+		// The camera turns to the start cover, so the player stands in it first.
 		player.TeleportToNextStage();
+		Scene.inst.StartGame(player);
 		Singleton<MissionManager>.Instance.CurrentMission.PlayerCover = player.StartCover as PlayerCover;
 	}
 }
