@@ -1,7 +1,7 @@
 // Stand-in for the engine's player loop. Not an engine API: the host (example/, tests) sets the
 // folders and runs frames. One frame: Start of new scripts, FixedUpdate steps, Update, Invoke,
-// coroutines, LateUpdate, WaitForEndOfFrame coroutines, the destroys that are due, a pending
-// level load.
+// coroutines, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, the destroys that are due, a
+// pending level load.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -86,6 +86,10 @@ namespace UnityEngine
 			set { s_TemporaryCacheFolder = value; }
 		}
 
+		// The network as Application.internetReachability reports it, and whether WWW sends HTTP
+		// requests (default and after Reset: not reachable, as this machine is offline).
+		public static NetworkReachability InternetReachability { get; set; }
+
 		// Simulated seconds one frame lasts.
 		public static float FrameTime { get; set; } = 1f / 30f;
 
@@ -100,6 +104,9 @@ namespace UnityEngine
 		// Called when a level loads, after the old level's objects are destroyed and before
 		// OnLevelWasLoaded: the host creates the level's objects here (scenes are not written).
 		public static event Action<string> LevelLoading;
+
+		// The texts that OnGUI drew (GUI.Label) in the last frame, in drawing order.
+		public static List<string> GuiText { get; } = new List<string>();
 
 		public static void RunFrame()
 		{
@@ -125,6 +132,8 @@ namespace UnityEngine
 			RunInvokes();
 			ResumeCoroutines(Coroutine.Wait.NextFrame);
 			CallAll("LateUpdate");
+			GuiText.Clear();
+			CallAll("OnGUI");
 			ResumeCoroutines(Coroutine.Wait.EndOfFrame);
 			RunDestroys();
 			Application.RunPendingLoad();
@@ -154,9 +163,11 @@ namespace UnityEngine
 			s_Destroys.Clear();
 			Application.ResetLevel();
 			Exceptions.Clear();
+			GuiText.Clear();
 			Resources.ClearCache();
 			PlayerPrefs.Unload();
 			Time.ResetClock();
+			InternetReachability = NetworkReachability.NotReachable;
 		}
 
 		// Scripts
