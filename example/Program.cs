@@ -127,15 +127,22 @@ public static class Program
 	}
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
-	// holds the UI root with NUI and its colours, its camera and one anchor per side, and the bundle
-	// manager; Bootup_Root runs the boot (Main makes it itself when the first scene is another). A
-	// mission scene (mode MainGame in SceneData.xml) gets the mission level layout as its scene's
-	// root object; another level gets an empty root. The game mode looks the root up by the level's
-	// name. Levels loaded after boot get theirs the same way.
+	// holds the UI root with NUI (its effects, colours and map icon settings), its camera and one
+	// anchor per side, and the bundle manager; Bootup_Root runs the boot (Main makes it itself when
+	// the first scene is another). Another level gets the objects of its layout prefab
+	// (Resources/Levels/<level>) when there is one, and its scene's root object, which the game
+	// mode looks up by the level's name: for a mission scene (mode MainGame in SceneData.xml) the
+	// mission level layout shared by the mission scenes. Levels loaded after boot get theirs the
+	// same way.
 	private static void CreateLevelObjects(string levelName)
 	{
 		if (levelName != s_FirstScene || global::Main.Exists)
 		{
+			GameObject layout = Resources.Load("Levels/" + levelName) as GameObject;
+			if (layout != null)
+			{
+				UnityEngine.Object.Instantiate(layout).name = layout.name;
+			}
 			GameObject root = IsMissionScene(levelName) ? (GameObject)UnityEngine.Object.Instantiate(Resources.Load(MissionLevel)) : new GameObject();
 			root.name = levelName + "_Root";
 			return;
@@ -144,8 +151,10 @@ public static class Program
 		main.SetActive(false);
 		GameObject uiRoot = AddChild(main, "UI Root");
 		uiRoot.AddComponent<UIRoot>();
-		uiRoot.AddComponent<UIColors>();
 		uiRoot.AddComponent<NUI>();
+		uiRoot.AddComponent<NUIEffectsManager>();
+		uiRoot.AddComponent<UIColors>();
+		uiRoot.AddComponent<MapIconsSetting>();
 		GameObject camera = AddChild(uiRoot, "Camera");
 		camera.AddComponent<Camera>();
 		camera.AddComponent<UICamera>();
