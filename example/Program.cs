@@ -21,6 +21,9 @@ public static class Program
 
 	public const int FrameLimit = 5000;
 
+	// The layout of a mission scene's objects, shared by the mission scenes.
+	public const string MissionLevel = "Levels/MissionLevel";
+
 	public static int Main(string[] args)
 	{
 		bool keepData = Array.IndexOf(args, "--keep-data") >= 0;
@@ -111,23 +114,16 @@ public static class Program
 		EngineHost.LevelLoading -= CreateLevelObjects;
 		EngineHost.LevelLoading += CreateLevelObjects;
 		Application.LoadLevel(firstScene);
-		try
+		for (int frame = 1; frame <= frameLimit; frame++)
 		{
-			for (int frame = 1; frame <= frameLimit; frame++)
+			EngineHost.RunFrame();
+			if (global::Main.Instance != null && global::Main.Instance.CurrentGameMode != null && global::Main.Instance.CurrentSceneData != null
+				&& Application.loadedLevelName == global::Main.Instance.CurrentSceneData.Scene)
 			{
-				EngineHost.RunFrame();
-				if (global::Main.Instance != null && global::Main.Instance.CurrentGameMode != null && global::Main.Instance.CurrentSceneData != null
-					&& Application.loadedLevelName == global::Main.Instance.CurrentSceneData.Scene)
-				{
-					return frame;
-				}
+				return frame;
 			}
-			return -1;
 		}
-		finally
-		{
-			EngineHost.LevelLoading -= CreateLevelObjects;
-		}
+		return -1;
 	}
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
@@ -135,7 +131,9 @@ public static class Program
 	// anchor per side, and the bundle manager; Bootup_Root runs the boot (Main makes it itself when
 	// the first scene is another). Another level gets the objects of its layout prefab
 	// (Resources/Levels/<level>) when there is one, and its scene's root object, which the game
-	// mode looks up by the level's name.
+	// mode looks up by the level's name: for a mission scene (mode MainGame in SceneData.xml) the
+	// mission level layout shared by the mission scenes. Levels loaded after boot get theirs the
+	// same way.
 	private static void CreateLevelObjects(string levelName)
 	{
 		if (levelName != s_FirstScene || global::Main.Exists)
@@ -145,7 +143,8 @@ public static class Program
 			{
 				UnityEngine.Object.Instantiate(layout).name = layout.name;
 			}
-			new GameObject(levelName + "_Root");
+			GameObject root = IsMissionScene(levelName) ? (GameObject)UnityEngine.Object.Instantiate(Resources.Load(MissionLevel)) : new GameObject();
+			root.name = levelName + "_Root";
 			return;
 		}
 		GameObject main = new GameObject("Main");
@@ -170,6 +169,20 @@ public static class Program
 		{
 			new GameObject("Bootup_Root").AddComponent<Bootup_Root>();
 		}
+	}
+
+	private static bool IsMissionScene(string levelName)
+	{
+		XmlDocument scenes = new XmlDocument();
+		scenes.Load(Path.Combine(EngineHost.ResourcesFolder, "BundleData", "Config", "Core", "SceneData.xml"));
+		foreach (XmlNode scene in scenes.DocumentElement.SelectNodes("scene"))
+		{
+			if (scene["Scene"].InnerText.Trim() == levelName)
+			{
+				return scene["Mode"].InnerText.Trim() == "MainGame";
+			}
+		}
+		return false;
 	}
 
 	private static GameObject AddChild(GameObject parent, string name)
