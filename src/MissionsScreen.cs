@@ -2144,6 +2144,12 @@ public sealed class MissionsScreen : BaseHomeScreen
 	private void AddWeaponTrialsIcon(ref int iconIndex, int tier)
 	{
 	    GlobalAssaultEventData _event = Singleton<MissionManager>.Instance.GetCurrentActiveGlobalAssaultEventData();
+	    // The trial is the running event's; with none (e.g. offline, before one was adopted) there
+	    // is no trial to show, as its panel hides itself then.
+	    if (_event == null)
+	    {
+	        return;
+	    }
 	    
 	    DateTime utcNow = Util.ReliableUtcNow;
 	    

@@ -1,6 +1,6 @@
 // Stand-in for the UI widget library's (NGUI 2.x) anchor: each frame places its object at a side
 // of the screen (through the UI camera) or of a container widget, plus an offset relative to that
-// area's size; the object's depth is kept.
+// area's size; the object's depth is kept. Without a camera of its own it takes the UI camera.
 using UnityEngine;
 
 public class UIAnchor : MonoBehaviour
@@ -25,6 +25,14 @@ public class UIAnchor : MonoBehaviour
 	public UIAnchor.Side side = UIAnchor.Side.Center;
 
 	public Vector2 relativeOffset = Vector2.zero;
+
+	private void Start()
+	{
+		if (this.uiCamera == null)
+		{
+			this.uiCamera = UICamera.currentCamera;
+		}
+	}
 
 	private void Update()
 	{
