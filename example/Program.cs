@@ -1,5 +1,7 @@
 // Does the engine's part and no more: points the engine stand-in at the project's assets and at a
-// data folder, starts the time server stand-in on this machine, creates the objects of the first
+// data folder, starts the stand-ins of the time server, the content server (serving the build's
+// server copy of the bundles) and the game servers on this machine and reports the network
+// reachable, creates the objects of the first
 // scene (Fe_Bootup) with the game's own components that boot looks up, and runs frames until boot
 // has finished and the game mode of the scene it chose exists. The game's own log lines show the
 // way.
@@ -27,7 +29,10 @@ public static class Program
 		string profile = Path.Combine(EngineHost.PersistentDataFolder, Const.SaveFileName);
 		bool hadProfile = File.Exists(profile);
 		using (SntpServer timeServer = StartTimeServer())
+		using (ContentServer contentServer = StartContentServer(Path.Combine(AppContext.BaseDirectory, "ContentServer")))
+		using (GameServer gameServer = StartGameServer())
 		{
+			EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			int frames = Boot(FrameLimit);
 			if (frames < 0)
 			{
@@ -86,12 +91,40 @@ public static class Program
 	/// </summary>
 	public static SntpServer StartTimeServer()
 	{
-		XmlDocument settings = new XmlDocument();
-		settings.Load(Path.Combine(EngineHost.ResourcesFolder, "BundleData", "Config", "Core", "Settings.xml"));
-		string url = settings.DocumentElement["servertime_plugin_sntp_url"].InnerText.Trim();
+		string url = Setting("Settings.xml", "servertime_plugin_sntp_url");
 		SntpServer server = new SntpServer(int.Parse(url.Substring(url.LastIndexOf(':') + 1)));
 		server.Start();
 		return server;
+	}
+
+	/// <summary>
+	/// The content server on the port of the shipped setting cloud_front_url, serving the folder
+	/// (the build's copy: ContentServer beside this program).
+	/// </summary>
+	public static ContentServer StartContentServer(string folder)
+	{
+		ContentServer server = new ContentServer(folder, new Uri(Setting("Settings.xml", "cloud_front_url")).Port);
+		server.Start();
+		return server;
+	}
+
+	/// <summary>
+	/// The game servers (RDS and attribute service) on the port of rds_baseUrl in the shipped
+	/// Plugins.xml, with the API path and the secrets that it gives the plug-ins.
+	/// </summary>
+	public static GameServer StartGameServer()
+	{
+		GameServer server = new GameServer(new Uri(Setting("Plugins.xml", "rds_baseUrl")).Port, Setting("Plugins.xml", "rds_api_path"), Setting("Plugins.xml", "secret"), Setting("Plugins.xml", "prod_secret"));
+		server.Start();
+		return server;
+	}
+
+	// The text of the first element of that name in a shipped config table.
+	private static string Setting(string table, string name)
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.Load(Path.Combine(EngineHost.ResourcesFolder, "BundleData", "Config", "Core", table));
+		return doc.GetElementsByTagName(name)[0].InnerText.Trim();
 	}
 
 	/// <summary>

@@ -20,7 +20,7 @@ public class HdConfigData {
 	
 	public static string CloudFrontURL
 	{
-		get { return "http://cdn.example"; }
+		get { return Main.Instance.Settings.GetString("cloud_front_url").Value; }
 	}
 	
 	public static string Bucket

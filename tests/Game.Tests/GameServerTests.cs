@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class GameServerTests
+{
+	private const string EventId = "ga_week1";
+
+	/// <summary>
+	/// A boot with the game servers running: the attribute manager gets the attribute service's
+	/// server time and, signed with it, the player's attributes, with no error.
+	/// </summary>
+	[Fact]
+	public void BootGetsTheServerTimeAndTheAttributes()
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			new GameRun(online: true).Dispose();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Matches(@"AttributeManager: OnTimestampRequestFinish success:True statusCode:200 result:\d{13}", log.ToString());
+		Assert.Contains("AttributeManager: OnBasicAttributeRequestFinish success:True statusCode:200 result:{\"attributes\":{}}", log.ToString());
+	}
+
+	/// <summary>
+	/// The leaderboard through the game's RDS wrapper: a nickname registered with the name service
+	/// (and saved in the profile), a bucket of the event, two players registered in it with their
+	/// scores, ranked by score.
+	/// </summary>
+	[Fact]
+	public void NicknameEventScoresAndRanksRoundTrip()
+	{
+		using (GameRun run = new GameRun(online: true))
+		{
+			RDSWrapper rds = Singleton<RDSWrapper>.Instance;
+			RDSWrapper.ServerResult? registered = null;
+			rds.AttemptRegisterNickWithNameService("Rambo", new Dictionary<string, string> { { "ShortRangeWeapon", "SG_T1_01" } }, (success, result) => registered = result);
+			run.RunUntil(() => registered != null, "nickname registration");
+			Assert.Equal(RDSWrapper.ServerResult.success, registered);
+			Assert.Equal("Rambo", Main.Instance.PlayerInfo.stats.GetGlobalAssaultNickName());
+
+			long bucket = 0;
+			rds.RegisterWithEvent(EventId, 50, (success, bucketId, error) => bucket = bucketId);
+			run.RunUntil(() => bucket != 0, "event registration");
+			Assert.Equal(1, bucket);
+
+			int answers = 0;
+			foreach (string nick in new[] { "Rambo", "Sarge" })
+			{
+				rds.RegisterNameWithEvent(EventId, bucket, nick, (success, error) => answers += success ? 1 : 100);
+			}
+			rds.SetScore(EventId, bucket, "Rambo", 50, (success, result) => answers += success ? 1 : 100);
+			rds.SetScore(EventId, bucket, "Sarge", 120, (success, result) => answers += success ? 1 : 100);
+			run.RunUntil(() => answers >= 4, "registrations and scores");
+			Assert.Equal(4, answers);
+
+			long rank = -2;
+			List<RDSWrapper.LeaderBoardPlayer> top = null;
+			rds.GetRank(EventId, bucket, "Rambo", (success, value) => rank = value);
+			rds.GetRange(EventId, bucket, 0, 5, (success, players) => top = players);
+			run.RunUntil(() => rank != -2 && top != null, "rank and range");
+			Assert.Equal(1, rank);
+			Assert.Equal(new[] { "Sarge", "Rambo" }, top.ConvertAll(p => p.Name));
+			Assert.Equal(new[] { 120.0, 50.0 }, top.ConvertAll(p => p.Score));
+		}
+	}
+}
