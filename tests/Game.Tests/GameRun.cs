@@ -1,17 +1,22 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
-/// saved, kept under Profiles/), the time server, the boot of the first scene, then frames and the
-/// messages that a player's taps send to a widget's object. Online, the network is reachable and
-/// the content server (serving a copy of the build's server folder, which publish may change
-/// first) and the game servers run too. Dispose puts the engine's folders back and removes the
-/// data folder.
+/// saved, kept under Profiles/), the time server, the boot of the first scene (Fe_Bootup, or the
+/// scene named), then frames and the messages that a player's taps send to a widget's object.
+/// Given debug settings, the run's resources are a copy of the project's with that
+/// Debug/DebugSettings.xml, as a build ships it. Each run starts with the game's static state as a
+/// new process has it. Online, the network is reachable and the content server (serving a copy of
+/// the build's server folder, which publish may change first) and the game servers run too.
+/// Dispose puts the engine's folders back and removes the data folder.
 /// </summary>
 public sealed class GameRun : IDisposable
 {
@@ -24,12 +29,22 @@ public sealed class GameRun : IDisposable
 
 	private readonly SntpServer m_TimeServer;
 
-	public GameRun(string profile = null, bool online = false, Action<string> publish = null)
+	private readonly string m_Scene;
+
+	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null)
 	{
+		m_Scene = scene;
 		try
 		{
 			Quit();
 			Program.SetUp(Program.FindProjectFolder(AppContext.BaseDirectory), m_Data, false);
+			if (debugSettings != null)
+			{
+				string resources = Path.Combine(m_Data, "Resources");
+				Copy(EngineHost.ResourcesFolder, resources);
+				File.WriteAllText(Path.Combine(resources, "Debug", "DebugSettings.xml"), debugSettings);
+				EngineHost.ResourcesFolder = resources;
+			}
 			if (profile != null)
 			{
 				Copy(Path.Combine(AppContext.BaseDirectory, "Profiles", profile), EngineHost.PersistentDataFolder);
@@ -53,16 +68,12 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
-	// Copies the files under one folder to another.
-	private static void Copy(string from, string to)
-	{
-		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-		{
-			string copy = Path.Combine(to, Path.GetRelativePath(from, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(copy));
-			File.Copy(file, copy);
-		}
-	}
+	public ContentServer Content { get; }
+
+	public GameServer Servers { get; }
+
+	// The content server's folder (online runs).
+	public string ContentFolder { get; }
 
 	/// <summary>
 	/// Quits the game and starts it again on the same data folder (as the start's --keep-data
@@ -74,6 +85,36 @@ public sealed class GameRun : IDisposable
 		Quit();
 		EngineHost.InternetReachability = network;
 		Boot();
+	}
+
+	// The engine's world is emptied and the game's static state put back as a new process has it.
+	// The old plug-ins' finalizers would clear the static that their successors set
+	// (PluginZenmetorRDS.Get), so they do not run.
+	private static void Quit()
+	{
+		for (PluginManager.Type plugin = 0; Singleton<PluginManager>.Exists && plugin < PluginManager.Type.Count; plugin++)
+		{
+			GC.SuppressFinalize(Singleton<PluginManager>.Instance.GetPlugin(plugin));
+		}
+		EngineHost.Reset();
+		ResetStatics();
+	}
+
+	private void Boot()
+	{
+		Assert.True(Program.Boot(Program.FrameLimit, m_Scene) > 0, "boot did not reach the first scene's game mode");
+		AssertNoExceptions();
+	}
+
+	// Copies the files under one folder to another.
+	private static void Copy(string from, string to)
+	{
+		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(to, Path.GetRelativePath(from, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
 	}
 
 	private static FileStream LockPorts()
@@ -91,37 +132,86 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
-	// The engine's world is emptied and, as in a new process, the game's singletons are made anew.
-	private static void Quit()
+	// The game's static fields (singletons, the Main instance, caches, events) as the test process
+	// loaded them, and the contents of the collections they held then.
+	private static readonly List<KeyValuePair<FieldInfo, object>> s_Statics = new List<KeyValuePair<FieldInfo, object>>();
+
+	private static readonly Dictionary<object, object[]> s_Contents = new Dictionary<object, object[]>();
+
+	[ModuleInitializer]
+	internal static void CaptureStatics()
 	{
-		EngineHost.Reset();
-		// The old plug-ins' finalizers would clear the static that their successors set
-		// (PluginZenmetorRDS.Get), so they do not run.
-		for (PluginManager.Type plugin = 0; Singleton<PluginManager>.Exists && plugin < PluginManager.Type.Count; plugin++)
-		{
-			GC.SuppressFinalize(Singleton<PluginManager>.Instance.GetPlugin(plugin));
-		}
 		foreach (Type type in typeof(Main).Assembly.GetTypes())
 		{
-			if (type.BaseType != null && type.BaseType.IsGenericType && !type.BaseType.ContainsGenericParameters && type.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
+			if (type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type.GetConstructor(Type.EmptyTypes) != null)
 			{
-				type.BaseType.GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				s_Statics.Add(new KeyValuePair<FieldInfo, object>(typeof(Singleton<>).MakeGenericType(type).GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic), null));
+			}
+			if (type.ContainsGenericParameters)
+			{
+				continue;
+			}
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.IsLiteral)
+				{
+					continue;
+				}
+				object value = field.GetValue(null);
+				s_Statics.Add(new KeyValuePair<FieldInfo, object>(field, value));
+				if (value is IEnumerable && !s_Contents.ContainsKey(value) && (value is IDictionary || Add(value) != null))
+				{
+					List<object> items = new List<object>();
+					IDictionary dictionary = value as IDictionary;
+					for (IEnumerator e = dictionary != null ? dictionary.GetEnumerator() : ((IEnumerable)value).GetEnumerator(); e.MoveNext();)
+					{
+						items.Add(e.Current);
+					}
+					s_Contents[value] = items.ToArray();
+				}
 			}
 		}
 	}
 
-	private void Boot()
+	/// <summary>
+	/// Puts the game's static state back as a new process has it, as a device starts each run.
+	/// </summary>
+	private static void ResetStatics()
 	{
-		Assert.True(Program.Boot(Program.FrameLimit) > 0, "boot did not reach the first scene's game mode");
-		AssertNoExceptions();
+		foreach (KeyValuePair<FieldInfo, object> pair in s_Statics)
+		{
+			if (!pair.Key.IsInitOnly)
+			{
+				pair.Key.SetValue(null, pair.Value);
+			}
+		}
+		foreach (KeyValuePair<object, object[]> pair in s_Contents)
+		{
+			IDictionary dictionary = pair.Key as IDictionary;
+			pair.Key.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(pair.Key, null);
+			foreach (object item in pair.Value)
+			{
+				if (dictionary != null)
+				{
+					dictionary.Add(((DictionaryEntry)item).Key, ((DictionaryEntry)item).Value);
+				}
+				else
+				{
+					Add(pair.Key).Invoke(pair.Key, new object[] { item });
+				}
+			}
+		}
 	}
 
-	public ContentServer Content { get; }
-
-	public GameServer Servers { get; }
-
-	// The content server's folder (online runs).
-	public string ContentFolder { get; }
+	// The one-argument Add of a collection (list, set), with its Clear.
+	private static MethodInfo Add(object collection)
+	{
+		if (collection.GetType().GetMethod("Clear", Type.EmptyTypes) == null)
+		{
+			return null;
+		}
+		return Array.Find(collection.GetType().GetMethods(), (MethodInfo m) => m.Name == "Add" && m.GetParameters().Length == 1);
+	}
 
 	public string PersistentFolder
 	{
@@ -164,7 +254,11 @@ public sealed class GameRun : IDisposable
 	/// </summary>
 	public void Tap(string path)
 	{
-		GameObject go = Find(path);
+		Tap(Find(path));
+	}
+
+	public void Tap(GameObject go)
+	{
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
@@ -189,10 +283,7 @@ public sealed class GameRun : IDisposable
 		EngineHost.PersistentDataFolder = m_Folders[3];
 		EngineHost.TemporaryCacheFolder = m_Folders[4];
 		EngineHost.PackagedStreamingAssetsFolder = m_Folders[5];
-		if (Directory.Exists(m_Data))
-		{
-			Directory.Delete(m_Data, true);
-		}
+		Directory.Delete(m_Data, true);
 		m_PortsLock.Dispose();
 	}
 }
