@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using UnityEngine;
 using Xunit;
 
@@ -60,30 +61,60 @@ public class ContentTests
 		}
 	}
 
+	/// <summary>
+	/// The next boot applies the server's manifest to the cache it has: a cached bundle whose digest
+	/// differs from the server's entry (same version) is refused and fetched again, a bundle the
+	/// server no longer lists is removed, the rest stays.
+	/// </summary>
+	[Fact]
+	public void TheNextBootAppliesTheManifestDiffToTheCache()
+	{
+		using (GameRun run = new GameRun(online: true))
+		{
+			Publish(run.ContentFolder, (manifest, root) =>
+			{
+				ChangeStartSoft(manifest, root, 1);
+				manifest.RemoveFileInfoIfExists("bundles/local/scene_mission01.zip");
+			});
+			run.Restart();
+			Assert.Equal(1234, Main.Instance.Data.common.startSoft);
+			CacheManifest local = CacheManifest.LoadManifestFromFile(CacheManager.LocalCachePath + "manifest_local.json");
+			Assert.Null(local.GetFileInfo("bundles/local/scene_mission01.zip"));
+			Assert.False(File.Exists(CacheManager.LocalCachePath + "bundles/local/scene_mission01_v1.zip"));
+			Assert.Equal(1, local.GetFileInfo("bundles/local/config_a.zip").GetVersion());
+			Assert.True(File.Exists(CacheManager.LocalCachePath + "bundles/local/config_a_v1.zip"));
+		}
+	}
+
 	private static void PublishStartSoft(string served)
 	{
-		Publish(served, "config_core", CommonEntry, xml => xml.Replace("startSoft=\"1000\"", "startSoft=\"1234\""));
+		Publish(served, (manifest, root) => ChangeStartSoft(manifest, root, 2));
 	}
 
 	/// <summary>
-	/// Puts a newer version of a shipped bundle on the content server, as the maker's build
-	/// publishes one: the bundle with one file changed as files/.../bundle_v2.zip, its manifest
-	/// entry at version 2 with the new digest and size, the manifest as manifest_v2.json and
-	/// manifest_version.json naming it.
+	/// Publishes the next manifest on the content server as the maker's build does: the latest one
+	/// edited, as manifest_v(N+1).json, and manifest_version.json naming it.
 	/// </summary>
-	private static void Publish(string served, string bundle, string entry, Func<string, string> change)
+	private static void Publish(string served, Action<CacheManifest, string> edit)
 	{
 		string root = Path.GetDirectoryName(Directory.GetFiles(served, "manifest_version.json", SearchOption.AllDirectories)[0]);
+		int version = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "manifest_version.json"))).RootElement.GetProperty("version").GetInt32() + 1;
+		CacheManifest manifest = CacheManifest.LoadManifestFromFile(Path.Combine(root, "manifest_v" + (version - 1) + ".json"));
+		edit(manifest, root);
+		manifest.HeaderInfo.Version = version;
+		File.WriteAllText(Path.Combine(root, "manifest_v" + version + ".json"), manifest.GetManifestAsJSONString());
+		File.WriteAllText(Path.Combine(root, "manifest_version.json"), "{\"version\": " + version + ", \"time\": 0, \"bundle_version\": \"3.0.0\"}");
+	}
+
+	// Puts config_core with a start balance of 1234 on the server as the given version, with its
+	// manifest entry (digest and size of the new file).
+	private static void ChangeStartSoft(CacheManifest manifest, string root, int version)
+	{
 		string files = Path.Combine(root, "files", "bundles", "local");
-		byte[] packed = ChangeEntry(File.ReadAllBytes(Path.Combine(files, bundle + "_v1.zip")), bundle + ".bundle",
-			inner => ChangeEntry(inner, entry, data => Encoding.UTF8.GetBytes(change(Encoding.UTF8.GetString(data)))));
-		File.WriteAllBytes(Path.Combine(files, bundle + "_v2.zip"), packed);
-		CacheManifest manifest = CacheManifest.LoadManifestFromFile(Path.Combine(root, "manifest_v1.json"));
-		string sha1 = string.Concat(SHA1.HashData(packed).Select(b => b.ToString("x2")));
-		manifest.AddFileInfo(new FileInfoInManifest("bundles/local/" + bundle + ".zip", sha1, 2, 0, packed.Length));
-		manifest.HeaderInfo.Version = 2;
-		File.WriteAllText(Path.Combine(root, "manifest_v2.json"), manifest.GetManifestAsJSONString());
-		File.WriteAllText(Path.Combine(root, "manifest_version.json"), "{\"version\": 2, \"time\": 0, \"bundle_version\": \"3.0.0\"}");
+		byte[] packed = ChangeEntry(File.ReadAllBytes(Path.Combine(files, "config_core_v1.zip")), "config_core.bundle",
+			inner => ChangeEntry(inner, CommonEntry, data => Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("startSoft=\"1000\"", "startSoft=\"1234\""))));
+		File.WriteAllBytes(Path.Combine(files, "config_core_v" + version + ".zip"), packed);
+		manifest.AddFileInfo(new FileInfoInManifest("bundles/local/config_core.zip", string.Concat(SHA1.HashData(packed).Select(b => b.ToString("x2"))), version, 0, packed.Length));
 	}
 
 	// The zip with the named entry's bytes changed.

@@ -72,4 +72,29 @@ public class GameServerTests
 			Assert.Equal(new[] { 120.0, 50.0 }, top.ConvertAll(p => p.Score));
 		}
 	}
+
+	/// <summary>
+	/// The rules under the nickname and the leaderboard: a name holding a word of ProfaneNames.xml
+	/// is refused by the check the nickname popup runs; with the game servers stopped the wrapper
+	/// reports no connection (the popup's error code path) and the nickname is not saved.
+	/// </summary>
+	[Fact]
+	public void AProfaneNameIsRefusedAndWithoutTheServersTheWrapperReportsNoConnection()
+	{
+		using (GameRun run = new GameRun(online: true))
+		{
+			Assert.Equal(ProfanityChecker.NameValidationResult.disallowed, Singleton<ProfanityChecker>.Instance.IsNameValid("BIGDAMNHERO"));
+			Assert.Equal(ProfanityChecker.NameValidationResult.allowed, Singleton<ProfanityChecker>.Instance.IsNameValid("RAMBO"));
+
+			run.Servers.Stop();
+			RDSWrapper.ServerResult? registered = null;
+			long rank = 0;
+			Singleton<RDSWrapper>.Instance.AttemptRegisterNickWithNameService("Rambo", null, (success, result) => registered = result);
+			Singleton<RDSWrapper>.Instance.GetRank(EventId, 1, "Rambo", (success, value) => rank = value);
+			run.RunUntil(() => registered != null && rank != 0, "answers");
+			Assert.Equal(RDSWrapper.ServerResult.caughtException, registered);
+			Assert.Equal(-1, rank);
+			Assert.True(string.IsNullOrEmpty(Main.Instance.PlayerInfo.stats.GetGlobalAssaultNickName()));
+		}
+	}
 }
