@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -42,6 +43,64 @@ public class FrontEndTests
 			{
 				run.Find(Hub + "ShopOverlay(Clone)/Bottom/root/" + button);
 			}
+		}
+	}
+
+	private const string Map = Hub + "MissionsScreen(Clone)/";
+
+	private static GameRun OpenMap()
+	{
+		GameRun run = new GameRun(Profile);
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+		Assert.True(Main.Instance.Nui.screen is MissionsScreen);
+		// A mission new on the map is revealed by the walk through.
+		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+		return run;
+	}
+
+	private static MapIcon[] Icons(GameRun run)
+	{
+		return run.Find(Map + "Center/Map").GetComponentsInChildren<MapIcon>();
+	}
+
+	/// <summary>
+	/// B3: the map opens on the story tier with its story, grind and limited-time icons; the next
+	/// tier is locked and says why (the first tier's story is not done).
+	/// </summary>
+	[Fact]
+	public void TheMissionMapShowsTheStoryTierAndSaysWhyTheNextIsLocked()
+	{
+		using (GameRun run = OpenMap())
+		{
+			Assert.Equal(1, MissionsScreen.CurrentTier);
+			Assert.Equal(new string[] { "Grind", "LTM", "Story" }, Icons(run).Select(i => i.missionClass).OrderBy(c => c));
+			Assert.Equal("Mission01", Icons(run).Single(i => i.missionClass == "Story").missionId);
+			Assert.Equal("First Region", run.Find(Map + "Top/MissionInfoLabel").GetComponent<UILabel>().text);
+
+			run.Tap(Map + "Right/NextButton");
+			run.Frames(10);
+			Assert.Equal(2, MissionsScreen.CurrentTier);
+			Assert.Empty(Icons(run));
+			Assert.Equal("Region locked", run.Find(Map + "Center/LockIcon/LockInfo").GetComponent<UILabel>().text);
+			Assert.Contains("Complete all missions of [F9BC3E]First Region", run.Find(Map + "Center/LockIcon/UnlockInfo/text_info").GetComponent<UILabel>().text);
+		}
+	}
+
+	/// <summary>
+	/// From the map into a mission: the story icon's panel, Play, the energy charged and the
+	/// mission's scene with its game mode loaded.
+	/// </summary>
+	[Fact]
+	public void PlayOnTheMissionPanelChargesEnergyAndLoadsTheMission()
+	{
+		using (GameRun run = OpenMap())
+		{
+			float energy = Main.Instance.PlayerInfo.stats.energy;
+			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
+			run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
+			Assert.Equal(energy - Data.Mission("Mission01").energy, Main.Instance.PlayerInfo.stats.energy);
 		}
 	}
 }
