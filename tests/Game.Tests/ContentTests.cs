@@ -48,7 +48,7 @@ public class ContentTests
 			Console.SetOut(log);
 			try
 			{
-				run.Restart();
+				Assert.True(run.Restart());
 			}
 			finally
 			{
@@ -76,13 +76,32 @@ public class ContentTests
 				ChangeStartSoft(manifest, root, 1);
 				manifest.RemoveFileInfoIfExists("bundles/local/scene_mission01.zip");
 			});
-			run.Restart();
+			Assert.True(run.Restart());
 			Assert.Equal(1234, Main.Instance.Data.common.startSoft);
 			CacheManifest local = CacheManifest.LoadManifestFromFile(CacheManager.LocalCachePath + "manifest_local.json");
 			Assert.Null(local.GetFileInfo("bundles/local/scene_mission01.zip"));
 			Assert.False(File.Exists(CacheManager.LocalCachePath + "bundles/local/scene_mission01_v1.zip"));
 			Assert.Equal(1, local.GetFileInfo("bundles/local/config_a.zip").GetVersion());
 			Assert.True(File.Exists(CacheManager.LocalCachePath + "bundles/local/config_a_v1.zip"));
+		}
+	}
+
+	/// <summary>
+	/// A cache that another client version wrote (the app was updated since) is not used offline:
+	/// with the content server gone the game says it has no connection and goes no further.
+	/// </summary>
+	[Fact]
+	public void ACacheOfAnotherClientVersionIsNotUsedOffline()
+	{
+		using (GameRun run = new GameRun(online: true))
+		{
+			run.Content.Stop();
+			string path = CacheManager.LocalCachePath + "manifest_local.json";
+			File.WriteAllText(path, File.ReadAllText(path).Replace("\"client_version\": \"3.0.0\"", "\"client_version\": \"2.9.0\""));
+			Assert.False(run.Restart(600));
+			InfoPopup popup = (InfoPopup)UnityEngine.Object.FindObjectOfType(typeof(InfoPopup));
+			Assert.Equal("NETWORK ERROR", popup.transform.Find("Title").GetComponent<UILabel>().text);
+			Assert.Equal("No internet connection. Please check your connection and try again.", popup.transform.Find("TextLabel").GetComponent<UILabel>().text);
 		}
 	}
 

@@ -77,14 +77,17 @@ public sealed class GameRun : IDisposable
 
 	/// <summary>
 	/// Quits the game and starts it again on the same data folder (as the start's --keep-data
-	/// does), on the same network.
+	/// does), on the same network: whether the boot reached its first scene's game mode within the
+	/// frames.
 	/// </summary>
-	public void Restart()
+	public bool Restart(int frameLimit = Program.FrameLimit)
 	{
 		NetworkReachability network = EngineHost.InternetReachability;
 		Quit();
 		EngineHost.InternetReachability = network;
-		Boot();
+		bool booted = Program.Boot(frameLimit, m_Scene) > 0;
+		AssertNoExceptions();
+		return booted;
 	}
 
 	// The engine's world is emptied and the game's static state put back as a new process has it.
