@@ -24,6 +24,11 @@ public class AIAPValidator
         {
             gvsUrl = "http://validation-dev.example:8020";
         }
+        // The store plug-in's settings may point the validation service elsewhere.
+        if (!string.IsNullOrEmpty(Singleton<PluginManager>.Instance.Iap.GVSUrl))
+        {
+            gvsUrl = Singleton<PluginManager>.Instance.Iap.GVSUrl;
+        }
         
         string url = string.Format("{0}/service/v1/iap/validate/googleplay?gameId=" + AJavaTools.GameInfo.GetPackageName(), gvsUrl);
         url += string.Format("&{0}={1}", "uniqueRequestId", WWW.EscapeURL(receipt.Token));

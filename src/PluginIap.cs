@@ -263,6 +263,11 @@ public class PluginIap : PluginBase
 		get { return mUseGVS; }
 	}
 
+	public string GVSUrl
+	{
+		get { return mGVSUrl; }
+	}
+
 	public int RestoreTimeout
 	{
 		get { return mRestoreTimeout; }

@@ -1,6 +1,9 @@
-// Stand-in for the maker's Android billing plug-in. There is no store on this machine: the item
-// list is not available, nothing is owned, and a purchase request ends failed on the next frame.
-// Only a test may set TestCompletesPurchases to have a request answered with a receipt instead.
+// Stand-in for the maker's Android billing plug-in, as a device whose store account can pay for
+// nothing: with the network reachable the store lists the app's products (its catalog below),
+// without it the item list is not available; nothing is owned, and a purchase request ends failed
+// on the next frame. Only a test may set TestCompletesPurchases to have a request answered with a
+// receipt instead; the store keeps the receipts it issued, which the receipt validation service
+// asks it about (IsIssued).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -22,6 +25,16 @@ namespace Zenmetor.Plugins.AInAppPurchase
 
 		private static readonly StoreUser user = new StoreUser();
 
+		// The products the app has in the store: id and listed price.
+		private static readonly Dictionary<string, string> catalog = new Dictionary<string, string>
+		{
+			{ "hc_pack_01", "$0.99" },
+			{ "hc_pack_02", "$4.99" },
+		};
+
+		// The purchase tokens the store issued, with the product of each.
+		private static readonly Dictionary<string, string> issued = new Dictionary<string, string>();
+
 		/// <summary>
 		/// The store account: nobody is signed in to a store here, so it has no id.
 		/// </summary>
@@ -32,7 +45,7 @@ namespace Zenmetor.Plugins.AInAppPurchase
 
 		public static void Init()
 		{
-			Debug.Log("AInAppPurchase: no store on this device.");
+			Debug.Log("AInAppPurchase: the store account here pays for nothing.");
 		}
 
 		public static void RequestPurchase(string sku, ItemType type, string developerPayload)
@@ -43,6 +56,10 @@ namespace Zenmetor.Plugins.AInAppPurchase
 				if (TestCompletesPurchases)
 				{
 					Receipt receipt = new Receipt(sku, type, Guid.NewGuid().ToString(), developerPayload);
+					lock (issued)
+					{
+						issued[receipt.Token] = sku;
+					}
 					Raise(ReceiptReceived, new ReceiptReceivedEventArgs(receipt, sku, ResponseOrigin.PURCHASE, string.Empty));
 				}
 				else
@@ -64,12 +81,34 @@ namespace Zenmetor.Plugins.AInAppPurchase
 		{
 			NextFrame.Run(delegate
 			{
+				List<ItemDescription> items = new List<ItemDescription>();
+				bool online = Application.internetReachability != NetworkReachability.NotReachable;
+				foreach (string sku in skus)
+				{
+					if (online && catalog.ContainsKey(sku))
+					{
+						items.Add(new ItemDescription { Sku = sku, Title = sku, Description = sku, Price = catalog[sku] });
+					}
+				}
 				EventHandler<StoreItemsReceivedEventArgs> handler = StoreItemsReceived;
 				if (handler != null)
 				{
-					handler(null, new StoreItemsReceivedEventArgs(ResponseStatus.FAILED, new List<ItemDescription>()));
+					handler(null, new StoreItemsReceivedEventArgs(online ? ResponseStatus.SUCCESSFUL : ResponseStatus.FAILED, items));
 				}
 			});
+		}
+
+		/// <summary>
+		/// The store's answer to a validation service: whether it issued this purchase token for
+		/// the product.
+		/// </summary>
+		public static bool IsIssued(string sku, string token)
+		{
+			lock (issued)
+			{
+				string issuedSku;
+				return token != null && issued.TryGetValue(token, out issuedSku) && issuedSku == sku;
+			}
 		}
 
 		private static void Raise(EventHandler<ReceiptReceivedEventArgs> handler, ReceiptReceivedEventArgs args)
