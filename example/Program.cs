@@ -159,9 +159,9 @@ public static class Program
 	}
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
-	// holds the UI root with NUI (its effects, colours and map icon settings), its camera and one
-	// anchor per side, and the bundle manager; Bootup_Root runs the boot (Main makes it itself when
-	// the first scene is another). Another level gets the objects of its layout prefab
+	// holds the UI root with NUI (its effects, colours and map icon settings), its orthographic
+	// camera and one anchor per side, and the bundle manager; Bootup_Root runs the boot (Main makes
+	// it itself when the first scene is another). Another level gets the objects of its layout prefab
 	// (Resources/Levels/<level>) when there is one, and its scene's root object, which the game
 	// mode looks up by the level's name: for a mission scene (mode MainGame in SceneData.xml) the
 	// mission level layout shared by the mission scenes. Levels loaded after boot get theirs the
@@ -188,11 +188,13 @@ public static class Program
 		uiRoot.AddComponent<UIColors>();
 		uiRoot.AddComponent<MapIconsSetting>();
 		GameObject camera = AddChild(uiRoot, "Camera");
-		camera.AddComponent<Camera>();
+		Camera uiCamera = camera.AddComponent<Camera>();
+		uiCamera.orthographic = true;
+		uiCamera.orthographicSize = 1f;
 		camera.AddComponent<UICamera>();
 		foreach (UIAnchor.Side side in Enum.GetValues(typeof(UIAnchor.Side)))
 		{
-			AddChild(camera, "Anchor" + side).AddComponent<UIAnchor>().side = side;
+			AddChild(camera, side + "Anchor").AddComponent<UIAnchor>().side = side;
 		}
 		AddChild(main, "BundleManager").AddComponent<BundleManager>();
 		main.AddComponent<global::Main>();

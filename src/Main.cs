@@ -1119,11 +1119,12 @@ public class Main : MonoBehaviour
 
 	public void OnNotificationChanged(bool isEnabled)
 	{
+		this.mRobocopSettings.Notifications = isEnabled;
 	}
 
 	public bool GetNotificationSetting()
 	{
-		return true;
+		return this.mRobocopSettings.Notifications;
 	}
 
 	private void OnDrawGizmos()

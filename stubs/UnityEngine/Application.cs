@@ -1,5 +1,6 @@
 // Stand-in for the engine's Application: the Android player's facts (the network as the host
-// reports it, EngineHost.InternetReachability; not the editor),
+// reports it, EngineHost.InternetReachability; not the editor; the URLs it is asked to open are
+// kept in EngineHost.OpenedUrls),
 // folders set by EngineHost, and level loading (levels are not written: loading one destroys the
 // objects not kept by DontDestroyOnLoad and lets the host build the level's objects).
 using System;
@@ -122,6 +123,7 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 			Debug.Log("Application.OpenURL: " + url);
+			EngineHost.OpenedUrls.Add(url);
 		}
 
 		public static void Quit()

@@ -101,6 +101,10 @@ namespace UnityEngine
 		// so that the host can tell a run that went wrong.
 		public static List<Exception> Exceptions { get; } = new List<Exception>();
 
+		// Every URL that the game asked the device to open (Application.OpenURL), since the last
+		// Reset.
+		public static List<string> OpenedUrls { get; } = new List<string>();
+
 		// Called when a level loads, after the old level's objects are destroyed and before
 		// OnLevelWasLoaded: the host creates the level's objects here (scenes are not written).
 		public static event Action<string> LevelLoading;
@@ -163,6 +167,7 @@ namespace UnityEngine
 			s_Destroys.Clear();
 			Application.ResetLevel();
 			Exceptions.Clear();
+			OpenedUrls.Clear();
 			GuiText.Clear();
 			Resources.ClearCache();
 			PlayerPrefs.Unload();

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -101,6 +103,128 @@ public class FrontEndTests
 			run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
 			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
 			Assert.Equal(energy - Data.Mission("Mission01").energy, Main.Instance.PlayerInfo.stats.energy);
+		}
+	}
+
+	private const string Pause = Hub + "PausePopup/";
+
+	private const string Menu = Pause + "SettingsContainer/SettingsScreen(Clone)/Top/Menu/";
+
+	private static GameRun OpenSettings(bool online = false)
+	{
+		GameRun run = new GameRun(Profile, online: online);
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		run.Tap(Hub + "HomeScreen(Clone)/Left/Objects/SettingsButton");
+		run.Find(Pause + "SettingsContainer");
+		return run;
+	}
+
+	// A press and release at a point of the screen on the widget (its touch position is the
+	// point), with or without the click that a release on the widget sends.
+	private static void Press(GameRun run, GameObject widget, Vector2 screenPoint, bool click)
+	{
+		UICamera.currentTouch.pos = screenPoint;
+		widget.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		widget.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		if (click)
+		{
+			widget.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+		run.Frames(1);
+		run.AssertNoExceptions();
+	}
+
+	// The settings menu's entry of that id (its entries all sit in objects named Container).
+	private static GameObject MenuEntry(GameRun run, string id)
+	{
+		return run.Find(Pause + "UIGridLayout").GetComponentsInChildren<UIPopupTitle>().Single(t => t.name == id).gameObject;
+	}
+
+	/// <summary>
+	/// A6: the sound slider pressed at its middle and the notification toggle tapped are saved when
+	/// the menu closes (Settings.Save) and read back on the next start.
+	/// </summary>
+	[Fact]
+	public void SettingsAreSavedOnCloseAndReadBackOnTheNextStart()
+	{
+		string saved = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
+		try
+		{
+			using (GameRun run = OpenSettings())
+			{
+				GameObject slider = run.Find(Menu + "Sound/SettingSlider");
+				Vector3 middle = slider.transform.TransformPoint(new Vector3(slider.GetComponent<UIProgressBar>().barMaxWidth / 2f, 0f, 0f));
+				Press(run, slider, UICamera.currentCamera.WorldToScreenPoint(middle), false);
+				run.RunUntil(() => !slider.GetComponent<UISimpleSlider>().IsDamping(), "the slider's easing");
+				Assert.True(Main.Instance.RobocopSettings.Notifications);
+				run.Tap(Menu + "SettingToggle");
+				run.Tap(Pause + "CloseButton(Clone)");
+				Assert.Null(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PausePopup>());
+				Directory.CreateDirectory(saved);
+				foreach (string file in Directory.GetFiles(run.PersistentFolder))
+				{
+					File.Copy(file, Path.Combine(saved, Path.GetFileName(file)));
+				}
+			}
+			using (GameRun run = new GameRun(saved))
+			{
+				Assert.Equal(Mathf.Pow(0.5f, 2.5f), (float)Main.Instance.RobocopSettings.SoundVolume, 3);
+				Assert.False(Main.Instance.RobocopSettings.Notifications);
+			}
+		}
+		finally
+		{
+			Directory.Delete(saved, true);
+		}
+	}
+
+	/// <summary>
+	/// A6: the about and credits pages, the privacy and licences links opened on the device, and
+	/// the hidden diagnostics page after two releases in the screen's bottom right corner.
+	/// </summary>
+	[Fact]
+	public void SettingsPagesLinksAndTheHiddenDiagnosticsPage()
+	{
+		using (GameRun run = OpenSettings())
+		{
+			run.Tap(Hub + "PausePopup/UIGridLayout/Container/SettingsContainer");
+			Press(run, MenuEntry(run, "AboutContainer"), Vector2.zero, true);
+			run.Find(Pause + "AboutContainer");
+			Press(run, MenuEntry(run, "CreditsContainer"), Vector2.zero, true);
+			run.Find(Pause + "CreditsContainer");
+			Press(run, MenuEntry(run, "privacy"), Vector2.zero, true);
+			Press(run, MenuEntry(run, "licences"), Vector2.zero, true);
+			Assert.Equal(2, EngineHost.OpenedUrls.Count);
+			Assert.EndsWith("/legal", EngineHost.OpenedUrls[0]);
+			Assert.Contains("/attributions", EngineHost.OpenedUrls[1]);
+
+			GameObject close = run.Find(Pause + "CloseButton(Clone)");
+			Vector2 corner = new Vector2(Screen.width - 1, 1);
+			Press(run, close, corner, false);
+			Assert.Null(GameObject.Find(Pause + "SecretContainer"));
+			Press(run, close, corner, false);
+			Assert.Contains("Bundle Id: ", run.Find(Pause + "SecretContainer").GetComponentInChildren<UILabel>().text);
+		}
+	}
+
+	/// <summary>
+	/// A6: restoring purchases (online): the restoring popup, and as the store reports no owned
+	/// item and no end of the restore, the result at the restore's timeout; nothing is marked
+	/// restored and the button can be tapped again.
+	/// </summary>
+	[Fact]
+	public void RestorePurchasesEndsWithNothingRestored()
+	{
+		using (GameRun run = OpenSettings(true))
+		{
+			run.Tap(Menu + "IapRestoreButton");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_iap_restoring_msg"), run.Find(Hub + "IAPRestorePopup(Clone)/Text").GetComponent<UILabel>().text);
+			Assert.True(run.Find(Menu + "IapRestoreButton").GetComponent<UIMainButton>().isDisabled);
+			int frames = (int)(Singleton<PluginManager>.Instance.Iap.RestoreTimeout * 60f / EngineHost.FrameTime) + 30;
+			run.RunUntil(() => GameObject.Find(Hub + "IAPRestorePopup(Clone)/Button1") != null, "the restore's result", frames);
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_iap_restore_timedout"), run.Find(Hub + "IAPRestorePopup(Clone)/Text").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.stats.IapItemsRestored);
+			Assert.False(run.Find(Menu + "IapRestoreButton").GetComponent<UIMainButton>().isDisabled);
 		}
 	}
 }
