@@ -437,13 +437,15 @@ public class CommonShopItem : StoreConfigItem
 			int requiredHCToCompensate = stats.GetConvertCurrencyToHC(choosenCurrency, requiredDiff, unlockTier);
             Main.Instance.Nui.ShowNotEnoughCurrencyButHC(choosenCurrency, requiredHCToCompensate, requiredDiff, 
 			                           delegate () {
-				// The shortfall is bought with hard currency and then MakePurchase runs, which
-				// charges hard currency at priceOfItem again.
+				// The shortfall is bought with hard currency, then the item for its chosen price.
 				if (stats.IsEnoughMoney("hard", requiredHCToCompensate))
 				{
 					stats.SpendMoney("hard", requiredHCToCompensate, "soft currency", "money");
 					stats.EarnMoney(choosenCurrency, requiredDiff, "hard currency", "money");
-					MakePurchase();
+					if (stats.SpendMoney(choosenCurrency, choosenPrice, nameId, GetCategory()))
+					{
+						OnPurchase();
+					}
 				}
 				else
 				{

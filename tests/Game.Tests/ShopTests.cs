@@ -1,0 +1,101 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The shop and the upgrade trees as a player past the tutorial reaches them from the home hub
+/// (profile PastTutorial: 1000 soft currency, 50 hard, the three start weapons and the start suit).
+/// </summary>
+public class ShopTests
+{
+	private const string Profile = "PastTutorial";
+
+	private const string Hub = "Main/UI Root/Camera/";
+
+	private const string Shop = Hub + "ShopScreen(Clone)/";
+
+	private static StatsSave.Controller Stats
+	{
+		get { return Main.Instance.PlayerInfo.stats; }
+	}
+
+	private static GameRun Home(string profile = Profile)
+	{
+		GameRun run = new GameRun(profile);
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		return run;
+	}
+
+	// The weapons shop's list of one range (Short, Medium or Long), the plate of the item selected.
+	private static GameRun WeaponsOfRange(string range, string item, string profile = Profile)
+	{
+		GameRun run = Home(profile);
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+		run.Tap(Shop + "BottomButtons/" + range + "RangeButton");
+		run.Tap(Plate(run, item).gameObject);
+		return run;
+	}
+
+	private static CommonShopItemPlate Plate(GameRun run, string item)
+	{
+		return run.Find(Shop + "Bottom/Items/List/Grid").GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item.id == item);
+	}
+
+	// The selected item's first and second buy buttons, as the shop creates them.
+	private static UIMainButton BuyButton(GameRun run, int index)
+	{
+		return run.Find(Shop + "BottomRight").GetComponentsInChildren<UIMainButton>(true)[index];
+	}
+
+	/// <summary>
+	/// E1: a weapon bought for hard currency: its plate, the price on the buy button, the
+	/// confirmation, the currency spent and the weapon owned and equipped, as the next start finds it.
+	/// </summary>
+	[Fact]
+	public void AWeaponBoughtForHardCurrencyIsConfirmedPaidAndEquipped()
+	{
+		using (GameRun run = WeaponsOfRange("Short", "SG_T1_02"))
+		{
+			UIMainButton buy = BuyButton(run, 0);
+			Assert.Equal("40", buy.label2.text);
+			run.Tap(buy.gameObject);
+			Assert.Equal(UIUtil.FormatCurrencyString(40, "hard"), run.Find(Hub + "ConfirmationPopup/PurchasePopup(Clone)/PriceBlock/Price").GetComponent<UILabel>().text);
+			Assert.Equal(50, Stats.hardCurrency);
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(10, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_02", CostumeData.eCostumeType.Player));
+
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SG_T1_02"));
+			Assert.Equal(10, Stats.hardCurrency);
+			Assert.Equal(1000, Stats.softCurrency);
+		}
+	}
+
+	private const string NoCurrency = Hub + "NotEnoughCurrencyPopup/NoCurrencyPopup(Clone)/";
+
+	/// <summary>
+	/// A shortfall spends nothing: short of hard currency the popup offers the bank; short of soft
+	/// currency it offers to cover the difference with hard currency (4000 soft at tier 1 is
+	/// 4000 x 0.0004 x 20 = 32 hard), which buys the weapon for its soft price.
+	/// </summary>
+	[Fact]
+	public void AShortfallIsCoveredByConvertingHardCurrency()
+	{
+		using (GameRun run = WeaponsOfRange("Short", "SG_T1_03"))
+		{
+			run.Tap(BuyButton(run, 0).gameObject);
+			Assert.Equal("loc_not_enough_hard_currency", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
+			run.Tap(NoCurrency + "CancelButton");
+			Assert.Null(GameObject.Find(NoCurrency));
+			Assert.Equal(50, Stats.hardCurrency);
+
+			run.Tap(BuyButton(run, 1).gameObject);
+			Assert.EndsWith(" 32", run.Find(NoCurrency + "ConfirmButton/Label1").GetComponent<UILabel>().text);
+			run.Tap(NoCurrency + "ConfirmButton");
+			Assert.Equal(18, Stats.hardCurrency);
+			Assert.Equal(0, Stats.softCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SG_T1_03"));
+		}
+	}
+}
