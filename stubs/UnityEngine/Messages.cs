@@ -55,12 +55,17 @@ namespace UnityEngine
 			}
 		}
 
+		// Calls a callback with its argument, or without it when the callback omits it.
 		internal static void Call(MonoBehaviour target, string name, object arg)
 		{
 			MethodInfo m = Find(target.GetType(), name, 1);
 			if (m != null)
 			{
 				Invoke(target, m, new object[] { arg });
+			}
+			else
+			{
+				Call(target, name);
 			}
 		}
 

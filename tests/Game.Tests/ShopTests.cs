@@ -32,8 +32,15 @@ public class ShopTests
 		GameRun run = Home(profile);
 		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
 		run.Tap(Shop + "BottomButtons/" + range + "RangeButton");
-		run.Tap(Plate(run, item).gameObject);
+		Select(run, item);
 		return run;
+	}
+
+	// A tap on a weapon's plate; its buttons are set once its model has loaded.
+	private static void Select(GameRun run, string item)
+	{
+		run.Tap(Plate(run, item).gameObject);
+		run.RunUntil(() => ((ShopScreen)Main.Instance.Nui.screen).IsWeaponLoaded(), "the weapon's model");
 	}
 
 	private static CommonShopItemPlate Plate(GameRun run, string item)
@@ -96,6 +103,34 @@ public class ShopTests
 			Assert.Equal(18, Stats.hardCurrency);
 			Assert.Equal(0, Stats.softCurrency);
 			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SG_T1_03"));
+		}
+	}
+
+	/// <summary>
+	/// E2: the loadout from the shop: a bought weapon is equipped in its range's slot; Equip on
+	/// another owned weapon of that range puts it in the slot instead, as the next start finds it.
+	/// </summary>
+	[Fact]
+	public void EquipPutsAnOwnedWeaponInItsRangeSlot()
+	{
+		using (GameRun run = WeaponsOfRange("Short", "SG_T1_02"))
+		{
+			run.Tap(BuyButton(run, 0).gameObject);
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Select(run, "SG_T1_01");
+			UIMainButton equip = BuyButton(run, 0);
+			Assert.Equal("loc_equip", equip.label1.text);
+			run.Tap(equip.gameObject);
+			Assert.Equal("loc_equipped", Plate(run, "SG_T1_01").statusLabel.text);
+			Assert.Equal("loc_owned", Plate(run, "SG_T1_02").statusLabel.text);
+
+			// The app's suspend saves the profile.
+			EngineHost.ApplicationPause(true);
+			run.Frames(1);
+			Assert.True(run.Restart());
+			WeaponsSave.Controller weapons = Main.Instance.PlayerInfo.weapons;
+			Assert.True(weapons.IsEquipped("SG_T1_01", CostumeData.eCostumeType.Player));
+			Assert.Equal(new[] { "SG_T1_01", "AR_T1_01", "SR_T1_DU_SRT1DU" }.OrderBy(w => w), weapons.EnumerateWeaponsInInventory(CostumeData.eCostumeType.Player).OrderBy(w => w));
 		}
 	}
 }
