@@ -273,12 +273,11 @@ public class CommonShopItem : StoreConfigItem
     }
 	
 	/// <summary>
-	/// Always spends hard currency at priceOfItem, whatever the currency field holds; nothing is
-	/// given if spending fails.
+	/// Spends priceOfItem in the item's currency; nothing is given if spending fails.
 	/// </summary>
 	public void MakePurchase()
 	{
-		if (Main.Instance.PlayerInfo.stats.SpendMoney("hard", priceOfItem, nameId, GetCategory())) {
+		if (Main.Instance.PlayerInfo.stats.SpendMoney(currency, priceOfItem, nameId, GetCategory())) {
 			OnPurchase ();
 		}
 	}

@@ -133,4 +133,37 @@ public class ShopTests
 			Assert.Equal(new[] { "SG_T1_01", "AR_T1_01", "SR_T1_DU_SRT1DU" }.OrderBy(w => w), weapons.EnumerateWeaponsInInventory(CostumeData.eCostumeType.Player).OrderBy(w => w));
 		}
 	}
+
+	/// <summary>
+	/// E4: the consumables: the secondary fire button lists the medkit's packs; one bought for soft
+	/// currency is confirmed, paid and given; one the profile cannot afford spends nothing.
+	/// </summary>
+	[Fact]
+	public void AConsumablePackBoughtIsPaidAndGiven()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+			run.Tap(Shop + "BottomButtons/SecondaryFireButton");
+			ConsumableShopItemPlate[] packs = run.Find(Shop + "Center/Consumables/List/Grid").GetComponentsInChildren<ConsumableShopItemPlate>();
+			Assert.Equal(2, packs.Length);
+			int medkits = Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
+
+			run.Tap(packs[1].GetComponentInChildren<UIMainButton>().gameObject);
+			Assert.Equal("loc_not_enough_hard_currency", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
+			run.Tap(NoCurrency + "CancelButton");
+
+			UIMainButton buy = packs[0].GetComponentInChildren<UIMainButton>();
+			Assert.Equal("100", buy.label2.text);
+			run.Tap(buy.gameObject);
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(900, Stats.softCurrency);
+			Assert.Equal(50, Stats.hardCurrency);
+			Assert.Equal(medkits + 1, Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit"));
+
+			Assert.True(run.Restart());
+			Assert.Equal(medkits + 1, Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit"));
+			Assert.Equal(900, Stats.softCurrency);
+		}
+	}
 }
