@@ -56,6 +56,7 @@ public class StoreConfig
 		bundle.LoadTextAsync(HdUtils.GetConfigPath("HelmetItems.xml"), ParseHelmetItems, BundleJob.AssetType.Config);
         bundle.LoadTextAsync(HdUtils.GetConfigPath("CollectableItems.xml"), ParseCollectableItems, BundleJob.AssetType.Config);
 		bundle.LoadTextAsync(HdUtils.GetConfigPath("ConsumableItems.xml"), ParseConsumables, BundleJob.AssetType.Config);
+		bundle.LoadTextAsync(HdUtils.GetConfigPath("AbilityItems.xml"), ParseAbilityItems, BundleJob.AssetType.Config);
 		bundle.LoadTextAsync(HdUtils.GetConfigPath("BoxItems.xml"), ParseBoxItems, BundleJob.AssetType.Config);
 		bundle.LoadTextAsync(HdUtils.GetConfigPath("IAPItems.xml"), ParseIAPItems, BundleJob.AssetType.Config);
 		bundle.LoadTextAsync(HdUtils.GetConfigPath("PackItems.xml"), ParsePackItems, BundleJob.AssetType.Config);
@@ -218,6 +219,15 @@ public class StoreConfig
 
         var halper = Data.LoadIntoDictionary<ConsumableShopItem, ConsumableShopItem>(assetData, filePath, "consumable_item");
 		foreach (KeyValuePair<string, ConsumableShopItem> kvp in halper) {
+			
+			mAllItems.Add(kvp.Key, kvp.Value);
+		}
+	}
+
+	public void ParseAbilityItems(object assetData, string filePath){
+
+        var halper = Data.LoadIntoDictionary<AbilityShopItem, AbilityShopItem>(assetData, filePath, "ability_item");
+		foreach (KeyValuePair<string, AbilityShopItem> kvp in halper) {
 			
 			mAllItems.Add(kvp.Key, kvp.Value);
 		}

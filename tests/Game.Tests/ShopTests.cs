@@ -166,4 +166,32 @@ public class ShopTests
 			Assert.Equal(900, Stats.softCurrency);
 		}
 	}
+
+	/// <summary>
+	/// E5: a weapon pack in the specials shop: its contents on the pack plates, bought for hard
+	/// currency and confirmed: its weapon, medkits, ability and soft currency are given, with the
+	/// purchase message, as the next start finds them.
+	/// </summary>
+	[Fact]
+	public void AWeaponPackBoughtGivesItsContents()
+	{
+		using (GameRun run = Home())
+		{
+			int medkits = Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			run.Tap(Plate(run, "PACK_WEAPON_01").gameObject);
+			Assert.Equal("x2", run.Find(Shop + "Right/Pack/Plate2/count").GetComponent<UILabel>().text);
+			run.Tap(Shop + "PackItems/PackButton");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			run.Find(Hub + "InfoPopup(Clone)");
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.Equal(1500, Stats.softCurrency);
+
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("AR_T1_03"));
+			Assert.True(Main.Instance.PlayerInfo.abilities.HasAbility("ABILITY_SCAN"));
+			Assert.Equal(medkits + 2, Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit"));
+			Assert.Equal(1500, Stats.softCurrency);
+		}
+	}
 }
