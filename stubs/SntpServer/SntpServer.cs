@@ -1,5 +1,6 @@
 // Stand-in for the time server the game asks (setting servertime_plugin_sntp_url): a small SNTP
-// (RFC 4330) responder on loopback that answers from this machine's clock.
+// (RFC 4330) responder on loopback that answers from this machine's clock, moved on by Offset (a
+// test's stand-in for time passing on the server between two runs).
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -23,6 +24,11 @@ public class SntpServer : IDisposable
 		mSocket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 		mSocket.Client.Bind(new IPEndPoint(IPAddress.Loopback, port));
 	}
+
+	/// <summary>
+	/// Added to this machine's clock in the answers.
+	/// </summary>
+	public TimeSpan Offset { get; set; }
 
 	public int Port
 	{
@@ -65,7 +71,7 @@ public class SntpServer : IDisposable
 			{
 				return;
 			}
-			DateTime received = DateTime.UtcNow;
+			DateTime received = DateTime.UtcNow + Offset;
 			// Only client requests (mode 3) of full length are answered.
 			if (request.Length < 48 || (request[0] & 0x07) != 3)
 			{
@@ -85,7 +91,7 @@ public class SntpServer : IDisposable
 			// The originate timestamp is the client's transmit timestamp, copied as is.
 			Array.Copy(request, 40, reply, 24, 8);
 			WriteTimestamp(reply, 32, received);
-			WriteTimestamp(reply, 40, DateTime.UtcNow);
+			WriteTimestamp(reply, 40, DateTime.UtcNow + Offset);
 			try
 			{
 				mSocket.Send(reply, reply.Length, client);

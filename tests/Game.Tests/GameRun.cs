@@ -72,6 +72,12 @@ public sealed class GameRun : IDisposable
 
 	public GameServer Servers { get; }
 
+	// The time server (its Offset moves the server's clock on for the next run).
+	public SntpServer TimeServer
+	{
+		get { return m_TimeServer; }
+	}
+
 	// The content server's folder (online runs).
 	public string ContentFolder { get; }
 
