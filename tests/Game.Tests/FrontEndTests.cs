@@ -147,34 +147,20 @@ public class FrontEndTests
 	[Fact]
 	public void SettingsAreSavedOnCloseAndReadBackOnTheNextStart()
 	{
-		string saved = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-		try
+		using (GameRun run = OpenSettings())
 		{
-			using (GameRun run = OpenSettings())
-			{
-				GameObject slider = run.Find(Menu + "Sound/SettingSlider");
-				Vector3 middle = slider.transform.TransformPoint(new Vector3(slider.GetComponent<UIProgressBar>().barMaxWidth / 2f, 0f, 0f));
-				Press(run, slider, UICamera.currentCamera.WorldToScreenPoint(middle), false);
-				run.RunUntil(() => !slider.GetComponent<UISimpleSlider>().IsDamping(), "the slider's easing");
-				Assert.True(Main.Instance.RobocopSettings.Notifications);
-				run.Tap(Menu + "SettingToggle");
-				run.Tap(Pause + "CloseButton(Clone)");
-				Assert.Null(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PausePopup>());
-				Directory.CreateDirectory(saved);
-				foreach (string file in Directory.GetFiles(run.PersistentFolder))
-				{
-					File.Copy(file, Path.Combine(saved, Path.GetFileName(file)));
-				}
-			}
-			using (GameRun run = new GameRun(saved))
-			{
-				Assert.Equal(Mathf.Pow(0.5f, 2.5f), (float)Main.Instance.RobocopSettings.SoundVolume, 3);
-				Assert.False(Main.Instance.RobocopSettings.Notifications);
-			}
-		}
-		finally
-		{
-			Directory.Delete(saved, true);
+			GameObject slider = run.Find(Menu + "Sound/SettingSlider");
+			Vector3 middle = slider.transform.TransformPoint(new Vector3(slider.GetComponent<UIProgressBar>().barMaxWidth / 2f, 0f, 0f));
+			Press(run, slider, UICamera.currentCamera.WorldToScreenPoint(middle), false);
+			run.RunUntil(() => !slider.GetComponent<UISimpleSlider>().IsDamping(), "the slider's easing");
+			Assert.True(Main.Instance.RobocopSettings.Notifications);
+			run.Tap(Menu + "SettingToggle");
+			run.Tap(Pause + "CloseButton(Clone)");
+			Assert.Null(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PausePopup>());
+
+			Assert.True(run.Restart());
+			Assert.Equal(Mathf.Pow(0.5f, 2.5f), (float)Main.Instance.RobocopSettings.SoundVolume, 3);
+			Assert.False(Main.Instance.RobocopSettings.Notifications);
 		}
 	}
 
@@ -225,6 +211,100 @@ public class FrontEndTests
 			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_iap_restore_timedout"), run.Find(Hub + "IAPRestorePopup(Clone)/Text").GetComponent<UILabel>().text);
 			Assert.False(Main.Instance.PlayerInfo.stats.IapItemsRestored);
 			Assert.False(run.Find(Menu + "IapRestoreButton").GetComponent<UIMainButton>().isDisabled);
+		}
+	}
+
+	// Saved by the game past the tutorial, its clock (the time server's) two days behind, with its
+	// daily bonus timer started and its energy and fury energy spent then (see README).
+	private const string AwayProfile = "BackAfterTwoDays";
+
+	private static GameObject Window(string name)
+	{
+		return GameObject.Find(Hub + name + "(Clone)");
+	}
+
+	/// <summary>
+	/// F1 and A7: two days after the last start, the time server's clock gives a daily bonus: the
+	/// start opens its screen, the claim gives today's reward and saves it; a second claim in the
+	/// same interval gives nothing.
+	/// </summary>
+	[Fact]
+	public void TheDailyBonusIsClaimedOncePerInterval()
+	{
+		using (GameRun run = new GameRun(AwayProfile))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus screen");
+			Assert.InRange((Util.ReliableUtcNow - DateTime.UtcNow).TotalSeconds, -5, 5);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			int soft = stats.softCurrency;
+			int count = stats.DailyBonusRewardCount;
+			DailyBonusData today = DailyBonusManager.Instance.GetCurrentDayRewardData();
+
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			run.Find(Hub + "DailyBonusRewardPopup(Clone)");
+			Assert.Equal(soft + today.rewardCount, stats.softCurrency);
+			Assert.Equal(count + 1, stats.DailyBonusRewardCount);
+			run.Frames(2);
+			Assert.Contains("<softCurrency>" + stats.softCurrency + "</softCurrency>", File.ReadAllText(Path.Combine(run.PersistentFolder, Const.SaveFileName)));
+			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+			Assert.Null(GameObject.Find(Hub + "HomeOverlay(Clone)/TopLeft/TimeErrorBlock"));
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/DailyBonusButton");
+			Assert.True(Main.Instance.Nui.screen is DailyBonusScreen);
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+			Assert.Null(Window("DailyBonusRewardPopup"));
+			Assert.Equal(soft + today.rewardCount, stats.softCurrency);
+			Assert.Equal(count + 1, stats.DailyBonusRewardCount);
+		}
+	}
+
+	/// <summary>
+	/// E12: energy and fury energy spent two days ago have come back in full by the time server's
+	/// clock.
+	/// </summary>
+	[Fact]
+	public void SpentEnergyRegeneratesByServerTime()
+	{
+		using (GameRun run = new GameRun(AwayProfile))
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => stats.energy == stats.maxEnergy && stats.furyEnergy == stats.maxFuryEnergy, "the regeneration");
+		}
+	}
+
+	/// <summary>
+	/// A7 and E12 with the time server not answering: the clock mark opens the time error popup;
+	/// energy does not come back, a mission start opens the not-enough-energy popup, whose refill
+	/// for hard currency fills the energy.
+	/// </summary>
+	[Fact]
+	public void WithoutServerTimeEnergyStaysSpentAndIsRefilledForHardCurrency()
+	{
+		using (GameRun run = new GameRun(AwayProfile, timeServer: false))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Frames(60);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			Assert.False(Util.IsServerTimeAvailable());
+			Assert.Equal(0f, stats.energy);
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/TimeErrorBlock");
+			Assert.Equal("The game time could not be checked. Connect to the internet and try again.", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
+			run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+			Assert.Equal("Home", Application.loadedLevelName);
+			int hard = stats.hardCurrency;
+			int price = HdUtils.GetInstantHCforTime(TimeSpan.FromMinutes(stats.MinutesLeftTillMaxEnergy()).TotalSeconds);
+			run.Tap(Hub + "NotEnoughEnergyPopup(Clone)/Button1");
+			Assert.Null(Window("NotEnoughEnergyPopup"));
+			Assert.Equal(stats.maxEnergy, stats.energy);
+			Assert.Equal(hard - price, stats.hardCurrency);
 		}
 	}
 }
