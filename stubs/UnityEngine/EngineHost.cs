@@ -1,7 +1,7 @@
 // Stand-in for the engine's player loop. Not an engine API: the host (example/, tests) sets the
 // folders and runs frames. One frame: Start of new scripts, FixedUpdate steps, Update, Invoke,
-// coroutines, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, the destroys that are due, a
-// pending level load.
+// coroutines, the navigation agents' travel, the Animators' root motion, LateUpdate, OnGUI,
+// WaitForEndOfFrame coroutines, the destroys that are due, a pending level load.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -131,6 +131,8 @@ namespace UnityEngine
 			CallAll("Update");
 			RunInvokes();
 			ResumeCoroutines(Coroutine.Wait.NextFrame);
+			NavMeshAgent.StepAll(Time.deltaTime);
+			Animator.StepAll(Time.deltaTime);
 			CallAll("LateUpdate");
 			GuiText.Clear();
 			CallAll("OnGUI");

@@ -1,6 +1,7 @@
 // Stand-in for the game engine's navigation types (4.x scripting API, namespace UnityEngine). No navigation
-// mesh is loaded and nothing is simulated: as with physics, the world holds no obstacle, so every point is
-// on the mesh, a ray meets no edge and a path is the straight line. Agents only hold their settings.
+// mesh is loaded: the ground is open, so every point is on the mesh, a ray meets no edge and a path is the
+// straight line. An agent with a path goes along it at its speed each frame (its velocity), moving its
+// object itself when it updates the position, else leaving that to its Animator's root motion.
 namespace UnityEngine
 {
 	public enum NavMeshPathStatus
@@ -137,6 +138,36 @@ namespace UnityEngine
 		public void Stop() { m_Stopped = true; }
 
 		public void Move(Vector3 offset) { transform.position += offset; }
+
+		// One frame of the agents' travel: towards the destination at full speed, stopping on it.
+		internal static void StepAll(float deltaTime)
+		{
+			foreach (GameObject go in GameObject.SceneObjects())
+			{
+				NavMeshAgent agent = go.activeInHierarchy ? go.GetComponent<NavMeshAgent>() : null;
+				if ((object)agent == null || !agent.enabled)
+				{
+					continue;
+				}
+				Vector3 toGo = agent.m_Destination - go.transform.position;
+				toGo.y = 0f;
+				float step = agent.speed * deltaTime;
+				if (!agent.hasPath || agent.m_Stopped || toGo.magnitude <= Mathf.Max(step, 0.01f))
+				{
+					agent.velocity = Vector3.zero;
+					if (agent.hasPath && !agent.m_Stopped && agent.updatePosition)
+					{
+						go.transform.position += toGo;
+					}
+					continue;
+				}
+				agent.velocity = toGo.normalized * agent.speed;
+				if (agent.updatePosition)
+				{
+					go.transform.position += agent.velocity * deltaTime;
+				}
+			}
+		}
 	}
 
 	public class NavMeshObstacle : Behaviour

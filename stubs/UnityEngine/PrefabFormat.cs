@@ -9,7 +9,7 @@
 //                              object are its children (in file order)
 //     active false             activeSelf (default true)
 //     tag <tag>                tag (default Untagged)
-//     layer <n>                layer (default 0)
+//     layer <n>                layer, by number or name (default 0)
 //     position <x> <y> <z>     local position
 //     rotation <x> <y> <z>     local rotation as Euler angles in degrees
 //     scale <x> <y> <z>        local scale
@@ -130,7 +130,8 @@ namespace UnityEngine
 					go.tag = rest;
 					break;
 				case "layer":
-					go.layer = int.Parse(rest, CultureInfo.InvariantCulture);
+					int number;
+					go.layer = int.TryParse(rest, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) ? number : LayerMask.NameToLayer(rest);
 					break;
 				case "position":
 					go.transform.localPosition = (Vector3)ParseValue(rest, typeof(Vector3), null);

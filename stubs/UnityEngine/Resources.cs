@@ -2,9 +2,10 @@
 // by path without extension. A *.prefab file (PrefabFormat.cs) is a GameObject, and so is a model
 // file (.fbx, .obj), which holds its placeholder hierarchy in the same format; any other file is
 // a TextAsset (text and bytes), or, for a file with an art extension (.png, .mat, .wav, ...), a
-// blank placeholder of that art type. A load that asks for an art type (textures, materials,
-// shaders, meshes, audio and animation clips, fonts, ...) gets a blank placeholder of that type
-// even when no file holds it. Anything else that is not there is null, as in the engine.
+// blank placeholder of that art type (but a controller file is read, see
+// RuntimeAnimatorController). A load that asks for an art type (textures, materials, shaders,
+// meshes, audio and animation clips, fonts, ...) gets a blank placeholder of that type even when no
+// file holds it. Anything else that is not there is null, as in the engine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -148,6 +149,10 @@ namespace UnityEngine
 					return go;
 				}
 				return go.GetComponent(type);
+			}
+			if (type == typeof(RuntimeAnimatorController) && other != null && other.EndsWith(".controller", StringComparison.OrdinalIgnoreCase))
+			{
+				return RuntimeAnimatorController.Parse(System.Text.Encoding.UTF8.GetString(read(other)), name);
 			}
 			if (IsArt(type))
 			{
