@@ -5,8 +5,9 @@ using UnityEngine;
 
 /// <summary>
 /// Loads the models, and the breakable limbs, of the listed characters and puts them in the
-/// character pool, so that later spawns find them. The action finishes once every load has
-/// answered.
+/// character pool, so that later spawns find them; with them, the animation controller of each
+/// animated model's kind and the models of the weapons the characters carry. The action finishes
+/// once every load has answered.
 /// </summary>
 public class InitCharacterPool : HdEventAction
 {
@@ -14,6 +15,11 @@ public class InitCharacterPool : HdEventAction
 	/// Model names in the character data name prefabs under this folder.
 	/// </summary>
 	public const string CharacterPrefabPath = "BundleData/Character/{0}.prefab";
+
+	/// <summary>
+	/// A character kind's controller, by its key (the kind and "Controller"), as the player's.
+	/// </summary>
+	public const string ControllerPath = "BundleData/Animations/Controllers/{0}/{0}.prefab";
 
 	private class PoolLoad
 	{
@@ -25,6 +31,9 @@ public class InitCharacterPool : HdEventAction
 	}
 
 	private Dictionary<string, PoolLoad> mLoads = new Dictionary<string, PoolLoad>();
+
+	// Controllers and weapon models asked for and not yet in, by their pool keys.
+	private Dictionary<string, BundleHandle> mSharedLoads = new Dictionary<string, BundleHandle>();
 
 	public InitCharacterPool(InitCharacterPoolData data)
 		: base(data)
@@ -49,6 +58,11 @@ public class InitCharacterPool : HdEventAction
 			if (characterData == null)
 			{
 				continue;
+			}
+
+			foreach (WeaponData weapon in Weapons(characterData))
+			{
+				LoadShared(weapon.id + "_Item", weapon.modelPath + ".fbx", CharacterPool.AssetLoader.AssetType.Item);
 			}
 
 			PoolLoad load = new PoolLoad();
@@ -86,7 +100,55 @@ public class InitCharacterPool : HdEventAction
 
 	public override bool Update(float deltaTime)
 	{
-		return mLoads.Count == 0;
+		return mLoads.Count == 0 && mSharedLoads.Count == 0;
+	}
+
+	/// <summary>
+	/// The weapons a character may be given: each one its data names, by id, else the tier 0
+	/// weapons of that type (as Bot picks them).
+	/// </summary>
+	private static IEnumerable<WeaponData> Weapons(EnemyData data)
+	{
+		foreach (string name in Util.HumanListToDict(data.weapons).Keys.Where(w => w != string.Empty).Select(w => w.ToLower()))
+		{
+			List<WeaponData> byId = Main.Instance.Data.weapons.Values.Where(w => w.id.ToLower() == name).ToList();
+			foreach (WeaponData weapon in byId.Any() ? byId : Main.Instance.Data.weapons.Values.Where(w => w.type.ToString().ToLower() == name && w.tier == 0))
+			{
+				yield return weapon;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Asks once for an asset that characters share, unless the pool holds it already.
+	/// </summary>
+	private void LoadShared(string key, string path, CharacterPool.AssetLoader.AssetType type)
+	{
+		CharacterPool pool = Singleton<CharacterPool>.Instance;
+		bool pooled = type == CharacterPool.AssetLoader.AssetType.Item ? pool.GetLoadedItem(key.Substring(0, key.Length - "_Item".Length)) != null : pool.GetLoadedController(key) != null;
+		if (pooled || mSharedLoads.ContainsKey(key))
+		{
+			return;
+		}
+		mSharedLoads.Add(key, new BundleHandle(key));
+		CharacterPool.AssetLoader.LoadAsset(path, key, mSharedLoads[key], type, 0, OnSharedLoaded);
+	}
+
+	/// <summary>
+	/// The pool gives the handle up once it holds the asset.
+	/// </summary>
+	private void OnSharedLoaded(Object asset, string key, CharacterPool.AssetLoader.AssetType type, int index)
+	{
+		BundleHandle handle = mSharedLoads[key];
+		mSharedLoads.Remove(key);
+		if (type == CharacterPool.AssetLoader.AssetType.Item)
+		{
+			Singleton<CharacterPool>.Instance.AddItemToPool(key, asset as GameObject, handle);
+		}
+		else
+		{
+			Singleton<CharacterPool>.Instance.AddControllerToPool(key, asset as GameObject, handle);
+		}
 	}
 
 	private static string ModelName(string models)
@@ -107,6 +169,12 @@ public class InitCharacterPool : HdEventAction
 		if (type == CharacterPool.AssetLoader.AssetType.Character)
 		{
 			load.lods[index] = loaded;
+			// An animated character takes its kind's controller when it is made.
+			if (loaded != null && loaded.GetComponent<Animator>() != null)
+			{
+				string controller = loaded.GetComponent<CharacterData>().type + "Controller";
+				LoadShared(controller, string.Format(ControllerPath, controller), CharacterPool.AssetLoader.AssetType.AnimController);
+			}
 		}
 		else if (loaded != null)
 		{
