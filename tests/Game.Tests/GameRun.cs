@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -13,7 +14,9 @@ using Xunit;
 /// scene named), then frames and the messages that a player's taps send to a widget's object.
 /// Given debug settings, the run's resources are a copy of the project's with that
 /// Debug/DebugSettings.xml, as a build ships it. Each run starts with the game's static state as a
-/// new process has it. Dispose puts the engine's folders back and removes the data folder.
+/// new process has it. Online, the network is reachable and the content server (serving a copy of
+/// the build's server folder, which publish may change first) and the game servers run too.
+/// Dispose puts the engine's folders back and removes the data folder.
 /// </summary>
 public sealed class GameRun : IDisposable
 {
@@ -21,43 +24,114 @@ public sealed class GameRun : IDisposable
 
 	private readonly string[] m_Folders = { EngineHost.ProjectFolder, EngineHost.ResourcesFolder, EngineHost.StreamingAssetsFolder, EngineHost.PersistentDataFolder, EngineHost.TemporaryCacheFolder, EngineHost.PackagedStreamingAssetsFolder };
 
+	// The servers' ports are this machine's: one run at a time, in any checkout, holds them.
+	private readonly FileStream m_PortsLock = LockPorts();
+
 	private readonly SntpServer m_TimeServer;
 
-	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null)
+	private readonly string m_Scene;
+
+	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null)
 	{
-		EngineHost.Reset();
-		ResetStatics();
-		Program.SetUp(Program.FindProjectFolder(AppContext.BaseDirectory), m_Data, false);
-		if (debugSettings != null)
-		{
-			string resources = Path.Combine(m_Data, "Resources");
-			foreach (string file in Directory.GetFiles(EngineHost.ResourcesFolder, "*", SearchOption.AllDirectories))
-			{
-				string copy = Path.Combine(resources, Path.GetRelativePath(EngineHost.ResourcesFolder, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(copy));
-				File.Copy(file, copy);
-			}
-			File.WriteAllText(Path.Combine(resources, "Debug", "DebugSettings.xml"), debugSettings);
-			EngineHost.ResourcesFolder = resources;
-		}
-		if (profile != null)
-		{
-			string saved = Path.Combine(AppContext.BaseDirectory, "Profiles", profile);
-			foreach (string file in Directory.GetFiles(saved))
-			{
-				File.Copy(file, Path.Combine(EngineHost.PersistentDataFolder, Path.GetFileName(file)));
-			}
-		}
-		m_TimeServer = Program.StartTimeServer();
+		m_Scene = scene;
 		try
 		{
-			Assert.True(Program.Boot(Program.FrameLimit, scene) > 0, "boot did not reach the first scene's game mode");
-			AssertNoExceptions();
+			Quit();
+			Program.SetUp(Program.FindProjectFolder(AppContext.BaseDirectory), m_Data, false);
+			if (debugSettings != null)
+			{
+				string resources = Path.Combine(m_Data, "Resources");
+				Copy(EngineHost.ResourcesFolder, resources);
+				File.WriteAllText(Path.Combine(resources, "Debug", "DebugSettings.xml"), debugSettings);
+				EngineHost.ResourcesFolder = resources;
+			}
+			if (profile != null)
+			{
+				Copy(Path.Combine(AppContext.BaseDirectory, "Profiles", profile), EngineHost.PersistentDataFolder);
+			}
+			m_TimeServer = Program.StartTimeServer();
+			if (online)
+			{
+				ContentFolder = Path.Combine(m_Data, "ContentServer");
+				Copy(Path.Combine(AppContext.BaseDirectory, "ContentServer"), ContentFolder);
+				publish?.Invoke(ContentFolder);
+				Content = Program.StartContentServer(ContentFolder);
+				Servers = Program.StartGameServer();
+				EngineHost.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			}
+			Boot();
 		}
 		catch
 		{
 			Dispose();
 			throw;
+		}
+	}
+
+	public ContentServer Content { get; }
+
+	public GameServer Servers { get; }
+
+	// The content server's folder (online runs).
+	public string ContentFolder { get; }
+
+	/// <summary>
+	/// Quits the game and starts it again on the same data folder (as the start's --keep-data
+	/// does), on the same network: whether the boot reached its first scene's game mode within the
+	/// frames.
+	/// </summary>
+	public bool Restart(int frameLimit = Program.FrameLimit)
+	{
+		NetworkReachability network = EngineHost.InternetReachability;
+		Quit();
+		EngineHost.InternetReachability = network;
+		bool booted = Program.Boot(frameLimit, m_Scene) > 0;
+		AssertNoExceptions();
+		return booted;
+	}
+
+	// The engine's world is emptied and the game's static state put back as a new process has it.
+	// The old plug-ins' finalizers would clear the static that their successors set
+	// (PluginZenmetorRDS.Get), so they do not run.
+	private static void Quit()
+	{
+		for (PluginManager.Type plugin = 0; Singleton<PluginManager>.Exists && plugin < PluginManager.Type.Count; plugin++)
+		{
+			GC.SuppressFinalize(Singleton<PluginManager>.Instance.GetPlugin(plugin));
+		}
+		EngineHost.Reset();
+		ResetStatics();
+	}
+
+	private void Boot()
+	{
+		Assert.True(Program.Boot(Program.FrameLimit, m_Scene) > 0, "boot did not reach the first scene's game mode");
+		AssertNoExceptions();
+	}
+
+	// Copies the files under one folder to another.
+	private static void Copy(string from, string to)
+	{
+		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(to, Path.GetRelativePath(from, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+	}
+
+	private static FileStream LockPorts()
+	{
+		for (int wait = 0; ; wait++)
+		{
+			try
+			{
+				return new FileStream(Path.Combine(Path.GetTempPath(), "game-ports.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+			}
+			catch (IOException) when (wait < 1200)
+			{
+				Thread.Sleep(50);
+			}
 		}
 	}
 
@@ -202,7 +276,9 @@ public sealed class GameRun : IDisposable
 
 	public void Dispose()
 	{
-		m_TimeServer.Dispose();
+		m_TimeServer?.Dispose();
+		Content?.Dispose();
+		Servers?.Dispose();
 		EngineHost.Reset();
 		EngineHost.ProjectFolder = m_Folders[0];
 		EngineHost.ResourcesFolder = m_Folders[1];
@@ -211,5 +287,6 @@ public sealed class GameRun : IDisposable
 		EngineHost.TemporaryCacheFolder = m_Folders[4];
 		EngineHost.PackagedStreamingAssetsFolder = m_Folders[5];
 		Directory.Delete(m_Data, true);
+		m_PortsLock.Dispose();
 	}
 }

@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using UnityEngine;
+using Xunit;
+
+public class ContentTests
+{
+	private const string CommonEntry = "Assets/Resources/BundleData/Config/Core/Common.xml";
+
+	/// <summary>
+	/// A boot with the content server holding a newer config_core (a changed start balance):
+	/// the game downloads that bundle alone, keeps the shipped copies of the rest, records the new
+	/// version in its local manifest, and the new profile gets the server's table.
+	/// </summary>
+	[Fact]
+	public void BootDownloadsTheNewerConfigBundleAndReadsItsTable()
+	{
+		using (GameRun run = new GameRun(online: true, publish: PublishStartSoft))
+		{
+			Assert.Equal(1234, Main.Instance.Data.common.startSoft);
+			Assert.Equal(1234, Main.Instance.PlayerInfo.stats.softCurrency);
+			CacheManifest local = CacheManifest.LoadManifestFromFile(CacheManager.LocalCachePath + "manifest_local.json");
+			Assert.Equal(2, local.GetFileInfo("bundles/local/config_core.zip").GetVersion());
+			Assert.Equal(1, local.GetFileInfo("bundles/local/config_a.zip").GetVersion());
+			Assert.True(File.Exists(CacheManager.LocalCachePath + "bundles/local/config_core_v2.zip"));
+			Assert.False(File.Exists(CacheManager.LocalCachePath + "bundles/local/config_core_v1.zip"));
+		}
+	}
+
+	/// <summary>
+	/// The content server stops after a boot that downloaded the newer config_core; the game started
+	/// again falls back to what it has: it says that it got no manifest version from the server,
+	/// goes on offline and reads the downloaded table.
+	/// </summary>
+	[Fact]
+	public void WithTheServerStoppedTheGameFallsBackToItsDownloadedContent()
+	{
+		using (GameRun run = new GameRun(online: true, publish: PublishStartSoft))
+		{
+			run.Content.Stop();
+			TextWriter console = Console.Out;
+			StringWriter log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				Assert.True(run.Restart());
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.Contains("CacheManager Error: Failed to Recieve Server Manifest Version file: http://localhost:", log.ToString());
+			Assert.True(CacheManager.Instance.OfflineMode);
+			Assert.Equal(1234, Main.Instance.Data.common.startSoft);
+			Assert.Equal(2, CacheManifest.LoadManifestFromFile(CacheManager.LocalCachePath + "manifest_local.json").GetFileInfo("bundles/local/config_core.zip").GetVersion());
+		}
+	}
+
+	/// <summary>
+	/// The next boot applies the server's manifest to the cache it has: a cached bundle whose digest
+	/// differs from the server's entry (same version) is refused and fetched again, a bundle the
+	/// server no longer lists is removed, the rest stays.
+	/// </summary>
+	[Fact]
+	public void TheNextBootAppliesTheManifestDiffToTheCache()
+	{
+		using (GameRun run = new GameRun(online: true))
+		{
+			Publish(run.ContentFolder, (manifest, root) =>
+			{
+				ChangeStartSoft(manifest, root, 1);
+				manifest.RemoveFileInfoIfExists("bundles/local/scene_mission01.zip");
+			});
+			Assert.True(run.Restart());
+			Assert.Equal(1234, Main.Instance.Data.common.startSoft);
+			CacheManifest local = CacheManifest.LoadManifestFromFile(CacheManager.LocalCachePath + "manifest_local.json");
+			Assert.Null(local.GetFileInfo("bundles/local/scene_mission01.zip"));
+			Assert.False(File.Exists(CacheManager.LocalCachePath + "bundles/local/scene_mission01_v1.zip"));
+			Assert.Equal(1, local.GetFileInfo("bundles/local/config_a.zip").GetVersion());
+			Assert.True(File.Exists(CacheManager.LocalCachePath + "bundles/local/config_a_v1.zip"));
+		}
+	}
+
+	/// <summary>
+	/// A cache that another client version wrote (the app was updated since) is not used offline:
+	/// with the content server gone the game says it has no connection and goes no further.
+	/// </summary>
+	[Fact]
+	public void ACacheOfAnotherClientVersionIsNotUsedOffline()
+	{
+		using (GameRun run = new GameRun(online: true))
+		{
+			run.Content.Stop();
+			string path = CacheManager.LocalCachePath + "manifest_local.json";
+			File.WriteAllText(path, File.ReadAllText(path).Replace("\"client_version\": \"3.0.0\"", "\"client_version\": \"2.9.0\""));
+			Assert.False(run.Restart(600));
+			InfoPopup popup = (InfoPopup)UnityEngine.Object.FindObjectOfType(typeof(InfoPopup));
+			Assert.Equal("NETWORK ERROR", popup.transform.Find("Title").GetComponent<UILabel>().text);
+			Assert.Equal("No internet connection. Please check your connection and try again.", popup.transform.Find("TextLabel").GetComponent<UILabel>().text);
+		}
+	}
+
+	private static void PublishStartSoft(string served)
+	{
+		Publish(served, (manifest, root) => ChangeStartSoft(manifest, root, 2));
+	}
+
+	/// <summary>
+	/// Publishes the next manifest on the content server as the maker's build does: the latest one
+	/// edited, as manifest_v(N+1).json, and manifest_version.json naming it.
+	/// </summary>
+	private static void Publish(string served, Action<CacheManifest, string> edit)
+	{
+		string root = Path.GetDirectoryName(Directory.GetFiles(served, "manifest_version.json", SearchOption.AllDirectories)[0]);
+		int version = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "manifest_version.json"))).RootElement.GetProperty("version").GetInt32() + 1;
+		CacheManifest manifest = CacheManifest.LoadManifestFromFile(Path.Combine(root, "manifest_v" + (version - 1) + ".json"));
+		edit(manifest, root);
+		manifest.HeaderInfo.Version = version;
+		File.WriteAllText(Path.Combine(root, "manifest_v" + version + ".json"), manifest.GetManifestAsJSONString());
+		File.WriteAllText(Path.Combine(root, "manifest_version.json"), "{\"version\": " + version + ", \"time\": 0, \"bundle_version\": \"3.0.0\"}");
+	}
+
+	// Puts config_core with a start balance of 1234 on the server as the given version, with its
+	// manifest entry (digest and size of the new file).
+	private static void ChangeStartSoft(CacheManifest manifest, string root, int version)
+	{
+		string files = Path.Combine(root, "files", "bundles", "local");
+		byte[] packed = ChangeEntry(File.ReadAllBytes(Path.Combine(files, "config_core_v1.zip")), "config_core.bundle",
+			inner => ChangeEntry(inner, CommonEntry, data => Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("startSoft=\"1000\"", "startSoft=\"1234\""))));
+		File.WriteAllBytes(Path.Combine(files, "config_core_v" + version + ".zip"), packed);
+		manifest.AddFileInfo(new FileInfoInManifest("bundles/local/config_core.zip", string.Concat(SHA1.HashData(packed).Select(b => b.ToString("x2"))), version, 0, packed.Length));
+	}
+
+	// The zip with the named entry's bytes changed.
+	private static byte[] ChangeEntry(byte[] zip, string name, Func<byte[], byte[]> change)
+	{
+		using (MemoryStream stream = new MemoryStream())
+		{
+			stream.Write(zip, 0, zip.Length);
+			using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Update, true))
+			{
+				ZipArchiveEntry old = archive.GetEntry(name);
+				byte[] data;
+				using (MemoryStream content = new MemoryStream())
+				{
+					using (Stream s = old.Open())
+					{
+						s.CopyTo(content);
+					}
+					data = change(content.ToArray());
+				}
+				old.Delete();
+				using (Stream s = archive.CreateEntry(name).Open())
+				{
+					s.Write(data, 0, data.Length);
+				}
+			}
+			return stream.ToArray();
+		}
+	}
+}
