@@ -77,4 +77,87 @@ public class MoneyTests
 			Assert.Equal(hc + 550, HardCurrency);
 		}
 	}
+
+	private static GameRun OpenBank(bool online = false)
+	{
+		GameRun run = Home(online);
+		run.Tap(Hub + "HomeOverlay(Clone)/TopRight/PlusButton");
+		Assert.True(Main.Instance.IsBankPopupShown);
+		return run;
+	}
+
+	private static bool PopupOpen
+	{
+		get { return GameObject.Find(Hub + "InfoPopup(Clone)") != null; }
+	}
+
+	/// <summary>
+	/// H2: the bank's video button finds no video to play: the no-video message, nothing credited.
+	/// </summary>
+	[Fact]
+	public void TheBankVideoButtonFindsNoVideoAndCreditsNothing()
+	{
+		using (GameRun run = OpenBank(true))
+		{
+			int hc = HardCurrency;
+			run.Tap(Bank + "Bottom/WatchVideoButton");
+			Assert.Equal(Localize("loc_video_ads_message"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(hc, HardCurrency);
+		}
+	}
+
+	/// <summary>
+	/// H3: free gold from the home hub and from the bank opens the offer wall, which has no offer
+	/// here: nothing is credited and the game goes on; offline it asks for a connection.
+	/// </summary>
+	[Fact]
+	public void FreeGoldOpensAnEmptyOfferWallAndCreditsNothing()
+	{
+		using (GameRun run = OpenBank(true))
+		{
+			int hc = HardCurrency;
+			run.Tap(Bank + "Bottom/FreeGoldButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGoldButton");
+			run.Frames(30);
+			Assert.False(PopupOpen);
+			Assert.Equal(hc, HardCurrency);
+			Assert.True(Main.Instance.IsBankPopupShown);
+		}
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGoldButton");
+			Assert.Equal(Localize("popupNoInternetConnectionText"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+		}
+	}
+
+	private static int Interstitials
+	{
+		get { return Main.Instance.PlayerInfo.statistics.globalStatistics.GetAdCountByType(PlayerStats.eAdType.interstitial.ToString()); }
+	}
+
+	/// <summary>
+	/// H4: the interstitials asked for at launch, at the bank's opening and closing and at the
+	/// store are shown (and counted) with no fill, and the game goes on where it was.
+	/// </summary>
+	[Fact]
+	public void InterstitialsHaveNoFillAndTheGameGoesOn()
+	{
+		using (GameRun run = Home(true))
+		{
+			run.Frames(2);
+			Assert.Equal(1, Interstitials);
+			run.Tap(Hub + "HomeOverlay(Clone)/TopRight/PlusButton");
+			run.Tap(Bank + "Bottom/CloseButton");
+			run.Frames(2);
+			Assert.Equal(3, Interstitials);
+			Assert.False(Main.Instance.IsBankPopupShown);
+			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+			run.Tap(Hub + "ShopScreen(Clone)/BottomButtons/ShortRangeButton");
+			run.Frames(2);
+			Assert.Equal(4, Interstitials);
+			Assert.True(Main.Instance.Nui.screen is ShopScreen);
+			Assert.Equal(0, Main.Instance.Nui.GetActivePopupsCount());
+		}
+	}
 }
