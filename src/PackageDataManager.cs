@@ -3,7 +3,8 @@ using System.Collections.Generic;
 /// <summary>
 /// Content packages: named lists of bundles from the package map (a tier's package is named
 /// "tier{N}"), whether each is in the local cache, the download of a whole tier package with its
-/// progress, and the store items whose model bundle is being downloaded.
+/// progress (the mission map is told when a tier's pack is in), and the store items whose model
+/// bundle is being downloaded.
 /// </summary>
 public class PackageDataManager : Singleton<PackageDataManager>
 {
@@ -11,6 +12,7 @@ public class PackageDataManager : Singleton<PackageDataManager>
 
 	private HdPackageMapData mPackageMapData = new HdPackageMapData();
 	private string mDownloadingPackage;
+	private int mDownloadingTier;
 	private string[] mDownloadingKeys;
 	private int mTotalSize;
 	private int mDownloadedSize;
@@ -60,6 +62,11 @@ public class PackageDataManager : Singleton<PackageDataManager>
 			mDownloadingPackage = null;
 			mDownloadingKeys = null;
 			mDownloadedSize = mTotalSize;
+			MissionsScreen map = Main.Instance.Nui.windowManager.FindActiveWindowOfType<MissionsScreen>();
+			if (map != null)
+			{
+				map.OnPackageDownloadFinish(mDownloadingTier);
+			}
 			return;
 		}
 		mDownloadedSize = mTotalSize - Singleton<CacheManager>.Instance.GetDownloadSizeRemainingBytesForUrls(mDownloadingKeys);
@@ -142,6 +149,7 @@ public class PackageDataManager : Singleton<PackageDataManager>
 			}
 		}
 		mDownloadingPackage = packageName;
+		mDownloadingTier = tier;
 		mDownloadingKeys = keys.ToArray();
 		mTotalSize = Singleton<CacheManager>.Instance.GetFilesSizeFromServer(mDownloadingKeys);
 		mDownloadedSize = 0;

@@ -105,6 +105,64 @@ public class ContentTests
 		}
 	}
 
+	private const string Map = "Main/UI Root/Camera/MissionsScreen(Clone)/";
+
+	/// <summary>
+	/// Tier 3's pack (its mission's scene) is on the content server alone: a player past the story
+	/// of tiers 1 and 2 opens the map on tier 3, which says its region is not downloaded; the
+	/// download button fetches the pack and the tier's missions are on the map.
+	/// </summary>
+	[Fact]
+	public void TheMapsDownloadButtonFetchesTheTierPackAndItsMissionsUnlock()
+	{
+		using (GameRun run = OpenTier3())
+		{
+			run.Tap(Map + "Center/LockIcon/DownloadButton");
+			run.RunUntil(() => !Singleton<PackageDataManager>.Instance.IsDownloadingPackage, "the tier pack's download");
+			Assert.True(Singleton<PackageDataManager>.Instance.IsPackageDownloaded(3));
+			// The missions new on the map are revealed by the walk through.
+			run.Frames(1);
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			Assert.Equal(new[] { "T3_Mission01" }, run.Find(Map + "Center/Map").GetComponentsInChildren<MapIcon>().Where(icon => icon.missionClass == "Story").Select(icon => icon.missionId));
+			Assert.Null(GameObject.Find(Map + "Center/LockIcon"));
+		}
+	}
+
+	/// <summary>
+	/// The content server stops while the player is on the map: the tier pack's download fails, the
+	/// game says there is no connection, and the map keeps what it has (tier 3 not downloaded, no
+	/// mission on it).
+	/// </summary>
+	[Fact]
+	public void WithTheServerStoppedMidWayTheMapKeepsWhatItHasAndSaysSo()
+	{
+		using (GameRun run = OpenTier3())
+		{
+			run.Content.Stop();
+			run.Tap(Map + "Center/LockIcon/DownloadButton");
+			run.Frames(10);
+			InfoPopup popup = (InfoPopup)UnityEngine.Object.FindObjectOfType(typeof(InfoPopup));
+			Assert.Equal("NETWORK ERROR", popup.transform.Find("Title").GetComponent<UILabel>().text);
+			Assert.Equal("No internet connection. Please check your connection and try again.", popup.transform.Find("TextLabel").GetComponent<UILabel>().text);
+			Assert.False(Singleton<PackageDataManager>.Instance.IsPackageDownloaded(3));
+			Assert.Empty(run.Find(Map + "Center/Map").GetComponentsInChildren<MapIcon>());
+		}
+	}
+
+	// An online run with the profile past the story of tiers 1 and 2, its map open on tier 3, whose
+	// pack is not downloaded.
+	private static GameRun OpenTier3()
+	{
+		GameRun run = new GameRun("PastTier2", online: true);
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		run.Tap("Main/UI Root/Camera/ShopOverlay(Clone)/Bottom/root/MissionsButton");
+		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+		Assert.Equal(3, MissionsScreen.CurrentTier);
+		Assert.False(Singleton<PackageDataManager>.Instance.IsPackageDownloaded(3));
+		Assert.Empty(run.Find(Map + "Center/Map").GetComponentsInChildren<MapIcon>());
+		return run;
+	}
+
 	private static void PublishStartSoft(string served)
 	{
 		Publish(served, (manifest, root) => ChangeStartSoft(manifest, root, 2));

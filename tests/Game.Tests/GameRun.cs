@@ -24,8 +24,9 @@ public sealed class GameRun : IDisposable
 
 	private readonly string[] m_Folders = { EngineHost.ProjectFolder, EngineHost.ResourcesFolder, EngineHost.StreamingAssetsFolder, EngineHost.PersistentDataFolder, EngineHost.TemporaryCacheFolder, EngineHost.PackagedStreamingAssetsFolder };
 
-	// The servers' ports are this machine's: one run at a time, in any checkout, holds them.
-	private readonly FileStream m_PortsLock = LockPorts();
+	// The content and game servers' ports are this machine's: one online run at a time, in any
+	// checkout, holds them.
+	private FileStream m_PortsLock;
 
 	private readonly SntpServer m_TimeServer;
 
@@ -52,6 +53,7 @@ public sealed class GameRun : IDisposable
 			m_TimeServer = Program.StartTimeServer();
 			if (online)
 			{
+				m_PortsLock = LockPorts();
 				ContentFolder = Path.Combine(m_Data, "ContentServer");
 				Copy(Path.Combine(AppContext.BaseDirectory, "ContentServer"), ContentFolder);
 				publish?.Invoke(ContentFolder);
@@ -120,19 +122,21 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
+	// Waits up to a minute for the other runs' lock, then goes on without it.
 	private static FileStream LockPorts()
 	{
-		for (int wait = 0; ; wait++)
+		for (int wait = 0; wait < 1200; wait++)
 		{
 			try
 			{
 				return new FileStream(Path.Combine(Path.GetTempPath(), "game-ports.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
 			}
-			catch (IOException) when (wait < 1200)
+			catch (IOException)
 			{
 				Thread.Sleep(50);
 			}
 		}
+		return null;
 	}
 
 	// The game's static fields (singletons, the Main instance, caches, events) as the test process
@@ -287,6 +291,6 @@ public sealed class GameRun : IDisposable
 		EngineHost.TemporaryCacheFolder = m_Folders[4];
 		EngineHost.PackagedStreamingAssetsFolder = m_Folders[5];
 		Directory.Delete(m_Data, true);
-		m_PortsLock.Dispose();
+		m_PortsLock?.Dispose();
 	}
 }
