@@ -273,12 +273,11 @@ public class CommonShopItem : StoreConfigItem
     }
 	
 	/// <summary>
-	/// Always spends hard currency at priceOfItem, whatever the currency field holds; nothing is
-	/// given if spending fails.
+	/// Spends priceOfItem in the item's currency; nothing is given if spending fails.
 	/// </summary>
 	public void MakePurchase()
 	{
-		if (Main.Instance.PlayerInfo.stats.SpendMoney("hard", priceOfItem, nameId, GetCategory())) {
+		if (Main.Instance.PlayerInfo.stats.SpendMoney(currency, priceOfItem, nameId, GetCategory())) {
 			OnPurchase ();
 		}
 	}
@@ -437,13 +436,15 @@ public class CommonShopItem : StoreConfigItem
 			int requiredHCToCompensate = stats.GetConvertCurrencyToHC(choosenCurrency, requiredDiff, unlockTier);
             Main.Instance.Nui.ShowNotEnoughCurrencyButHC(choosenCurrency, requiredHCToCompensate, requiredDiff, 
 			                           delegate () {
-				// The shortfall is bought with hard currency and then MakePurchase runs, which
-				// charges hard currency at priceOfItem again.
+				// The shortfall is bought with hard currency, then the item for its chosen price.
 				if (stats.IsEnoughMoney("hard", requiredHCToCompensate))
 				{
 					stats.SpendMoney("hard", requiredHCToCompensate, "soft currency", "money");
 					stats.EarnMoney(choosenCurrency, requiredDiff, "hard currency", "money");
-					MakePurchase();
+					if (stats.SpendMoney(choosenCurrency, choosenPrice, nameId, GetCategory()))
+					{
+						OnPurchase();
+					}
 				}
 				else
 				{
