@@ -160,4 +160,147 @@ public class MoneyTests
 			Assert.Equal(0, Main.Instance.Nui.GetActivePopupsCount());
 		}
 	}
+
+	/// <summary>
+	/// H5: the Facebook plug-in turns itself off when it starts, so neither the home hub nor the
+	/// settings offer a login, and no Facebook reward is given (the first-login one needs a login).
+	/// </summary>
+	[Fact]
+	public void FacebookIsOffSoNoLoginIsOfferedAndNoRewardGiven()
+	{
+		using (GameRun run = Home())
+		{
+			Assert.False(Singleton<PluginManager>.Instance.Facebook.Enabled);
+			Assert.False(GameObject.Find(Hub + "HomeOverlay(Clone)/TopLeft/FbLoginButton") != null);
+			run.Tap(Hub + "HomeScreen(Clone)/Left/Objects/SettingsButton");
+			Assert.Null(GameObject.Find(Hub + "PausePopup/SettingsContainer/SettingsScreen(Clone)/Top/Menu/FbLoginButton"));
+			int hc = HardCurrency;
+			FacebookManager.instance.CheckRewardForFirstLogin();
+			Assert.False(Main.Instance.PlayerInfo.stats.facebookLoggedInOnce);
+			Assert.Equal(hc, HardCurrency);
+		}
+	}
+
+	/// <summary>
+	/// H6: the game-services buttons under the settings button ask to sign in, which never
+	/// succeeds here: their icons stay white (green when signed in) and nothing opens.
+	/// </summary>
+	[Fact]
+	public void GameServicesButtonsNeverSignIn()
+	{
+		using (GameRun run = Home())
+		{
+			foreach (string button in new[] { "PGS_Achievements", "PGS_Leaderboards" })
+			{
+				string path = Hub + "HomeScreen(Clone)/Left/Objects/" + button + "(Clone)";
+				run.Tap(path);
+				run.Frames(2);
+				Assert.Equal(Color.white, run.Find(path + "/Icon").GetComponent<UISprite>().color);
+			}
+			Assert.Equal(0, Main.Instance.Nui.GetActivePopupsCount());
+		}
+	}
+
+	/// <summary>
+	/// H7: the settings' help entry shows support's waiting answers on its badge; tapped, it
+	/// launches customer support (no service here) and clears the badge; the settings page stays
+	/// open.
+	/// </summary>
+	[Fact]
+	public void TheHelpEntryLaunchesSupportAndClearsTheBadge()
+	{
+		using (GameRun run = Home())
+		{
+			// Two answers from support are waiting, as its plug-in reports them.
+			Singleton<PluginManager>.Instance.HelpShift.NotificationsAsyncCount(2);
+			run.Tap(Hub + "HomeScreen(Clone)/Left/Objects/SettingsButton");
+			GameObject help = run.Find(Hub + "PausePopup/UIGridLayout").GetComponentsInChildren<UIPopupTitle>().Single(t => t.name == "HelpContainer").gameObject;
+			Transform badge = help.transform.Find("SimpleBadge");
+			Assert.True(badge.gameObject.activeInHierarchy);
+			Assert.Equal("2", badge.Find("Label").GetComponent<UILabel>().text);
+			run.Tap(help);
+			Assert.Equal(0, Singleton<PluginManager>.Instance.HelpShift.NotificationCount);
+			Assert.False(badge.gameObject.activeSelf);
+			run.Find(Hub + "PausePopup/SettingsContainer");
+		}
+	}
+
+	/// <summary>
+	/// H8: what the player does is logged with its parameters: the session's start with the
+	/// player's currencies, the bank opened from home, the purchase asked for and its failure with
+	/// the pack, its price in cents and the store's reason.
+	/// </summary>
+	[Fact]
+	public void AnalyticsLogsTheSessionAndThePurchaseWithTheirParameters()
+	{
+		using (GameRun run = OpenBank(true))
+		{
+			run.RunUntil(() => run.Find(Bank + "Items/List/Grid").GetComponentsInChildren<IAPShopItemPlate>().Length == 2, "the bank's plates");
+			run.Frames(2);
+			run.Tap(run.Find(Bank + "Items/List/Grid").GetComponentsInChildren<IAPShopItemPlate>()[0].gameObject);
+			run.Frames(3);
+			var events = Zenmetor.Plugins.AStats.Kontagent.Events;
+			Assert.Contains(events, e => e.Contains("st2=SESSION_START") && e.Contains(" hc=50 ") && e.Contains(" sc=1000 "));
+			Assert.Contains(events, e => e.Contains("st2=IAP_ADD_CURRENCY_CLICKED") && e.Contains("iap_origin=home"));
+			Assert.Contains(events, e => e.StartsWith("hc_pack_01 ") && e.Contains("st2=IAP_PURCHASE_CLICKED") && e.Contains(" v=99 ") && e.Contains("iap_pack=hc_pack_01"));
+			Assert.Contains(events, e => e.StartsWith("hc_pack_01 ") && e.Contains("st2=IAP_FAIL") && e.Contains("fail_code=The store"));
+			Assert.DoesNotContain(events, e => e.Contains("st2=IAP_SUCCESS"));
+		}
+	}
+
+	/// <summary>
+	/// A video with the default gold reward credits at most 3 HC: a larger reward gives 1, with the
+	/// reward popup; a video with no default reward credits nothing and only reports its end.
+	/// </summary>
+	[Fact]
+	public void AVideoRewardIsCappedAndOnlyTheDefaultRewardCredits()
+	{
+		using (GameRun run = Home())
+		{
+			PluginVideoAds videos = Singleton<PluginManager>.Instance.VideoAds;
+			int hc = HardCurrency;
+			videos.ShowAdColonyVideoAvailableByZone(PluginVideoAds.AdColonyZoneID_CVA_Gold, true);
+			videos.OnVideoAdsReward(50);
+			Assert.Equal(hc + 1, HardCurrency);
+			videos.OnVideoAdsReward(3);
+			Assert.Equal(hc + 4, HardCurrency);
+			run.Frames(1);
+			run.Find(Hub + "InfoPopup(Clone)");
+			Assert.Equal(1, Main.Instance.PlayerInfo.statistics.globalStatistics.GetAdCountByType("video"));
+
+			bool finished = false;
+			videos.OnAndroidVideoFinished = shown => finished = shown;
+			videos.ShowAdColonyVideoAvailableByZone(PluginVideoAds.AdColonyZoneID_CVA_MedKit);
+			videos.OnVideoAdsReward(2);
+			Assert.True(finished);
+			Assert.Equal(hc + 4, HardCurrency);
+		}
+	}
+
+	/// <summary>
+	/// The video offer at a mission's end shows after a success or a failure, not after the
+	/// player quits; it counts each time it is offered, and once its one video was accepted it is
+	/// not offered again. With no video to play, accepting gives the no-video message.
+	/// </summary>
+	[Fact]
+	public void TheMissionEndVideoOfferShowsUntilItsVideoWasAccepted()
+	{
+		using (GameRun run = Home(true))
+		{
+			MissionData mission = Data.Mission("Mission01");
+			const string Offer = Hub + "CVAInfoPopupNew(Clone)/";
+			Assert.False(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.UserQuit, mission));
+			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.FailurePlayerKilled, mission));
+			run.Frames(1);
+			Assert.Equal(Localize("loc_cva_text"), Text(run, Offer + "TopText"));
+			run.Tap(Offer + "CloseButton");
+			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
+			run.Frames(1);
+			run.Tap(Offer + "OkButton");
+			Assert.Equal(Localize("loc_video_ads_message"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			StatsSave.CVAPlacementInfo info = Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END");
+			Assert.Equal(1, info.shown);
+			Assert.False(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
+		}
+	}
 }

@@ -1,6 +1,5 @@
-// Stand-in for the maker's Kontagent analytics SDK (the session API): the events are accepted, kept
-// in the order they came (Events: the name, then each parameter as key=value) and written to the
-// log; nothing is sent and no server assigns a user id.
+// Stand-in for the maker's Kontagent analytics SDK (the session API): the events are accepted and
+// written to the log; nothing is sent and no server assigns a user id.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -9,8 +8,6 @@ namespace Zenmetor.Kontagent
 {
 	public static class Kontagent
 	{
-		public static readonly List<string> Events = new List<string>();
-
 		public static void StartSession(string projectKey)
 		{
 			Debug.Log("Kontagent: session started.");
@@ -32,7 +29,6 @@ namespace Zenmetor.Kontagent
 					line.AppendFormat(" {0}={1}", entry.Key, entry.Value);
 				}
 			}
-			Events.Add(line.ToString().Substring("Kontagent: ".Length));
 			Debug.Log(line.ToString());
 		}
 

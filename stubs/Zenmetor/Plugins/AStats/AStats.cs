@@ -1,5 +1,6 @@
 // Stand-in for the maker's Android stats plug-in (Zenmetor.Plugins.AStats): its Kontagent and Adjust
-// parts. The events are accepted and written to the log; nothing is sent.
+// parts. The events are accepted, kept in order (Kontagent.Events) and written to the log; nothing
+// is sent.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -80,6 +81,9 @@ namespace Zenmetor.Plugins.AStats
 
 	public static class Kontagent
 	{
+		// The events accepted, in order: the name, then each parameter as key=value.
+		public static readonly List<string> Events = new List<string>();
+
 		public static void Init(KontagentProperties properties)
 		{
 			Debug.Log(string.Format("Kontagent: init, device tier {0} (fallback {1})", properties.DeviceTier, properties.DeviceTierFallback));
@@ -87,6 +91,7 @@ namespace Zenmetor.Plugins.AStats
 
 		public static void LogEvent(string name, KontagentEvent kontagentEvent)
 		{
+			Events.Add(name + kontagentEvent);
 			Debug.Log("Kontagent: " + name + kontagentEvent);
 		}
 
@@ -131,6 +136,7 @@ namespace Zenmetor.Plugins.AStats
 					line.AppendFormat(" {0}={1}", entry.Key, entry.Value);
 				}
 			}
+			Events.Add(line.ToString().Substring("Kontagent: ".Length));
 			Debug.Log(line.ToString());
 		}
 	}
