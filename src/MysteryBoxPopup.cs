@@ -199,6 +199,7 @@ public class MysteryBoxPopup : NUIPopup
 			Main.Instance.PlayerInfo.Save();
 		};
 
+		Util.TryGetComponent(this, ref _spinTenTimesButton, "Bottom/SpinTenTimesButton");
 		if (_spinTenTimesButton != null)
 		{
 			_spinTenTimesButton.onClick = () => { 

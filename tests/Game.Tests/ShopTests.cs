@@ -194,4 +194,82 @@ public class ShopTests
 			Assert.Equal(1500, Stats.softCurrency);
 		}
 	}
+
+	private const string Box = Hub + "MysteryBoxPopup(Clone)/";
+
+	// The prize that the box's saved seed draws, as the spin draws it.
+	private static BoxData SeededPrize(string box)
+	{
+		UnityEngine.Random.seed = Stats.GetMysteryBoxSpinSeed(box);
+		return BoxData.GetFromBox(box);
+	}
+
+	// Waits for the reel to stop on the prize and claims it.
+	private static void Claim(GameRun run)
+	{
+		run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+		run.Tap(Box + "Bottom/StopButton");
+		run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null || GameObject.Find(Box + "Bottom/FreeSpin") != null, "the box ready to spin again");
+	}
+
+	// What a prize of the default box (200 soft, 5 hard or two medkits) adds up to.
+	private static int Holdings(string item)
+	{
+		return item == "sc" ? Stats.softCurrency : item == "hc" ? Stats.hardCurrency : Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
+	}
+
+	/// <summary>
+	/// E6: the mystery box: the specials shop opens the default box's reel with its 1, 5 and 10
+	/// spin prices; a spin bought for hard currency stops on the prize its saved seed draws, which
+	/// the claim gives; ten spins the profile cannot afford are refused.
+	/// </summary>
+	[Fact]
+	public void AMysteryBoxSpinGivesThePrizeItsSeedDraws()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			Assert.Equal(new[] { 10, 40, 70 }.Select(p => UIUtil.FormatHcCurrencyString(p, true)), new[] { "SpinOnceButton", "SpinFiveTimesButton", "SpinTenTimesButton" }.Select(b => run.Find(Box + "Bottom/" + b + "/Label2").GetComponent<UILabel>().text));
+			run.Tap(Box + "Bottom/SpinTenTimesButton");
+			Assert.Equal("loc_not_enough_hard_currency", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
+			run.Tap(NoCurrency + "CancelButton");
+
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			Assert.Equal(40, Stats.hardCurrency);
+			BoxData prize = SeededPrize("BOX_DEFAULT");
+			int before = Holdings(prize.item);
+			Claim(run);
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+			Assert.Equal(0, Stats.GetMysteryBoxSpinCount("BOX_DEFAULT"));
+
+			Assert.True(run.Restart());
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+		}
+	}
+
+	/// <summary>
+	/// A spin bought and cut short by the app's end is not lost nor drawn again: the next start's
+	/// box spins it with the seed saved at the purchase.
+	/// </summary>
+	[Fact]
+	public void ASpinCutShortIsDrawnWithItsSavedSeedOnTheNextStart()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			int seed = Stats.GetMysteryBoxSpinSeed("BOX_DEFAULT");
+			BoxData prize = SeededPrize("BOX_DEFAULT");
+
+			Assert.True(run.Restart());
+			Assert.Equal(1, Stats.GetMysteryBoxSpinCount("BOX_DEFAULT"));
+			Assert.Equal(seed, Stats.GetMysteryBoxSpinSeed("BOX_DEFAULT"));
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			int before = Holdings(prize.item);
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			Claim(run);
+			Assert.Equal(40, Stats.hardCurrency);
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+		}
+	}
 }
