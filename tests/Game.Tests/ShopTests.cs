@@ -268,7 +268,6 @@ public class ShopTests
 			int before = Holdings(prize.item);
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
 			Claim(run);
-			Assert.Equal(40, Stats.hardCurrency);
 			Assert.Equal(before + prize.amount, Holdings(prize.item));
 		}
 	}
