@@ -275,29 +275,55 @@ public class FrontEndTests
 	}
 
 	/// <summary>
-	/// A7 and E12 with the time server not answering: the clock mark opens the time error popup;
-	/// energy does not come back, a mission start opens the not-enough-energy popup, whose refill
-	/// for hard currency fills the energy.
+	/// A7 with the time server not answering: energy does not come back and the clock mark opens
+	/// the time error popup.
 	/// </summary>
 	[Fact]
-	public void WithoutServerTimeEnergyStaysSpentAndIsRefilledForHardCurrency()
+	public void WithoutServerTimeTheClockMarkOpensTheTimeErrorPopup()
 	{
 		using (GameRun run = new GameRun(AwayProfile, timeServer: false))
 		{
 			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
 			run.Frames(60);
-			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			Assert.False(Util.IsServerTimeAvailable());
-			Assert.Equal(0f, stats.energy);
-
+			Assert.Equal(0f, Main.Instance.PlayerInfo.stats.energy);
 			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/TimeErrorBlock");
 			Assert.Equal("The game time could not be checked. Connect to the internet and try again.", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
-			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+		}
+	}
 
-			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
-			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
-			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
-			run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+	private static void PlayTheLimitedTimeMission(GameRun run)
+	{
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+		run.Tap(Map + "Center/Map/MapIcon_LTM(Clone)");
+		Assert.Equal("LTM_CHALLENGE1_01", run.Find(Map + "TopRight/LTMPanel").GetComponent<LTMInfoPanel>().SelectedMission.id);
+		run.Tap(Map + "TopRight/LTMPanel/Play/PlayButton");
+	}
+
+	/// <summary>
+	/// C3 and E12: the limited-time mission is played from its icon's panel, energy charged; after
+	/// two of them (each left by quitting the game) there is not enough energy for a third: its
+	/// start opens the not-enough-energy popup, whose refill for hard currency fills the energy.
+	/// </summary>
+	[Fact]
+	public void LimitedTimeMissionsSpendEnergyUntilTheRefillPopup()
+	{
+		using (GameRun run = new GameRun(Profile))
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			float cost = Data.Mission("LTM_CHALLENGE1_01").energy;
+			for (int played = 1; played <= 2; played++)
+			{
+				PlayTheLimitedTimeMission(run);
+				run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
+				Assert.Equal(Main.Instance.PlayerInfo.stats.maxEnergy - played * cost, Main.Instance.PlayerInfo.stats.energy, 1);
+				Assert.True(run.Restart());
+			}
+			stats = Main.Instance.PlayerInfo.stats;
+			PlayTheLimitedTimeMission(run);
+			run.Find(Hub + "NotEnoughEnergyPopup(Clone)");
 			Assert.Equal("Home", Application.loadedLevelName);
 			int hard = stats.hardCurrency;
 			int price = HdUtils.GetInstantHCforTime(TimeSpan.FromMinutes(stats.MinutesLeftTillMaxEnergy()).TotalSeconds);
