@@ -10,8 +10,7 @@ using Xunit;
 
 /// <summary>
 /// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
-/// saved, kept under Profiles/), the time server (unless the run is without one, as when it does
-/// not answer), the boot of the first scene (Fe_Bootup, or the
+/// saved, kept under Profiles/), the time server, the boot of the first scene (Fe_Bootup, or the
 /// scene named), then frames and the messages that a player's taps send to a widget's object.
 /// Given debug settings, the run's resources are a copy of the project's with that
 /// Debug/DebugSettings.xml, as a build ships it. Each run starts with the game's static state as a
@@ -33,7 +32,7 @@ public sealed class GameRun : IDisposable
 
 	private readonly string m_Scene;
 
-	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null, bool timeServer = true)
+	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null)
 	{
 		m_Scene = scene;
 		try
@@ -51,7 +50,7 @@ public sealed class GameRun : IDisposable
 			{
 				Copy(Path.Combine(AppContext.BaseDirectory, "Profiles", profile), EngineHost.PersistentDataFolder);
 			}
-			m_TimeServer = timeServer ? Program.StartTimeServer() : null;
+			m_TimeServer = Program.StartTimeServer();
 			if (online)
 			{
 				m_PortsLock = LockPorts();
