@@ -811,8 +811,9 @@ public class Mission1 {
         // changes.
         Singleton<MissionManager>.Instance.CurrentSceneInfo.ClearAllData(); //IMPORTANT!!!, copy the current covered status back to original scene info only available when we exit the mission
         Singleton<ParticlePool>.Instance.ClearPool();
-        Main.Instance.Nui.hud.Reset();
+        // The player is gone already, so the HUD lets it go before its buttons are reset.
         Main.Instance.Nui.hud.UnregisterPlayer();
+        Main.Instance.Nui.hud.Reset();
 
         Main.Instance.Nui.hud.Show(false, this);
 

@@ -114,6 +114,9 @@ namespace UnityEngine
 
 		public static void RunFrame()
 		{
+			// A destroy that a message between frames asked for (a host's tap) is done before this
+			// frame's scripts run, as at the end of the frame that would have delivered it.
+			RunDestroys();
 			Time.BeginFrame(FrameTime);
 			RunStarts();
 			float fixedStep = Time.fixedDeltaTime;
