@@ -10,8 +10,7 @@ using Xunit;
 
 /// <summary>
 /// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
-/// saved, kept under Profiles/), the time server (unless the run is without one, as when it does
-/// not answer), the boot of the first scene (Fe_Bootup, or the
+/// saved, kept under Profiles/), the time server, the boot of the first scene (Fe_Bootup, or the
 /// scene named), then frames and the messages that a player's taps send to a widget's object.
 /// Given debug settings, the run's resources are a copy of the project's with that
 /// Debug/DebugSettings.xml, as a build ships it. Each run starts with the game's static state as a
@@ -25,14 +24,15 @@ public sealed class GameRun : IDisposable
 
 	private readonly string[] m_Folders = { EngineHost.ProjectFolder, EngineHost.ResourcesFolder, EngineHost.StreamingAssetsFolder, EngineHost.PersistentDataFolder, EngineHost.TemporaryCacheFolder, EngineHost.PackagedStreamingAssetsFolder };
 
-	// The servers' ports are this machine's: one run at a time, in any checkout, holds them.
-	private readonly FileStream m_PortsLock = LockPorts();
+	// The content and game servers' ports are this machine's: one online run at a time, in any
+	// checkout, holds them.
+	private FileStream m_PortsLock;
 
 	private readonly SntpServer m_TimeServer;
 
 	private readonly string m_Scene;
 
-	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null, bool timeServer = true)
+	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null)
 	{
 		m_Scene = scene;
 		try
@@ -50,9 +50,10 @@ public sealed class GameRun : IDisposable
 			{
 				Copy(Path.Combine(AppContext.BaseDirectory, "Profiles", profile), EngineHost.PersistentDataFolder);
 			}
-			m_TimeServer = timeServer ? Program.StartTimeServer() : null;
+			m_TimeServer = Program.StartTimeServer();
 			if (online)
 			{
+				m_PortsLock = LockPorts();
 				ContentFolder = Path.Combine(m_Data, "ContentServer");
 				Copy(Path.Combine(AppContext.BaseDirectory, "ContentServer"), ContentFolder);
 				publish?.Invoke(ContentFolder);
@@ -127,19 +128,21 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
+	// Waits up to a minute for the other runs' lock, then goes on without it.
 	private static FileStream LockPorts()
 	{
-		for (int wait = 0; ; wait++)
+		for (int wait = 0; wait < 1200; wait++)
 		{
 			try
 			{
 				return new FileStream(Path.Combine(Path.GetTempPath(), "game-ports.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
 			}
-			catch (IOException) when (wait < 1200)
+			catch (IOException)
 			{
 				Thread.Sleep(50);
 			}
 		}
+		return null;
 	}
 
 	// The game's static fields (singletons, the Main instance, caches, events) as the test process
@@ -294,6 +297,6 @@ public sealed class GameRun : IDisposable
 		EngineHost.TemporaryCacheFolder = m_Folders[4];
 		EngineHost.PackagedStreamingAssetsFolder = m_Folders[5];
 		Directory.Delete(m_Data, true);
-		m_PortsLock.Dispose();
+		m_PortsLock?.Dispose();
 	}
 }
