@@ -315,4 +315,44 @@ public class FrontEndTests
 			Assert.Equal(hard - price, stats.hardCurrency);
 		}
 	}
+
+	private static bool InTheMission()
+	{
+		return Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame;
+	}
+
+	/// <summary>
+	/// C4 and C2: the grind mission is played from its icon's panel after its intro cutscene,
+	/// skipped here and marked shown in the profile; the next start plays it without the cutscene.
+	/// </summary>
+	[Fact]
+	public void AGrindMissionPlaysAfterItsIntroCutsceneOnce()
+	{
+		using (GameRun run = new GameRun(Profile))
+		{
+			for (int start = 0; start < 2; start++)
+			{
+				run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+				run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+				run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+				run.Tap(Map + "Center/Map/MapIcon_Grind(Clone)");
+				MissionData grind = run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission;
+				Assert.Equal(MissionData.MissionClass.Grind, grind.GetMissionClass());
+				run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+				if (start == 0)
+				{
+					Assert.True(Main.Instance.Nui.screen is CutsceneScreen);
+					run.RunUntil(() => ((CutsceneScreen)Main.Instance.Nui.screen).IsPlaying(), "the cutscene");
+					run.Tap(Hub + "CenterAnchor/CutsceneScreen(Clone)/skipButton");
+					Assert.Equal(new string[] { grind.preBookend }, Main.Instance.PlayerInfo.missions.GetCutscenesShown());
+				}
+				else
+				{
+					Assert.Null(Window("CenterAnchor/CutsceneScreen"));
+				}
+				run.RunUntil(InTheMission, "the mission's level");
+				Assert.True(run.Restart());
+			}
+		}
+	}
 }
