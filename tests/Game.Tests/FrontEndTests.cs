@@ -276,7 +276,8 @@ public class FrontEndTests
 
 	private static void PlayTheLimitedTimeMission(GameRun run)
 	{
-		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		// Energy spent before the time server's first answer would not be stamped with its time.
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Util.IsServerTimeAvailable(), "the home screen with the server's time");
 		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
 		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
 		run.Tap(Map + "Center/Map/MapIcon_LTM(Clone)");
