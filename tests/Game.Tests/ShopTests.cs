@@ -271,4 +271,43 @@ public class ShopTests
 			Assert.Equal(before + prize.amount, Holdings(prize.item));
 		}
 	}
+
+	private const string Reward = Hub + "RewardPopup(Clone)/";
+
+	/// <summary>
+	/// E7: a weapon's parts from the parts box: each spin's part is shown as received (1 / 3,
+	/// 2 / 3); with the third the parts popup offers the craft, which opens the weapon in the shop
+	/// with all its parts in, and the forge gives the weapon.
+	/// </summary>
+	[Fact]
+	public void AWeaponIsForgedOnceTheBoxHasGivenAllItsParts()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			run.Tap(Plate(run, "BOX_PARTS").gameObject);
+			for (int part = 1; part <= 3; part++)
+			{
+				run.Tap(Box + "Bottom/SpinOnceButton");
+				run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+				run.Tap(Box + "Bottom/StopButton");
+				Assert.Equal(part + " / 3", run.Find(Reward + "Count").GetComponent<UILabel>().text);
+				run.Tap(Reward + "OkButton");
+				run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the box ready to spin again");
+			}
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.Equal("loc_received_all_weapon_parts", run.Find(Reward + "Title").GetComponent<UILabel>().text);
+			run.Tap(Reward + "CraftButton");
+
+			run.RunUntil(() => ((ShopScreen)Main.Instance.Nui.screen).IsWeaponLoaded(), "the weapon's model");
+			Assert.Equal("3 / 3", run.Find(Shop + "WeaponParts/LeftBottom/Icons/Data").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon("SR_T1_02"));
+			run.Tap(Shop + "WeaponParts/RightBottom/SupplyCrateButton");
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SR_T1_02"));
+			Assert.Equal(20, Stats.hardCurrency);
+
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SR_T1_02", CostumeData.eCostumeType.Player));
+		}
+	}
 }
