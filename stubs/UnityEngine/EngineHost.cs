@@ -118,6 +118,7 @@ namespace UnityEngine
 			// frame's scripts run, as at the end of the frame that would have delivered it.
 			RunDestroys();
 			Time.BeginFrame(FrameTime);
+			Input.BeginFrame();
 			RunStarts();
 			float fixedStep = Time.fixedDeltaTime;
 			while (fixedStep > 0f && Time.s_FixedTime + fixedStep <= Time.s_Time)
@@ -150,6 +151,13 @@ namespace UnityEngine
 
 		// Sends OnApplicationPause(paused) and OnApplicationFocus(!paused), as the device does when
 		// the game goes to the background and back.
+		// A press of a device key (the Android back key is Escape): down in the next frame, up in
+		// the one after.
+		public static void PressKey(KeyCode key)
+		{
+			Input.s_Pressed.Add(key);
+		}
+
 		public static void ApplicationPause(bool paused)
 		{
 			SendToAll("OnApplicationPause", paused);
@@ -173,6 +181,7 @@ namespace UnityEngine
 			Application.ResetLevel();
 			Exceptions.Clear();
 			OpenedUrls.Clear();
+			Input.Reset();
 			GuiText.Clear();
 			Resources.ClearCache();
 			PlayerPrefs.Unload();

@@ -1,4 +1,6 @@
-// Stand-in for the game engine's Input (4.x scripting API): a device with no touch, no key and no mouse press.
+// Stand-in for the game engine's Input (4.x scripting API): a device with no touch and no mouse
+// press; a key the host presses (EngineHost.PressKey, e.g. the Android back key, Escape) is down
+// for the next frame and up for the one after.
 namespace UnityEngine
 {
 	public enum TouchPhase
@@ -92,11 +94,34 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 
-		public static bool GetKey(KeyCode key) { return false; }
+		internal static readonly System.Collections.Generic.List<KeyCode> s_Pressed = new System.Collections.Generic.List<KeyCode>();
 
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		private static readonly System.Collections.Generic.List<KeyCode> s_Down = new System.Collections.Generic.List<KeyCode>();
 
-		public static bool GetKeyUp(KeyCode key) { return false; }
+		private static readonly System.Collections.Generic.List<KeyCode> s_Up = new System.Collections.Generic.List<KeyCode>();
+
+		// Keys pressed since the last frame go down in this one; last frame's go up.
+		internal static void BeginFrame()
+		{
+			s_Up.Clear();
+			s_Up.AddRange(s_Down);
+			s_Down.Clear();
+			s_Down.AddRange(s_Pressed);
+			s_Pressed.Clear();
+		}
+
+		internal static void Reset()
+		{
+			s_Pressed.Clear();
+			s_Down.Clear();
+			s_Up.Clear();
+		}
+
+		public static bool GetKey(KeyCode key) { return s_Down.Contains(key); }
+
+		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
+
+		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
 
 		public static bool GetMouseButton(int button) { return false; }
 

@@ -356,4 +356,56 @@ public class FrontEndTests
 			}
 		}
 	}
+
+	private static void BackKey(GameRun run)
+	{
+		EngineHost.PressKey(KeyCode.Escape);
+		run.Frames(2);
+		run.AssertNoExceptions();
+	}
+
+	/// <summary>
+	/// A4: the back key closes the top popup, dismisses the map's mission panel, leaves the map for
+	/// the home screen and at home shows the exit prompt; going to the background saves the
+	/// profile as a new session, and coming back keeps the hub.
+	/// </summary>
+	[Fact]
+	public void BackKeyAndGoingToTheBackgroundAndBack()
+	{
+		using (GameRun run = new GameRun(Profile))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "HomeScreen(Clone)/Left/Objects/SettingsButton");
+			Assert.NotNull(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PausePopup>());
+			BackKey(run);
+			Assert.Null(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PausePopup>());
+			Assert.Equal(0, AJavaTools.UI.ExitPromptsShown);
+			BackKey(run);
+			Assert.Equal(1, AJavaTools.UI.ExitPromptsShown);
+
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
+			ControlStateController panel = run.Find(Map + "TopRight/InfoPanel").GetComponent<ControlStateController>();
+			Assert.Equal(ControlStateController.ControlState.Active, panel.State);
+			BackKey(run);
+			Assert.Equal(ControlStateController.ControlState.NotActive, panel.State);
+			Assert.True(Main.Instance.Nui.screen is MissionsScreen);
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			BackKey(run);
+			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+			Assert.Equal(1, AJavaTools.UI.ExitPromptsShown);
+
+			int session = Main.Instance.PlayerInfo.statistics.globalStatistics.sessionId;
+			EngineHost.ApplicationPause(true);
+			run.Frames(2);
+			Assert.Equal(session + 1, Main.Instance.PlayerInfo.statistics.globalStatistics.sessionId);
+			Assert.Contains("<sessionId>" + (session + 1) + "</sessionId>", File.ReadAllText(Path.Combine(run.PersistentFolder, Const.SaveFileName)));
+			EngineHost.ApplicationPause(false);
+			run.Frames(30);
+			run.AssertNoExceptions();
+			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+		}
+	}
 }
