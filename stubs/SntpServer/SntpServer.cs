@@ -71,6 +71,11 @@ public class SntpServer : IDisposable
 			{
 				return;
 			}
+			catch (NullReferenceException)
+			{
+				// Stop closed the socket between two receives.
+				return;
+			}
 			DateTime received = DateTime.UtcNow + Offset;
 			// Only client requests (mode 3) of full length are answered.
 			if (request.Length < 48 || (request[0] & 0x07) != 3)
