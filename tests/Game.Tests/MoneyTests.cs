@@ -303,4 +303,84 @@ public class MoneyTests
 			Assert.False(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
 		}
 	}
+
+	/// <summary>
+	/// H2 and H4 at a mission's end: Mission01 played from the map and lost (the player never
+	/// fires); back home the failure's interstitial has no fill and the mission-end video offer
+	/// opens, counted as offered; accepted offline, it asks for a connection.
+	/// </summary>
+	[Fact]
+	public void AfterAMissionTheInterstitialHasNoFillAndTheVideoOfferIsCounted()
+	{
+		using (GameRun run = Home())
+		{
+			const string Map = Hub + "MissionsScreen(Clone)/";
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
+			run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+			run.RunUntil(() => GameObject.Find(Hub + "TutorialInfoPopup(Clone)/Button1") != null, "the mission's briefing");
+			run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+			int interstitials = Interstitials;
+
+			run.RunUntil(() => Application.loadedLevelName == "Home" && GameObject.Find(Hub + "CVAInfoPopupNew(Clone)/OkButton") != null, "the video offer at home", 6000);
+			Assert.Equal(Mission1.ExitReason.FailurePlayerKilled, Main.Instance.AppGame.lastMissionReward.reason);
+			Assert.Equal(interstitials + 1, Interstitials);
+			Assert.True(Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END").triggered);
+			run.Tap(Hub + "CVAInfoPopupNew(Clone)/OkButton");
+			Assert.Equal(Localize("popupNoInternetConnectionText"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(1, Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END").shown);
+		}
+	}
+
+	/// <summary>
+	/// H1 from the shop: a weapon that costs more hard currency than the player has brings the
+	/// not-enough popup, whose Yes opens the bank with its packs.
+	/// </summary>
+	[Fact]
+	public void AShortfallOfHardCurrencyInTheShopOpensTheBank()
+	{
+		using (GameRun run = Home())
+		{
+			const string Shop = Hub + "ShopScreen(Clone)/";
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+			run.Tap(Shop + "BottomButtons/ShortRangeButton");
+			run.Tap(run.Find(Shop + "Bottom/Items/List/Grid").GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item.id == "SG_T1_03").gameObject);
+			run.RunUntil(() => ((ShopScreen)Main.Instance.Nui.screen).IsWeaponLoaded(), "the weapon's model");
+			run.Tap(run.Find(Shop + "BottomRight").GetComponentsInChildren<UIMainButton>(true)[0].gameObject);
+			run.Tap(Hub + "NotEnoughCurrencyPopup/NoCurrencyPopup(Clone)/ConfirmButton");
+			Assert.True(Main.Instance.IsBankPopupShown);
+			Assert.Equal(2, run.Find(Bank + "Items/List/Grid").GetComponentsInChildren<IAPShopItemPlate>().Length);
+			Assert.Equal(50, HardCurrency);
+		}
+	}
+
+	/// <summary>
+	/// The receipt check behind a purchase: the validation service accepts only a receipt that
+	/// the store issued for that product; a made-up one, or one shown for another product, is
+	/// refused.
+	/// </summary>
+	[Fact]
+	public void TheReceiptCheckRefusesAReceiptTheStoreDidNotIssue()
+	{
+		using (GameRun run = Home(true))
+		{
+			System.Collections.Generic.List<bool> answers = new System.Collections.Generic.List<bool>();
+			AIAPValidator.Callback answer = (receipt, success, error) => answers.Add(success);
+			Main.Instance.StartCoroutine(AIAPValidator.Validate(new Receipt("hc_pack_02", ItemType.Product, "made-up-token", null), answer));
+			run.RunUntil(() => answers.Count == 1, "the first answer");
+
+			AInAppPurchase.TestCompletesPurchases = true;
+			Receipt issued = null;
+			System.EventHandler<ReceiptReceivedEventArgs> keep = (sender, e) => issued = e.Receipt;
+			AInAppPurchase.ReceiptReceived += keep;
+			AInAppPurchase.RequestPurchase("hc_pack_01", ItemType.Product, null);
+			run.RunUntil(() => issued != null, "the store's receipt");
+			AInAppPurchase.ReceiptReceived -= keep;
+			Main.Instance.StartCoroutine(AIAPValidator.Validate(new Receipt("hc_pack_02", ItemType.Product, issued.Token, null), answer));
+			Main.Instance.StartCoroutine(AIAPValidator.Validate(issued, answer));
+			run.RunUntil(() => answers.Count == 3, "the other answers");
+			Assert.Equal(new[] { false, false, true }, answers);
+		}
+	}
 }
