@@ -77,7 +77,8 @@ public class CollectableShopItem : CommonShopItem
     {
         string strSourceType = _rewardSourceType != null ? _rewardSourceType : string.Empty;
         string strSourceName = _rewardSourceName != null ? _rewardSourceName : string.Empty;
-        Main.Instance.PlayerInfo.collectables.AddCollectable(collectable, strSourceType, strSourceName, overrideCount);
+        // A count of 0 (a base upgrade's reward) gives the item's own value.
+        Main.Instance.PlayerInfo.collectables.AddCollectable(collectable, strSourceType, strSourceName, overrideCount > 0 ? overrideCount : value);
     }
 
 	public override string GetShopDescription()

@@ -5,8 +5,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Live ops and the resistance base as a player past the tutorial (profile PastTutorial) gets them
-/// from the home hub: the Global Assault event with its leaderboard, with the game servers running.
+/// Live ops and the resistance base as a player gets them from the home hub, with the game servers
+/// running: the Global Assault event with its leaderboard and the VIP event past the tutorial
+/// (profile PastTutorial); the resistance base once the mission that enables it is done and its
+/// tutorial finished (profile BaseUnlocked, saved by the game after Mission01 and that tutorial).
 /// </summary>
 public class LiveOpsTests
 {
@@ -118,6 +120,148 @@ public class LiveOpsTests
 			Assert.Equal("Sarge", Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Name"));
 			Assert.Null(GameObject.Find(Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon1"));
 			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon("SR_T1_DU_SRT1DU").name, Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon3/Name"));
+		}
+	}
+
+	private const string Base = Hub + "ResistanceBaseScreen(Clone)/";
+
+	private const string Upgrade = Hub + "ResistanceBaseUpgradeScreen(Clone)/";
+
+	// Home past Mission01: the message that the base is active, its OK, and the base screen.
+	private static GameRun OpenBase()
+	{
+		GameRun run = new GameRun("BaseUnlocked", online: true);
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the base's message");
+		run.Tap(Hub + "InfoPopup(Clone)/Button1");
+		Assert.True(Singleton<InvasionManager>.Instance.IsInvasionEnabled());
+		// The vault has filled since the profile was saved (by server time, up to its cap).
+		run.RunUntil(() => Main.Instance.PlayerInfo.stats.currency3SupplyValue >= 40, "the vault's fill");
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+		return run;
+	}
+
+	// The vault claimed on the base screen, the barracks' upgrade screen and its first upgrade paid.
+	private static void UpgradeBarracks(GameRun run)
+	{
+		run.Tap(Base + "Resources/ClaimButton");
+		run.Tap(Base + "Modules/Barracks/Button");
+		run.Tap(Upgrade + "Right/UpgradeButton");
+	}
+
+	/// <summary>
+	/// G1: the base screen shows the three modules with their levels, the vault's cap and rate from
+	/// its perks and the tier's progression; the vault's claim pays its third currency into the bank;
+	/// the base's tier cannot be upgraded before its modules are.
+	/// </summary>
+	[Fact]
+	public void TheBaseScreenShowsItsModulesClaimsTheVaultAndRefusesTheTierUpgrade()
+	{
+		using (GameRun run = OpenBase())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			Assert.Contains("0 loc_rb_of 2", Text(run, Base + "Modules/Barracks/Level"));
+			Assert.Equal("50 loc_max", Text(run, Base + "Resources/Max"));
+			Assert.Equal("60", Text(run, Base + "Resources/PerHour"));
+			Assert.Equal("loc_progression 0/6", Text(run, Base + "Tier/Progression"));
+
+			int vault = (int)stats.currency3SupplyValue;
+			run.Tap(Base + "Resources/ClaimButton");
+			Assert.Equal(vault, stats.rp);
+			Assert.True(stats.currency3SupplyValue < 1);
+
+			run.Tap(Base + "Tier/UpgradeButton");
+			Assert.Equal("LOC_CANT_CONSTRUCT_TITLE", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal(1, Main.Instance.PlayerInfo.baseDefenseUpgrades.GetCurrentBaseLevel());
+		}
+	}
+
+	/// <summary>
+	/// G2, G5: a module's upgrade is paid in third currency and runs its timer by server time; hard
+	/// currency finishes it at once (the notice gives its perks and its reward, scrap metal); the
+	/// next upgrade needs that scrap metal and takes it, and finishes by server time while the
+	/// player is away, noticed on the next start.
+	/// </summary>
+	[Fact]
+	public void AModuleUpgradeRunsItsTimerAndItsRewardPaysForTheNext()
+	{
+		using (GameRun run = OpenBase())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			int hard = stats.hardCurrency;
+			UpgradeBarracks(run);
+			int rp = stats.rp;
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("BARRACKS_1"));
+			Assert.StartsWith("00:00:04:", Text(run, Upgrade + "Right/Timer"));
+
+			run.Tap(Upgrade + "Right/FinishButton");
+			Assert.Equal(hard - 10, stats.hardCurrency);
+			Assert.Equal("loc_barracks_upgraded", Text(run, Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/Title"));
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("BARRACKS_1"));
+			Assert.Equal(2, Main.Instance.PlayerInfo.collectables.GetCollectableCount("scrap_metal_1"));
+
+			run.Tap(Upgrade + "Center/NextButton");
+			Assert.Equal("2[ffff00]/2", Text(run, Upgrade + "Right/Requirements/Count"));
+
+			// An hour later the vault has refilled: claimed, it pays the second upgrade.
+			run.TimeServer.Offset = TimeSpan.FromHours(1);
+			Assert.True(run.Restart());
+			stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && stats.currency3SupplyValue >= 40, "the vault's refill");
+			run.Tap(Hub + "HomeScreen(Clone)/Buttons/3cCurrency/ClaimButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			run.Tap(Base + "Modules/Barracks/Button");
+			Assert.Contains("[ffb900]2[-]", Text(run, Upgrade + "Center/Level"));
+			rp = stats.rp;
+			run.Tap(Upgrade + "Right/UpgradeButton");
+			Assert.Equal(rp - 40, stats.rp);
+			Assert.Equal(0, Main.Instance.PlayerInfo.collectables.GetCollectableCount("scrap_metal_1"));
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("BARRACKS_2"));
+
+			// Its hour passes while the game is closed.
+			run.TimeServer.Offset = TimeSpan.FromHours(2.1);
+			Assert.True(run.Restart());
+			run.RunUntil(() => GameObject.Find(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)") != null, "the upgrade's notice");
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("BARRACKS_2"));
+			Assert.Equal(1, Main.Instance.PlayerInfo.perks.GetPerkCount("PERK_PLAYER_HEALTH_1"));
+		}
+	}
+
+	/// <summary>
+	/// F2: the VIP event's screen lists its two tiers with the hard currency each takes, its details
+	/// and the weapon of its second tier; hard currency spent (finishing a base upgrade) reaches the
+	/// first tier, whose level-up popup gives its reward.
+	/// </summary>
+	[Fact]
+	public void SpendingHardCurrencyClimbsTheVipTiersAndGivesTheirRewards()
+	{
+		using (GameRun run = OpenBase())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "HomeScreen(Clone)/Buttons/TierSpender");
+			const string Vip = Hub + "TierSpenderScreen(Clone)/";
+			TierSpenderRewardItemUI[] tiers = run.Find(Vip + "Rewards/Grid").GetComponentsInChildren<TierSpenderRewardItemUI>();
+			Assert.Equal(new[] { "10", "30" }, tiers.Select(t => t.amount.text).OrderBy(a => a.Length).ThenBy(a => a));
+			Assert.Equal("10", Text(run, Vip + "Progress/Required"));
+			run.Tap(Vip + "TopLeft/DetailButton");
+			run.Tap(Hub + "VIPEventDetailPopUp(Clone)/OkButton");
+			run.Tap(run.Find(Vip + "Rewards/Grid").GetComponentInChildren<UIImageButton>().gameObject);
+			Assert.Equal("loc_weapon_ar_t1_01", Text(run, Hub + "TierSpenderDetailPopUp(Clone)/WeaponName"));
+			run.Tap(Hub + "TierSpenderDetailPopUp(Clone)/OkButton");
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			UpgradeBarracks(run);
+			int soft = stats.softCurrency;
+			run.Tap(Upgrade + "Right/FinishButton");
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			Assert.Equal(10, stats.hardCurrencySpend);
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)/OkButton") != null, "the tier's level-up");
+			Assert.Equal(1, stats.savedCurrentTierSpenderLevel);
+			Assert.Equal(soft + 500, stats.softCurrency);
+			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
 		}
 	}
 }
