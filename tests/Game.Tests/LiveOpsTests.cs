@@ -44,6 +44,28 @@ public class LiveOpsTests
 		return run;
 	}
 
+	/// <summary>
+	/// The player quits and comes back when the server's clock is the offset past this machine's.
+	/// Other runs on this machine share the time server's port and may answer the time query from
+	/// the real clock, so the start is repeated until the game has the moved clock; the offset is
+	/// taken back at once so that no other run gets it.
+	/// </summary>
+	private static void ComeBackLater(GameRun run, TimeSpan offset)
+	{
+		for (int i = 0; ; i++)
+		{
+			run.TimeServer.Offset = offset;
+			Assert.True(run.Restart());
+			run.RunUntil(() => Util.IsServerTimeAvailable(), "the server time");
+			run.TimeServer.Offset = TimeSpan.Zero;
+			if (Math.Abs((Util.ReliableUtcNow - DateTime.UtcNow - offset).TotalMinutes) < 1)
+			{
+				return;
+			}
+			Assert.True(i < 20, "the time server's answer");
+		}
+	}
+
 	private static string Text(GameRun run, string path)
 	{
 		return run.Find(path).GetComponent<UILabel>().text;
@@ -204,8 +226,7 @@ public class LiveOpsTests
 			Assert.Equal("2[ffff00]/2", Text(run, Upgrade + "Right/Requirements/Count"));
 
 			// An hour later the vault has refilled: claimed, it pays the second upgrade.
-			run.TimeServer.Offset = TimeSpan.FromHours(1);
-			Assert.True(run.Restart());
+			ComeBackLater(run, TimeSpan.FromHours(1));
 			stats = Main.Instance.PlayerInfo.stats;
 			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && stats.currency3SupplyValue >= 40, "the vault's refill");
 			run.Tap(Hub + "HomeScreen(Clone)/Buttons/3cCurrency/ClaimButton");
@@ -219,8 +240,7 @@ public class LiveOpsTests
 			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("BARRACKS_2"));
 
 			// Its hour passes while the game is closed.
-			run.TimeServer.Offset = TimeSpan.FromHours(2.1);
-			Assert.True(run.Restart());
+			ComeBackLater(run, TimeSpan.FromHours(2.1));
 			run.RunUntil(() => GameObject.Find(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)") != null, "the upgrade's notice");
 			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
 			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("BARRACKS_2"));
@@ -229,17 +249,24 @@ public class LiveOpsTests
 	}
 
 	/// <summary>
-	/// F2: the VIP event's screen lists its two tiers with the hard currency each takes, its details
-	/// and the weapon of its second tier; hard currency spent (finishing a base upgrade) reaches the
-	/// first tier, whose level-up popup gives its reward.
+	/// F2: in the VIP event's month the home hub shows its button; its screen lists the two tiers
+	/// with the hard currency each takes, its details and the weapon of its second tier; hard
+	/// currency spent (finishing a base upgrade) reaches the first tier, whose level-up popup gives
+	/// its reward.
 	/// </summary>
 	[Fact]
 	public void SpendingHardCurrencyClimbsTheVipTiersAndGivesTheirRewards()
 	{
 		using (GameRun run = OpenBase())
 		{
+			run.Tap(Base + "Resources/ClaimButton");
+			ComeBackLater(run, new DateTime(2031, 1, 10, 0, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow);
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
-			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			// Days later: the daily bonus first.
+			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus");
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			run.RunUntil(() => GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/TierSpender") != null && stats.currency3SupplyValue >= 40, "the VIP event's button");
 			run.Tap(Hub + "HomeScreen(Clone)/Buttons/TierSpender");
 			const string Vip = Hub + "TierSpenderScreen(Clone)/";
 			TierSpenderRewardItemUI[] tiers = run.Find(Vip + "Rewards/Grid").GetComponentsInChildren<TierSpenderRewardItemUI>();
