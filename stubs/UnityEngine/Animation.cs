@@ -109,12 +109,14 @@ namespace UnityEngine
 	//
 	//   layer <name>
 	//   state <name> [tag <tag>] [length <seconds, default 1>] [turn <degrees the root turns about
-	//       the up axis over the state's length>]
+	//       the up axis over the state's length>] [event <normalized time> <function>]
 	//   <from state, or any> -> <to state> [when <condition>, ...] [exit [<normalized time, default 1>]]
 	//       [name <user name>] [duration <seconds, default 0.1>]
 	//
 	// A condition is <parameter> (a true bool or a set trigger, which the transition uses up),
-	// !<parameter>, or <parameter> <op> <number> with op one of < > == !=.
+	// !<parameter>, or <parameter> <op> <number> with op one of < > == !=. A state's event is the
+	// clip's animation event: when the state's time passes it, the function is called on the
+	// Animator's object (as SendMessage does, no receiver needed).
 	public class RuntimeAnimatorController : Object
 	{
 		internal sealed class State
@@ -126,6 +128,10 @@ namespace UnityEngine
 			public float Length = 1f;
 
 			public float Turn;
+
+			public float EventTime = -1f;
+
+			public string EventFunction;
 		}
 
 		internal sealed class Condition
@@ -192,6 +198,12 @@ namespace UnityEngine
 						if (words[i] == "tag") state.Tag = words[i + 1];
 						else if (words[i] == "length") state.Length = Number(words[i + 1]);
 						else if (words[i] == "turn") state.Turn = Number(words[i + 1]);
+						else if (words[i] == "event")
+						{
+							state.EventTime = Number(words[i + 1]);
+							state.EventFunction = words[i + 2];
+							i++;
+						}
 					}
 					layer.States.Add(state);
 				}
@@ -273,6 +285,9 @@ namespace UnityEngine
 		private Vector3 m_MatchMask;
 		private float m_MatchStart;
 		private float m_MatchEnd;
+		private float m_MatchFromYaw;
+		private float m_MatchYaw;
+		private float m_MatchYawWeight;
 
 		// A new controller starts each of its layers in its first state.
 		public RuntimeAnimatorController runtimeAnimatorController
@@ -419,14 +434,18 @@ namespace UnityEngine
 
 		public bool IsInTransition(int layerIndex) { return layerIndex >= 0 && layerIndex < m_Layers.Count && m_Layers[layerIndex].Transition != null; }
 
-		// The root goes to the target position (on the axes the mask weighs) while the base layer's
-		// state plays from the start to the end normalized time.
+		// The root goes to the target position (on the axes the mask weighs) and turns to the
+		// target's heading (as much as the mask's rotation weight) while the base layer's state
+		// plays from the start to the end normalized time.
 		public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime)
 		{
 			m_Matching = true;
 			m_MatchFrom = transform.position;
 			m_MatchPosition = matchPosition;
 			m_MatchMask = weightMask.positionXYZWeight;
+			m_MatchFromYaw = transform.eulerAngles.y;
+			m_MatchYaw = matchRotation.eulerAngles.y;
+			m_MatchYawWeight = weightMask.rotationWeight;
 			m_MatchStart = startNormalizedTime;
 			m_MatchEnd = targetNormalizedTime;
 		}
@@ -446,6 +465,7 @@ namespace UnityEngine
 			if (m_Matching && completeMatch)
 			{
 				transform.position = Matched(1f);
+				transform.rotation = Quaternion.AngleAxis(MatchedYaw(1f), Vector3.up) * transform.rotation;
 			}
 			m_Matching = false;
 		}
@@ -469,6 +489,12 @@ namespace UnityEngine
 				}
 			}
 			return position;
+		}
+
+		// The turn about the up axis that brings the root to the matched heading at the progress.
+		private float MatchedYaw(float progress)
+		{
+			return Mathf.DeltaAngle(transform.eulerAngles.y, Mathf.LerpAngle(m_MatchFromYaw, m_MatchYaw, progress * m_MatchYawWeight));
 		}
 
 		// The clips pose the model's bones each frame, before the scripts' LateUpdate adds to the
@@ -528,7 +554,13 @@ namespace UnityEngine
 				{
 					m_DeltaYaw = play.Current.m_Turn * Mathf.Min(step / play.Current.m_Length, 1f - play.Current.m_Time);
 				}
+				float before = play.Current.m_Time;
 				play.Current.m_Time += play.Current.m_Length > 0f ? step / play.Current.m_Length : 0f;
+				RuntimeAnimatorController.State state = (object)m_Controller != null && i < m_Controller.m_Layers.Count ? m_Controller.m_Layers[i].Find(play.Current.m_Name) : null;
+				if (state != null && state.EventFunction != null && before < state.EventTime && play.Current.m_Time >= state.EventTime)
+				{
+					gameObject.SendMessage(state.EventFunction, SendMessageOptions.DontRequireReceiver);
+				}
 				if (play.Transition != null)
 				{
 					play.Next.m_Time += play.Next.m_Length > 0f ? step / play.Next.m_Length : 0f;
@@ -591,6 +623,7 @@ namespace UnityEngine
 					float time = play.Transition != null ? play.Next.m_Time : play.Current.m_Time;
 					float progress = animator.m_MatchEnd > animator.m_MatchStart ? Mathf.Clamp01((time - animator.m_MatchStart) / (animator.m_MatchEnd - animator.m_MatchStart)) : 1f;
 					animator.m_DeltaPosition = animator.Matched(progress) - go.transform.position;
+					animator.m_DeltaYaw = animator.MatchedYaw(progress);
 					animator.m_Matching = progress < 1f;
 				}
 				bool handled = false;

@@ -1,6 +1,6 @@
 // Stand-in for the engine's player loop. Not an engine API: the host (example/, tests) sets the
-// folders and runs frames. One frame: Start of new scripts, FixedUpdate steps, Update, Invoke,
-// coroutines, the navigation agents' travel, the Animators' root motion, LateUpdate, OnGUI,
+// folders and runs frames. One frame: Start of new scripts, FixedUpdate and physics steps, Update,
+// Invoke, coroutines, the navigation agents' travel, the Animators' root motion, LateUpdate, OnGUI,
 // WaitForEndOfFrame coroutines, the destroys that are due, a pending level load.
 using System;
 using System.Collections;
@@ -128,6 +128,7 @@ namespace UnityEngine
 				try
 				{
 					CallAll("FixedUpdate");
+					Physics.Step(fixedStep);
 					ResumeCoroutines(Coroutine.Wait.FixedUpdate);
 				}
 				finally

@@ -1,5 +1,7 @@
 // Stand-in for the game engine's physics types (4.x scripting API): colliders, rigidbodies and
-// character controllers hold their settings; nothing is simulated (no forces, no contacts). The
+// character controllers hold their settings; a rigidbody that is neither kinematic nor asleep moves
+// by its velocity each physics step, under gravity when it uses it and slowed by its drag; nothing
+// else is simulated (no other forces, no contacts: a body's own script finds what it hits). The
 // queries (rays, line, sphere and capsule casts, sphere overlaps) are answered against the shapes
 // of the enabled colliders of the active objects whose layer is in the mask, nearest first; as in
 // the engine, a cast does not hit a collider it starts inside. A mesh collider counts as its
@@ -639,6 +641,27 @@ namespace UnityEngine
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
 		{
 			return Colliders(layerMask).FindAll((Collider c) => c.Overlaps(position, radius)).ToArray();
+		}
+
+		// One physics step: the bodies of the active objects move by their velocity.
+		internal static void Step(float deltaTime)
+		{
+			foreach (GameObject go in GameObject.SceneObjects())
+			{
+				Rigidbody body = go.activeInHierarchy ? go.GetComponent<Rigidbody>() : null;
+				if ((object)body == null || body.isKinematic || body.IsSleeping())
+				{
+					continue;
+				}
+				Vector3 velocity = body.velocity;
+				if (body.useGravity)
+				{
+					velocity += gravity * deltaTime;
+				}
+				velocity *= Mathf.Max(0f, 1f - body.drag * deltaTime);
+				body.velocity = velocity;
+				go.transform.position += velocity * deltaTime;
+			}
 		}
 
 		private static List<Collider> Colliders(int layerMask)
