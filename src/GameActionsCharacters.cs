@@ -1765,6 +1765,8 @@ public class SetDefaultWeapon : HdEventAction
 		}
 		if (Scene.Player.inventory.GetWeapon(data.Weapon) != null)
 		{
+			// The weapon in hand is the profile's equipped one too, as after a switch.
+			Main.Instance.PlayerInfo.weapons.EquipWeaponIfBought(data.Weapon);
 			Scene.Player.inventory.SetCurrentWeapon(data.Weapon);
 		}
 	}

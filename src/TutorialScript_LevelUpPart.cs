@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Waits on the home screen until the level-up popup the finished mission brought, and any other
-/// popup, has been closed, then tells the tutorial state, which starts its next step.
+/// Waits on the home screen, or the missions screen that a finished mission leads to, until the
+/// level-up popup the mission brought, and any other popup, has been closed, then tells the
+/// tutorial state, which starts its next step.
 /// </summary>
 public class TutorialScript_LevelUpPart : TutorialScript
 {
@@ -25,7 +26,7 @@ public class TutorialScript_LevelUpPart : TutorialScript
 		{
 			return;
 		}
-		if (Main.Instance.Nui.windowManager.FindActiveWindowOfType<HomeScreen>() == null)
+		if (Main.Instance.Nui.windowManager.FindActiveWindowOfType<BaseHomeScreen>() == null)
 		{
 			return;
 		}
