@@ -408,4 +408,25 @@ public class FrontEndTests
 			Assert.True(Main.Instance.Nui.screen is HomeScreen);
 		}
 	}
+
+	/// <summary>
+	/// C5: online, the running event's weapon, which the player does not own, is offered for a
+	/// trial: its map icon opens the weapon trial panel with the weapon and the trial's bonus.
+	/// </summary>
+	[Fact]
+	public void TheEventWeaponsTrialIsOfferedOnTheMap()
+	{
+		using (GameRun run = new GameRun(Profile, online: true))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Main.Instance.PlayerInfo.stats.PveEventName != string.Empty, "the event");
+			GlobalAssaultEventData running = Singleton<MissionManager>.Instance.GetSavedPVEEventData();
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon(running.eventWeapon));
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_WT(Clone)");
+			WeaponTrialInfoPanel panel = run.Find(Map + "TopRight/WeaponTrialPanel").GetComponent<WeaponTrialInfoPanel>();
+			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon(running.eventWeapon).name, panel.weaponNameText.text);
+			Assert.StartsWith("[f9BC3E]" + running.weaponMod + "X[-]", panel.weaponBonusText.text);
+		}
+	}
 }
