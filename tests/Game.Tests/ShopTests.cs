@@ -310,4 +310,87 @@ public class ShopTests
 			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SR_T1_02", CostumeData.eCostumeType.Player));
 		}
 	}
+
+	private const string Upgrades = Hub + "UpgradeScreen(Clone)/";
+
+	// The shotgun's upgrade tree, opened from its Upgrade button in the weapons shop, once it has
+	// selected its first node to buy (0.2 s after it opens).
+	private static GameRun ShotgunTree(string profile = Profile)
+	{
+		GameRun run = WeaponsOfRange("Short", "SG_T1_01", profile);
+		run.Tap(BuyButton(run, 1).gameObject);
+		float opened = Time.time;
+		run.RunUntil(() => Time.time > opened + 0.3f, "the default node's selection");
+		return run;
+	}
+
+	private static UpgradeTreeNode Node(GameRun run, string nodeId)
+	{
+		return run.Find(Upgrades + "Center/NodeRoot/List").GetComponentsInChildren<UpgradeTreeNode>().Single(n => n.NodeData.nodeId == nodeId);
+	}
+
+	private static UIMainButton NodeButton(GameRun run, int number)
+	{
+		return run.Find(Upgrades + "Bottom/Buttons/Button" + number).GetComponent<UIMainButton>();
+	}
+
+	/// <summary>
+	/// E8: the shotgun's upgrade tree from its shop plate: the first node bought for soft currency
+	/// runs its timer, which hard currency finishes at once; the next node then opens, and the one
+	/// after it stays locked until that one is done. The upgrades are saved.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeNodeBoughtRunsItsTimerWhichHardCurrencyFinishes()
+	{
+		using (GameRun run = ShotgunTree())
+		{
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "1").currentState);
+			Assert.Equal("300", NodeButton(run, 1).label2.text);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(700, Stats.softCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgrading, Node(run, "0").currentState);
+			Assert.Equal(UIUtil.FormatCurrencyString(5, "hard", true), NodeButton(run, 2).label2.text);
+
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(45, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "0").currentState);
+			Assert.Equal(UpgradeTreeNode.State.Available, Node(run, "1").currentState);
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "2").currentState);
+
+			Assert.True(run.Restart());
+			UpgradeTreeData tree = Main.Instance.Data.upgradeTrees["SG_T1_01"];
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", tree.GetNode("0")));
+			Assert.False(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", tree.GetNode("1")));
+		}
+	}
+
+	/// <summary>
+	/// An upgrade's timer runs by the clock: a node bought for hard currency is done at once; the
+	/// next one bought for soft currency (a second's upgrade) completes with the upgrade screen left
+	/// for the shop, whose hub announces it.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeEndsByTheClockAndTheHubAnnouncesIt()
+	{
+		using (GameRun run = ShotgunTree())
+		{
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(40, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "0").currentState);
+			run.Tap(Node(run, "1").mButton.gameObject);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(600, Stats.softCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgrading, Node(run, "1").currentState);
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			Assert.True(Main.Instance.Nui.screen is ShopScreen);
+			run.RunUntil(() =>
+			{
+				System.Threading.Thread.Sleep(10);
+				return GameObject.Find(Hub + "InfoPopup(Clone)") != null;
+			}, "the upgrade's end");
+			Assert.Equal("loc_weapon_upgrade_complete_message", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("1")));
+		}
+	}
 }
