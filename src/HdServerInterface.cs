@@ -67,7 +67,7 @@ public static class HdServerInterface
 				sRequests.Remove(request);
 				if (string.IsNullOrEmpty(request.www.error))
 				{
-					Finish(request, true, 200, request.www.text);
+					Finish(request, true, GetStatusCode(request.www.responseHeaders), request.www.text);
 				}
 				else
 				{
@@ -103,6 +103,20 @@ public static class HdServerInterface
 		{
 			request.callback(success, statusCode, result);
 		}
+	}
+
+	/// <summary>
+	/// The status of an answer, from its status line (e.g. "HTTP/1.1 204 No Content").
+	/// </summary>
+	private static int GetStatusCode(Dictionary<string, string> responseHeaders)
+	{
+		string status;
+		int statusCode;
+		if (responseHeaders.TryGetValue("STATUS", out status) && status.Split(' ').Length > 1 && int.TryParse(status.Split(' ')[1], out statusCode))
+		{
+			return statusCode;
+		}
+		return 200;
 	}
 
 	/// <summary>

@@ -2,7 +2,8 @@
 // at once. Any other URL is sent as a real HTTP request (GET, or POST with the data and headers
 // given) when the host reports the network reachable (EngineHost.InternetReachability), and the
 // answer is waited for at once, as frames run on a simulated clock; an HTTP error status gives its
-// status line as the error. With no network such a URL fails with an error.
+// status line as the error, a success its status line as the response header STATUS. With no
+// network such a URL fails with an error.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,8 @@ namespace UnityEngine
 		private readonly string m_Error;
 
 		private AssetBundle m_AssetBundle;
+
+		private readonly Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
 
 		private static readonly HttpClient s_Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -39,7 +42,7 @@ namespace UnityEngine
 			string path = LocalPath(url);
 			if (path == null && EngineHost.InternetReachability != NetworkReachability.NotReachable)
 			{
-				m_Error = Send(url, postData, headers, out m_Bytes);
+				m_Error = Send(url, postData, headers, out m_Bytes, m_ResponseHeaders);
 			}
 			else if (path == null)
 			{
@@ -56,7 +59,7 @@ namespace UnityEngine
 		}
 
 		// Sends the request and waits for the answer: null and its body, or the error.
-		private static string Send(string url, byte[] postData, Dictionary<string, string> headers, out byte[] body)
+		private static string Send(string url, byte[] postData, Dictionary<string, string> headers, out byte[] body, Dictionary<string, string> responseHeaders)
 		{
 			body = null;
 			HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
@@ -82,6 +85,7 @@ namespace UnityEngine
 					{
 						return (int)response.StatusCode + " " + response.ReasonPhrase;
 					}
+					responseHeaders["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
 					using (MemoryStream stream = new MemoryStream())
 					{
 						response.Content.ReadAsStream().CopyTo(stream);
@@ -128,6 +132,11 @@ namespace UnityEngine
 		public float progress
 		{
 			get { return 1f; }
+		}
+
+		public Dictionary<string, string> responseHeaders
+		{
+			get { return m_ResponseHeaders; }
 		}
 
 		public string error

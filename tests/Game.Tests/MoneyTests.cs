@@ -383,4 +383,33 @@ public class MoneyTests
 			Assert.Equal(new[] { false, false, true }, answers);
 		}
 	}
+
+	/// <summary>
+	/// H7: customer care grants the player a gift of hard currency and marks him a cheater on the
+	/// attribute service; the next start reads both, the home screen claims the gift (credited,
+	/// shown, saved, and gone from the service) and the mark stays; the start after that gives
+	/// nothing more.
+	/// </summary>
+	[Fact]
+	public void ACustomerCareGiftIsClaimedOnceAndTheCheaterMarkRead()
+	{
+		using (GameRun run = Home(true))
+		{
+			Assert.False(Singleton<PluginManager>.Instance.AttributeManager.IsCheater());
+			int hc = HardCurrency;
+			run.Servers.SetAttribute("com.example.t5-and", SystemInfo.deviceUniqueIdentifier, "cchc", "25");
+			run.Servers.SetAttribute("com.example.t5-and", SystemInfo.deviceUniqueIdentifier, "ccch", "yes");
+			Assert.True(run.Restart());
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the gift");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("customer_care_gift_text", UIUtil.FormatHcCurrencyString(25, true)), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(hc + 25, HardCurrency);
+			Assert.True(Singleton<PluginManager>.Instance.AttributeManager.IsCheater());
+
+			Assert.True(run.Restart());
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Frames(30);
+			Assert.Equal(hc + 25, HardCurrency);
+			Assert.Null(GameObject.Find(Hub + "InfoPopup(Clone)"));
+		}
+	}
 }
