@@ -429,4 +429,24 @@ public class FrontEndTests
 			Assert.StartsWith("[f9BC3E]" + running.weaponMod + "X[-]", panel.weaponBonusText.text);
 		}
 	}
+
+	/// <summary>
+	/// The tier lock's other side: past the story of tiers 1 and 2, the map opens on tier 3 and
+	/// tier 2 is open, with no lock and its missions on the map.
+	/// </summary>
+	[Fact]
+	public void ATierIsOpenOnceTheStoryBeforeItIsDone()
+	{
+		using (GameRun run = new GameRun("PastTier2"))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			Assert.Equal(3, MissionsScreen.CurrentTier);
+			run.Tap(Map + "Left/PrevButton");
+			Assert.Equal(2, MissionsScreen.CurrentTier);
+			Assert.False(((MissionsScreen)Main.Instance.Nui.screen).IsTierLocked(2));
+			Assert.Null(GameObject.Find(Map + "Center/LockIcon"));
+			Assert.Contains("Grind", Icons(run).Select(i => i.missionClass));
+		}
+	}
 }
