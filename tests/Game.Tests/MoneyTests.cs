@@ -146,6 +146,8 @@ public class MoneyTests
 		{
 			run.Frames(2);
 			Assert.Equal(1, Interstitials);
+			// The store has no more-games page here, so its button is not offered.
+			Assert.Null(GameObject.Find(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGamesButton"));
 			run.Tap(Hub + "HomeOverlay(Clone)/TopRight/PlusButton");
 			run.Tap(Bank + "Bottom/CloseButton");
 			run.Frames(2);
