@@ -136,8 +136,9 @@ public class MoneyTests
 	}
 
 	/// <summary>
-	/// H4: the interstitials asked for at launch, at the bank's opening and closing and at the
-	/// store are shown (and counted) with no fill, and the game goes on where it was.
+	/// H4: the interstitials asked for at launch, by the home hub's more games, at the bank's
+	/// opening and closing and at the store are shown (and counted) with no fill or no store page,
+	/// and the game goes on where it was.
 	/// </summary>
 	[Fact]
 	public void InterstitialsHaveNoFillAndTheGameGoesOn()
@@ -146,18 +147,19 @@ public class MoneyTests
 		{
 			run.Frames(2);
 			Assert.Equal(1, Interstitials);
-			// The store has no more-games page here, so its button is not offered.
-			Assert.Null(GameObject.Find(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGamesButton"));
+			run.Tap(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGamesButton");
+			run.Frames(2);
+			Assert.Equal(2, Interstitials);
 			run.Tap(Hub + "HomeOverlay(Clone)/TopRight/PlusButton");
 			run.Tap(Bank + "Bottom/CloseButton");
 			run.Frames(2);
-			Assert.Equal(3, Interstitials);
+			Assert.Equal(4, Interstitials);
 			Assert.False(Main.Instance.IsBankPopupShown);
 			Assert.True(Main.Instance.Nui.screen is HomeScreen);
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
 			run.Tap(Hub + "ShopScreen(Clone)/BottomButtons/ShortRangeButton");
 			run.Frames(2);
-			Assert.Equal(4, Interstitials);
+			Assert.Equal(5, Interstitials);
 			Assert.True(Main.Instance.Nui.screen is ShopScreen);
 			Assert.Equal(0, Main.Instance.Nui.GetActivePopupsCount());
 		}
