@@ -48,9 +48,10 @@ public class MissionTests
 	}
 
 	/// <summary>
-	/// C1, D8, C11: the player spawns in the start cover with the equipped weapons, the HUD shows
-	/// their clips and types the objective; holding the HUD's fire button (it covers the player out) takes down
-	/// both waves that the script spawns; the mission ends in success, the result and final popups
+	/// C1, D8, D9, C11: the player spawns in the start cover with the equipped weapons, the HUD shows
+	/// their clips, the objective and the time limit; the squad mate takes its cover and the hostage
+	/// sits in its cell; holding the HUD's fire button (it covers the player out) takes down
+	/// both waves that the script spawns, the hostage walks out; the mission ends in success, the result and final popups
 	/// pay the mission's reward, which PlayerInfo saves, and the Home scene's game mode comes up,
 	/// where the map promotes the player for the XP.
 	/// </summary>
@@ -72,10 +73,23 @@ public class MissionTests
 			Assert.Equal(weapon.GetAmmoInClip().ToString("000"), clip.transform.Find("TotalAmmo").GetComponent<UILabel>().text);
 			run.RunUntil(() => run.Find(Hud + "TopLeft/Objective/ObjectiveInfo/Text").GetComponent<UILabel>().text == Singleton<HdLocalizationManager>.Instance.Localize(mission.stage1), "the objective on the HUD");
 
+			// The time limit counts down on the HUD.
+			Assert.True(run.Find(Hud + "Top/TimerBlock").activeInHierarchy);
+			Assert.StartsWith("4 : ", run.Find(Hud + "Top/TimerBlock/TimerLabel").GetComponent<UILabel>().text);
+
+			// D9: the squad mate takes the cover at its entry, the hostage sits in its cell.
+			GenericFighter squadMate = Scene.CharsAll.OfType<GenericFighter>().Single();
+			Prisoner hostage = Scene.CharsAll.OfType<Prisoner>().Single();
+			Transform allyCover = Object.FindObjectsOfType<AllyCover>().Single().transform;
+			run.RunUntil(() => squadMate.IsInCoverAny() && squadMate.GetCoverAny().transform == allyCover, "the squad mate in its cover");
+			Vector3 cell = hostage.transform.position;
+
 			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
 			fire.SendMessage("OnPress", true);
 			run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 4000);
 			fire.SendMessage("OnPress", false);
+			Assert.True(squadMate.IsAlive());
+			Assert.True(hostage.transform.position.z < cell.z - 0.2f, "the hostage did not walk out");
 			Assert.Equal(4, Main.Instance.Statistics.missionStatistics.totalEnemyKills);
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 
