@@ -218,6 +218,35 @@ public class ShopTests
 		return item == "sc" ? Stats.softCurrency : item == "hc" ? Stats.hardCurrency : Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
 	}
 
+	private const string SpecialPack = Hub + "SpecialPackPopup(Clone)/";
+
+	/// <summary>
+	/// E5: the timed special pack: when the starter pack's window opens (profile StarterPackDue:
+	/// the base's tutorial over and the mission that opens it done), the hub offers it at the
+	/// store's price; bought for real money, the store answers unpaid and nothing is given; the
+	/// hub's special pack button offers it again.
+	/// </summary>
+	[Fact]
+	public void TheSpecialPackIsOfferedAndTheStoreAnswersUnpaid()
+	{
+		using (GameRun run = new GameRun("StarterPackDue", online: true))
+		{
+			run.RunUntil(() => GameObject.Find(SpecialPack) != null, "the special pack's offer");
+			Assert.Equal("4.99", run.Find(SpecialPack + "Button1/Label2").GetComponent<UILabel>().text);
+			run.Tap(SpecialPack + "Button1");
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the store's answer");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_you_purchase_failed"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon("AR_T1_03"));
+			Assert.Equal(50, Stats.hardCurrency);
+
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			run.Tap(SpecialPack + "CloseButton");
+			Assert.Null(GameObject.Find(SpecialPack));
+			run.Tap(Hub + "HomeOverlay(Clone)/TopRight/SpecialPack");
+			run.Find(SpecialPack + "Button1");
+		}
+	}
+
 	/// <summary>
 	/// E6: the mystery box: the specials shop opens the default box's reel with its 1, 5 and 10
 	/// spin prices; a spin bought for hard currency stops on the prize its saved seed draws, which

@@ -30,6 +30,7 @@ namespace Zenmetor.Plugins.AInAppPurchase
 		{
 			{ "hc_pack_01", "$0.99" },
 			{ "hc_pack_02", "$4.99" },
+			{ "pack_special_01", "$4.99" },
 		};
 
 		// The purchase tokens the store issued, with the product of each.
