@@ -40,6 +40,7 @@ public class LiveOpsTests
 		OpenEventScreen(run);
 		SubmitNick(run, "Rambo");
 		run.RunUntil(() => GameObject.Find(Hub + "PVEHowtoPlay(Clone)") != null, "the registration");
+		run.Frames(1);
 		run.Tap(Hub + "PVEHowtoPlay(Clone)/OkButton");
 		return run;
 	}
@@ -66,6 +67,15 @@ public class LiveOpsTests
 		}
 	}
 
+	// Holds the HUD's fire button until the mission is won and its final popup is up.
+	private static void WinTheMission(GameRun run)
+	{
+		GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.RunUntil(() => GameObject.Find(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton") != null, "the mission's end", 6000);
+		fire.SendMessage("OnPress", false);
+	}
+
 	private static string Text(GameRun run, string path)
 	{
 		return run.Find(path).GetComponent<UILabel>().text;
@@ -73,27 +83,48 @@ public class LiveOpsTests
 
 	/// <summary>
 	/// C8: the event screen lists the event's two missions (easy and normal, with their victory
-	/// points); Play on one charges the fury energy a Global Assault mission costs, saves the
-	/// difficulty and its difficulty id, and loads the mission's level.
+	/// points); Play on one charges the fury energy a Global Assault mission costs and loads its
+	/// level at the difficulty id the event gives; won through the HUD's fire button, its final
+	/// popup credits the mission's victory points times the win streak, which the leaderboard gets;
+	/// back on the event screen the first milestone's reward is given.
 	/// </summary>
 	[Fact]
-	public void AGlobalAssaultMissionChargesFuryAndLoadsItsLevel()
+	public void AGlobalAssaultMissionWonCreditsItsVictoryPointsAndTheMilestone()
 	{
 		using (GameRun run = OpenGlobalAssault())
 		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			MissionItemUI[] missions = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>();
 			Assert.Equal(new[] { "GA_LONG_01", "GA_SHORT_01" }, missions.Select(m => m.MissionData.id).OrderBy(id => id));
 			Assert.Equal(new[] { "10", "15" }, missions.OrderBy(m => m.Difficulty).Select(m => m.victoryPoints.text));
-			Assert.Equal("1", Text(run, Event + "Left/Multiplier"));
 
-			float fury = Main.Instance.PlayerInfo.stats.furyEnergy;
+			float fury = stats.furyEnergy;
 			MissionItemUI normal = missions.Single(m => m.Difficulty == Mission.Difficulty.Normal);
 			run.Tap(normal.playButton.gameObject);
-			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
-			Assert.Equal(fury - Main.Instance.Settings.GetFloat("fury_per_pve").Value, Main.Instance.PlayerInfo.stats.furyEnergy);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+			Assert.Equal(fury - Main.Instance.Settings.GetFloat("fury_per_pve").Value, stats.furyEnergy, 2);
 			Assert.Equal(normal.MissionData.id, Singleton<MissionManager>.Instance.CurrentMissionData.id);
 			Assert.Equal("1", Singleton<MissionManager>.Instance.CurrentMissionData.diffID);
-			Assert.Equal((int)Mission.Difficulty.Normal, Main.Instance.PlayerInfo.stats.PvEDifficulty);
+
+			WinTheMission(run);
+			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			Assert.Equal("X 1", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Streak"));
+			Assert.Equal("15", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total"));
+			Assert.Equal(15, stats.victoryPointPerEvent);
+			Assert.Equal(1, stats.pveWinningStreak);
+
+			int soft = stats.softCurrency;
+			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd, "the event screen", 4000);
+			run.Tap(Hub + "CVAInfoPopupNew(Clone)/CloseButton");
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)") != null, "the milestone");
+			Assert.Equal(2, stats.earnedVPLevel_Prev);
+			Assert.Equal(soft + Main.Instance.AppGame.lastMissionReward.sc + 300, stats.softCurrency);
+
+			long rank = -2;
+			Singleton<RDSWrapper>.Instance.GetRank(stats.PveEventName, stats.GlobalAssaultBucketId, "Rambo", (success, value) => rank = value);
+			run.RunUntil(() => rank != -2, "the rank");
+			Assert.Equal(0, rank);
 		}
 	}
 
@@ -142,6 +173,43 @@ public class LiveOpsTests
 			Assert.Equal("Sarge", Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Name"));
 			Assert.Null(GameObject.Find(Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon1"));
 			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon("SR_T1_DU_SRT1DU").name, Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon3/Name"));
+		}
+	}
+
+	/// <summary>
+	/// C9: past the event's end (by server time) the next start asks the player's rank and the
+	/// rewards screen gives the prize of that rank; the event is settled and left.
+	/// </summary>
+	[Fact]
+	public void AtTheEventsEndTheRankPrizeIsGiven()
+	{
+		using (GameRun run = OpenGlobalAssault())
+		{
+			MissionItemUI easy = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>().Single(m => m.Difficulty == Mission.Difficulty.Easy);
+			run.Tap(easy.playButton.gameObject);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+			WinTheMission(run);
+			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen, "the event screen", 4000);
+
+			ComeBackLater(run, Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"].EndDate.AddHours(1) - DateTime.UtcNow);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus");
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			// The milestone reached in the mission is given first.
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)/OkButton") != null, "the milestone");
+			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
+			int hard = stats.hardCurrency;
+			run.RunUntil(() => GameObject.Find(Hub + "PVERewardsScreen(Clone)/OkButton") != null, "the event's rewards");
+			Assert.Equal("10", Text(run, Hub + "PVERewardsScreen(Clone)/VictoryPoints"));
+			Assert.Equal(hard + 100, stats.hardCurrency);
+			Assert.Equal(5, stats.pveRankQueryState);
+			Assert.Equal("", stats.PveEventName);
+			run.Frames(1);
+			run.Tap(Hub + "PVERewardsScreen(Clone)/OkButton");
+			Assert.Null(GameObject.Find(Hub + "PVERewardsScreen(Clone)"));
 		}
 	}
 
