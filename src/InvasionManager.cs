@@ -76,7 +76,7 @@ public partial class InvasionManager : Singleton<InvasionManager> {
         int day = int.Parse(values[0]);
         int hr = int.Parse(values[1]);
         int min = int.Parse(values[2]);
-        TimeSpan totalTime = new TimeSpan(day, hr, min);
+        TimeSpan totalTime = new TimeSpan(day, hr, min, 0);
         return totalTime;
     }
 

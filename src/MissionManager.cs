@@ -21,6 +21,7 @@ public class MissionManager : Singleton<MissionManager>
 	public void CreateMission(XmlNode node) {
         mCurrentSceneInfo = new SceneParser();
         mCurrentMission = new Mission1();
+        mNumberOfMissionsPlayed++;
         // The scene is parsed before the mission starts loading from the node.
         mCurrentSceneInfo.ParseCurrentScene();
         mCurrentMission.StartLoading(node);

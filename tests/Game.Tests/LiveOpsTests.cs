@@ -67,6 +67,17 @@ public class LiveOpsTests
 		}
 	}
 
+	// The daily bonus that a start a day or more after the last one shows first, claimed.
+	private static void ClaimTheDailyBonusIfDue(GameRun run)
+	{
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen || Main.Instance.Nui.screen is DailyBonusScreen, "the home screen");
+		if (Main.Instance.Nui.screen is DailyBonusScreen)
+		{
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+		}
+	}
+
 	// Holds the HUD's fire button until the mission is won and its final popup is up.
 	private static void WinTheMission(GameRun run)
 	{
@@ -195,9 +206,7 @@ public class LiveOpsTests
 
 			ComeBackLater(run, Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"].EndDate.AddHours(1) - DateTime.UtcNow);
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
-			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus");
-			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
-			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			ClaimTheDailyBonusIfDue(run);
 			// The milestone reached in the mission is given first.
 			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)/OkButton") != null, "the milestone");
 			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
@@ -330,10 +339,7 @@ public class LiveOpsTests
 			run.Tap(Base + "Resources/ClaimButton");
 			ComeBackLater(run, new DateTime(2031, 1, 10, 0, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow);
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
-			// Days later: the daily bonus first.
-			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus");
-			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
-			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			ClaimTheDailyBonusIfDue(run);
 			run.RunUntil(() => GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/TierSpender") != null && stats.currency3SupplyValue >= 40, "the VIP event's button");
 			run.Tap(Hub + "HomeScreen(Clone)/Buttons/TierSpender");
 			const string Vip = Hub + "TierSpenderScreen(Clone)/";
@@ -357,6 +363,81 @@ public class LiveOpsTests
 			Assert.Equal(1, stats.savedCurrentTierSpenderLevel);
 			Assert.Equal(soft + 500, stats.softCurrency);
 			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
+		}
+	}
+
+	// The base under attack: profile BaseInvaded, saved by the game after it showed (past a
+	// mission played) that the base is invaded, with the invasion system's start and the last visit.
+	// Invasions come after 8 hours of preparation and last 4 hours; the start is an hour into one,
+	// the days later.
+	private static GameRun OpenInvadedBase(int days)
+	{
+		GameRun run = new GameRun("BaseInvaded", online: true);
+		TimeSpan cycle = TimeSpan.FromHours(12);
+		TimeSpan elapsed = DateTime.UtcNow - DateTime.Parse(Main.Instance.PlayerInfo.stats.InvasionSystemStartTime);
+		ComeBackLater(run, TimeSpan.FromHours(9) - TimeSpan.FromTicks(elapsed.Ticks % cycle.Ticks) + cycle + TimeSpan.FromDays(days));
+		ClaimTheDailyBonusIfDue(run);
+		return run;
+	}
+
+	/// <summary>
+	/// C10: an hour into an invasion the base screen's deploy button starts the base's defense
+	/// (fury energy charged, the base defense mission at the invasion's difficulty id); won, the
+	/// invasion is over until the next one.
+	/// </summary>
+	[Fact]
+	public void TheInvadedBaseIsDefendedFromItsDeployButton()
+	{
+		using (GameRun run = OpenInvadedBase(0))
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			TimeSpan left;
+			Assert.True(Singleton<InvasionManager>.Instance.IsBeingInvaded(out left));
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			Assert.Equal(0, Singleton<InvasionManager>.Instance.GetBasePowerCondition());
+			float fury = stats.furyEnergy;
+			run.Tap(Base + "Invasion/DeployButton");
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the base's defense", 6000);
+			Assert.Equal("BD_DEFENSE_01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
+			Assert.Equal(Singleton<InvasionManager>.Instance.GetDiffId(), Singleton<MissionManager>.Instance.CurrentMissionData.diffID);
+			Assert.Equal(fury - 1, stats.furyEnergy, 1);
+
+			GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the defense's end", 6000);
+			fire.SendMessage("OnPress", false);
+			Assert.Equal(1, stats.invasionWinningCount);
+			Assert.False(Singleton<InvasionManager>.Instance.IsBeingInvaded(out left));
+			Assert.True(left > TimeSpan.FromHours(7.9));
+		}
+	}
+
+	/// <summary>
+	/// C10: back to the game (from the background) more than a day after the last visit to the
+	/// invaded base, the home hub shows the penalty; its OK takes the tier's share of the bank's
+	/// and the vault's third currency.
+	/// </summary>
+	[Fact]
+	public void ALateReturnToTheInvadedBaseCostsThePenalty()
+	{
+		using (GameRun run = OpenInvadedBase(2))
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			EngineHost.ApplicationPause(true);
+			run.Frames(1);
+			EngineHost.ApplicationPause(false);
+			run.Frames(2);
+			Assert.True(Singleton<InvasionManager>.Instance.mShowLateReturnPopup);
+
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)/Button1") != null, "the penalty");
+			Assert.Equal("LOC_PENALTY", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			int rp = stats.rp;
+			float vault = stats.currency3SupplyValue;
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			Assert.Equal(rp - rp / 10, stats.rp);
+			Assert.Equal(vault - (int)(vault * 0.2f), stats.currency3SupplyValue, 1);
 		}
 	}
 }
