@@ -277,6 +277,38 @@ public class ShopTests
 	}
 
 	/// <summary>
+	/// E6 with a free spin and reward points (profile ShopVeteran): the default box offers its
+	/// free spin in place of the single spin and spins it for nothing; the plasma box's spin is
+	/// paid in reward points. Each claim gives the prize its seed draws.
+	/// </summary>
+	[Fact]
+	public void AFreeSpinCostsNothingAndThePlasmaBoxIsPaidInRewardPoints()
+	{
+		using (GameRun run = Home("ShopVeteran"))
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			Assert.Null(GameObject.Find(Box + "Bottom/SpinOnceButton"));
+			Assert.Equal("x1", run.Find(Box + "Bottom/FreeSpin/Label2").GetComponent<UILabel>().text);
+			run.Tap(Box + "Bottom/FreeSpin");
+			BoxData prize = SeededPrize("BOX_DEFAULT");
+			int before = Holdings(prize.item);
+			Claim(run);
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+			Assert.Equal(0, Stats.freeMysteryBoxSpin);
+			Assert.Equal(prize.item == "hc" ? 55 : 50, Stats.hardCurrency);
+
+			run.Tap(Plate(run, "BOX_RP").gameObject);
+			Assert.Equal(UIUtil.FormatRpCurrencyString(20, true), run.Find(Box + "Bottom/SpinOnceButton/Label2").GetComponent<UILabel>().text);
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			Assert.Equal(80, Stats.rp);
+			prize = SeededPrize("BOX_RP");
+			before = Holdings(prize.item);
+			Claim(run);
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+		}
+	}
+
+	/// <summary>
 	/// A spin bought and cut short by the app's end is not lost nor drawn again: the next start's
 	/// box spins it with the seed saved at the purchase.
 	/// </summary>
@@ -420,6 +452,64 @@ public class ShopTests
 			}, "the upgrade's end");
 			Assert.Equal("loc_weapon_upgrade_complete_message", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
 			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("1")));
+		}
+	}
+
+	private const string Ammo = Hub + "AmmoUpgradePopUp(Clone)/";
+
+	/// <summary>
+	/// E11: the shotgun's ammo upgrade (profile ShopVeteran: 100 reward points, the vault's
+	/// size): its price in reward points (150) is more than the vault holds, so the vault popup
+	/// asks for a bigger vault and nothing is spent; bought for hard currency, the armour piercing
+	/// model takes the shotgun's slot, as the next start finds it.
+	/// </summary>
+	[Fact]
+	public void TheAmmoUpgradeNeedsABiggerVaultForItsPlasmaPriceAndIsBoughtWithHardCurrency()
+	{
+		using (GameRun run = ShotgunTree("ShopVeteran"))
+		{
+			run.Tap(Upgrades + "Bottom/AmmoButton");
+			Assert.Equal("150", run.Find(Ammo + "RPButton/Label2").GetComponent<UILabel>().text);
+			run.Tap(Ammo + "RPButton");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_vault_upgrade_req_message", 100, 150), run.Find(Hub + "VaultUpgradeRequiredPopup(Clone)/Message").GetComponent<UILabel>().text);
+			run.Tap(Hub + "VaultUpgradeRequiredPopup(Clone)/CloseButton");
+			Assert.Equal(100, Stats.rp);
+
+			run.Tap(Ammo + "HCButton");
+			Assert.Null(GameObject.Find(Ammo));
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01_AP", CostumeData.eCostumeType.Player));
+			Assert.False(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01", CostumeData.eCostumeType.Player));
+
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01_AP", CostumeData.eCostumeType.Player));
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("3")));
+		}
+	}
+
+	/// <summary>
+	/// E9: the shotgun's breakthrough node (profile ShopVeteran) opens only once every node before
+	/// it is done; it is then bought for reward points and done at once.
+	/// </summary>
+	[Fact]
+	public void TheBreakthroughNodeOpensAfterTheNodesBeforeItAndIsBoughtWithPlasma()
+	{
+		using (GameRun run = ShotgunTree("ShopVeteran"))
+		{
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "2").currentState);
+			run.Tap(Node(run, "1").mButton.gameObject);
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(25, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Available, Node(run, "2").currentState);
+
+			run.Tap(Node(run, "2").mButton.gameObject);
+			Assert.Equal("60", NodeButton(run, 1).label2.text);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(40, Stats.rp);
+			Assert.Equal(25, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "2").currentState);
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("2")));
 		}
 	}
 }
