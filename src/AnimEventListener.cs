@@ -61,6 +61,15 @@ public class AnimEventListener : MonoBehaviour
 		}
 	}
 
+	public void SwitchWeapon()
+	{
+		Player player = _owner as Player;
+		if (player != null)
+		{
+			player.SwitchWeapon();
+		}
+	}
+
 	public void OnMeleeJumpStart()
 	{
 		SpiderTank spiderTank = _owner as SpiderTank;

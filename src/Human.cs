@@ -1594,9 +1594,17 @@ public class Human : Character, IShooter
 		}
 	}
 
-	public bool CanCoverLeft() => false;
-	public bool CanCoverRight() => false;
-	public bool CanCoverLeftRight(int delta) => false;
+	public bool CanCoverLeft() => CanCoverLeftRight(-1);
+	public bool CanCoverRight() => CanCoverLeftRight(1);
+	/// <summary>
+	/// From a cover, not on the way to one, whether the ordered list holds a cover delta places
+	/// from it.
+	/// </summary>
+	public bool CanCoverLeftRight(int delta)
+	{
+		int index = IsInCoverAny() && covers != null ? covers.IndexOf(GetCoverAny()) : -1;
+		return index >= 0 && 0 <= index + delta && index + delta < covers.Count;
+	}
 	public void CoverLeft() => CoverLeftRight(-1);
 	public void CoverRight() => CoverLeftRight(1);
 	public void CoverLeftRight(int delta)
@@ -1824,6 +1832,7 @@ public class Human : Character, IShooter
 	public virtual void OnWeaponShot()
 	{
 		onWeaponShot(this);
+		Main.Instance.Events.onWeaponShot(this, inventory.weapon);
 	}
 	public bool IsActuallyShooting(Weapon weapon) => isShooting && CanActuallyShoot();
 	public Vector3 ShootingTo() => shootingTo;

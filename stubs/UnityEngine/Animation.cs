@@ -109,7 +109,7 @@ namespace UnityEngine
 	//
 	//   layer <name>
 	//   state <name> [tag <tag>] [length <seconds, default 1>] [turn <degrees the root turns about
-	//       the up axis over the state's length>]
+	//       the up axis over the state's length>] [event <normalized time> <function>]...
 	//   <from state, or any> -> <to state> [when <condition>, ...] [exit [<normalized time, default 1>]]
 	//       [name <user name>] [duration <seconds, default 0.1>]
 	//
@@ -126,6 +126,10 @@ namespace UnityEngine
 			public float Length = 1f;
 
 			public float Turn;
+
+			// The clip's animation events: at the normalized time, the function is sent to the
+			// Animator's object.
+			public List<KeyValuePair<float, string>> Events = new List<KeyValuePair<float, string>>();
 		}
 
 		internal sealed class Condition
@@ -192,6 +196,7 @@ namespace UnityEngine
 						if (words[i] == "tag") state.Tag = words[i + 1];
 						else if (words[i] == "length") state.Length = Number(words[i + 1]);
 						else if (words[i] == "turn") state.Turn = Number(words[i + 1]);
+						else if (words[i] == "event") state.Events.Add(new KeyValuePair<float, string>(Number(words[i + 1]), words[++i + 1]));
 					}
 					layer.States.Add(state);
 				}
@@ -273,6 +278,7 @@ namespace UnityEngine
 		private Vector3 m_MatchMask;
 		private float m_MatchStart;
 		private float m_MatchEnd;
+		private readonly List<string> m_Events = new List<string>();
 
 		// A new controller starts each of its layers in its first state.
 		public RuntimeAnimatorController runtimeAnimatorController
@@ -528,10 +534,10 @@ namespace UnityEngine
 				{
 					m_DeltaYaw = play.Current.m_Turn * Mathf.Min(step / play.Current.m_Length, 1f - play.Current.m_Time);
 				}
-				play.Current.m_Time += play.Current.m_Length > 0f ? step / play.Current.m_Length : 0f;
+				Advance(i, ref play.Current, step);
 				if (play.Transition != null)
 				{
-					play.Next.m_Time += play.Next.m_Length > 0f ? step / play.Next.m_Length : 0f;
+					Advance(i, ref play.Next, step);
 					play.TransitionTime += step;
 					if (play.TransitionTime >= play.Transition.Duration)
 					{
@@ -567,7 +573,25 @@ namespace UnityEngine
 			}
 		}
 
-		// One frame of every playing Animator: its layers, then its root motion (a target match,
+		// A state's time runs on by the step; the events it passes are kept to be sent.
+		private void Advance(int layer, ref AnimatorStateInfo info, float step)
+		{
+			float before = info.m_Time;
+			info.m_Time += info.m_Length > 0f ? step / info.m_Length : 0f;
+			RuntimeAnimatorController.State state = (object)m_Controller != null && layer < m_Controller.m_Layers.Count ? m_Controller.m_Layers[layer].Find(info.m_Name) : null;
+			if (state != null)
+			{
+				foreach (KeyValuePair<float, string> e in state.Events)
+				{
+					if (before < e.Key && e.Key <= info.m_Time)
+					{
+						m_Events.Add(e.Value);
+					}
+				}
+			}
+		}
+
+		// One frame of every playing Animator: its layers (then the animation events they passed), then its root motion (a target match,
 		// else the travel of the navigation agent beside it that leaves the position to it, and the
 		// turn of the base layer's state). The
 		// object's scripts that take OnAnimatorMove read the motion from rootPosition and place the
@@ -582,6 +606,11 @@ namespace UnityEngine
 					continue;
 				}
 				animator.Evaluate(deltaTime);
+				foreach (string function in animator.m_Events.ToArray())
+				{
+					go.SendMessage(function, SendMessageOptions.DontRequireReceiver);
+				}
+				animator.m_Events.Clear();
 				animator.Pose();
 				NavMeshAgent agent = go.GetComponent<NavMeshAgent>();
 				animator.m_DeltaPosition = (object)agent != null && agent.enabled && !agent.updatePosition ? agent.velocity * deltaTime : Vector3.zero;

@@ -21,7 +21,7 @@ public class MissionTests
 
 	// Boots to the home hub, plays Mission01 from the map and reads the briefing the story mission
 	// opens with, then the game runs on.
-	private static GameRun PlayMission01()
+	internal static GameRun PlayMission01()
 	{
 		GameRun run = new GameRun("PastTutorial");
 		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");

@@ -1,0 +1,131 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Combat in a mission through the HUD's controls: Mission01 played from the map with the profile
+/// PastTutorial (its start loadout: shotgun, assault rifle and sniper rifle, each with its
+/// launcher, and their grenades, rockets, EMPs and medkits), every action a tap, hold or drag that
+/// the HUD's widgets get.
+/// </summary>
+public class CombatTests
+{
+	private const string Hud = "Main/UI Root/Camera/HudScreen(Clone)/";
+
+	// The mission from the map, its briefing closed, until the first wave's walkers are in their
+	// covers and the player in the start cover.
+	private static GameRun Fight()
+	{
+		GameRun run = MissionTests.PlayMission01();
+		run.RunUntil(() => Scene.Player != null && Scene.Player.IsCoveredIn() && Scene.Enemies.Count == 2 && Scene.Enemies.All(e => ((Human)e).IsInCoverAny()), "the first wave in its covers");
+		return run;
+	}
+
+	// The walker nearest the player: the one in the line of fire out of the start cover.
+	private static Character Nearest()
+	{
+		return Scene.Enemies.OrderBy(e => Vector3.Distance(e.transform.position, Scene.Player.transform.position)).First();
+	}
+
+	private static int Shots(string weapon)
+	{
+		int shots;
+		Main.Instance.Statistics.missionStatistics.numWeaponShots.TryGetValue(weapon, out shots);
+		return shots;
+	}
+
+	// A finger down on the widget, moved by the steps (one a frame), then lifted.
+	private static void Drag(GameRun run, GameObject widget, Vector2 step, int steps)
+	{
+		UICamera.currentTouch.pos = new Vector2(Screen.width * 0.75f, Screen.height * 0.5f);
+		widget.SendMessage("OnPress", true);
+		for (int i = 0; i < steps; i++)
+		{
+			UICamera.currentTouch.pos += step;
+			widget.SendMessage("OnDrag", step);
+			run.Frames(1);
+		}
+		widget.SendMessage("OnPress", false);
+		run.AssertNoExceptions();
+	}
+
+	/// <summary>
+	/// D1: the cover buttons show where there is a next cover; the left one runs the player to the
+	/// cover on its left, where it takes cover, and the right one back to the start cover.
+	/// </summary>
+	[Fact]
+	public void TheCoverButtonsMoveThePlayerToTheNextCover()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			Cover start = player.GetCoverAny();
+			Assert.Null(GameObject.Find(Hud + "Right/ChangeCoverRightButton"));
+			run.Tap(Hud + "Left/ChangeCoverLeftButton");
+			run.RunUntil(() => player.IsCoveredIn(), "the player in the next cover");
+			Cover next = player.GetCoverAny();
+			Assert.Equal("PlayerCover2", next.name);
+			Assert.True(Vector3.Distance(next.inside.position, player.transform.position) < 0.3f, "the player is not at the cover");
+			Assert.Null(GameObject.Find(Hud + "Left/ChangeCoverLeftButton"));
+
+			run.Tap(Hud + "Right/ChangeCoverRightButton");
+			run.RunUntil(() => player.IsCoveredIn() && player.GetCoverAny() == start, "the player back in the start cover");
+		}
+	}
+
+	/// <summary>
+	/// D2: holding the fire button covers the player out and fires at the walker in the line of
+	/// fire until it dies; the clip is down by the shots fired, as the HUD shows. A drag on the
+	/// touch zone turns the aim the drag's way.
+	/// </summary>
+	[Fact]
+	public void HoldingFireKillsTheWalkerInTheLineOfFireWithTheClipsShots()
+	{
+		using (GameRun run = Fight())
+		{
+			Weapon rifle = Scene.Player.inventory.weapon;
+			Character walker = Nearest();
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => walker.health < walker.healthTotal, "a hit on the walker");
+			run.RunUntil(() => !walker.IsAlive(), "the walker's death");
+			fire.SendMessage("OnPress", false);
+			int shots = Shots(rifle.name);
+			Assert.InRange(shots, 1, rifle.GetAmmoClipSize() - 1);
+			Assert.Equal(rifle.GetAmmoClipSize() - shots, rifle.GetAmmoInClip());
+			Assert.Equal(rifle.GetAmmoInClip().ToString("000"), run.Find(Hud + "TopRight/AmmoClipRoot/AmmoText").GetComponent<UILabel>().text);
+
+			float yaw = Scene.MainCamera.transform.eulerAngles.y;
+			Drag(run, run.Find(Hud + "Right/RightTouchZone"), new Vector2(20, 0), 60);
+			Assert.InRange(Mathf.DeltaAngle(yaw, Scene.MainCamera.transform.eulerAngles.y), 1f, 90f);
+		}
+	}
+
+	/// <summary>
+	/// D2: the clip's button reloads a clip that is not full from the reserve, the player ducking
+	/// into cover for it; the switch button puts the loadout's next weapon in the hands.
+	/// </summary>
+	[Fact]
+	public void TheClipButtonReloadsFromTheReserveAndTheSwitchButtonTakesTheNextWeapon()
+	{
+		using (GameRun run = Fight())
+		{
+			Weapon rifle = Scene.Player.inventory.weapon;
+			int reserve = rifle.GetAmmoInBackpack();
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => Shots(rifle.name) == 2, "two shots");
+			fire.SendMessage("OnPress", false);
+
+			run.Tap(Hud + "TopRight/AmmoClipRoot");
+			run.RunUntil(() => Scene.Player.IsReloading(), "the reload");
+			run.RunUntil(() => !Scene.Player.IsReloading(), "the reload's end");
+			Assert.Equal(rifle.GetAmmoClipSize(), rifle.GetAmmoInClip());
+			Assert.Equal(reserve - 2, rifle.GetAmmoInBackpack());
+
+			run.Tap(Hud + "BottomRight/SwitchWeapon");
+			run.RunUntil(() => Scene.Player.inventory.weapon.name == "SR_T1_DU_SRT1DU" && !Scene.Player.IsSwitchingWeapons(), "the switch to the sniper rifle");
+			Assert.Equal("SR_T1_DU_SRT1DU", Main.Instance.Nui.hud.WeaponHUD.WeaponId);
+		}
+	}
+}
