@@ -276,7 +276,8 @@ public class FrontEndTests
 
 	private static void PlayTheLimitedTimeMission(GameRun run)
 	{
-		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		// Energy spent before the time server's first answer would not be stamped with its time.
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Util.IsServerTimeAvailable(), "the home screen with the server's time");
 		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
 		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
 		run.Tap(Map + "Center/Map/MapIcon_LTM(Clone)");
@@ -353,6 +354,99 @@ public class FrontEndTests
 				run.RunUntil(InTheMission, "the mission's level");
 				Assert.True(run.Restart());
 			}
+		}
+	}
+
+	private static void BackKey(GameRun run)
+	{
+		EngineHost.PressKey(KeyCode.Escape);
+		run.Frames(2);
+		run.AssertNoExceptions();
+	}
+
+	/// <summary>
+	/// A4: the back key closes the top popup, dismisses the map's mission panel, leaves the map for
+	/// the home screen and at home shows the exit prompt; going to the background saves the
+	/// profile as a new session, and coming back keeps the hub.
+	/// </summary>
+	[Fact]
+	public void BackKeyAndGoingToTheBackgroundAndBack()
+	{
+		using (GameRun run = new GameRun(Profile))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "HomeScreen(Clone)/Left/Objects/SettingsButton");
+			Assert.NotNull(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PausePopup>());
+			BackKey(run);
+			Assert.Null(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PausePopup>());
+			Assert.Equal(0, AJavaTools.UI.ExitPromptsShown);
+			BackKey(run);
+			Assert.Equal(1, AJavaTools.UI.ExitPromptsShown);
+
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
+			ControlStateController panel = run.Find(Map + "TopRight/InfoPanel").GetComponent<ControlStateController>();
+			Assert.Equal(ControlStateController.ControlState.Active, panel.State);
+			BackKey(run);
+			Assert.Equal(ControlStateController.ControlState.NotActive, panel.State);
+			Assert.True(Main.Instance.Nui.screen is MissionsScreen);
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			BackKey(run);
+			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+			Assert.Equal(1, AJavaTools.UI.ExitPromptsShown);
+
+			int session = Main.Instance.PlayerInfo.statistics.globalStatistics.sessionId;
+			EngineHost.ApplicationPause(true);
+			run.Frames(2);
+			Assert.Equal(session + 1, Main.Instance.PlayerInfo.statistics.globalStatistics.sessionId);
+			Assert.Contains("<sessionId>" + (session + 1) + "</sessionId>", File.ReadAllText(Path.Combine(run.PersistentFolder, Const.SaveFileName)));
+			EngineHost.ApplicationPause(false);
+			run.Frames(30);
+			run.AssertNoExceptions();
+			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+		}
+	}
+
+	/// <summary>
+	/// C5: online, the running event's weapon, which the player does not own, is offered for a
+	/// trial: its map icon opens the weapon trial panel with the weapon and the trial's bonus.
+	/// </summary>
+	[Fact]
+	public void TheEventWeaponsTrialIsOfferedOnTheMap()
+	{
+		using (GameRun run = new GameRun(Profile, online: true))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Main.Instance.PlayerInfo.stats.PveEventName != string.Empty, "the event");
+			GlobalAssaultEventData running = Singleton<MissionManager>.Instance.GetSavedPVEEventData();
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon(running.eventWeapon));
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_WT(Clone)");
+			WeaponTrialInfoPanel panel = run.Find(Map + "TopRight/WeaponTrialPanel").GetComponent<WeaponTrialInfoPanel>();
+			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon(running.eventWeapon).name, panel.weaponNameText.text);
+			Assert.StartsWith("[f9BC3E]" + running.weaponMod + "X[-]", panel.weaponBonusText.text);
+		}
+	}
+
+	/// <summary>
+	/// The tier lock's other side: past the story of tiers 1 and 2, the map opens on tier 3 and
+	/// tier 2 is open, with no lock and its missions on the map.
+	/// </summary>
+	[Fact]
+	public void ATierIsOpenOnceTheStoryBeforeItIsDone()
+	{
+		using (GameRun run = new GameRun("PastTier2"))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			Assert.Equal(3, MissionsScreen.CurrentTier);
+			run.Tap(Map + "Left/PrevButton");
+			Assert.Equal(2, MissionsScreen.CurrentTier);
+			Assert.False(((MissionsScreen)Main.Instance.Nui.screen).IsTierLocked(2));
+			Assert.Null(GameObject.Find(Map + "Center/LockIcon"));
+			Assert.Contains("Grind", Icons(run).Select(i => i.missionClass));
 		}
 	}
 }

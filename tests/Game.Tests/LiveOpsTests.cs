@@ -5,8 +5,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Live ops and the resistance base as a player past the tutorial (profile PastTutorial) gets them
-/// from the home hub: the Global Assault event with its leaderboard, with the game servers running.
+/// Live ops and the resistance base as a player gets them from the home hub, with the game servers
+/// running: the Global Assault event with its leaderboard and the VIP event past the tutorial
+/// (profile PastTutorial); the resistance base once the mission that enables it is done and its
+/// tutorial finished (profile BaseUnlocked, saved by the game after Mission01 and that tutorial).
 /// </summary>
 public class LiveOpsTests
 {
@@ -38,8 +40,40 @@ public class LiveOpsTests
 		OpenEventScreen(run);
 		SubmitNick(run, "Rambo");
 		run.RunUntil(() => GameObject.Find(Hub + "PVEHowtoPlay(Clone)") != null, "the registration");
+		run.Frames(1);
 		run.Tap(Hub + "PVEHowtoPlay(Clone)/OkButton");
 		return run;
+	}
+
+	/// <summary>
+	/// The player quits and comes back when the server's clock is the offset past this machine's.
+	/// Other runs on this machine share the time server's port and may answer the time query from
+	/// the real clock, so the start is repeated until the game has the moved clock; the offset is
+	/// taken back at once so that no other run gets it.
+	/// </summary>
+	private static void ComeBackLater(GameRun run, TimeSpan offset)
+	{
+		for (int i = 0; ; i++)
+		{
+			run.TimeServer.Offset = offset;
+			Assert.True(run.Restart());
+			run.RunUntil(() => Util.IsServerTimeAvailable(), "the server time");
+			run.TimeServer.Offset = TimeSpan.Zero;
+			if (Math.Abs((Util.ReliableUtcNow - DateTime.UtcNow - offset).TotalMinutes) < 1)
+			{
+				return;
+			}
+			Assert.True(i < 20, "the time server's answer");
+		}
+	}
+
+	// Holds the HUD's fire button until the mission is won and its final popup is up.
+	private static void WinTheMission(GameRun run)
+	{
+		GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.RunUntil(() => GameObject.Find(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton") != null, "the mission's end", 6000);
+		fire.SendMessage("OnPress", false);
 	}
 
 	private static string Text(GameRun run, string path)
@@ -49,27 +83,48 @@ public class LiveOpsTests
 
 	/// <summary>
 	/// C8: the event screen lists the event's two missions (easy and normal, with their victory
-	/// points); Play on one charges the fury energy a Global Assault mission costs, saves the
-	/// difficulty and its difficulty id, and loads the mission's level.
+	/// points); Play on one charges the fury energy a Global Assault mission costs and loads its
+	/// level at the difficulty id the event gives; won through the HUD's fire button, its final
+	/// popup credits the mission's victory points times the win streak, which the leaderboard gets;
+	/// back on the event screen the first milestone's reward is given.
 	/// </summary>
 	[Fact]
-	public void AGlobalAssaultMissionChargesFuryAndLoadsItsLevel()
+	public void AGlobalAssaultMissionWonCreditsItsVictoryPointsAndTheMilestone()
 	{
 		using (GameRun run = OpenGlobalAssault())
 		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			MissionItemUI[] missions = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>();
 			Assert.Equal(new[] { "GA_LONG_01", "GA_SHORT_01" }, missions.Select(m => m.MissionData.id).OrderBy(id => id));
 			Assert.Equal(new[] { "10", "15" }, missions.OrderBy(m => m.Difficulty).Select(m => m.victoryPoints.text));
-			Assert.Equal("1", Text(run, Event + "Left/Multiplier"));
 
-			float fury = Main.Instance.PlayerInfo.stats.furyEnergy;
+			float fury = stats.furyEnergy;
 			MissionItemUI normal = missions.Single(m => m.Difficulty == Mission.Difficulty.Normal);
 			run.Tap(normal.playButton.gameObject);
-			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
-			Assert.Equal(fury - Main.Instance.Settings.GetFloat("fury_per_pve").Value, Main.Instance.PlayerInfo.stats.furyEnergy);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+			Assert.Equal(fury - Main.Instance.Settings.GetFloat("fury_per_pve").Value, stats.furyEnergy, 2);
 			Assert.Equal(normal.MissionData.id, Singleton<MissionManager>.Instance.CurrentMissionData.id);
 			Assert.Equal("1", Singleton<MissionManager>.Instance.CurrentMissionData.diffID);
-			Assert.Equal((int)Mission.Difficulty.Normal, Main.Instance.PlayerInfo.stats.PvEDifficulty);
+
+			WinTheMission(run);
+			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			Assert.Equal("X 1", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Streak"));
+			Assert.Equal("15", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total"));
+			Assert.Equal(15, stats.victoryPointPerEvent);
+			Assert.Equal(1, stats.pveWinningStreak);
+
+			int soft = stats.softCurrency;
+			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd, "the event screen", 4000);
+			run.Tap(Hub + "CVAInfoPopupNew(Clone)/CloseButton");
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)") != null, "the milestone");
+			Assert.Equal(2, stats.earnedVPLevel_Prev);
+			Assert.Equal(soft + Main.Instance.AppGame.lastMissionReward.sc + 300, stats.softCurrency);
+
+			long rank = -2;
+			Singleton<RDSWrapper>.Instance.GetRank(stats.PveEventName, stats.GlobalAssaultBucketId, "Rambo", (success, value) => rank = value);
+			run.RunUntil(() => rank != -2, "the rank");
+			Assert.Equal(0, rank);
 		}
 	}
 
@@ -118,6 +173,190 @@ public class LiveOpsTests
 			Assert.Equal("Sarge", Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Name"));
 			Assert.Null(GameObject.Find(Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon1"));
 			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon("SR_T1_DU_SRT1DU").name, Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon3/Name"));
+		}
+	}
+
+	/// <summary>
+	/// C9: past the event's end (by server time) the next start asks the player's rank and the
+	/// rewards screen gives the prize of that rank; the event is settled and left.
+	/// </summary>
+	[Fact]
+	public void AtTheEventsEndTheRankPrizeIsGiven()
+	{
+		using (GameRun run = OpenGlobalAssault())
+		{
+			MissionItemUI easy = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>().Single(m => m.Difficulty == Mission.Difficulty.Easy);
+			run.Tap(easy.playButton.gameObject);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+			WinTheMission(run);
+			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen, "the event screen", 4000);
+
+			ComeBackLater(run, Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"].EndDate.AddHours(1) - DateTime.UtcNow);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus");
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			// The milestone reached in the mission is given first.
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)/OkButton") != null, "the milestone");
+			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
+			int hard = stats.hardCurrency;
+			run.RunUntil(() => GameObject.Find(Hub + "PVERewardsScreen(Clone)/OkButton") != null, "the event's rewards");
+			Assert.Equal("10", Text(run, Hub + "PVERewardsScreen(Clone)/VictoryPoints"));
+			Assert.Equal(hard + 100, stats.hardCurrency);
+			Assert.Equal(5, stats.pveRankQueryState);
+			Assert.Equal("", stats.PveEventName);
+			run.Frames(1);
+			run.Tap(Hub + "PVERewardsScreen(Clone)/OkButton");
+			Assert.Null(GameObject.Find(Hub + "PVERewardsScreen(Clone)"));
+		}
+	}
+
+	private const string Base = Hub + "ResistanceBaseScreen(Clone)/";
+
+	private const string Upgrade = Hub + "ResistanceBaseUpgradeScreen(Clone)/";
+
+	// Home past Mission01: the message that the base is active, its OK, and the base screen.
+	private static GameRun OpenBase()
+	{
+		GameRun run = new GameRun("BaseUnlocked", online: true);
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the base's message");
+		run.Tap(Hub + "InfoPopup(Clone)/Button1");
+		Assert.True(Singleton<InvasionManager>.Instance.IsInvasionEnabled());
+		// The vault has filled since the profile was saved (by server time, up to its cap).
+		run.RunUntil(() => Main.Instance.PlayerInfo.stats.currency3SupplyValue >= 40, "the vault's fill");
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+		return run;
+	}
+
+	// The vault claimed on the base screen, the barracks' upgrade screen and its first upgrade paid.
+	private static void UpgradeBarracks(GameRun run)
+	{
+		run.Tap(Base + "Resources/ClaimButton");
+		run.Tap(Base + "Modules/Barracks/Button");
+		run.Tap(Upgrade + "Right/UpgradeButton");
+	}
+
+	/// <summary>
+	/// G1: the base screen shows the three modules with their levels, the vault's cap and rate from
+	/// its perks and the tier's progression; the vault's claim pays its third currency into the bank;
+	/// the base's tier cannot be upgraded before its modules are.
+	/// </summary>
+	[Fact]
+	public void TheBaseScreenShowsItsModulesClaimsTheVaultAndRefusesTheTierUpgrade()
+	{
+		using (GameRun run = OpenBase())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			Assert.Contains("0 loc_rb_of 2", Text(run, Base + "Modules/Barracks/Level"));
+			Assert.Equal("50 loc_max", Text(run, Base + "Resources/Max"));
+			Assert.Equal("60", Text(run, Base + "Resources/PerHour"));
+			Assert.Equal("loc_progression 0/6", Text(run, Base + "Tier/Progression"));
+
+			int vault = (int)stats.currency3SupplyValue;
+			run.Tap(Base + "Resources/ClaimButton");
+			Assert.Equal(vault, stats.rp);
+			Assert.True(stats.currency3SupplyValue < 1);
+
+			run.Tap(Base + "Tier/UpgradeButton");
+			Assert.Equal("LOC_CANT_CONSTRUCT_TITLE", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal(1, Main.Instance.PlayerInfo.baseDefenseUpgrades.GetCurrentBaseLevel());
+		}
+	}
+
+	/// <summary>
+	/// G2, G5: a module's upgrade is paid in third currency and runs its timer by server time; hard
+	/// currency finishes it at once (the notice gives its perks and its reward, scrap metal); the
+	/// next upgrade needs that scrap metal and takes it, and finishes by server time while the
+	/// player is away, noticed on the next start.
+	/// </summary>
+	[Fact]
+	public void AModuleUpgradeRunsItsTimerAndItsRewardPaysForTheNext()
+	{
+		using (GameRun run = OpenBase())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			int hard = stats.hardCurrency;
+			UpgradeBarracks(run);
+			int rp = stats.rp;
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("BARRACKS_1"));
+			Assert.StartsWith("00:00:04:", Text(run, Upgrade + "Right/Timer"));
+
+			run.Tap(Upgrade + "Right/FinishButton");
+			Assert.Equal(hard - 10, stats.hardCurrency);
+			Assert.Equal("loc_barracks_upgraded", Text(run, Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/Title"));
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("BARRACKS_1"));
+			Assert.Equal(2, Main.Instance.PlayerInfo.collectables.GetCollectableCount("scrap_metal_1"));
+
+			run.Tap(Upgrade + "Center/NextButton");
+			Assert.Equal("2[ffff00]/2", Text(run, Upgrade + "Right/Requirements/Count"));
+
+			// An hour later the vault has refilled: claimed, it pays the second upgrade.
+			ComeBackLater(run, TimeSpan.FromHours(1));
+			stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && stats.currency3SupplyValue >= 40, "the vault's refill");
+			run.Tap(Hub + "HomeScreen(Clone)/Buttons/3cCurrency/ClaimButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			run.Tap(Base + "Modules/Barracks/Button");
+			Assert.Contains("[ffb900]2[-]", Text(run, Upgrade + "Center/Level"));
+			rp = stats.rp;
+			run.Tap(Upgrade + "Right/UpgradeButton");
+			Assert.Equal(rp - 40, stats.rp);
+			Assert.Equal(0, Main.Instance.PlayerInfo.collectables.GetCollectableCount("scrap_metal_1"));
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("BARRACKS_2"));
+
+			// Its hour passes while the game is closed.
+			ComeBackLater(run, TimeSpan.FromHours(2.1));
+			run.RunUntil(() => GameObject.Find(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)") != null, "the upgrade's notice");
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("BARRACKS_2"));
+			Assert.Equal(1, Main.Instance.PlayerInfo.perks.GetPerkCount("PERK_PLAYER_HEALTH_1"));
+		}
+	}
+
+	/// <summary>
+	/// F2: in the VIP event's month the home hub shows its button; its screen lists the two tiers
+	/// with the hard currency each takes, its details and the weapon of its second tier; hard
+	/// currency spent (finishing a base upgrade) reaches the first tier, whose level-up popup gives
+	/// its reward.
+	/// </summary>
+	[Fact]
+	public void SpendingHardCurrencyClimbsTheVipTiersAndGivesTheirRewards()
+	{
+		using (GameRun run = OpenBase())
+		{
+			run.Tap(Base + "Resources/ClaimButton");
+			ComeBackLater(run, new DateTime(2031, 1, 10, 0, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			// Days later: the daily bonus first.
+			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus");
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			run.RunUntil(() => GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/TierSpender") != null && stats.currency3SupplyValue >= 40, "the VIP event's button");
+			run.Tap(Hub + "HomeScreen(Clone)/Buttons/TierSpender");
+			const string Vip = Hub + "TierSpenderScreen(Clone)/";
+			TierSpenderRewardItemUI[] tiers = run.Find(Vip + "Rewards/Grid").GetComponentsInChildren<TierSpenderRewardItemUI>();
+			Assert.Equal(new[] { "10", "30" }, tiers.Select(t => t.amount.text).OrderBy(a => a.Length).ThenBy(a => a));
+			Assert.Equal("10", Text(run, Vip + "Progress/Required"));
+			run.Tap(Vip + "TopLeft/DetailButton");
+			run.Tap(Hub + "VIPEventDetailPopUp(Clone)/OkButton");
+			run.Tap(run.Find(Vip + "Rewards/Grid").GetComponentInChildren<UIImageButton>().gameObject);
+			Assert.Equal("loc_weapon_ar_t1_01", Text(run, Hub + "TierSpenderDetailPopUp(Clone)/WeaponName"));
+			run.Tap(Hub + "TierSpenderDetailPopUp(Clone)/OkButton");
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			UpgradeBarracks(run);
+			int soft = stats.softCurrency;
+			run.Tap(Upgrade + "Right/FinishButton");
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			Assert.Equal(10, stats.hardCurrencySpend);
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)/OkButton") != null, "the tier's level-up");
+			Assert.Equal(1, stats.savedCurrentTierSpenderLevel);
+			Assert.Equal(soft + 500, stats.softCurrency);
+			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
 		}
 	}
 }

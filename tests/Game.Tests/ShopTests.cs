@@ -218,6 +218,35 @@ public class ShopTests
 		return item == "sc" ? Stats.softCurrency : item == "hc" ? Stats.hardCurrency : Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
 	}
 
+	private const string SpecialPack = Hub + "SpecialPackPopup(Clone)/";
+
+	/// <summary>
+	/// E5: the timed special pack: when the starter pack's window opens (profile StarterPackDue:
+	/// the base's tutorial over and the mission that opens it done), the hub offers it at the
+	/// store's price; bought for real money, the store answers unpaid and nothing is given; the
+	/// hub's special pack button offers it again.
+	/// </summary>
+	[Fact]
+	public void TheSpecialPackIsOfferedAndTheStoreAnswersUnpaid()
+	{
+		using (GameRun run = new GameRun("StarterPackDue", online: true))
+		{
+			run.RunUntil(() => GameObject.Find(SpecialPack) != null, "the special pack's offer");
+			Assert.Equal("4.99", run.Find(SpecialPack + "Button1/Label2").GetComponent<UILabel>().text);
+			run.Tap(SpecialPack + "Button1");
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the store's answer");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_you_purchase_failed"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon("AR_T1_03"));
+			Assert.Equal(50, Stats.hardCurrency);
+
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			run.Tap(SpecialPack + "CloseButton");
+			Assert.Null(GameObject.Find(SpecialPack));
+			run.Tap(Hub + "HomeOverlay(Clone)/TopRight/SpecialPack");
+			run.Find(SpecialPack + "Button1");
+		}
+	}
+
 	/// <summary>
 	/// E6: the mystery box: the specials shop opens the default box's reel with its 1, 5 and 10
 	/// spin prices; a spin bought for hard currency stops on the prize its saved seed draws, which
@@ -269,6 +298,128 @@ public class ShopTests
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
 			Claim(run);
 			Assert.Equal(before + prize.amount, Holdings(prize.item));
+		}
+	}
+
+	private const string Reward = Hub + "RewardPopup(Clone)/";
+
+	/// <summary>
+	/// E7: a weapon's parts from the parts box: each spin's part is shown as received (1 / 3,
+	/// 2 / 3); with the third the parts popup offers the craft, which opens the weapon in the shop
+	/// with all its parts in, and the forge gives the weapon.
+	/// </summary>
+	[Fact]
+	public void AWeaponIsForgedOnceTheBoxHasGivenAllItsParts()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			run.Tap(Plate(run, "BOX_PARTS").gameObject);
+			for (int part = 1; part <= 3; part++)
+			{
+				run.Tap(Box + "Bottom/SpinOnceButton");
+				run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+				run.Tap(Box + "Bottom/StopButton");
+				Assert.Equal(part + " / 3", run.Find(Reward + "Count").GetComponent<UILabel>().text);
+				run.Tap(Reward + "OkButton");
+				run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the box ready to spin again");
+			}
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.Equal("loc_received_all_weapon_parts", run.Find(Reward + "Title").GetComponent<UILabel>().text);
+			run.Tap(Reward + "CraftButton");
+
+			run.RunUntil(() => ((ShopScreen)Main.Instance.Nui.screen).IsWeaponLoaded(), "the weapon's model");
+			Assert.Equal("3 / 3", run.Find(Shop + "WeaponParts/LeftBottom/Icons/Data").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon("SR_T1_02"));
+			run.Tap(Shop + "WeaponParts/RightBottom/SupplyCrateButton");
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SR_T1_02"));
+			Assert.Equal(20, Stats.hardCurrency);
+
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SR_T1_02", CostumeData.eCostumeType.Player));
+		}
+	}
+
+	private const string Upgrades = Hub + "UpgradeScreen(Clone)/";
+
+	// The shotgun's upgrade tree, opened from its Upgrade button in the weapons shop, once it has
+	// selected its first node to buy (0.2 s after it opens).
+	private static GameRun ShotgunTree(string profile = Profile)
+	{
+		GameRun run = WeaponsOfRange("Short", "SG_T1_01", profile);
+		run.Tap(BuyButton(run, 1).gameObject);
+		float opened = Time.time;
+		run.RunUntil(() => Time.time > opened + 0.3f, "the default node's selection");
+		return run;
+	}
+
+	private static UpgradeTreeNode Node(GameRun run, string nodeId)
+	{
+		return run.Find(Upgrades + "Center/NodeRoot/List").GetComponentsInChildren<UpgradeTreeNode>().Single(n => n.NodeData.nodeId == nodeId);
+	}
+
+	private static UIMainButton NodeButton(GameRun run, int number)
+	{
+		return run.Find(Upgrades + "Bottom/Buttons/Button" + number).GetComponent<UIMainButton>();
+	}
+
+	/// <summary>
+	/// E8: the shotgun's upgrade tree from its shop plate: the first node bought for soft currency
+	/// runs its timer, which hard currency finishes at once; the next node then opens, and the one
+	/// after it stays locked until that one is done. The upgrades are saved.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeNodeBoughtRunsItsTimerWhichHardCurrencyFinishes()
+	{
+		using (GameRun run = ShotgunTree())
+		{
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "1").currentState);
+			Assert.Equal("300", NodeButton(run, 1).label2.text);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(700, Stats.softCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgrading, Node(run, "0").currentState);
+			Assert.Equal(UIUtil.FormatCurrencyString(5, "hard", true), NodeButton(run, 2).label2.text);
+
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(45, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "0").currentState);
+			Assert.Equal(UpgradeTreeNode.State.Available, Node(run, "1").currentState);
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "2").currentState);
+
+			Assert.True(run.Restart());
+			UpgradeTreeData tree = Main.Instance.Data.upgradeTrees["SG_T1_01"];
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", tree.GetNode("0")));
+			Assert.False(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", tree.GetNode("1")));
+		}
+	}
+
+	/// <summary>
+	/// An upgrade's timer runs by the clock: a node bought for hard currency is done at once; the
+	/// next one bought for soft currency (a second's upgrade) completes with the upgrade screen left
+	/// for the shop, whose hub announces it.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeEndsByTheClockAndTheHubAnnouncesIt()
+	{
+		using (GameRun run = ShotgunTree())
+		{
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(40, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "0").currentState);
+			run.Tap(Node(run, "1").mButton.gameObject);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(600, Stats.softCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgrading, Node(run, "1").currentState);
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			Assert.True(Main.Instance.Nui.screen is ShopScreen);
+			run.RunUntil(() =>
+			{
+				System.Threading.Thread.Sleep(10);
+				return GameObject.Find(Hub + "InfoPopup(Clone)") != null;
+			}, "the upgrade's end");
+			Assert.Equal("loc_weapon_upgrade_complete_message", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("1")));
 		}
 	}
 }
