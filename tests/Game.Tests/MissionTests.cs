@@ -171,4 +171,23 @@ public class MissionTests
 			Assert.False(Scene.Exists());
 		}
 	}
+
+	/// <summary>
+	/// C1: a fresh profile boots into Tutorial01; after its briefing the player stands in the start
+	/// cover under the HUD, the script's walkers come from the spawns into the covers, and the
+	/// tutorial's first lesson shows its tip on the HUD (the lessons' own steps are the tutorial's).
+	/// </summary>
+	[Fact]
+	public void AFreshProfilePlaysTutorial01UpToItsFirstLesson()
+	{
+		using (GameRun run = new GameRun())
+		{
+			run.RunUntil(() => GameObject.Find(Hub + "TutorialInfoPopup(Clone)/Button1") != null, "the mission's briefing");
+			Assert.Equal("Tutorial01", Application.loadedLevelName);
+			run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+			run.RunUntil(() => Scene.Enemies.Count == 2 && Scene.Enemies.All(e => ((Human)e).IsInCoverAny()), "the walkers in their covers", 4000);
+			Assert.True(Scene.Player.IsInCoverAny());
+			Assert.True(run.Find(Hud + "Top/CenterTip").activeInHierarchy);
+		}
+	}
 }
