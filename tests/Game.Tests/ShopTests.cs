@@ -218,6 +218,26 @@ public class ShopTests
 		return item == "sc" ? Stats.softCurrency : item == "hc" ? Stats.hardCurrency : Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
 	}
 
+	/// <summary>
+	/// E5's suit pack on the suits' page: its contents, and its buy button, sold through the store,
+	/// asks for a connection offline; nothing is given.
+	/// </summary>
+	[Fact]
+	public void ASuitPackIsSoldThroughTheStore()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Plate(run, "PACK_SUIT_01").gameObject);
+			Assert.Equal("x2", run.Find(Suits + "PackInfo/Consumables/Item1/count").GetComponent<UILabel>().text);
+			run.RunUntil(() => !run.Find(Suits + "Buttons/BuyButton").GetComponent<UIMainButton>().isDisabled, "the pack's model");
+			run.Tap(Suits + "Buttons/BuyButton");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_message_network_required"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal(50, Stats.hardCurrency);
+		}
+	}
+
 	private const string SpecialPack = Hub + "SpecialPackPopup(Clone)/";
 
 	/// <summary>
@@ -510,6 +530,81 @@ public class ShopTests
 			Assert.Equal(25, Stats.hardCurrency);
 			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "2").currentState);
 			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("2")));
+		}
+	}
+
+	private const string Suits = Shop + "AvatarPack/";
+
+	/// <summary>
+	/// E3: the suits' page from the hub's skins button: the equipped start suit; the next suit,
+	/// bought for hard currency and confirmed, is given and worn; Equip puts the start suit on
+	/// again; the helmets' page sells the second helmet, which is then worn. The next start finds
+	/// them so.
+	/// </summary>
+	[Fact]
+	public void SuitsAndHelmetsAreBoughtAndEquippedOnTheSuitsPage()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			Assert.Equal("loc_equipped", run.Find(Suits + "Buttons/EquipButton/Label1").GetComponent<UILabel>().text);
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_suit_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("40", run.Find(Suits + "Buttons/Button1/Label2").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(10, Stats.hardCurrency);
+			CostumesSave.Controller suits = Main.Instance.PlayerInfo.costumes;
+			Assert.Equal("SUIT_PLAYER_02", suits.GetEquippedCostume());
+
+			run.Tap(Suits + "AvatarInfo/PreviousButton");
+			run.Tap(Suits + "Buttons/EquipButton");
+			Assert.Equal("SUIT_PLAYER_01", suits.GetEquippedCostume());
+
+			run.Tap(Suits + "SwitchGroup/SwitchButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_helmet_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(0, Stats.hardCurrency);
+
+			Assert.True(run.Restart());
+			Assert.Equal("SUIT_PLAYER_01", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal("HELMET_PLAYER_02", Main.Instance.PlayerInfo.helmets.GetEquippedHelmet(CostumeData.eCostumeType.Player));
+		}
+	}
+
+	/// <summary>
+	/// E3's forge: the suit sold in parts points to the armour box; the box's spin gives all its
+	/// parts, and the suits' page then forges it.
+	/// </summary>
+	[Fact]
+	public void ASuitIsForgedOnTheSuitsPageFromItsPartsFromTheBox()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_suit_player_03", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("0 / 3", run.Find(Suits + "PartsInfo/Count").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/MysteryBoxButton");
+			Assert.Equal("BOX_ARMOR", Main.Instance.Nui.windowManager.FindActiveWindowOfType<MysteryBoxPopup>().BoxName);
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the reel's turn to the suit");
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+			run.Tap(Box + "Bottom/StopButton");
+			Assert.Equal("3 / 3", run.Find(Reward + "Count").GetComponent<UILabel>().text);
+			run.Tap(Reward + "OkButton");
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "Buttons/ConstructButton");
+			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_03"));
+			Assert.Equal("SUIT_PLAYER_03", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+			Assert.Equal(40, Stats.hardCurrency);
 		}
 	}
 }
