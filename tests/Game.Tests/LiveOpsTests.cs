@@ -222,6 +222,52 @@ public class LiveOpsTests
 		}
 	}
 
+	/// <summary>
+	/// The rules under the event: the difficulty id and victory points that its factors give by
+	/// the mission's difficulty and the missions played (capped at the highest id), the prize of a
+	/// rank (the first for the rank the server gives as 0, the consolation when there is none, none
+	/// past the table), the milestone of the points earned, and the multiplier shown for a streak
+	/// past the event's cap. Past its end and the gap after it the event runs again, a whole cycle
+	/// of weeks later.
+	/// </summary>
+	[Fact]
+	public void TheEventsDifficultyPointsRanksStreakAndDatesFollowItsTables()
+	{
+		using (GameRun run = new GameRun("PastTutorial", online: true))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/GlobalAssault") != null, "the Global Assault button");
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			PVEConfig pve = Singleton<PVEConfig>.Instance;
+			Assert.Equal(new[] { 1, 1, 2 }, new[] { Mission.Difficulty.Easy, Mission.Difficulty.Normal, Mission.Difficulty.Hard }.Select(pve.CalculateDifficultyID));
+			Assert.Equal(10, pve.GetBaseVictoryPoints(Mission.Difficulty.Easy));
+			stats.numberOfPVEMissionsPlayed = 10;
+			Assert.Equal(15, pve.GetBaseVictoryPoints(Mission.Difficulty.Easy));
+			Assert.Equal(2, pve.CalculateDifficultyID(Mission.Difficulty.Hard));
+
+			MissionManager missions = Singleton<MissionManager>.Instance;
+			Assert.Equal("GA_LB_1", missions.GetPVERewardInfoFromRank(0, "GA_EVENT_01").id);
+			Assert.Equal("GA_LB_2", missions.GetPVERewardInfoFromRank(9, "GA_EVENT_01").id);
+			Assert.Equal("GA_LB_2", missions.GetPVERewardInfoFromRank(-1, "GA_EVENT_01").id);
+			Assert.Null(missions.GetPVERewardInfoFromRank(10, "GA_EVENT_01"));
+			Assert.Equal(new[] { 1, 2, 3 }, new double[] { 9, 10, 500 }.Select(vp => missions.GetPVERewardInfo("GA_EVENT_01", vp).level));
+
+			stats.pveWinningStreak = 5;
+			run.Tap(Hub + "HomeScreen(Clone)/Buttons/GlobalAssault");
+			Assert.Equal("3", Text(run, Event + "Left/Multiplier"));
+
+			GlobalAssaultEventData ga = Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"];
+			DateTime start = ga.StartDate;
+			DateTime end = ga.EndDate;
+			ComeBackLater(run, end.AddDays(3) - DateTime.UtcNow);
+			ga = Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"];
+			run.RunUntil(() => ga.StartDate != start, "the event's next cycle");
+			TimeSpan cycle = ga.StartDate - start;
+			Assert.Equal(0, cycle.TotalHours % 168);
+			Assert.True(cycle > end - start && cycle - (end - start) < TimeSpan.FromDays(7));
+			Assert.True(ga.IsValidEvent());
+		}
+	}
+
 	private const string Base = Hub + "ResistanceBaseScreen(Clone)/";
 
 	private const string Upgrade = Hub + "ResistanceBaseUpgradeScreen(Clone)/";
@@ -438,6 +484,82 @@ public class LiveOpsTests
 			run.Tap(Hub + "InfoPopup(Clone)/Button1");
 			Assert.Equal(rp - rp / 10, stats.rp);
 			Assert.Equal(vault - (int)(vault * 0.2f), stats.currency3SupplyValue, 1);
+		}
+	}
+
+	/// <summary>
+	/// G3: the perks of the upgrades owned apply (profile BaseUpgraded, saved by the game with the
+	/// barracks' two upgrades and the vault's first given): the bank's cap and the vault's size on
+	/// the home hub, the squad mates' stats on the barracks' upgrade screen, the player's health in
+	/// a mission.
+	/// </summary>
+	[Fact]
+	public void TheBaseUpgradesPerksApplyOnTheScreensAndInTheMission()
+	{
+		using (GameRun run = new GameRun("BaseUpgraded", online: true))
+		{
+			ClaimTheDailyBonusIfDue(run);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => stats.currency3SupplyValue > 0, "the vault's fill");
+			Assert.Equal(400, Main.Instance.perkManager.rpMax);
+			Assert.EndsWith(" 400", Text(run, Hub + "HomeOverlay(Clone)/TopRight/Stats/RPMaxLabel"));
+			Assert.EndsWith("/80", Text(run, Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
+
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			run.Tap(Base + "Modules/Barracks/Button");
+			Assert.Equal(10, Main.Instance.perkManager.GetStat(PerkPropsTableData.ePerkTypes.SQUAD_MATE_DAMAGE));
+			Assert.Equal(20, Main.Instance.perkManager.GetStat(PerkPropsTableData.ePerkTypes.SQUAD_MATE_HEALTH));
+			Assert.Equal(new[] { "10", "20" }, new[] { Text(run, Upgrade + "Right/Stats/Stat1/ValLabel"), Text(run, Upgrade + "Right/Stats/Stat2/ValLabel") });
+			Assert.Equal(1, Singleton<InvasionManager>.Instance.GetSquadMatesForCurrentLevel());
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Hub + "MissionsScreen(Clone)/Center/Map/MapIcon_LTM(Clone)");
+			run.Tap(Hub + "MissionsScreen(Clone)/TopRight/LTMPanel/Play/PlayButton");
+			run.RunUntil(() => Scene.Exists() && Scene.Player != null, "the mission's player", 6000);
+			CostumeData costume = Main.Instance.PlayerInfo.costumes.GetEquippedCostumeData();
+			float health = costume.baseHealth + Main.Instance.PlayerInfo.helmets.GetEquippedHelmetData(costume.CostumeType).baseHealth;
+			Assert.Equal(health + 10, Scene.Player.health);
+		}
+	}
+
+	/// <summary>
+	/// The rules under the base's upgrades: the second upgrade of a module is locked until the first
+	/// is done; an upgrade whose collectables are short is refused with what it needs, and nothing
+	/// is taken; the vault fills by server time up to its cap and no further.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeNeedsItsPredecessorAndItsCollectablesAndTheVaultStopsAtItsCap()
+	{
+		using (GameRun run = OpenBase())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.Tap(Base + "Resources/ClaimButton");
+			run.Tap(Base + "Modules/Fortification/Button");
+			run.Tap(Upgrade + "Center/NextButton");
+			Assert.True(run.Find(Upgrade + "Center/Locked").activeSelf);
+			Assert.True(run.Find(Upgrade + "Right/UpgradeButton").GetComponent<UIMainButton>().isDisabled);
+
+			run.Tap(Upgrade + "Center/PreviousButton");
+			run.Tap(Upgrade + "Right/UpgradeButton");
+			run.Tap(Upgrade + "Right/FinishButton");
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			run.Tap(Upgrade + "Center/NextButton");
+			Assert.Equal("0[ffff00]/1", Text(run, Upgrade + "Right/Requirements/Count"));
+			int rp = stats.rp;
+			run.Tap(Upgrade + "Right/UpgradeButton");
+			Assert.Equal("LOC_FROM_SGT_MARIAM", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal(rp, stats.rp);
+			Assert.False(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("FORTIFICATION_2"));
+
+			ComeBackLater(run, TimeSpan.FromHours(10));
+			stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && stats.currency3SupplyValue > 0, "the vault's fill");
+			run.Frames(60);
+			Assert.Equal(50, stats.currency3SupplyValue);
+			Assert.Equal("50/50", Text(run, Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
 		}
 	}
 }
