@@ -57,8 +57,6 @@ public class NewBadge : MonoBehaviour
 
 	public void Init()
 	{
-		// The weapon result is overwritten by the specials block below whenever there are no new
-		// specials, so weapon rules only show while at least one special is new.
 		badgeActive = false;
 		var weaponsNewUnlocked = Main.Instance.ShopData.GetAllNewWeaponsUnlocked();
 		bool weaponI = weaponsNewUnlocked != null && weaponsNewUnlocked.Count > 0;
@@ -160,10 +158,6 @@ public class NewBadge : MonoBehaviour
 					badgeActive = false;
 				}
 			}
-		}
-		else
-		{
-			badgeActive = false;
 		}
 
 		if (newLabel != null)

@@ -607,4 +607,53 @@ public class ShopTests
 			Assert.Equal(40, Stats.hardCurrency);
 		}
 	}
+
+	/// <summary>
+	/// E13: the timed sale that the boot's sale refresh finds running (the second assault rifle,
+	/// 25% off): the hub's weapons button and the medium range button show it, so does its plate;
+	/// its price button shows the price struck and the sale price, which the purchase charges.
+	/// </summary>
+	[Fact]
+	public void AWeaponOnSaleIsShownOnSaleAndSoldAtItsSalePrice()
+	{
+		using (GameRun run = Home())
+		{
+			Assert.Equal("25% off", run.Find(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton/Sale/Label").GetComponent<UILabel>().text);
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+			run.Find(Shop + "BottomButtons/MediumRangeButton/SaleTag");
+			Assert.Null(GameObject.Find(Shop + "BottomButtons/ShortRangeButton/SaleTag"));
+			run.Tap(Shop + "BottomButtons/MediumRangeButton");
+			Select(run, "AR_T1_02");
+			Assert.Equal("Sale 25%", Plate(run, "AR_T1_02").saleText.text);
+			UIMainButton buy = BuyButton(run, 0);
+			Assert.Equal(new[] { "40", "30" }, new[] { buy.label2.text, buy.label3.text });
+			run.Tap(buy.gameObject);
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("AR_T1_02"));
+		}
+	}
+
+	/// <summary>
+	/// E13's new badges (profile PastTier2, on tier 3): the shotgun new at this tier marks the short
+	/// range button and its own plate until the plate is selected; then neither is marked.
+	/// </summary>
+	[Fact]
+	public void AWeaponNewAtTheTierIsMarkedNewUntilSeen()
+	{
+		using (GameRun run = Home("PastTier2"))
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+			Assert.Equal("New", run.Find(Shop + "BottomButtons/ShortRangeButton/NewTag/Label").GetComponent<UILabel>().text);
+			Assert.Null(GameObject.Find(Shop + "BottomButtons/MediumRangeButton/NewTag/Label"));
+			run.Tap(Shop + "BottomButtons/ShortRangeButton");
+			Assert.True(Plate(run, "SG_T3_01").newBadge.IsBadgeActive);
+			Assert.False(Plate(run, "SG_T1_01").newBadge.IsBadgeActive);
+			Select(run, "SG_T3_01");
+			Assert.False(Plate(run, "SG_T3_01").newBadge.IsBadgeActive);
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			Assert.Null(GameObject.Find(Shop + "BottomButtons/ShortRangeButton/NewTag/Label"));
+		}
+	}
 }
