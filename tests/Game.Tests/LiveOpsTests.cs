@@ -140,6 +140,33 @@ public class LiveOpsTests
 	}
 
 	/// <summary>
+	/// C8: the connection lost during a Global Assault mission abandons it: the lost-connection
+	/// popup, whose OK gives the mission's failure payout and goes back; the win streak is lost.
+	/// </summary>
+	[Fact]
+	public void ALostConnectionAbandonsTheGlobalAssaultMission()
+	{
+		using (GameRun run = OpenGlobalAssault())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			stats.pveWinningStreak = 2;
+			MissionItemUI easy = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>().Single(m => m.Difficulty == Mission.Difficulty.Easy);
+			run.Tap(easy.playButton.gameObject);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+
+			EngineHost.InternetReachability = NetworkReachability.NotReachable;
+			run.RunUntil(() => GameObject.Find(Hub + "PVEEventsError(Clone)/OkButton") != null, "the lost connection's popup", 6000);
+			Assert.Equal(Mission1.ExitReason.Failure_NoInternetPVE, Main.Instance.AppGame.lastMissionReward.reason);
+			Assert.Equal(0, stats.pveWinningStreak);
+			Assert.Equal(1, stats.pveLoosingCount);
+			int soft = stats.softCurrency;
+			run.Tap(Hub + "PVEEventsError(Clone)/OkButton");
+			Assert.Equal(soft + Main.Instance.AppGame.lastMissionReward.sc, stats.softCurrency);
+			run.RunUntil(() => Application.loadedLevelName == "Home" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd, "the way back", 4000);
+		}
+	}
+
+	/// <summary>
 	/// C9: a profane nickname is refused by the popup and the next is registered with the name
 	/// service and the event; the leaderboard tab ranks the player under another player of the
 	/// bucket by score, and a row's info shows that player's loadout as the servers keep it.
