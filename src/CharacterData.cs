@@ -23,7 +23,8 @@ public class CharacterData : MonoBehaviour
 		SpiderTank,
 		HunterKillerMini,
 		HunterKillerTank,
-		MiniTurret
+		MiniTurret,
+		Chicken
 	}
 
 	public CharacterData.eCharacterType type = CharacterData.eCharacterType.Bot;

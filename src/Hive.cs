@@ -195,6 +195,10 @@ public class Hive
             {
                 c = new MiniTurret(o, lodObject, info.data as GenericFighterData, referenceObject, target);
             }
+            else if (cd.type == CharacterData.eCharacterType.Chicken)
+            {
+                c = new Chicken(o, lodObject);
+            }
             else if (cd.type != CharacterData.eCharacterType.Player &&
                      cd.type != CharacterData.eCharacterType.PlayerArnold)
             {

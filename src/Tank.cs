@@ -121,6 +121,11 @@ public class Chicken : Character, IShooter
     public Chicken(GameObject gameObject, LODObject characterPoolObject)
         : base(gameObject, characterPoolObject)
     {
+        // The turret parts are the model's children of the same names.
+        mainTurret = Util.FindChildInHierarchy(gameObject, "MainTurret").transform;
+        mainGun = Util.FindChildInHierarchy(gameObject, "MainGun").transform;
+        mgTurret = Util.FindChildInHierarchy(gameObject, "MGTurret").transform;
+        chassis = Util.FindChildInHierarchy(gameObject, "Chassis").transform;
         CreateLasers();
         
         if (leftTrack)
@@ -199,6 +204,9 @@ public class Chicken : Character, IShooter
         _movementType = MovementType.AgentAnimator;
 
         base.Init(newEnemyInfo);
+
+        // The places it walks between are the level's.
+        places = Util.FindObjectsOfType<ChickenPlace>().ToList();
 
         // creating turret gun
         var bindings = new Dictionary<string, string>
@@ -628,9 +636,9 @@ public class Chicken : Character, IShooter
             }
         }
 
-        // Since places is null here, the Any call throws. This branch also stops the timed Waiting
-        // branch below from running.
-        if (state is Waiting && places == null)
+        // A tank that has not reached a place yet walks to the nearest one first. This branch also
+        // stops the timed Waiting branch below from running.
+        if (state is Waiting && place == null)
         {
             if (places.Any())
             {

@@ -204,7 +204,10 @@ namespace UnityEngine
 					}
 				}
 			}
-			return result.ToArray();
+			// As the engine's, the array is of the type asked for, so "as T[]" takes it.
+			Object[] found = typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, result.Count) : new Object[result.Count];
+			result.CopyTo(found);
+			return found;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

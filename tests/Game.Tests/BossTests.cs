@@ -1,0 +1,137 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Bosses, vehicles and turrets as the mission scripts spawn them, played from the start: the
+/// profile BaseUnlocked (saved by the game after Mission01) boots to the home hub, where the map
+/// shows tier 1's last story mission under the boss icon; its script sends a drone, then the
+/// walker tank, the boss, under a time limit. Mission01 (profile PastTutorial) has the squad's
+/// turret.
+/// </summary>
+public class BossTests
+{
+	private const string Hub = "Main/UI Root/Camera/";
+
+	private const string Hud = Hub + "HudScreen(Clone)/";
+
+	private const string Map = Hub + "MissionsScreen(Clone)/";
+
+	private const string BossMission = "T1_PC01_Med02_Normal_02";
+
+	// Home past Mission01, the base's message closed, the map's boss icon and Play, the briefing
+	// read.
+	private static GameRun PlayBossMission()
+	{
+		GameRun run = new GameRun("BaseUnlocked");
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the base's message");
+		run.Tap(Hub + "InfoPopup(Clone)/Button1");
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+		run.Tap(Map + "Center/Map/MapIcon_Boss(Clone)");
+		run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+		run.RunUntil(() => GameObject.Find(Hub + "TutorialInfoPopup(Clone)/Button1") != null, "the mission's briefing");
+		Assert.Equal(BossMission, Singleton<MissionManager>.Instance.CurrentMissionData.id);
+		run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+		return run;
+	}
+
+	private static bool AtHome()
+	{
+		return Application.loadedLevelName == "Home" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd;
+	}
+
+	private static T Spawned<T>(GameRun run, string what) where T : Character
+	{
+		run.RunUntil(() => Scene.Enemies.OfType<T>().Any(), what);
+		return Scene.Enemies.OfType<T>().Single();
+	}
+
+	/// <summary>
+	/// D8: the drone that the boss mission's script sends hovers at its place and shoots the player;
+	/// held fire brings it down. The walker tank that comes next walks from its spawn to its place
+	/// and shoots the player too, and held fire destroys it.
+	/// </summary>
+	[Fact]
+	public void TheScriptsDroneAndWalkerTankFightAndFallToThePlayersFire()
+	{
+		using (GameRun run = PlayBossMission())
+		{
+			Drone drone = Spawned<Drone>(run, "the drone");
+			Vector3 place = GameObject.Find("Boss01_Mission(Clone)/DroneSpawn").transform.position;
+			Assert.True(Vector3.Distance(place, drone.transform.position) < 0.5f, "the drone is not at its place");
+			float health = Scene.Player.health;
+			run.RunUntil(() => Scene.Player.health < health, "the drone's hit on the player");
+
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => !drone.IsAlive(), "the drone's fall");
+			fire.SendMessage("OnPress", false);
+
+			Chicken tank = Spawned<Chicken>(run, "the walker tank");
+			Vector3 spawn = tank.transform.position;
+			health = Scene.Player.health;
+			run.RunUntil(() => Scene.Player.health < health, "the walker tank's hit on the player");
+			Assert.True(spawn.z - tank.transform.position.z > 1f, "the walker tank did not walk to its place");
+
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => !tank.IsAlive(), "the walker tank's destruction");
+			fire.SendMessage("OnPress", false);
+		}
+	}
+
+	/// <summary>
+	/// D8, C11: the map's boss icon opens tier 1's boss mission; its boss, the walker tank, comes
+	/// marked as the boss over its health bar and open to fire; held fire takes down the drone and
+	/// the boss, the boss's death wins the mission, whose reward PlayerInfo saves, and the game goes
+	/// home.
+	/// </summary>
+	[Fact]
+	public void TheBossMissionFromTheMapsBossIconIsWonWhenTheBossDies()
+	{
+		using (GameRun run = PlayBossMission())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			int softCurrency = stats.softCurrency;
+			MissionData mission = Data.Mission(BossMission);
+			Assert.Equal(1, mission.isBossMission);
+
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			Chicken boss = Spawned<Chicken>(run, "the boss");
+			Assert.True(boss.IsBoss());
+			Assert.False(boss.isInvulnerable);
+			CharacterStatus.CharInfo info = boss.gameObject.GetComponentInChildren<CharacterStatus.CharInfo>();
+			Assert.Contains(Singleton<HdLocalizationManager>.Instance.Localize("loc_boss"), info.statusLabel.text);
+			run.RunUntil(() => info.healthBar.sliderValue < 1f, "the boss's health bar going down");
+			run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 4000);
+			fire.SendMessage("OnPress", false);
+			Assert.False(boss.IsAlive());
+			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
+
+			run.Tap(Hub + "MissionFinalPopup(Clone)/All/OkButton");
+			run.RunUntil(AtHome, "the Home scene's game mode");
+			Assert.Equal(softCurrency + mission.rewardSc_[0], stats.softCurrency);
+			Assert.True(Main.Instance.PlayerInfo.missions.IsMissionCompleted(BossMission));
+		}
+	}
+
+	/// <summary>
+	/// C1: a player who does not fire outlives the boss mission's time limit, which fails the
+	/// mission as out of time, with no XP, and goes home.
+	/// </summary>
+	[Fact]
+	public void AMissionOutOfItsTimeLimitFails()
+	{
+		using (GameRun run = PlayBossMission())
+		{
+			int xp = Main.Instance.PlayerInfo.stats.xp;
+			run.RunUntil(AtHome, "the Home scene's game mode", 6000);
+			MissionReward reward = Main.Instance.AppGame.lastMissionReward;
+			Assert.Equal(Mission1.ExitReason.FailureOutOfTime, reward.reason);
+			Assert.Equal(0, reward.xp);
+			Assert.Equal(xp, Main.Instance.PlayerInfo.stats.xp);
+			Assert.False(Main.Instance.PlayerInfo.missions.IsMissionCompleted(BossMission));
+		}
+	}
+}
