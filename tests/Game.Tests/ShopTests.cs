@@ -218,6 +218,26 @@ public class ShopTests
 		return item == "sc" ? Stats.softCurrency : item == "hc" ? Stats.hardCurrency : Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
 	}
 
+	/// <summary>
+	/// E5's suit pack on the suits' page: its contents, and its buy button, sold through the store,
+	/// asks for a connection offline; nothing is given.
+	/// </summary>
+	[Fact]
+	public void ASuitPackIsSoldThroughTheStore()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Plate(run, "PACK_SUIT_01").gameObject);
+			Assert.Equal("x2", run.Find(Suits + "PackInfo/Consumables/Item1/count").GetComponent<UILabel>().text);
+			run.RunUntil(() => !run.Find(Suits + "Buttons/BuyButton").GetComponent<UIMainButton>().isDisabled, "the pack's model");
+			run.Tap(Suits + "Buttons/BuyButton");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_message_network_required"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal(50, Stats.hardCurrency);
+		}
+	}
+
 	private const string SpecialPack = Hub + "SpecialPackPopup(Clone)/";
 
 	/// <summary>
@@ -272,6 +292,38 @@ public class ShopTests
 			Assert.Equal(0, Stats.GetMysteryBoxSpinCount("BOX_DEFAULT"));
 
 			Assert.True(run.Restart());
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+		}
+	}
+
+	/// <summary>
+	/// E6 with a free spin and reward points (profile ShopVeteran): the default box offers its
+	/// free spin in place of the single spin and spins it for nothing; the plasma box's spin is
+	/// paid in reward points. Each claim gives the prize its seed draws.
+	/// </summary>
+	[Fact]
+	public void AFreeSpinCostsNothingAndThePlasmaBoxIsPaidInRewardPoints()
+	{
+		using (GameRun run = Home("ShopVeteran"))
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			Assert.Null(GameObject.Find(Box + "Bottom/SpinOnceButton"));
+			Assert.Equal("x1", run.Find(Box + "Bottom/FreeSpin/Label2").GetComponent<UILabel>().text);
+			run.Tap(Box + "Bottom/FreeSpin");
+			BoxData prize = SeededPrize("BOX_DEFAULT");
+			int before = Holdings(prize.item);
+			Claim(run);
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+			Assert.Equal(0, Stats.freeMysteryBoxSpin);
+			Assert.Equal(prize.item == "hc" ? 55 : 50, Stats.hardCurrency);
+
+			run.Tap(Plate(run, "BOX_RP").gameObject);
+			Assert.Equal(UIUtil.FormatRpCurrencyString(20, true), run.Find(Box + "Bottom/SpinOnceButton/Label2").GetComponent<UILabel>().text);
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			Assert.Equal(80, Stats.rp);
+			prize = SeededPrize("BOX_RP");
+			before = Holdings(prize.item);
+			Claim(run);
 			Assert.Equal(before + prize.amount, Holdings(prize.item));
 		}
 	}
@@ -420,6 +472,139 @@ public class ShopTests
 			}, "the upgrade's end");
 			Assert.Equal("loc_weapon_upgrade_complete_message", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
 			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("1")));
+		}
+	}
+
+	private const string Ammo = Hub + "AmmoUpgradePopUp(Clone)/";
+
+	/// <summary>
+	/// E11: the shotgun's ammo upgrade (profile ShopVeteran: 100 reward points, the vault's
+	/// size): its price in reward points (150) is more than the vault holds, so the vault popup
+	/// asks for a bigger vault and nothing is spent; bought for hard currency, the armour piercing
+	/// model takes the shotgun's slot, as the next start finds it.
+	/// </summary>
+	[Fact]
+	public void TheAmmoUpgradeNeedsABiggerVaultForItsPlasmaPriceAndIsBoughtWithHardCurrency()
+	{
+		using (GameRun run = ShotgunTree("ShopVeteran"))
+		{
+			run.Tap(Upgrades + "Bottom/AmmoButton");
+			Assert.Equal("150", run.Find(Ammo + "RPButton/Label2").GetComponent<UILabel>().text);
+			run.Tap(Ammo + "RPButton");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_vault_upgrade_req_message", 100, 150), run.Find(Hub + "VaultUpgradeRequiredPopup(Clone)/Message").GetComponent<UILabel>().text);
+			run.Tap(Hub + "VaultUpgradeRequiredPopup(Clone)/CloseButton");
+			Assert.Equal(100, Stats.rp);
+
+			run.Tap(Ammo + "HCButton");
+			Assert.Null(GameObject.Find(Ammo));
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01_AP", CostumeData.eCostumeType.Player));
+			Assert.False(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01", CostumeData.eCostumeType.Player));
+
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01_AP", CostumeData.eCostumeType.Player));
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("3")));
+		}
+	}
+
+	/// <summary>
+	/// E9: the shotgun's breakthrough node (profile ShopVeteran) opens only once every node before
+	/// it is done; it is then bought for reward points and done at once.
+	/// </summary>
+	[Fact]
+	public void TheBreakthroughNodeOpensAfterTheNodesBeforeItAndIsBoughtWithPlasma()
+	{
+		using (GameRun run = ShotgunTree("ShopVeteran"))
+		{
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "2").currentState);
+			run.Tap(Node(run, "1").mButton.gameObject);
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(25, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Available, Node(run, "2").currentState);
+
+			run.Tap(Node(run, "2").mButton.gameObject);
+			Assert.Equal("60", NodeButton(run, 1).label2.text);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(40, Stats.rp);
+			Assert.Equal(25, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "2").currentState);
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("2")));
+		}
+	}
+
+	private const string Suits = Shop + "AvatarPack/";
+
+	/// <summary>
+	/// E3: the suits' page from the hub's skins button: the equipped start suit; the next suit,
+	/// bought for hard currency and confirmed, is given and worn; Equip puts the start suit on
+	/// again; the helmets' page sells the second helmet, which is then worn. The next start finds
+	/// them so.
+	/// </summary>
+	[Fact]
+	public void SuitsAndHelmetsAreBoughtAndEquippedOnTheSuitsPage()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			Assert.Equal("loc_equipped", run.Find(Suits + "Buttons/EquipButton/Label1").GetComponent<UILabel>().text);
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_suit_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("40", run.Find(Suits + "Buttons/Button1/Label2").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(10, Stats.hardCurrency);
+			CostumesSave.Controller suits = Main.Instance.PlayerInfo.costumes;
+			Assert.Equal("SUIT_PLAYER_02", suits.GetEquippedCostume());
+
+			run.Tap(Suits + "AvatarInfo/PreviousButton");
+			run.Tap(Suits + "Buttons/EquipButton");
+			Assert.Equal("SUIT_PLAYER_01", suits.GetEquippedCostume());
+
+			run.Tap(Suits + "SwitchGroup/SwitchButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_helmet_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(0, Stats.hardCurrency);
+
+			Assert.True(run.Restart());
+			Assert.Equal("SUIT_PLAYER_01", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal("HELMET_PLAYER_02", Main.Instance.PlayerInfo.helmets.GetEquippedHelmet(CostumeData.eCostumeType.Player));
+		}
+	}
+
+	/// <summary>
+	/// E3's forge: the suit sold in parts points to the armour box; the box's spin gives all its
+	/// parts, and the suits' page then forges it.
+	/// </summary>
+	[Fact]
+	public void ASuitIsForgedOnTheSuitsPageFromItsPartsFromTheBox()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_suit_player_03", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("0 / 3", run.Find(Suits + "PartsInfo/Count").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/MysteryBoxButton");
+			Assert.Equal("BOX_ARMOR", Main.Instance.Nui.windowManager.FindActiveWindowOfType<MysteryBoxPopup>().BoxName);
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the reel's turn to the suit");
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+			run.Tap(Box + "Bottom/StopButton");
+			Assert.Equal("3 / 3", run.Find(Reward + "Count").GetComponent<UILabel>().text);
+			run.Tap(Reward + "OkButton");
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "Buttons/ConstructButton");
+			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_03"));
+			Assert.Equal("SUIT_PLAYER_03", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+			Assert.Equal(40, Stats.hardCurrency);
 		}
 	}
 }
