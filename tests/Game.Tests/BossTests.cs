@@ -36,11 +36,6 @@ public class BossTests
 		return run;
 	}
 
-	private static bool AtHome()
-	{
-		return Application.loadedLevelName == "Home" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd;
-	}
-
 	private static T Spawned<T>(GameRun run, string what) where T : Character
 	{
 		run.RunUntil(() => Scene.Enemies.OfType<T>().Any(), what);
@@ -110,7 +105,7 @@ public class BossTests
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 
 			run.Tap(Hub + "MissionFinalPopup(Clone)/All/OkButton");
-			run.RunUntil(AtHome, "the Home scene's game mode");
+			run.RunUntil(MissionTests.AtHome, "the Home scene's game mode");
 			Assert.Equal(softCurrency + mission.rewardSc_[0], stats.softCurrency);
 			Assert.True(Main.Instance.PlayerInfo.missions.IsMissionCompleted(BossMission));
 		}
@@ -126,7 +121,7 @@ public class BossTests
 		using (GameRun run = PlayBossMission())
 		{
 			int xp = Main.Instance.PlayerInfo.stats.xp;
-			run.RunUntil(AtHome, "the Home scene's game mode", 6000);
+			run.RunUntil(MissionTests.AtHome, "the Home scene's game mode", 6000);
 			MissionReward reward = Main.Instance.AppGame.lastMissionReward;
 			Assert.Equal(Mission1.ExitReason.FailureOutOfTime, reward.reason);
 			Assert.Equal(0, reward.xp);

@@ -35,7 +35,7 @@ public class MissionTests
 		return run;
 	}
 
-	private static bool AtHome()
+	internal static bool AtHome()
 	{
 		return Application.loadedLevelName == "Home" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd;
 	}
