@@ -55,14 +55,17 @@ public class ShopTests
 	}
 
 	/// <summary>
-	/// E1: a weapon bought for hard currency: its plate, the price on the buy button, the
-	/// confirmation, the currency spent and the weapon owned and equipped, as the next start finds it.
+	/// E1: a weapon bought for hard currency: its plate with its picture (from its bundle), the
+	/// price on the buy button, the confirmation, the currency spent and the weapon owned and
+	/// equipped, as the next start finds it.
 	/// </summary>
 	[Fact]
 	public void AWeaponBoughtForHardCurrencyIsConfirmedPaidAndEquipped()
 	{
 		using (GameRun run = WeaponsOfRange("Short", "SG_T1_02"))
 		{
+			UITexture picture = Plate(run, "SG_T1_02").transform.Find("WeaponTexture").GetComponent<UITexture>();
+			run.RunUntil(() => picture.mainTexture != null, "the plate's picture");
 			UIMainButton buy = BuyButton(run, 0);
 			Assert.Equal("40", buy.label2.text);
 			run.Tap(buy.gameObject);
@@ -80,6 +83,30 @@ public class ShopTests
 	}
 
 	private const string NoCurrency = Hub + "NotEnoughCurrencyPopup/NoCurrencyPopup(Clone)/";
+
+	/// <summary>
+	/// E1's other currencies (profile ShopVeteran: 100 reward points): a weapon's second price in
+	/// soft currency and another's in reward points are paid at once, without the confirmation.
+	/// </summary>
+	[Fact]
+	public void WeaponsAreBoughtForSoftCurrencyAndRewardPoints()
+	{
+		using (GameRun run = WeaponsOfRange("Short", "SG_T1_02", "ShopVeteran"))
+		{
+			run.Tap(BuyButton(run, 1).gameObject);
+			Assert.Equal(200, Stats.softCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SG_T1_02"));
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Shop + "BottomButtons/LongRangeButton");
+			Select(run, "SR_T1_03");
+			Assert.Equal("80", BuyButton(run, 1).label2.text);
+			run.Tap(BuyButton(run, 1).gameObject);
+			Assert.Equal(20, Stats.rp);
+			Assert.Equal(50, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SR_T1_03"));
+		}
+	}
 
 	/// <summary>
 	/// A shortfall spends nothing: short of hard currency the popup offers the bank; short of soft
