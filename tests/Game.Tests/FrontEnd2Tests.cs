@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The rest of the front end's jobs as a player past the tutorial gets them (profile PastTutorial,
+/// saved by the game): the weapon trial and its offer, the hero trial, the cutscene after a
+/// mission, the time server's silence, and the fury energy refill.
+/// </summary>
+public class FrontEnd2Tests
+{
+	private const string Hub = "Main/UI Root/Camera/";
+
+	private const string Map = Hub + "MissionsScreen(Clone)/";
+
+	private static void OpenMap(GameRun run)
+	{
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+	}
+
+	// Holds the HUD's fire button from the mission's first wave until its final popup's OK, which
+	// is tapped.
+	private static void WinTheMission(GameRun run)
+	{
+		run.RunUntil(() => Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+		GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 6000);
+		fire.SendMessage("OnPress", false);
+		run.Tap(Hub + "MissionFinalPopup(Clone)/All/OkButton");
+		run.RunUntil(MissionTests.AtHome, "the Home scene's game mode");
+	}
+
+	/// <summary>
+	/// C5: online, the running event's weapon is tried from the map's trial icon: Play loads the
+	/// trial mission with the weapon in place of the equipped one of its range; won through the
+	/// fire button, the offer of the weapon at the sale's price follows on the map, and buying it
+	/// there gives it for that price (and the event's weapon held, the map drops its trial).
+	/// </summary>
+	[Fact]
+	public void TheWeaponTrialIsPlayedAndThenItsWeaponOffered()
+	{
+		using (GameRun run = new GameRun("PastTutorial", online: true))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Main.Instance.PlayerInfo.stats.PveEventName != string.Empty, "the event");
+			string weapon = Singleton<MissionManager>.Instance.GetSavedPVEEventData().eventWeapon;
+			OpenMap(run);
+			run.Tap(Map + "Center/Map/MapIcon_WT(Clone)");
+			run.Tap(Map + "TopRight/WeaponTrialPanel/playButton");
+			run.RunUntil(() => Scene.Exists() && Scene.Player != null, "the trial mission", 6000);
+			Assert.Equal(MissionData.MissionClass.WeaponTrial, Singleton<MissionManager>.Instance.CurrentMissionData.GetMissionClass());
+			Assert.Equal(weapon, Scene.Player.inventory.weapon.name);
+			WinTheMission(run);
+			Assert.True(Main.Instance.PlayerInfo.stats.WeaponTrialCompleted);
+
+			run.Tap(Hub + "CVAInfoPopupNew(Clone)/CloseButton");
+			run.RunUntil(() => GameObject.Find(Hub + "WeaponTrialPopup(Clone)") != null, "the weapon's offer");
+			Assert.Equal(UIUtil.FormatHcCurrencyString(10, true), run.Find(Hub + "WeaponTrialPopup(Clone)/NewPrice").GetComponent<UILabel>().text);
+			int hard = Main.Instance.PlayerInfo.stats.hardCurrency;
+			run.Tap(Hub + "WeaponTrialPopup(Clone)/BuyButton");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon(weapon));
+			Assert.Equal(hard - 10, Main.Instance.PlayerInfo.stats.hardCurrency);
+			Assert.Null(GameObject.Find(Hub + "WeaponTrialPopup(Clone)"));
+			// The map, redrawn, has no trial for a weapon the player holds.
+			run.Frames(2);
+			run.AssertNoExceptions();
+			Assert.Null(GameObject.Find(Map + "Center/Map/MapIcon_WT(Clone)"));
+		}
+	}
+}
