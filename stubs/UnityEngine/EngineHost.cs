@@ -1,7 +1,8 @@
 // Stand-in for the engine's player loop. Not an engine API: the host (example/, tests) sets the
-// folders and runs frames. One frame: Start of new scripts, FixedUpdate steps, Update, Invoke,
-// coroutines, the navigation agents' travel, the Animators' root motion, LateUpdate, OnGUI,
-// WaitForEndOfFrame coroutines, the destroys that are due, a pending level load.
+// folders and runs frames. One frame: Start of new scripts, FixedUpdate steps (each followed by the
+// rigidbodies' motion), Update, Invoke, coroutines, the navigation agents' travel, the Animators'
+// root motion, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, the destroys that are due, a
+// pending level load.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -128,6 +129,7 @@ namespace UnityEngine
 				try
 				{
 					CallAll("FixedUpdate");
+					Rigidbody.StepAll(fixedStep);
 					ResumeCoroutines(Coroutine.Wait.FixedUpdate);
 				}
 				finally

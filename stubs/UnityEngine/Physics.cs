@@ -1,5 +1,6 @@
 // Stand-in for the game engine's physics types (4.x scripting API): colliders, rigidbodies and
-// character controllers hold their settings; nothing is simulated (no forces, no contacts). The
+// character controllers hold their settings; a rigidbody that is neither kinematic nor asleep moves
+// each physics step under gravity, its forces and drag, through everything (no contacts). The
 // queries (rays, line, sphere and capsule casts, sphere overlaps) are answered against the shapes
 // of the enabled colliders of the active objects whose layer is in the mask, nearest first; as in
 // the engine, a cast does not hit a collider it starts inside. A mesh collider counts as its
@@ -440,12 +441,46 @@ namespace UnityEngine
 
 		public bool IsSleeping() { return m_Sleeping; }
 
+		private Vector3 m_Acceleration;
+
 		public void AddForce(Vector3 force)
 		{
+			AddForce(force, ForceMode.Force);
 		}
 
+		// A force or acceleration acts over the next step; an impulse or velocity change at once.
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
+			switch (mode)
+			{
+			case ForceMode.Force: m_Acceleration += force / mass; break;
+			case ForceMode.Acceleration: m_Acceleration += force; break;
+			case ForceMode.Impulse: velocity += force / mass; break;
+			default: velocity += force; break;
+			}
+		}
+
+		// One physics step of every active rigidbody that moves: gravity, the forces added since the
+		// last step and its constant force change its velocity, drag slows it, and it moves on.
+		internal static void StepAll(float step)
+		{
+			foreach (GameObject go in GameObject.SceneObjects())
+			{
+				Rigidbody body = go.activeInHierarchy ? go.GetComponent<Rigidbody>() : null;
+				if ((object)body == null || body.isKinematic || body.m_Sleeping)
+				{
+					continue;
+				}
+				ConstantForce constant = go.GetComponent<ConstantForce>();
+				if ((object)constant != null && constant.enabled)
+				{
+					body.m_Acceleration += (constant.force + go.transform.rotation * constant.relativeForce) / body.mass;
+				}
+				Vector3 v = body.velocity + (body.m_Acceleration + (body.useGravity ? Physics.gravity : Vector3.zero)) * step;
+				body.velocity = v * Mathf.Max(0f, 1f - body.drag * step);
+				body.m_Acceleration = Vector3.zero;
+				go.transform.position += body.velocity * step;
+			}
 		}
 
 		public void AddTorque(Vector3 torque)

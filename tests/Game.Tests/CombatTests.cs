@@ -128,4 +128,102 @@ public class CombatTests
 			Assert.Equal("SR_T1_DU_SRT1DU", Main.Instance.Nui.hud.WeaponHUD.WeaponId);
 		}
 	}
+
+	// A press on the fire button held for a frame (a launcher fires on the press).
+	private static void Launch(GameRun run)
+	{
+		GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.Frames(1);
+		fire.SendMessage("OnPress", false);
+		run.AssertNoExceptions();
+	}
+
+	private static int Count(string consumable)
+	{
+		return Main.Instance.PlayerInfo.consumables.GetConsumableCount(consumable);
+	}
+
+	/// <summary>
+	/// D3: with the sniper rifle in the hands, the fire button opens the scope and covers the
+	/// player out; the secondary button loads the rifle's rockets, the scope locks on the walker in
+	/// its sight and a rocket fired at the lock kills it; the cover button closes the scope and
+	/// covers the player in with the rifle.
+	/// </summary>
+	[Fact]
+	public void TheSniperScopeLocksARocketOnTheWalkerInItsSight()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			HudSniper sniper = Main.Instance.Nui.hud.SniperHUD;
+			run.Tap(Hud + "BottomRight/SwitchWeapon");
+			run.RunUntil(() => player.inventory.weapon.name == "SR_T1_DU_SRT1DU" && !player.IsSwitchingWeapons(), "the switch to the sniper rifle");
+			run.Tap(Hud + "BottomRight/FireButton");
+			Assert.True(sniper.ScopeVisible);
+			run.RunUntil(() => player.IsCoveredOut(), "the player out of cover");
+
+			int rockets = Count("LAUNCHER_R52");
+			Character walker = Nearest();
+			ControlStateController lockOn = run.Find(Hud + "Center/Sniper/Scope/Center/rocket_LockOn").GetComponent<ControlStateController>();
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			Assert.Equal("LAUNCHER_R52", player.inventory.weapon.name);
+			run.RunUntil(() => lockOn.State == ControlStateController.ControlState.Active, "the lock on the walker");
+			Launch(run);
+			Assert.Equal(rockets - 1, Count("LAUNCHER_R52"));
+			run.RunUntil(() => !walker.IsAlive(), "the locked walker's death");
+
+			run.Tap(Hud + "BottomLeft/CoverButton");
+			Assert.False(sniper.ScopeVisible);
+			run.RunUntil(() => player.IsCoveredIn(), "the player in cover");
+			Assert.Equal("SR_T1_DU_SRT1DU", player.inventory.weapon.name);
+		}
+	}
+
+	/// <summary>
+	/// D4: the secondary button arms the rifle's grenade launcher (the player covers out) and the
+	/// fire button launches one grenade: the count drops by one, on the HUD too, the walker hit
+	/// dies and the one behind it, within the blast, is hurt.
+	/// </summary>
+	[Fact]
+	public void AGrenadeFromTheSecondaryButtonHurtsTheWalkersInItsBlast()
+	{
+		using (GameRun run = Fight())
+		{
+			int grenades = Count("LAUNCHER_G52");
+			Character walker = Nearest();
+			Character behind = Scene.Enemies.Single(e => e != walker);
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			Assert.Equal("LAUNCHER_G52", Scene.Player.inventory.weapon.name);
+			run.RunUntil(() => Scene.Player.IsCoveredOut(), "the player out of cover");
+			Launch(run);
+			Assert.Equal(grenades - 1, Count("LAUNCHER_G52"));
+			Assert.Equal((grenades - 1).ToString("00"), run.Find(Hud + "BottomRight/SecondaryFireButton/AmmoText").GetComponent<UILabel>().text);
+			run.RunUntil(() => !walker.IsAlive(), "the walker's death");
+			Assert.InRange(behind.health, 1f, behind.healthTotal - 1f);
+		}
+	}
+
+	/// <summary>
+	/// The last grenade thrown, the player is back on the rifle and the secondary button refuses
+	/// to arm the empty launcher.
+	/// </summary>
+	[Fact]
+	public void TheSecondaryButtonRefusesAnEmptyLauncher()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			for (int left = Count("LAUNCHER_G52"); left > 0; left--)
+			{
+				run.RunUntil(() => player.IsCoveredOut(), "the player out of cover");
+				run.RunUntil(() => { Launch(run); return Count("LAUNCHER_G52") < left; }, "a grenade launched");
+			}
+			run.RunUntil(() => !player.IsInSecondaryFireMode, "the rifle back in the hands");
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			Assert.False(player.IsInSecondaryFireMode);
+			Assert.Equal("AR_T1_01", player.inventory.weapon.name);
+		}
+	}
 }
