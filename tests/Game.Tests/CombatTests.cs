@@ -226,4 +226,48 @@ public class CombatTests
 			Assert.Equal("AR_T1_01", player.inventory.weapon.name);
 		}
 	}
+
+	/// <summary>
+	/// D5: hurt by the walkers, the player taps the medkit's button: one medkit is used, as its
+	/// label shows, and the player's health rises.
+	/// </summary>
+	[Fact]
+	public void TheMedkitButtonHealsThePlayerWithOneMedkit()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			int medkits = Count("medkit");
+			run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+			float hurt = player.health;
+			run.Tap(Hud + "TopLeft/Repair/Button");
+			Assert.Equal(medkits - 1, Count("medkit"));
+			Assert.Equal(string.Format("{0:00} ", medkits - 1), run.Find(Hud + "TopLeft/Repair/Button/Label").GetComponent<UILabel>().text);
+			run.RunUntil(() => player.health > hurt + 10f, "the healing");
+		}
+	}
+
+	/// <summary>
+	/// The medkit's button refuses a second medkit within the cooldown, and any once none is left.
+	/// </summary>
+	[Fact]
+	public void TheMedkitButtonRefusesWithinTheCooldownAndWithNoneLeft()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			for (int left = Count("medkit"); left > 0; left--)
+			{
+				run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+				run.Tap(Hud + "TopLeft/Repair/Button");
+				Assert.Equal(left - 1, Count("medkit"));
+				run.Tap(Hud + "TopLeft/Repair/Button");
+				Assert.Equal(left - 1, Count("medkit"));
+				run.Frames(Mathf.CeilToInt(Main.Instance.Data.consumables["medkit"].cooldown / EngineHost.FrameTime));
+			}
+			run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+			run.Tap(Hud + "TopLeft/Repair/Button");
+			Assert.Equal(0, Count("medkit"));
+		}
+	}
 }
