@@ -129,6 +129,60 @@ public class CombatTests
 		}
 	}
 
+	/// <summary>
+	/// An empty clip stops the fire with the button held: the player ducks into cover and reloads
+	/// from the reserve before the next shot.
+	/// </summary>
+	[Fact]
+	public void AnEmptyClipStopsTheFireUntilTheReload()
+	{
+		using (GameRun run = Fight())
+		{
+			Weapon rifle = Scene.Player.inventory.weapon;
+			int clip = rifle.GetAmmoClipSize();
+			int reserve = rifle.GetAmmoInBackpack();
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => rifle.GetAmmoInClip() == 0, "the empty clip");
+			run.RunUntil(() => Scene.Player.IsReloading(), "the reload");
+			Assert.Equal(clip, Shots(rifle.name));
+			Assert.True(Scene.Player.IsCoveredIn(), "the player reloads out of cover");
+			run.RunUntil(() => Shots(rifle.name) > clip, "a shot after the reload");
+			Assert.Equal(reserve - clip, rifle.GetAmmoInBackpack());
+			fire.SendMessage("OnPress", false);
+		}
+	}
+
+	/// <summary>
+	/// The shotgun heats with each shot: held down, the fire button fires until the gun overheats
+	/// and then not at all until it has cooled down.
+	/// </summary>
+	[Fact]
+	public void AnOverheatedGunHoldsItsFireUntilItCools()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			for (int taps = 0; taps < 2; taps++)
+			{
+				string from = player.inventory.weapon.name;
+				run.Tap(Hud + "BottomRight/SwitchWeapon");
+				run.RunUntil(() => player.inventory.weapon.name != from && !player.IsSwitchingWeapons() && !Main.Instance.Nui.hud.WeaponSwitchHUD.IsSwitchAnimPlaying, "the switch");
+			}
+			Weapon shotgun = player.inventory.weapon;
+			Assert.Equal("SG_T1_01", shotgun.name);
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(shotgun.IsOverheat, "the overheat");
+			int shots = Shots(shotgun.name);
+			Assert.InRange(shots, Mathf.CeilToInt(1f / shotgun.data.heatPerShot), shotgun.GetAmmoClipSize() - 1);
+			run.RunUntil(() => !shotgun.IsOverheat(), "the cooling");
+			Assert.Equal(shots, Shots(shotgun.name));
+			run.RunUntil(() => Shots(shotgun.name) > shots, "a shot once cool");
+			fire.SendMessage("OnPress", false);
+		}
+	}
+
 	// A press on the fire button held for a frame (a launcher fires on the press).
 	private static void Launch(GameRun run)
 	{
