@@ -128,4 +128,200 @@ public class CombatTests
 			Assert.Equal("SR_T1_DU_SRT1DU", Main.Instance.Nui.hud.WeaponHUD.WeaponId);
 		}
 	}
+
+	/// <summary>
+	/// An empty clip stops the fire with the button held: the player ducks into cover and reloads
+	/// from the reserve before the next shot.
+	/// </summary>
+	[Fact]
+	public void AnEmptyClipStopsTheFireUntilTheReload()
+	{
+		using (GameRun run = Fight())
+		{
+			Weapon rifle = Scene.Player.inventory.weapon;
+			int clip = rifle.GetAmmoClipSize();
+			int reserve = rifle.GetAmmoInBackpack();
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => rifle.GetAmmoInClip() == 0, "the empty clip");
+			run.RunUntil(() => Scene.Player.IsReloading(), "the reload");
+			Assert.Equal(clip, Shots(rifle.name));
+			Assert.True(Scene.Player.IsCoveredIn(), "the player reloads out of cover");
+			run.RunUntil(() => Shots(rifle.name) > clip, "a shot after the reload");
+			Assert.Equal(reserve - clip, rifle.GetAmmoInBackpack());
+			fire.SendMessage("OnPress", false);
+		}
+	}
+
+	/// <summary>
+	/// The shotgun heats with each shot: held down, the fire button fires until the gun overheats
+	/// and then not at all until it has cooled down.
+	/// </summary>
+	[Fact]
+	public void AnOverheatedGunHoldsItsFireUntilItCools()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			for (int taps = 0; taps < 2; taps++)
+			{
+				string from = player.inventory.weapon.name;
+				run.Tap(Hud + "BottomRight/SwitchWeapon");
+				run.RunUntil(() => player.inventory.weapon.name != from && !player.IsSwitchingWeapons() && !Main.Instance.Nui.hud.WeaponSwitchHUD.IsSwitchAnimPlaying, "the switch");
+			}
+			Weapon shotgun = player.inventory.weapon;
+			Assert.Equal("SG_T1_01", shotgun.name);
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(shotgun.IsOverheat, "the overheat");
+			int shots = Shots(shotgun.name);
+			Assert.InRange(shots, Mathf.CeilToInt(1f / shotgun.data.heatPerShot), shotgun.GetAmmoClipSize() - 1);
+			run.RunUntil(() => !shotgun.IsOverheat(), "the cooling");
+			Assert.Equal(shots, Shots(shotgun.name));
+			run.RunUntil(() => Shots(shotgun.name) > shots, "a shot once cool");
+			fire.SendMessage("OnPress", false);
+		}
+	}
+
+	// A press on the fire button held for a frame (a launcher fires on the press).
+	private static void Launch(GameRun run)
+	{
+		GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.Frames(1);
+		fire.SendMessage("OnPress", false);
+		run.AssertNoExceptions();
+	}
+
+	private static int Count(string consumable)
+	{
+		return Main.Instance.PlayerInfo.consumables.GetConsumableCount(consumable);
+	}
+
+	/// <summary>
+	/// D3: with the sniper rifle in the hands, the fire button opens the scope and covers the
+	/// player out; the secondary button loads the rifle's rockets, the scope locks on the walker in
+	/// its sight and a rocket fired at the lock kills it; the cover button closes the scope and
+	/// covers the player in with the rifle.
+	/// </summary>
+	[Fact]
+	public void TheSniperScopeLocksARocketOnTheWalkerInItsSight()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			HudSniper sniper = Main.Instance.Nui.hud.SniperHUD;
+			run.Tap(Hud + "BottomRight/SwitchWeapon");
+			run.RunUntil(() => player.inventory.weapon.name == "SR_T1_DU_SRT1DU" && !player.IsSwitchingWeapons(), "the switch to the sniper rifle");
+			run.Tap(Hud + "BottomRight/FireButton");
+			Assert.True(sniper.ScopeVisible);
+			run.RunUntil(() => player.IsCoveredOut(), "the player out of cover");
+
+			int rockets = Count("LAUNCHER_R52");
+			Character walker = Nearest();
+			ControlStateController lockOn = run.Find(Hud + "Center/Sniper/Scope/Center/rocket_LockOn").GetComponent<ControlStateController>();
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			Assert.Equal("LAUNCHER_R52", player.inventory.weapon.name);
+			run.RunUntil(() => lockOn.State == ControlStateController.ControlState.Active, "the lock on the walker");
+			Launch(run);
+			Assert.Equal(rockets - 1, Count("LAUNCHER_R52"));
+			run.RunUntil(() => !walker.IsAlive(), "the locked walker's death");
+
+			run.Tap(Hud + "BottomLeft/CoverButton");
+			Assert.False(sniper.ScopeVisible);
+			run.RunUntil(() => player.IsCoveredIn(), "the player in cover");
+			Assert.Equal("SR_T1_DU_SRT1DU", player.inventory.weapon.name);
+		}
+	}
+
+	/// <summary>
+	/// D4: the secondary button arms the rifle's grenade launcher (the player covers out) and the
+	/// fire button launches one grenade: the count drops by one, on the HUD too, the walker hit
+	/// dies and the one behind it, within the blast, is hurt.
+	/// </summary>
+	[Fact]
+	public void AGrenadeFromTheSecondaryButtonHurtsTheWalkersInItsBlast()
+	{
+		using (GameRun run = Fight())
+		{
+			int grenades = Count("LAUNCHER_G52");
+			Character walker = Nearest();
+			Character behind = Scene.Enemies.Single(e => e != walker);
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			Assert.Equal("LAUNCHER_G52", Scene.Player.inventory.weapon.name);
+			run.RunUntil(() => Scene.Player.IsCoveredOut(), "the player out of cover");
+			Launch(run);
+			Assert.Equal(grenades - 1, Count("LAUNCHER_G52"));
+			Assert.Equal((grenades - 1).ToString("00"), run.Find(Hud + "BottomRight/SecondaryFireButton/AmmoText").GetComponent<UILabel>().text);
+			run.RunUntil(() => !walker.IsAlive(), "the walker's death");
+			Assert.InRange(behind.health, 1f, behind.healthTotal - 1f);
+		}
+	}
+
+	/// <summary>
+	/// The last grenade thrown, the player is back on the rifle and the secondary button refuses
+	/// to arm the empty launcher.
+	/// </summary>
+	[Fact]
+	public void TheSecondaryButtonRefusesAnEmptyLauncher()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			for (int left = Count("LAUNCHER_G52"); left > 0; left--)
+			{
+				run.RunUntil(() => player.IsCoveredOut(), "the player out of cover");
+				run.RunUntil(() => { Launch(run); return Count("LAUNCHER_G52") < left; }, "a grenade launched");
+			}
+			run.RunUntil(() => !player.IsInSecondaryFireMode, "the rifle back in the hands");
+			run.Tap(Hud + "BottomRight/SecondaryFireButton");
+			Assert.False(player.IsInSecondaryFireMode);
+			Assert.Equal("AR_T1_01", player.inventory.weapon.name);
+		}
+	}
+
+	/// <summary>
+	/// D5: hurt by the walkers, the player taps the medkit's button: one medkit is used, as its
+	/// label shows, and the player's health rises.
+	/// </summary>
+	[Fact]
+	public void TheMedkitButtonHealsThePlayerWithOneMedkit()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			int medkits = Count("medkit");
+			run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+			float hurt = player.health;
+			run.Tap(Hud + "TopLeft/Repair/Button");
+			Assert.Equal(medkits - 1, Count("medkit"));
+			Assert.Equal(string.Format("{0:00} ", medkits - 1), run.Find(Hud + "TopLeft/Repair/Button/Label").GetComponent<UILabel>().text);
+			run.RunUntil(() => player.health > hurt + 10f, "the healing");
+		}
+	}
+
+	/// <summary>
+	/// The medkit's button refuses a second medkit within the cooldown, and any once none is left.
+	/// </summary>
+	[Fact]
+	public void TheMedkitButtonRefusesWithinTheCooldownAndWithNoneLeft()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			for (int left = Count("medkit"); left > 0; left--)
+			{
+				run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+				run.Tap(Hud + "TopLeft/Repair/Button");
+				Assert.Equal(left - 1, Count("medkit"));
+				run.Tap(Hud + "TopLeft/Repair/Button");
+				Assert.Equal(left - 1, Count("medkit"));
+				run.Frames(Mathf.CeilToInt(Main.Instance.Data.consumables["medkit"].cooldown / EngineHost.FrameTime));
+			}
+			run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+			run.Tap(Hud + "TopLeft/Repair/Button");
+			Assert.Equal(0, Count("medkit"));
+		}
+	}
 }
