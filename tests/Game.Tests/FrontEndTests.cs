@@ -274,6 +274,24 @@ public class FrontEndTests
 		}
 	}
 
+	/// <summary>
+	/// A7 with the time server not answering: energy does not come back and the clock mark opens
+	/// the time error popup.
+	/// </summary>
+	[Fact]
+	public void WithoutServerTimeTheClockMarkOpensTheTimeErrorPopup()
+	{
+		using (GameRun run = new GameRun(AwayProfile, timeServer: false))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Frames(60);
+			Assert.False(Util.IsServerTimeAvailable());
+			Assert.Equal(0f, Main.Instance.PlayerInfo.stats.energy);
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/TimeErrorBlock");
+			Assert.Equal("The game time could not be checked. Connect to the internet and try again.", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+		}
+	}
+
 	private static void PlayTheLimitedTimeMission(GameRun run)
 	{
 		// Energy spent before the time server's first answer would not be stamped with its time.

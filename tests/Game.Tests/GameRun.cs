@@ -2,16 +2,21 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
-/// saved, kept under Profiles/), the time server, the boot of the first scene (Fe_Bootup, or the
-/// scene named), then frames and the messages that a player's taps send to a widget's object.
+/// saved, kept under Profiles/), the time server (or, for a run without one, as when it does not
+/// answer, a package whose settings name a port that the run holds and nobody answers on), the boot
+/// of the first scene (Fe_Bootup, or the scene named), then frames and the messages that a player's taps send to a widget's object.
 /// Given debug settings, the run's resources are a copy of the project's with that
 /// Debug/DebugSettings.xml, as a build ships it. Each run starts with the game's static state as a
 /// new process has it. Online, the network is reachable and the content server (serving a copy of
@@ -32,7 +37,7 @@ public sealed class GameRun : IDisposable
 
 	private readonly string m_Scene;
 
-	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null)
+	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null, bool timeServer = true)
 	{
 		m_Scene = scene;
 		try
@@ -50,7 +55,16 @@ public sealed class GameRun : IDisposable
 			{
 				Copy(Path.Combine(AppContext.BaseDirectory, "Profiles", profile), EngineHost.PersistentDataFolder);
 			}
-			m_TimeServer = Program.StartTimeServer();
+			if (timeServer)
+			{
+				m_TimeServer = Program.StartTimeServer();
+			}
+			else
+			{
+				// Bound and never started: it holds the port and answers nothing.
+				m_TimeServer = new SntpServer(0);
+				PackageNamingTimeServer(m_TimeServer.Port);
+			}
 			if (online)
 			{
 				m_PortsLock = LockPorts();
@@ -74,7 +88,8 @@ public sealed class GameRun : IDisposable
 
 	public GameServer Servers { get; }
 
-	// The time server (its Offset moves the server's clock on for the next run).
+	// The time server (its Offset moves the server's clock on for the next run); for a run without
+	// one, the port that nobody answers on.
 	public SntpServer TimeServer
 	{
 		get { return m_TimeServer; }
@@ -126,6 +141,50 @@ public sealed class GameRun : IDisposable
 			Directory.CreateDirectory(Path.GetDirectoryName(copy));
 			File.Copy(file, copy);
 		}
+	}
+
+	// The package as a build ships it whose settings name the time server at localhost:<port>: a
+	// copy of the packaged streaming assets, its config bundle holding that Settings.xml, with the
+	// bundle's digest.
+	private void PackageNamingTimeServer(int port)
+	{
+		string package = Path.Combine(m_Data, "Package");
+		Copy(EngineHost.PackagedStreamingAssetsFolder, package);
+		string zip = Path.Combine(package, "Cache", "Bundles", "local", "config_core.zip");
+		using (ZipArchive shipped = ZipFile.Open(zip, ZipArchiveMode.Update))
+		{
+			ZipArchiveEntry entry = shipped.Entries[0];
+			MemoryStream bundle = new MemoryStream();
+			using (Stream stream = entry.Open())
+			{
+				stream.CopyTo(bundle);
+			}
+			using (ZipArchive files = new ZipArchive(bundle, ZipArchiveMode.Update, true))
+			{
+				ZipArchiveEntry settings = files.GetEntry("Assets/Resources/BundleData/Config/Core/Settings.xml");
+				string text;
+				using (StreamReader reader = new StreamReader(settings.Open()))
+				{
+					text = reader.ReadToEnd();
+				}
+				settings.Delete();
+				using (StreamWriter writer = new StreamWriter(files.CreateEntry(settings.FullName).Open()))
+				{
+					writer.Write(Regex.Replace(text, "<servertime_plugin_sntp_url>[^<]*", "<servertime_plugin_sntp_url>localhost:" + port));
+				}
+			}
+			string name = entry.FullName;
+			entry.Delete();
+			using (Stream stream = shipped.CreateEntry(name).Open())
+			{
+				stream.Write(bundle.ToArray());
+			}
+		}
+		string hashes = Path.Combine(package, "hashes.json");
+		Dictionary<string, string> digests = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(hashes));
+		digests["bundles/local/config_core.zip"] = Convert.ToHexString(SHA1.HashData(File.ReadAllBytes(zip))).ToLowerInvariant();
+		File.WriteAllText(hashes, JsonSerializer.Serialize(digests));
+		EngineHost.PackagedStreamingAssetsFolder = package;
 	}
 
 	// Waits up to a minute for the other runs' lock, then goes on without it.
