@@ -42,7 +42,9 @@ namespace UnityEngine
 			get { return m_LocalRotation; }
 			set
 			{
-				m_LocalRotation = value;
+				// As the engine's, a rotation is kept normalized, and one of no length is none.
+				float length = Mathf.Sqrt(value.x * value.x + value.y * value.y + value.z * value.z + value.w * value.w);
+				m_LocalRotation = length < 1E-6f ? Quaternion.identity : new Quaternion(value.x / length, value.y / length, value.z / length, value.w / length);
 				hasChanged = true;
 			}
 		}

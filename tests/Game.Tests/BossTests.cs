@@ -129,4 +129,30 @@ public class BossTests
 			Assert.False(Main.Instance.PlayerInfo.missions.IsMissionCompleted(BossMission));
 		}
 	}
+
+	/// <summary>
+	/// D9: Mission01's script sets the squad's turret at its place; it wakes when the game starts,
+	/// turns to the nearest walker in sight and shoots it, while the player holds no fire.
+	/// </summary>
+	[Fact]
+	public void TheSquadsTurretShootsTheWalkers()
+	{
+		using (GameRun run = MissionTests.PlayMission01())
+		{
+			run.RunUntil(() => Scene.Friends.OfType<MiniTurret>().Any(), "the turret");
+			MiniTurret turret = Scene.Friends.OfType<MiniTurret>().Single();
+			Assert.True(Vector3.Distance(GameObject.Find("Mission01_Mission(Clone)/TurretPlace").transform.position, turret.transform.position) < 0.5f, "the turret is not at its place");
+			Character target = null;
+			Main.Instance.Events.onDamage += (source, victim, info) =>
+			{
+				if (source == turret && info.damage > 0f)
+				{
+					target = victim;
+				}
+			};
+			run.RunUntil(() => target != null, "the turret's hit", 4000);
+			Assert.True(target.IsEnemy());
+			Assert.True(target.health < target.healthTotal);
+		}
+	}
 }
