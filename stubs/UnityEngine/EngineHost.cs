@@ -188,6 +188,7 @@ namespace UnityEngine
 			Resources.ClearCache();
 			PlayerPrefs.Unload();
 			Time.ResetClock();
+			Random.seed = Random.StartSeed;
 			InternetReachability = NetworkReachability.NotReachable;
 		}
 

@@ -1,9 +1,13 @@
-// Stand-in for the game engine's Random (4.x scripting API): a seeded pseudo-random source.
+// Stand-in for the game engine's Random (4.x scripting API): a seeded pseudo-random source. As the
+// clock it runs on is the simulated one, it starts from one seed, again at each EngineHost.Reset, so
+// a run plays the same each time.
 namespace UnityEngine
 {
 	public sealed class Random
 	{
-		private static int s_Seed = System.Environment.TickCount;
+		internal const int StartSeed = 0;
+
+		private static int s_Seed = StartSeed;
 		private static System.Random s_Random = new System.Random(s_Seed);
 
 		public static int seed
