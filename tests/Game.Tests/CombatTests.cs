@@ -34,7 +34,8 @@ public class CombatTests
 		return shots;
 	}
 
-	// A finger down on the widget, moved by the steps (one a frame), then lifted.
+	// A finger down on the widget, moved by the steps (one a frame), then lifted (the touch back at
+	// the screen's origin).
 	private static void Drag(GameRun run, GameObject widget, Vector2 step, int steps)
 	{
 		UICamera.currentTouch.pos = new Vector2(Screen.width * 0.75f, Screen.height * 0.5f);
@@ -46,6 +47,7 @@ public class CombatTests
 			run.Frames(1);
 		}
 		widget.SendMessage("OnPress", false);
+		UICamera.currentTouch.pos = Vector2.zero;
 		run.AssertNoExceptions();
 	}
 
