@@ -34,7 +34,8 @@ public class CombatTests
 		return shots;
 	}
 
-	// A finger down on the widget, moved by the steps (one a frame), then lifted.
+	// A finger down on the widget, moved by the steps (one a frame), then lifted (the touch back at
+	// the screen's origin).
 	private static void Drag(GameRun run, GameObject widget, Vector2 step, int steps)
 	{
 		UICamera.currentTouch.pos = new Vector2(Screen.width * 0.75f, Screen.height * 0.5f);
@@ -46,6 +47,7 @@ public class CombatTests
 			run.Frames(1);
 		}
 		widget.SendMessage("OnPress", false);
+		UICamera.currentTouch.pos = Vector2.zero;
 		run.AssertNoExceptions();
 	}
 
@@ -126,6 +128,60 @@ public class CombatTests
 			run.Tap(Hud + "BottomRight/SwitchWeapon");
 			run.RunUntil(() => Scene.Player.inventory.weapon.name == "SR_T1_DU_SRT1DU" && !Scene.Player.IsSwitchingWeapons(), "the switch to the sniper rifle");
 			Assert.Equal("SR_T1_DU_SRT1DU", Main.Instance.Nui.hud.WeaponHUD.WeaponId);
+		}
+	}
+
+	/// <summary>
+	/// An empty clip stops the fire with the button held: the player ducks into cover and reloads
+	/// from the reserve before the next shot.
+	/// </summary>
+	[Fact]
+	public void AnEmptyClipStopsTheFireUntilTheReload()
+	{
+		using (GameRun run = Fight())
+		{
+			Weapon rifle = Scene.Player.inventory.weapon;
+			int clip = rifle.GetAmmoClipSize();
+			int reserve = rifle.GetAmmoInBackpack();
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => rifle.GetAmmoInClip() == 0, "the empty clip");
+			run.RunUntil(() => Scene.Player.IsReloading(), "the reload");
+			Assert.Equal(clip, Shots(rifle.name));
+			Assert.True(Scene.Player.IsCoveredIn(), "the player reloads out of cover");
+			run.RunUntil(() => Shots(rifle.name) > clip, "a shot after the reload");
+			Assert.Equal(reserve - clip, rifle.GetAmmoInBackpack());
+			fire.SendMessage("OnPress", false);
+		}
+	}
+
+	/// <summary>
+	/// The shotgun heats with each shot: held down, the fire button fires until the gun overheats
+	/// and then not at all until it has cooled down.
+	/// </summary>
+	[Fact]
+	public void AnOverheatedGunHoldsItsFireUntilItCools()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			for (int taps = 0; taps < 2; taps++)
+			{
+				string from = player.inventory.weapon.name;
+				run.Tap(Hud + "BottomRight/SwitchWeapon");
+				run.RunUntil(() => player.inventory.weapon.name != from && !player.IsSwitchingWeapons() && !Main.Instance.Nui.hud.WeaponSwitchHUD.IsSwitchAnimPlaying, "the switch");
+			}
+			Weapon shotgun = player.inventory.weapon;
+			Assert.Equal("SG_T1_01", shotgun.name);
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(shotgun.IsOverheat, "the overheat");
+			int shots = Shots(shotgun.name);
+			Assert.InRange(shots, Mathf.CeilToInt(1f / shotgun.data.heatPerShot), shotgun.GetAmmoClipSize() - 1);
+			run.RunUntil(() => !shotgun.IsOverheat(), "the cooling");
+			Assert.Equal(shots, Shots(shotgun.name));
+			run.RunUntil(() => Shots(shotgun.name) > shots, "a shot once cool");
+			fire.SendMessage("OnPress", false);
 		}
 	}
 
@@ -224,6 +280,50 @@ public class CombatTests
 			run.Tap(Hud + "BottomRight/SecondaryFireButton");
 			Assert.False(player.IsInSecondaryFireMode);
 			Assert.Equal("AR_T1_01", player.inventory.weapon.name);
+		}
+	}
+
+	/// <summary>
+	/// D5: hurt by the walkers, the player taps the medkit's button: one medkit is used, as its
+	/// label shows, and the player's health rises.
+	/// </summary>
+	[Fact]
+	public void TheMedkitButtonHealsThePlayerWithOneMedkit()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			int medkits = Count("medkit");
+			run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+			float hurt = player.health;
+			run.Tap(Hud + "TopLeft/Repair/Button");
+			Assert.Equal(medkits - 1, Count("medkit"));
+			Assert.Equal(string.Format("{0:00} ", medkits - 1), run.Find(Hud + "TopLeft/Repair/Button/Label").GetComponent<UILabel>().text);
+			run.RunUntil(() => player.health > hurt + 10f, "the healing");
+		}
+	}
+
+	/// <summary>
+	/// The medkit's button refuses a second medkit within the cooldown, and any once none is left.
+	/// </summary>
+	[Fact]
+	public void TheMedkitButtonRefusesWithinTheCooldownAndWithNoneLeft()
+	{
+		using (GameRun run = Fight())
+		{
+			Player player = Scene.Player;
+			for (int left = Count("medkit"); left > 0; left--)
+			{
+				run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+				run.Tap(Hud + "TopLeft/Repair/Button");
+				Assert.Equal(left - 1, Count("medkit"));
+				run.Tap(Hud + "TopLeft/Repair/Button");
+				Assert.Equal(left - 1, Count("medkit"));
+				run.Frames(Mathf.CeilToInt(Main.Instance.Data.consumables["medkit"].cooldown / EngineHost.FrameTime));
+			}
+			run.RunUntil(() => player.health < player.healthTotal * 0.9f, "the player hurt");
+			run.Tap(Hud + "TopLeft/Repair/Button");
+			Assert.Equal(0, Count("medkit"));
 		}
 	}
 }
