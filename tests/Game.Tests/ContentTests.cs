@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using UnityEngine;
@@ -188,37 +186,9 @@ public class ContentTests
 	private static void ChangeStartSoft(CacheManifest manifest, string root, int version)
 	{
 		string files = Path.Combine(root, "files", "bundles", "local");
-		byte[] packed = ChangeEntry(File.ReadAllBytes(Path.Combine(files, "config_core_v1.zip")), "config_core.bundle",
-			inner => ChangeEntry(inner, CommonEntry, data => Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("startSoft=\"1000\"", "startSoft=\"1234\""))));
+		byte[] packed = GameRun.ChangeEntry(File.ReadAllBytes(Path.Combine(files, "config_core_v1.zip")), "config_core.bundle",
+			inner => GameRun.ChangeEntry(inner, CommonEntry, data => Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("startSoft=\"1000\"", "startSoft=\"1234\""))));
 		File.WriteAllBytes(Path.Combine(files, "config_core_v" + version + ".zip"), packed);
-		manifest.AddFileInfo(new FileInfoInManifest("bundles/local/config_core.zip", string.Concat(SHA1.HashData(packed).Select(b => b.ToString("x2"))), version, 0, packed.Length));
-	}
-
-	// The zip with the named entry's bytes changed.
-	private static byte[] ChangeEntry(byte[] zip, string name, Func<byte[], byte[]> change)
-	{
-		using (MemoryStream stream = new MemoryStream())
-		{
-			stream.Write(zip, 0, zip.Length);
-			using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Update, true))
-			{
-				ZipArchiveEntry old = archive.GetEntry(name);
-				byte[] data;
-				using (MemoryStream content = new MemoryStream())
-				{
-					using (Stream s = old.Open())
-					{
-						s.CopyTo(content);
-					}
-					data = change(content.ToArray());
-				}
-				old.Delete();
-				using (Stream s = archive.CreateEntry(name).Open())
-				{
-					s.Write(data, 0, data.Length);
-				}
-			}
-			return stream.ToArray();
-		}
+		manifest.AddFileInfo(new FileInfoInManifest("bundles/local/config_core.zip", GameRun.Digest(packed), version, 0, packed.Length));
 	}
 }

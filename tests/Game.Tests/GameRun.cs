@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -14,9 +15,9 @@ using Xunit;
 
 /// <summary>
 /// The start as a test drives it: a fresh data folder (holding, when named, a profile that the game
-/// saved, kept under Profiles/), the time server (or, for a run without one, as when it does not
-/// answer, a package whose settings name a port that the run holds and nobody answers on), the boot
-/// of the first scene (Fe_Bootup, or the scene named), then frames and the messages that a player's taps send to a widget's object.
+/// saved, kept under Profiles/), the time server (a run's own: the package's settings name its
+/// port; a run may go without it, as when it does not answer), the boot of the first scene
+/// (Fe_Bootup, or the scene named), then frames and the messages that a player's taps send to a widget's object.
 /// Given debug settings, the run's resources are a copy of the project's with that
 /// Debug/DebugSettings.xml, as a build ships it. Each run starts with the game's static state as a
 /// new process has it. Online, the network is reachable and the content server (serving a copy of
@@ -55,21 +56,20 @@ public sealed class GameRun : IDisposable
 			{
 				Copy(Path.Combine(AppContext.BaseDirectory, "Profiles", profile), EngineHost.PersistentDataFolder);
 			}
+			// The run's own time server (started unless the run goes without one, as when it does
+			// not answer), on a port of its own that the package's settings name.
+			m_TimeServer = new SntpServer(0);
 			if (timeServer)
 			{
-				m_TimeServer = Program.StartTimeServer();
+				m_TimeServer.Start();
 			}
-			else
-			{
-				// Bound and never started: it holds the port and answers nothing.
-				m_TimeServer = new SntpServer(0);
-				PackageNamingTimeServer(m_TimeServer.Port);
-			}
+			byte[] settings = NameTimeServer(m_TimeServer.Port);
 			if (online)
 			{
 				m_PortsLock = LockPorts();
 				ContentFolder = Path.Combine(m_Data, "ContentServer");
 				Copy(Path.Combine(AppContext.BaseDirectory, "ContentServer"), ContentFolder);
+				Serve(settings);
 				publish?.Invoke(ContentFolder);
 				Content = Program.StartContentServer(ContentFolder);
 				Servers = Program.StartGameServer();
@@ -89,7 +89,7 @@ public sealed class GameRun : IDisposable
 	public GameServer Servers { get; }
 
 	// The time server (its Offset moves the server's clock on for the next run); for a run without
-	// one, the port that nobody answers on.
+	// one, bound and not answering.
 	public SntpServer TimeServer
 	{
 		get { return m_TimeServer; }
@@ -143,48 +143,70 @@ public sealed class GameRun : IDisposable
 		}
 	}
 
-	// The package as a build ships it whose settings name the time server at localhost:<port>: a
-	// copy of the packaged streaming assets, its config bundle holding that Settings.xml, with the
-	// bundle's digest.
-	private void PackageNamingTimeServer(int port)
+	// The package as a build ships it whose settings name the time server at localhost:<port>
+	// (the shipped one is shared by the runs on this machine): a copy of the packaged streaming
+	// assets, its config bundle holding that Settings.xml, with the bundle's digest. The bundle's
+	// file.
+	private byte[] NameTimeServer(int port)
 	{
 		string package = Path.Combine(m_Data, "Package");
 		Copy(EngineHost.PackagedStreamingAssetsFolder, package);
 		string zip = Path.Combine(package, "Cache", "Bundles", "local", "config_core.zip");
-		using (ZipArchive shipped = ZipFile.Open(zip, ZipArchiveMode.Update))
-		{
-			ZipArchiveEntry entry = shipped.Entries[0];
-			MemoryStream bundle = new MemoryStream();
-			using (Stream stream = entry.Open())
-			{
-				stream.CopyTo(bundle);
-			}
-			using (ZipArchive files = new ZipArchive(bundle, ZipArchiveMode.Update, true))
-			{
-				ZipArchiveEntry settings = files.GetEntry("Assets/Resources/BundleData/Config/Core/Settings.xml");
-				string text;
-				using (StreamReader reader = new StreamReader(settings.Open()))
-				{
-					text = reader.ReadToEnd();
-				}
-				settings.Delete();
-				using (StreamWriter writer = new StreamWriter(files.CreateEntry(settings.FullName).Open()))
-				{
-					writer.Write(Regex.Replace(text, "<servertime_plugin_sntp_url>[^<]*", "<servertime_plugin_sntp_url>localhost:" + port));
-				}
-			}
-			string name = entry.FullName;
-			entry.Delete();
-			using (Stream stream = shipped.CreateEntry(name).Open())
-			{
-				stream.Write(bundle.ToArray());
-			}
-		}
+		byte[] packed = ChangeEntry(File.ReadAllBytes(zip), "config_core.bundle", bundle => ChangeEntry(bundle, "Assets/Resources/BundleData/Config/Core/Settings.xml",
+			data => Encoding.UTF8.GetBytes(Regex.Replace(Encoding.UTF8.GetString(data), "<servertime_plugin_sntp_url>[^<]*", "<servertime_plugin_sntp_url>localhost:" + port))));
+		File.WriteAllBytes(zip, packed);
 		string hashes = Path.Combine(package, "hashes.json");
 		Dictionary<string, string> digests = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(hashes));
-		digests["bundles/local/config_core.zip"] = Convert.ToHexString(SHA1.HashData(File.ReadAllBytes(zip))).ToLowerInvariant();
+		digests[ConfigCore] = Digest(packed);
 		File.WriteAllText(hashes, JsonSerializer.Serialize(digests));
 		EngineHost.PackagedStreamingAssetsFolder = package;
+		return packed;
+	}
+
+	private const string ConfigCore = "bundles/local/config_core.zip";
+
+	// The content server's copy serves that config bundle as its version 1, with its manifest entry.
+	private void Serve(byte[] packed)
+	{
+		string root = Path.GetDirectoryName(Directory.GetFiles(ContentFolder, "manifest_v1.json", SearchOption.AllDirectories)[0]);
+		File.WriteAllBytes(Path.Combine(root, "files", "bundles", "local", "config_core_v1.zip"), packed);
+		CacheManifest manifest = CacheManifest.LoadManifestFromFile(Path.Combine(root, "manifest_v1.json"));
+		manifest.AddFileInfo(new FileInfoInManifest(ConfigCore, Digest(packed), 1, 0, packed.Length));
+		File.WriteAllText(Path.Combine(root, "manifest_v1.json"), manifest.GetManifestAsJSONString());
+	}
+
+	// A file's SHA-1 digest as the manifests write it.
+	internal static string Digest(byte[] data)
+	{
+		return Convert.ToHexString(SHA1.HashData(data)).ToLowerInvariant();
+	}
+
+	// The zip with the named entry's bytes changed.
+	internal static byte[] ChangeEntry(byte[] zip, string name, Func<byte[], byte[]> change)
+	{
+		using (MemoryStream stream = new MemoryStream())
+		{
+			stream.Write(zip, 0, zip.Length);
+			using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Update, true))
+			{
+				ZipArchiveEntry old = archive.GetEntry(name);
+				byte[] data;
+				using (MemoryStream content = new MemoryStream())
+				{
+					using (Stream s = old.Open())
+					{
+						s.CopyTo(content);
+					}
+					data = change(content.ToArray());
+				}
+				old.Delete();
+				using (Stream s = archive.CreateEntry(name).Open())
+				{
+					s.Write(data, 0, data.Length);
+				}
+			}
+			return stream.ToArray();
+		}
 	}
 
 	// Waits up to a minute for the other runs' lock, then goes on without it.
