@@ -21,11 +21,19 @@ public class FrontEnd2Tests
 		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
 	}
 
-	// Holds the HUD's fire button from the mission's first wave until its final popup's OK, which
-	// is tapped.
+	private const string Briefing = Hub + "TutorialInfoPopup(Clone)/Button1";
+
+	// Reads the briefing if the mission opens with one, holds the HUD's fire button from the first
+	// wave until the final popup, taps its OK and waits for the Home scene.
 	private static void WinTheMission(GameRun run)
 	{
-		run.RunUntil(() => Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+		Func<bool> wave = () => Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0;
+		run.RunUntil(() => GameObject.Find(Briefing) != null || wave(), "the mission's start", 6000);
+		if (GameObject.Find(Briefing) != null)
+		{
+			run.Tap(Briefing);
+		}
+		run.RunUntil(wave, "the mission's first wave", 6000);
 		GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
 		fire.SendMessage("OnPress", true);
 		run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 6000);
@@ -69,6 +77,29 @@ public class FrontEnd2Tests
 			run.Frames(2);
 			run.AssertNoExceptions();
 			Assert.Null(GameObject.Find(Map + "Center/Map/MapIcon_WT(Clone)"));
+		}
+	}
+
+	/// <summary>
+	/// C2: a grind mission won through the fire button plays its closing cutscene on the way home
+	/// (after its intro, skipped), marked shown in the profile; the map comes after it.
+	/// </summary>
+	[Fact]
+	public void AWonGrindMissionPlaysItsClosingCutsceneOnTheWayHome()
+	{
+		using (GameRun run = new GameRun("PastTutorial"))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			OpenMap(run);
+			run.Tap(Map + "Center/Map/MapIcon_Grind(Clone)");
+			MissionData grind = run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission;
+			run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+			run.RunUntil(() => ((CutsceneScreen)Main.Instance.Nui.screen).IsPlaying(), "the intro cutscene");
+			run.Tap(Hub + "CenterAnchor/CutsceneScreen(Clone)/skipButton");
+			WinTheMission(run);
+			run.RunUntil(() => Main.Instance.Nui.screen is CutsceneScreen, "the closing cutscene");
+			run.RunUntil(() => Main.Instance.Nui.screen is MissionsScreen, "the map after the cutscene");
+			Assert.Equal(new string[] { grind.preBookend, grind.postBookend }, Main.Instance.PlayerInfo.missions.GetCutscenesShown());
 		}
 	}
 }
