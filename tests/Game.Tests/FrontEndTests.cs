@@ -274,6 +274,24 @@ public class FrontEndTests
 		}
 	}
 
+	/// <summary>
+	/// A7 with the time server not answering: energy does not come back and the clock mark opens
+	/// the time error popup.
+	/// </summary>
+	[Fact]
+	public void WithoutServerTimeTheClockMarkOpensTheTimeErrorPopup()
+	{
+		using (GameRun run = new GameRun(AwayProfile, timeServer: false))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Frames(60);
+			Assert.False(Util.IsServerTimeAvailable());
+			Assert.Equal(0f, Main.Instance.PlayerInfo.stats.energy);
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/TimeErrorBlock");
+			Assert.Equal("The game time could not be checked. Connect to the internet and try again.", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+		}
+	}
+
 	private static void PlayTheLimitedTimeMission(GameRun run)
 	{
 		// Energy spent before the time server's first answer would not be stamped with its time.
@@ -406,6 +424,47 @@ public class FrontEndTests
 			run.Frames(30);
 			run.AssertNoExceptions();
 			Assert.True(Main.Instance.Nui.screen is HomeScreen);
+		}
+	}
+
+	/// <summary>
+	/// C5: online, the running event's weapon, which the player does not own, is offered for a
+	/// trial: its map icon opens the weapon trial panel with the weapon and the trial's bonus.
+	/// </summary>
+	[Fact]
+	public void TheEventWeaponsTrialIsOfferedOnTheMap()
+	{
+		using (GameRun run = new GameRun(Profile, online: true))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Main.Instance.PlayerInfo.stats.PveEventName != string.Empty, "the event");
+			GlobalAssaultEventData running = Singleton<MissionManager>.Instance.GetSavedPVEEventData();
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon(running.eventWeapon));
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_WT(Clone)");
+			WeaponTrialInfoPanel panel = run.Find(Map + "TopRight/WeaponTrialPanel").GetComponent<WeaponTrialInfoPanel>();
+			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon(running.eventWeapon).name, panel.weaponNameText.text);
+			Assert.StartsWith("[f9BC3E]" + running.weaponMod + "X[-]", panel.weaponBonusText.text);
+		}
+	}
+
+	/// <summary>
+	/// The tier lock's other side: past the story of tiers 1 and 2, the map opens on tier 3 and
+	/// tier 2 is open, with no lock and its missions on the map.
+	/// </summary>
+	[Fact]
+	public void ATierIsOpenOnceTheStoryBeforeItIsDone()
+	{
+		using (GameRun run = new GameRun("PastTier2"))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			Assert.Equal(3, MissionsScreen.CurrentTier);
+			run.Tap(Map + "Left/PrevButton");
+			Assert.Equal(2, MissionsScreen.CurrentTier);
+			Assert.False(((MissionsScreen)Main.Instance.Nui.screen).IsTierLocked(2));
+			Assert.Null(GameObject.Find(Map + "Center/LockIcon"));
+			Assert.Contains("Grind", Icons(run).Select(i => i.missionClass));
 		}
 	}
 }

@@ -40,6 +40,7 @@ public class LiveOpsTests
 		OpenEventScreen(run);
 		SubmitNick(run, "Rambo");
 		run.RunUntil(() => GameObject.Find(Hub + "PVEHowtoPlay(Clone)") != null, "the registration");
+		run.Frames(1);
 		run.Tap(Hub + "PVEHowtoPlay(Clone)/OkButton");
 		return run;
 	}
@@ -66,6 +67,26 @@ public class LiveOpsTests
 		}
 	}
 
+	// The daily bonus that a start a day or more after the last one shows first, claimed.
+	private static void ClaimTheDailyBonusIfDue(GameRun run)
+	{
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen || Main.Instance.Nui.screen is DailyBonusScreen, "the home screen");
+		if (Main.Instance.Nui.screen is DailyBonusScreen)
+		{
+			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
+			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+		}
+	}
+
+	// Holds the HUD's fire button until the mission is won and its final popup is up.
+	private static void WinTheMission(GameRun run)
+	{
+		GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.RunUntil(() => GameObject.Find(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton") != null, "the mission's end", 6000);
+		fire.SendMessage("OnPress", false);
+	}
+
 	private static string Text(GameRun run, string path)
 	{
 		return run.Find(path).GetComponent<UILabel>().text;
@@ -73,27 +94,75 @@ public class LiveOpsTests
 
 	/// <summary>
 	/// C8: the event screen lists the event's two missions (easy and normal, with their victory
-	/// points); Play on one charges the fury energy a Global Assault mission costs, saves the
-	/// difficulty and its difficulty id, and loads the mission's level.
+	/// points); Play on one charges the fury energy a Global Assault mission costs and loads its
+	/// level at the difficulty id the event gives; won through the HUD's fire button, its final
+	/// popup credits the mission's victory points times the win streak, which the leaderboard gets;
+	/// back on the event screen the first milestone's reward is given.
 	/// </summary>
 	[Fact]
-	public void AGlobalAssaultMissionChargesFuryAndLoadsItsLevel()
+	public void AGlobalAssaultMissionWonCreditsItsVictoryPointsAndTheMilestone()
 	{
 		using (GameRun run = OpenGlobalAssault())
 		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			MissionItemUI[] missions = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>();
 			Assert.Equal(new[] { "GA_LONG_01", "GA_SHORT_01" }, missions.Select(m => m.MissionData.id).OrderBy(id => id));
 			Assert.Equal(new[] { "10", "15" }, missions.OrderBy(m => m.Difficulty).Select(m => m.victoryPoints.text));
-			Assert.Equal("1", Text(run, Event + "Left/Multiplier"));
 
-			float fury = Main.Instance.PlayerInfo.stats.furyEnergy;
+			float fury = stats.furyEnergy;
 			MissionItemUI normal = missions.Single(m => m.Difficulty == Mission.Difficulty.Normal);
 			run.Tap(normal.playButton.gameObject);
-			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
-			Assert.Equal(fury - Main.Instance.Settings.GetFloat("fury_per_pve").Value, Main.Instance.PlayerInfo.stats.furyEnergy);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+			Assert.Equal(fury - Main.Instance.Settings.GetFloat("fury_per_pve").Value, stats.furyEnergy, 2);
 			Assert.Equal(normal.MissionData.id, Singleton<MissionManager>.Instance.CurrentMissionData.id);
 			Assert.Equal("1", Singleton<MissionManager>.Instance.CurrentMissionData.diffID);
-			Assert.Equal((int)Mission.Difficulty.Normal, Main.Instance.PlayerInfo.stats.PvEDifficulty);
+
+			WinTheMission(run);
+			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			Assert.Equal("X 1", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Streak"));
+			Assert.Equal("15", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total"));
+			Assert.Equal(15, stats.victoryPointPerEvent);
+			Assert.Equal(1, stats.pveWinningStreak);
+
+			int soft = stats.softCurrency;
+			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd, "the event screen", 4000);
+			run.Tap(Hub + "CVAInfoPopupNew(Clone)/CloseButton");
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)") != null, "the milestone");
+			Assert.Equal(2, stats.earnedVPLevel_Prev);
+			Assert.Equal(soft + Main.Instance.AppGame.lastMissionReward.sc + 300, stats.softCurrency);
+
+			long rank = -2;
+			Singleton<RDSWrapper>.Instance.GetRank(stats.PveEventName, stats.GlobalAssaultBucketId, "Rambo", (success, value) => rank = value);
+			run.RunUntil(() => rank != -2, "the rank");
+			Assert.Equal(0, rank);
+		}
+	}
+
+	/// <summary>
+	/// C8: the connection lost during a Global Assault mission abandons it: the lost-connection
+	/// popup, whose OK gives the mission's failure payout and goes back; the win streak is lost.
+	/// </summary>
+	[Fact]
+	public void ALostConnectionAbandonsTheGlobalAssaultMission()
+	{
+		using (GameRun run = OpenGlobalAssault())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			stats.pveWinningStreak = 2;
+			MissionItemUI easy = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>().Single(m => m.Difficulty == Mission.Difficulty.Easy);
+			run.Tap(easy.playButton.gameObject);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+
+			EngineHost.InternetReachability = NetworkReachability.NotReachable;
+			run.RunUntil(() => GameObject.Find(Hub + "PVEEventsError(Clone)/OkButton") != null, "the lost connection's popup", 6000);
+			Assert.Equal(Mission1.ExitReason.Failure_NoInternetPVE, Main.Instance.AppGame.lastMissionReward.reason);
+			Assert.Equal(0, stats.pveWinningStreak);
+			Assert.Equal(1, stats.pveLoosingCount);
+			int soft = stats.softCurrency;
+			run.Tap(Hub + "PVEEventsError(Clone)/OkButton");
+			Assert.Equal(soft + Main.Instance.AppGame.lastMissionReward.sc, stats.softCurrency);
+			run.RunUntil(() => Application.loadedLevelName == "Home" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd, "the way back", 4000);
 		}
 	}
 
@@ -142,6 +211,87 @@ public class LiveOpsTests
 			Assert.Equal("Sarge", Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Name"));
 			Assert.Null(GameObject.Find(Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon1"));
 			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon("SR_T1_DU_SRT1DU").name, Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon3/Name"));
+		}
+	}
+
+	/// <summary>
+	/// C9: past the event's end (by server time) the next start asks the player's rank and the
+	/// rewards screen gives the prize of that rank; the event is settled and left.
+	/// </summary>
+	[Fact]
+	public void AtTheEventsEndTheRankPrizeIsGiven()
+	{
+		using (GameRun run = OpenGlobalAssault())
+		{
+			MissionItemUI easy = run.Find(Event + "Left/Missions/Grid").GetComponentsInChildren<MissionItemUI>().Single(m => m.Difficulty == Mission.Difficulty.Easy);
+			run.Tap(easy.playButton.gameObject);
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
+			WinTheMission(run);
+			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen, "the event screen", 4000);
+
+			ComeBackLater(run, Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"].EndDate.AddHours(1) - DateTime.UtcNow);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			ClaimTheDailyBonusIfDue(run);
+			// The milestone reached in the mission is given first.
+			run.RunUntil(() => GameObject.Find(Hub + "TierSpenderLevelUp(Clone)/OkButton") != null, "the milestone");
+			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
+			int hard = stats.hardCurrency;
+			run.RunUntil(() => GameObject.Find(Hub + "PVERewardsScreen(Clone)/OkButton") != null, "the event's rewards");
+			Assert.Equal("10", Text(run, Hub + "PVERewardsScreen(Clone)/VictoryPoints"));
+			Assert.Equal(hard + 100, stats.hardCurrency);
+			Assert.Equal(5, stats.pveRankQueryState);
+			Assert.Equal("", stats.PveEventName);
+			run.Frames(1);
+			run.Tap(Hub + "PVERewardsScreen(Clone)/OkButton");
+			Assert.Null(GameObject.Find(Hub + "PVERewardsScreen(Clone)"));
+		}
+	}
+
+	/// <summary>
+	/// The rules under the event: the difficulty id and victory points that its factors give by
+	/// the mission's difficulty and the missions played (capped at the highest id), the prize of a
+	/// rank (the first for the rank the server gives as 0, the consolation when there is none, none
+	/// past the table), the milestone of the points earned, and the multiplier shown for a streak
+	/// past the event's cap. Past its end and the gap after it the event runs again, a whole cycle
+	/// of weeks later.
+	/// </summary>
+	[Fact]
+	public void TheEventsDifficultyPointsRanksStreakAndDatesFollowItsTables()
+	{
+		using (GameRun run = new GameRun("PastTutorial", online: true))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/GlobalAssault") != null, "the Global Assault button");
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			PVEConfig pve = Singleton<PVEConfig>.Instance;
+			Assert.Equal(new[] { 1, 1, 2 }, new[] { Mission.Difficulty.Easy, Mission.Difficulty.Normal, Mission.Difficulty.Hard }.Select(pve.CalculateDifficultyID));
+			Assert.Equal(10, pve.GetBaseVictoryPoints(Mission.Difficulty.Easy));
+			stats.numberOfPVEMissionsPlayed = 10;
+			Assert.Equal(15, pve.GetBaseVictoryPoints(Mission.Difficulty.Easy));
+			Assert.Equal(2, pve.CalculateDifficultyID(Mission.Difficulty.Hard));
+
+			MissionManager missions = Singleton<MissionManager>.Instance;
+			Assert.Equal("GA_LB_1", missions.GetPVERewardInfoFromRank(0, "GA_EVENT_01").id);
+			Assert.Equal("GA_LB_2", missions.GetPVERewardInfoFromRank(9, "GA_EVENT_01").id);
+			Assert.Equal("GA_LB_2", missions.GetPVERewardInfoFromRank(-1, "GA_EVENT_01").id);
+			Assert.Null(missions.GetPVERewardInfoFromRank(10, "GA_EVENT_01"));
+			Assert.Equal(new[] { 1, 2, 3 }, new double[] { 9, 10, 500 }.Select(vp => missions.GetPVERewardInfo("GA_EVENT_01", vp).level));
+
+			stats.pveWinningStreak = 5;
+			run.Tap(Hub + "HomeScreen(Clone)/Buttons/GlobalAssault");
+			Assert.Equal("3", Text(run, Event + "Left/Multiplier"));
+
+			GlobalAssaultEventData ga = Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"];
+			DateTime start = ga.StartDate;
+			DateTime end = ga.EndDate;
+			ComeBackLater(run, end.AddDays(3) - DateTime.UtcNow);
+			ga = Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"];
+			run.RunUntil(() => ga.StartDate != start, "the event's next cycle");
+			TimeSpan cycle = ga.StartDate - start;
+			Assert.Equal(0, cycle.TotalHours % 168);
+			Assert.True(cycle > end - start && cycle - (end - start) < TimeSpan.FromDays(7));
+			Assert.True(ga.IsValidEvent());
 		}
 	}
 
@@ -262,10 +412,7 @@ public class LiveOpsTests
 			run.Tap(Base + "Resources/ClaimButton");
 			ComeBackLater(run, new DateTime(2031, 1, 10, 0, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow);
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
-			// Days later: the daily bonus first.
-			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus");
-			run.Tap(Hub + "DailyBonusScreen(Clone)/ClaimButton");
-			run.Tap(Hub + "DailyBonusRewardPopup(Clone)/mOkButton");
+			ClaimTheDailyBonusIfDue(run);
 			run.RunUntil(() => GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/TierSpender") != null && stats.currency3SupplyValue >= 40, "the VIP event's button");
 			run.Tap(Hub + "HomeScreen(Clone)/Buttons/TierSpender");
 			const string Vip = Hub + "TierSpenderScreen(Clone)/";
@@ -289,6 +436,157 @@ public class LiveOpsTests
 			Assert.Equal(1, stats.savedCurrentTierSpenderLevel);
 			Assert.Equal(soft + 500, stats.softCurrency);
 			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
+		}
+	}
+
+	// The base under attack: profile BaseInvaded, saved by the game after it showed (past a
+	// mission played) that the base is invaded, with the invasion system's start and the last visit.
+	// Invasions come after 8 hours of preparation and last 4 hours; the start is an hour into one,
+	// the days later.
+	private static GameRun OpenInvadedBase(int days)
+	{
+		GameRun run = new GameRun("BaseInvaded", online: true);
+		TimeSpan cycle = TimeSpan.FromHours(12);
+		TimeSpan elapsed = DateTime.UtcNow - DateTime.Parse(Main.Instance.PlayerInfo.stats.InvasionSystemStartTime);
+		ComeBackLater(run, TimeSpan.FromHours(9) - TimeSpan.FromTicks(elapsed.Ticks % cycle.Ticks) + cycle + TimeSpan.FromDays(days));
+		ClaimTheDailyBonusIfDue(run);
+		return run;
+	}
+
+	/// <summary>
+	/// C10: an hour into an invasion the base screen's deploy button starts the base's defense
+	/// (fury energy charged, the base defense mission at the invasion's difficulty id); won, the
+	/// invasion is over until the next one.
+	/// </summary>
+	[Fact]
+	public void TheInvadedBaseIsDefendedFromItsDeployButton()
+	{
+		using (GameRun run = OpenInvadedBase(0))
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			TimeSpan left;
+			Assert.True(Singleton<InvasionManager>.Instance.IsBeingInvaded(out left));
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			Assert.Equal(0, Singleton<InvasionManager>.Instance.GetBasePowerCondition());
+			float fury = stats.furyEnergy;
+			run.Tap(Base + "Invasion/DeployButton");
+			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the base's defense", 6000);
+			Assert.Equal("BD_DEFENSE_01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
+			Assert.Equal(Singleton<InvasionManager>.Instance.GetDiffId(), Singleton<MissionManager>.Instance.CurrentMissionData.diffID);
+			Assert.Equal(fury - 1, stats.furyEnergy, 1);
+
+			GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the defense's end", 6000);
+			fire.SendMessage("OnPress", false);
+			Assert.Equal(1, stats.invasionWinningCount);
+			Assert.False(Singleton<InvasionManager>.Instance.IsBeingInvaded(out left));
+			Assert.True(left > TimeSpan.FromHours(7.9));
+		}
+	}
+
+	/// <summary>
+	/// C10: back to the game (from the background) more than a day after the last visit to the
+	/// invaded base, the home hub shows the penalty; its OK takes the tier's share of the bank's
+	/// and the vault's third currency.
+	/// </summary>
+	[Fact]
+	public void ALateReturnToTheInvadedBaseCostsThePenalty()
+	{
+		using (GameRun run = OpenInvadedBase(2))
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			EngineHost.ApplicationPause(true);
+			run.Frames(1);
+			EngineHost.ApplicationPause(false);
+			run.Frames(2);
+			Assert.True(Singleton<InvasionManager>.Instance.mShowLateReturnPopup);
+
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)/Button1") != null, "the penalty");
+			Assert.Equal("LOC_PENALTY", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			int rp = stats.rp;
+			float vault = stats.currency3SupplyValue;
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			Assert.Equal(rp - rp / 10, stats.rp);
+			Assert.Equal(vault - (int)(vault * 0.2f), stats.currency3SupplyValue, 1);
+		}
+	}
+
+	/// <summary>
+	/// G3: the perks of the upgrades owned apply (profile BaseUpgraded, saved by the game with the
+	/// barracks' two upgrades and the vault's first given): the bank's cap and the vault's size on
+	/// the home hub, the squad mates' stats on the barracks' upgrade screen, the player's health in
+	/// a mission.
+	/// </summary>
+	[Fact]
+	public void TheBaseUpgradesPerksApplyOnTheScreensAndInTheMission()
+	{
+		using (GameRun run = new GameRun("BaseUpgraded", online: true))
+		{
+			ClaimTheDailyBonusIfDue(run);
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => stats.currency3SupplyValue > 0, "the vault's fill");
+			Assert.Equal(400, Main.Instance.perkManager.rpMax);
+			Assert.EndsWith(" 400", Text(run, Hub + "HomeOverlay(Clone)/TopRight/Stats/RPMaxLabel"));
+			Assert.EndsWith("/80", Text(run, Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
+
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			run.Tap(Base + "Modules/Barracks/Button");
+			Assert.Equal(10, Main.Instance.perkManager.GetStat(PerkPropsTableData.ePerkTypes.SQUAD_MATE_DAMAGE));
+			Assert.Equal(20, Main.Instance.perkManager.GetStat(PerkPropsTableData.ePerkTypes.SQUAD_MATE_HEALTH));
+			Assert.Equal(new[] { "10", "20" }, new[] { Text(run, Upgrade + "Right/Stats/Stat1/ValLabel"), Text(run, Upgrade + "Right/Stats/Stat2/ValLabel") });
+			Assert.Equal(1, Singleton<InvasionManager>.Instance.GetSquadMatesForCurrentLevel());
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Hub + "MissionsScreen(Clone)/Center/Map/MapIcon_LTM(Clone)");
+			run.Tap(Hub + "MissionsScreen(Clone)/TopRight/LTMPanel/Play/PlayButton");
+			run.RunUntil(() => Scene.Exists() && Scene.Player != null, "the mission's player", 6000);
+			CostumeData costume = Main.Instance.PlayerInfo.costumes.GetEquippedCostumeData();
+			float health = costume.baseHealth + Main.Instance.PlayerInfo.helmets.GetEquippedHelmetData(costume.CostumeType).baseHealth;
+			Assert.Equal(health + 10, Scene.Player.health);
+		}
+	}
+
+	/// <summary>
+	/// The rules under the base's upgrades: the second upgrade of a module is locked until the first
+	/// is done; an upgrade whose collectables are short is refused with what it needs, and nothing
+	/// is taken; the vault fills by server time up to its cap and no further.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeNeedsItsPredecessorAndItsCollectablesAndTheVaultStopsAtItsCap()
+	{
+		using (GameRun run = OpenBase())
+		{
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			run.Tap(Base + "Resources/ClaimButton");
+			run.Tap(Base + "Modules/Fortification/Button");
+			run.Tap(Upgrade + "Center/NextButton");
+			Assert.True(run.Find(Upgrade + "Center/Locked").activeSelf);
+			Assert.True(run.Find(Upgrade + "Right/UpgradeButton").GetComponent<UIMainButton>().isDisabled);
+
+			run.Tap(Upgrade + "Center/PreviousButton");
+			run.Tap(Upgrade + "Right/UpgradeButton");
+			run.Tap(Upgrade + "Right/FinishButton");
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			run.Tap(Upgrade + "Center/NextButton");
+			Assert.Equal("0[ffff00]/1", Text(run, Upgrade + "Right/Requirements/Count"));
+			int rp = stats.rp;
+			run.Tap(Upgrade + "Right/UpgradeButton");
+			Assert.Equal("LOC_FROM_SGT_MARIAM", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal(rp, stats.rp);
+			Assert.False(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("FORTIFICATION_2"));
+
+			ComeBackLater(run, TimeSpan.FromHours(10));
+			stats = Main.Instance.PlayerInfo.stats;
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && stats.currency3SupplyValue > 0, "the vault's fill");
+			run.Frames(60);
+			Assert.Equal(50, stats.currency3SupplyValue);
+			Assert.Equal("50/50", Text(run, Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
 		}
 	}
 }

@@ -21,7 +21,7 @@ public class MissionTests
 
 	// Boots to the home hub, plays Mission01 from the map and reads the briefing the story mission
 	// opens with, then the game runs on.
-	private static GameRun PlayMission01()
+	internal static GameRun PlayMission01()
 	{
 		GameRun run = new GameRun("PastTutorial");
 		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
@@ -35,7 +35,7 @@ public class MissionTests
 		return run;
 	}
 
-	private static bool AtHome()
+	internal static bool AtHome()
 	{
 		return Application.loadedLevelName == "Home" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd;
 	}
@@ -48,9 +48,10 @@ public class MissionTests
 	}
 
 	/// <summary>
-	/// C1, D8, C11: the player spawns in the start cover with the equipped weapons, the HUD shows
-	/// their clips and types the objective; holding the HUD's fire button (it covers the player out) takes down
-	/// both waves that the script spawns; the mission ends in success, the result and final popups
+	/// C1, D8, D9, C11: the player spawns in the start cover with the equipped weapons, the HUD shows
+	/// their clips, the objective and the time limit; the squad mate takes its cover and the hostage
+	/// sits in its cell; holding the HUD's fire button (it covers the player out) takes down
+	/// both waves that the script spawns, the hostage walks out; the mission ends in success, the result and final popups
 	/// pay the mission's reward, which PlayerInfo saves, and the Home scene's game mode comes up,
 	/// where the map promotes the player for the XP.
 	/// </summary>
@@ -72,10 +73,23 @@ public class MissionTests
 			Assert.Equal(weapon.GetAmmoInClip().ToString("000"), clip.transform.Find("TotalAmmo").GetComponent<UILabel>().text);
 			run.RunUntil(() => run.Find(Hud + "TopLeft/Objective/ObjectiveInfo/Text").GetComponent<UILabel>().text == Singleton<HdLocalizationManager>.Instance.Localize(mission.stage1), "the objective on the HUD");
 
+			// The time limit counts down on the HUD.
+			Assert.True(run.Find(Hud + "Top/TimerBlock").activeInHierarchy);
+			Assert.StartsWith("4 : ", run.Find(Hud + "Top/TimerBlock/TimerLabel").GetComponent<UILabel>().text);
+
+			// D9: the squad mate takes the cover at its entry, the hostage sits in its cell.
+			GenericFighter squadMate = Scene.CharsAll.OfType<GenericFighter>().Single();
+			Prisoner hostage = Scene.CharsAll.OfType<Prisoner>().Single();
+			Transform allyCover = Object.FindObjectsOfType<AllyCover>().Single().transform;
+			run.RunUntil(() => squadMate.IsInCoverAny() && squadMate.GetCoverAny().transform == allyCover, "the squad mate in its cover");
+			Vector3 cell = hostage.transform.position;
+
 			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
 			fire.SendMessage("OnPress", true);
 			run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 4000);
 			fire.SendMessage("OnPress", false);
+			Assert.True(squadMate.IsAlive());
+			Assert.True(hostage.transform.position.z < cell.z - 0.2f, "the hostage did not walk out");
 			Assert.Equal(4, Main.Instance.Statistics.missionStatistics.totalEnemyKills);
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 
@@ -155,6 +169,25 @@ public class MissionTests
 			run.RunUntil(AtHome, "the Home scene's game mode");
 			Assert.False(Main.Instance.PlayerInfo.missions.IsMissionCompleted("Mission01"));
 			Assert.False(Scene.Exists());
+		}
+	}
+
+	/// <summary>
+	/// C1: a fresh profile boots into Tutorial01; after its briefing the player stands in the start
+	/// cover under the HUD, the script's walkers come from the spawns into the covers, and the
+	/// tutorial's first lesson shows its tip on the HUD (the lessons' own steps are the tutorial's).
+	/// </summary>
+	[Fact]
+	public void AFreshProfilePlaysTutorial01UpToItsFirstLesson()
+	{
+		using (GameRun run = new GameRun())
+		{
+			run.RunUntil(() => GameObject.Find(Hub + "TutorialInfoPopup(Clone)/Button1") != null, "the mission's briefing");
+			Assert.Equal("Tutorial01", Application.loadedLevelName);
+			run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+			run.RunUntil(() => Scene.Enemies.Count == 2 && Scene.Enemies.All(e => ((Human)e).IsInCoverAny()), "the walkers in their covers", 4000);
+			Assert.True(Scene.Player.IsInCoverAny());
+			Assert.True(run.Find(Hud + "Top/CenterTip").activeInHierarchy);
 		}
 	}
 }

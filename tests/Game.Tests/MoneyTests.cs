@@ -136,8 +136,9 @@ public class MoneyTests
 	}
 
 	/// <summary>
-	/// H4: the interstitials asked for at launch, at the bank's opening and closing and at the
-	/// store are shown (and counted) with no fill, and the game goes on where it was.
+	/// H4: the interstitials asked for at launch, by the home hub's more games, at the bank's
+	/// opening and closing and at the store are shown (and counted) with no fill or no store page,
+	/// and the game goes on where it was.
 	/// </summary>
 	[Fact]
 	public void InterstitialsHaveNoFillAndTheGameGoesOn()
@@ -146,16 +147,19 @@ public class MoneyTests
 		{
 			run.Frames(2);
 			Assert.Equal(1, Interstitials);
+			run.Tap(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGamesButton");
+			run.Frames(2);
+			Assert.Equal(2, Interstitials);
 			run.Tap(Hub + "HomeOverlay(Clone)/TopRight/PlusButton");
 			run.Tap(Bank + "Bottom/CloseButton");
 			run.Frames(2);
-			Assert.Equal(3, Interstitials);
+			Assert.Equal(4, Interstitials);
 			Assert.False(Main.Instance.IsBankPopupShown);
 			Assert.True(Main.Instance.Nui.screen is HomeScreen);
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
 			run.Tap(Hub + "ShopScreen(Clone)/BottomButtons/ShortRangeButton");
 			run.Frames(2);
-			Assert.Equal(4, Interstitials);
+			Assert.Equal(5, Interstitials);
 			Assert.True(Main.Instance.Nui.screen is ShopScreen);
 			Assert.Equal(0, Main.Instance.Nui.GetActivePopupsCount());
 		}
@@ -381,6 +385,35 @@ public class MoneyTests
 			Main.Instance.StartCoroutine(AIAPValidator.Validate(issued, answer));
 			run.RunUntil(() => answers.Count == 3, "the other answers");
 			Assert.Equal(new[] { false, false, true }, answers);
+		}
+	}
+
+	/// <summary>
+	/// H7: customer care grants the player a gift of hard currency and marks him a cheater on the
+	/// attribute service; the next start reads both, the home screen claims the gift (credited,
+	/// shown, saved, and gone from the service) and the mark stays; the start after that gives
+	/// nothing more.
+	/// </summary>
+	[Fact]
+	public void ACustomerCareGiftIsClaimedOnceAndTheCheaterMarkRead()
+	{
+		using (GameRun run = Home(true))
+		{
+			Assert.False(Singleton<PluginManager>.Instance.AttributeManager.IsCheater());
+			int hc = HardCurrency;
+			run.Servers.SetAttribute("com.example.t5-and", SystemInfo.deviceUniqueIdentifier, "cchc", "25");
+			run.Servers.SetAttribute("com.example.t5-and", SystemInfo.deviceUniqueIdentifier, "ccch", "yes");
+			Assert.True(run.Restart());
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the gift");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("customer_care_gift_text", UIUtil.FormatHcCurrencyString(25, true)), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(hc + 25, HardCurrency);
+			Assert.True(Singleton<PluginManager>.Instance.AttributeManager.IsCheater());
+
+			Assert.True(run.Restart());
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Frames(30);
+			Assert.Equal(hc + 25, HardCurrency);
+			Assert.Null(GameObject.Find(Hub + "InfoPopup(Clone)"));
 		}
 	}
 }

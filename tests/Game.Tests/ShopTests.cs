@@ -55,14 +55,17 @@ public class ShopTests
 	}
 
 	/// <summary>
-	/// E1: a weapon bought for hard currency: its plate, the price on the buy button, the
-	/// confirmation, the currency spent and the weapon owned and equipped, as the next start finds it.
+	/// E1: a weapon bought for hard currency: its plate with its picture (from its bundle), the
+	/// price on the buy button, the confirmation, the currency spent and the weapon owned and
+	/// equipped, as the next start finds it.
 	/// </summary>
 	[Fact]
 	public void AWeaponBoughtForHardCurrencyIsConfirmedPaidAndEquipped()
 	{
 		using (GameRun run = WeaponsOfRange("Short", "SG_T1_02"))
 		{
+			UITexture picture = Plate(run, "SG_T1_02").transform.Find("WeaponTexture").GetComponent<UITexture>();
+			run.RunUntil(() => picture.mainTexture != null, "the plate's picture");
 			UIMainButton buy = BuyButton(run, 0);
 			Assert.Equal("40", buy.label2.text);
 			run.Tap(buy.gameObject);
@@ -80,6 +83,30 @@ public class ShopTests
 	}
 
 	private const string NoCurrency = Hub + "NotEnoughCurrencyPopup/NoCurrencyPopup(Clone)/";
+
+	/// <summary>
+	/// E1's other currencies (profile ShopVeteran: 100 reward points): a weapon's second price in
+	/// soft currency and another's in reward points are paid at once, without the confirmation.
+	/// </summary>
+	[Fact]
+	public void WeaponsAreBoughtForSoftCurrencyAndRewardPoints()
+	{
+		using (GameRun run = WeaponsOfRange("Short", "SG_T1_02", "ShopVeteran"))
+		{
+			run.Tap(BuyButton(run, 1).gameObject);
+			Assert.Equal(200, Stats.softCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SG_T1_02"));
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Shop + "BottomButtons/LongRangeButton");
+			Select(run, "SR_T1_03");
+			Assert.Equal("80", BuyButton(run, 1).label2.text);
+			run.Tap(BuyButton(run, 1).gameObject);
+			Assert.Equal(20, Stats.rp);
+			Assert.Equal(50, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("SR_T1_03"));
+		}
+	}
 
 	/// <summary>
 	/// A shortfall spends nothing: short of hard currency the popup offers the bank; short of soft
@@ -219,6 +246,55 @@ public class ShopTests
 	}
 
 	/// <summary>
+	/// E5's suit pack on the suits' page: its contents, and its buy button, sold through the store,
+	/// asks for a connection offline; nothing is given.
+	/// </summary>
+	[Fact]
+	public void ASuitPackIsSoldThroughTheStore()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Plate(run, "PACK_SUIT_01").gameObject);
+			Assert.Equal("x2", run.Find(Suits + "PackInfo/Consumables/Item1/count").GetComponent<UILabel>().text);
+			run.RunUntil(() => !run.Find(Suits + "Buttons/BuyButton").GetComponent<UIMainButton>().isDisabled, "the pack's model");
+			run.Tap(Suits + "Buttons/BuyButton");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_message_network_required"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal(50, Stats.hardCurrency);
+		}
+	}
+
+	private const string SpecialPack = Hub + "SpecialPackPopup(Clone)/";
+
+	/// <summary>
+	/// E5: the timed special pack: when the starter pack's window opens (profile StarterPackDue:
+	/// the base's tutorial over and the mission that opens it done), the hub offers it at the
+	/// store's price; bought for real money, the store answers unpaid and nothing is given; the
+	/// hub's special pack button offers it again.
+	/// </summary>
+	[Fact]
+	public void TheSpecialPackIsOfferedAndTheStoreAnswersUnpaid()
+	{
+		using (GameRun run = new GameRun("StarterPackDue", online: true))
+		{
+			run.RunUntil(() => GameObject.Find(SpecialPack) != null, "the special pack's offer");
+			Assert.Equal("4.99", run.Find(SpecialPack + "Button1/Label2").GetComponent<UILabel>().text);
+			run.Tap(SpecialPack + "Button1");
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the store's answer");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_you_purchase_failed"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon("AR_T1_03"));
+			Assert.Equal(50, Stats.hardCurrency);
+
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			run.Tap(SpecialPack + "CloseButton");
+			Assert.Null(GameObject.Find(SpecialPack));
+			run.Tap(Hub + "HomeOverlay(Clone)/TopRight/SpecialPack");
+			run.Find(SpecialPack + "Button1");
+		}
+	}
+
+	/// <summary>
 	/// E6: the mystery box: the specials shop opens the default box's reel with its 1, 5 and 10
 	/// spin prices; a spin bought for hard currency stops on the prize its saved seed draws, which
 	/// the claim gives; ten spins the profile cannot afford are refused.
@@ -243,6 +319,38 @@ public class ShopTests
 			Assert.Equal(0, Stats.GetMysteryBoxSpinCount("BOX_DEFAULT"));
 
 			Assert.True(run.Restart());
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+		}
+	}
+
+	/// <summary>
+	/// E6 with a free spin and reward points (profile ShopVeteran): the default box offers its
+	/// free spin in place of the single spin and spins it for nothing; the plasma box's spin is
+	/// paid in reward points. Each claim gives the prize its seed draws.
+	/// </summary>
+	[Fact]
+	public void AFreeSpinCostsNothingAndThePlasmaBoxIsPaidInRewardPoints()
+	{
+		using (GameRun run = Home("ShopVeteran"))
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			Assert.Null(GameObject.Find(Box + "Bottom/SpinOnceButton"));
+			Assert.Equal("x1", run.Find(Box + "Bottom/FreeSpin/Label2").GetComponent<UILabel>().text);
+			run.Tap(Box + "Bottom/FreeSpin");
+			BoxData prize = SeededPrize("BOX_DEFAULT");
+			int before = Holdings(prize.item);
+			Claim(run);
+			Assert.Equal(before + prize.amount, Holdings(prize.item));
+			Assert.Equal(0, Stats.freeMysteryBoxSpin);
+			Assert.Equal(prize.item == "hc" ? 55 : 50, Stats.hardCurrency);
+
+			run.Tap(Plate(run, "BOX_RP").gameObject);
+			Assert.Equal(UIUtil.FormatRpCurrencyString(20, true), run.Find(Box + "Bottom/SpinOnceButton/Label2").GetComponent<UILabel>().text);
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			Assert.Equal(80, Stats.rp);
+			prize = SeededPrize("BOX_RP");
+			before = Holdings(prize.item);
+			Claim(run);
 			Assert.Equal(before + prize.amount, Holdings(prize.item));
 		}
 	}
@@ -308,6 +416,271 @@ public class ShopTests
 
 			Assert.True(run.Restart());
 			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SR_T1_02", CostumeData.eCostumeType.Player));
+		}
+	}
+
+	private const string Upgrades = Hub + "UpgradeScreen(Clone)/";
+
+	// The shotgun's upgrade tree, opened from its Upgrade button in the weapons shop, once it has
+	// selected its first node to buy (0.2 s after it opens).
+	private static GameRun ShotgunTree(string profile = Profile)
+	{
+		GameRun run = WeaponsOfRange("Short", "SG_T1_01", profile);
+		run.Tap(BuyButton(run, 1).gameObject);
+		float opened = Time.time;
+		run.RunUntil(() => Time.time > opened + 0.3f, "the default node's selection");
+		return run;
+	}
+
+	private static UpgradeTreeNode Node(GameRun run, string nodeId)
+	{
+		return run.Find(Upgrades + "Center/NodeRoot/List").GetComponentsInChildren<UpgradeTreeNode>().Single(n => n.NodeData.nodeId == nodeId);
+	}
+
+	private static UIMainButton NodeButton(GameRun run, int number)
+	{
+		return run.Find(Upgrades + "Bottom/Buttons/Button" + number).GetComponent<UIMainButton>();
+	}
+
+	/// <summary>
+	/// E8: the shotgun's upgrade tree from its shop plate: the first node bought for soft currency
+	/// runs its timer, which hard currency finishes at once; the next node then opens, and the one
+	/// after it stays locked until that one is done. The upgrades are saved.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeNodeBoughtRunsItsTimerWhichHardCurrencyFinishes()
+	{
+		using (GameRun run = ShotgunTree())
+		{
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "1").currentState);
+			Assert.Equal("300", NodeButton(run, 1).label2.text);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(700, Stats.softCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgrading, Node(run, "0").currentState);
+			Assert.Equal(UIUtil.FormatCurrencyString(5, "hard", true), NodeButton(run, 2).label2.text);
+
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(45, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "0").currentState);
+			Assert.Equal(UpgradeTreeNode.State.Available, Node(run, "1").currentState);
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "2").currentState);
+
+			Assert.True(run.Restart());
+			UpgradeTreeData tree = Main.Instance.Data.upgradeTrees["SG_T1_01"];
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", tree.GetNode("0")));
+			Assert.False(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", tree.GetNode("1")));
+		}
+	}
+
+	/// <summary>
+	/// An upgrade's timer runs by the clock: a node bought for hard currency is done at once; the
+	/// next one bought for soft currency (a second's upgrade) completes with the upgrade screen left
+	/// for the shop, whose hub announces it.
+	/// </summary>
+	[Fact]
+	public void AnUpgradeEndsByTheClockAndTheHubAnnouncesIt()
+	{
+		using (GameRun run = ShotgunTree())
+		{
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(40, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "0").currentState);
+			run.Tap(Node(run, "1").mButton.gameObject);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(600, Stats.softCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgrading, Node(run, "1").currentState);
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			Assert.True(Main.Instance.Nui.screen is ShopScreen);
+			run.RunUntil(() =>
+			{
+				System.Threading.Thread.Sleep(10);
+				return GameObject.Find(Hub + "InfoPopup(Clone)") != null;
+			}, "the upgrade's end");
+			Assert.Equal("loc_weapon_upgrade_complete_message", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("1")));
+		}
+	}
+
+	private const string Ammo = Hub + "AmmoUpgradePopUp(Clone)/";
+
+	/// <summary>
+	/// E11: the shotgun's ammo upgrade (profile ShopVeteran: 100 reward points, the vault's
+	/// size): its price in reward points (150) is more than the vault holds, so the vault popup
+	/// asks for a bigger vault and nothing is spent; bought for hard currency, the armour piercing
+	/// model takes the shotgun's slot, as the next start finds it.
+	/// </summary>
+	[Fact]
+	public void TheAmmoUpgradeNeedsABiggerVaultForItsPlasmaPriceAndIsBoughtWithHardCurrency()
+	{
+		using (GameRun run = ShotgunTree("ShopVeteran"))
+		{
+			run.Tap(Upgrades + "Bottom/AmmoButton");
+			Assert.Equal("150", run.Find(Ammo + "RPButton/Label2").GetComponent<UILabel>().text);
+			run.Tap(Ammo + "RPButton");
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_vault_upgrade_req_message", 100, 150), run.Find(Hub + "VaultUpgradeRequiredPopup(Clone)/Message").GetComponent<UILabel>().text);
+			run.Tap(Hub + "VaultUpgradeRequiredPopup(Clone)/CloseButton");
+			Assert.Equal(100, Stats.rp);
+
+			run.Tap(Ammo + "HCButton");
+			Assert.Null(GameObject.Find(Ammo));
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01_AP", CostumeData.eCostumeType.Player));
+			Assert.False(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01", CostumeData.eCostumeType.Player));
+
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.weapons.IsEquipped("SG_T1_01_AP", CostumeData.eCostumeType.Player));
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("3")));
+		}
+	}
+
+	/// <summary>
+	/// E9: the shotgun's breakthrough node (profile ShopVeteran) opens only once every node before
+	/// it is done; it is then bought for reward points and done at once.
+	/// </summary>
+	[Fact]
+	public void TheBreakthroughNodeOpensAfterTheNodesBeforeItAndIsBoughtWithPlasma()
+	{
+		using (GameRun run = ShotgunTree("ShopVeteran"))
+		{
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(UpgradeTreeNode.State.Locked, Node(run, "2").currentState);
+			run.Tap(Node(run, "1").mButton.gameObject);
+			run.Tap(NodeButton(run, 2).gameObject);
+			Assert.Equal(25, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Available, Node(run, "2").currentState);
+
+			run.Tap(Node(run, "2").mButton.gameObject);
+			Assert.Equal("60", NodeButton(run, 1).label2.text);
+			run.Tap(NodeButton(run, 1).gameObject);
+			Assert.Equal(40, Stats.rp);
+			Assert.Equal(25, Stats.hardCurrency);
+			Assert.Equal(UpgradeTreeNode.State.Upgraded, Node(run, "2").currentState);
+			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("2")));
+		}
+	}
+
+	private const string Suits = Shop + "AvatarPack/";
+
+	/// <summary>
+	/// E3: the suits' page from the hub's skins button: the equipped start suit; the next suit,
+	/// bought for hard currency and confirmed, is given and worn; Equip puts the start suit on
+	/// again; the helmets' page sells the second helmet, which is then worn. The next start finds
+	/// them so.
+	/// </summary>
+	[Fact]
+	public void SuitsAndHelmetsAreBoughtAndEquippedOnTheSuitsPage()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			Assert.Equal("loc_equipped", run.Find(Suits + "Buttons/EquipButton/Label1").GetComponent<UILabel>().text);
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_suit_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("40", run.Find(Suits + "Buttons/Button1/Label2").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(10, Stats.hardCurrency);
+			CostumesSave.Controller suits = Main.Instance.PlayerInfo.costumes;
+			Assert.Equal("SUIT_PLAYER_02", suits.GetEquippedCostume());
+
+			run.Tap(Suits + "AvatarInfo/PreviousButton");
+			run.Tap(Suits + "Buttons/EquipButton");
+			Assert.Equal("SUIT_PLAYER_01", suits.GetEquippedCostume());
+
+			run.Tap(Suits + "SwitchGroup/SwitchButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_helmet_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(0, Stats.hardCurrency);
+
+			Assert.True(run.Restart());
+			Assert.Equal("SUIT_PLAYER_01", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal("HELMET_PLAYER_02", Main.Instance.PlayerInfo.helmets.GetEquippedHelmet(CostumeData.eCostumeType.Player));
+		}
+	}
+
+	/// <summary>
+	/// E3's forge: the suit sold in parts points to the armour box; the box's spin gives all its
+	/// parts, and the suits' page then forges it.
+	/// </summary>
+	[Fact]
+	public void ASuitIsForgedOnTheSuitsPageFromItsPartsFromTheBox()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			Assert.Equal("loc_suit_player_03", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("0 / 3", run.Find(Suits + "PartsInfo/Count").GetComponent<UILabel>().text);
+			run.Tap(Suits + "Buttons/MysteryBoxButton");
+			Assert.Equal("BOX_ARMOR", Main.Instance.Nui.windowManager.FindActiveWindowOfType<MysteryBoxPopup>().BoxName);
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the reel's turn to the suit");
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+			run.Tap(Box + "Bottom/StopButton");
+			Assert.Equal("3 / 3", run.Find(Reward + "Count").GetComponent<UILabel>().text);
+			run.Tap(Reward + "OkButton");
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "Buttons/ConstructButton");
+			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_03"));
+			Assert.Equal("SUIT_PLAYER_03", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+			Assert.Equal(40, Stats.hardCurrency);
+		}
+	}
+
+	/// <summary>
+	/// E13: the timed sale that the boot's sale refresh finds running (the second assault rifle,
+	/// 25% off): the hub's weapons button and the medium range button show it, so does its plate;
+	/// its price button shows the price struck and the sale price, which the purchase charges.
+	/// </summary>
+	[Fact]
+	public void AWeaponOnSaleIsShownOnSaleAndSoldAtItsSalePrice()
+	{
+		using (GameRun run = Home())
+		{
+			Assert.Equal("25% off", run.Find(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton/Sale/Label").GetComponent<UILabel>().text);
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+			run.Find(Shop + "BottomButtons/MediumRangeButton/SaleTag");
+			Assert.Null(GameObject.Find(Shop + "BottomButtons/ShortRangeButton/SaleTag"));
+			run.Tap(Shop + "BottomButtons/MediumRangeButton");
+			Select(run, "AR_T1_02");
+			Assert.Equal("Sale 25%", Plate(run, "AR_T1_02").saleText.text);
+			UIMainButton buy = BuyButton(run, 0);
+			Assert.Equal(new[] { "40", "30" }, new[] { buy.label2.text, buy.label3.text });
+			run.Tap(buy.gameObject);
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			Assert.Equal(20, Stats.hardCurrency);
+			Assert.True(Main.Instance.PlayerInfo.weapons.HasWeapon("AR_T1_02"));
+		}
+	}
+
+	/// <summary>
+	/// E13's new badges (profile PastTier2, on tier 3): the shotgun new at this tier marks the short
+	/// range button and its own plate until the plate is selected; then neither is marked.
+	/// </summary>
+	[Fact]
+	public void AWeaponNewAtTheTierIsMarkedNewUntilSeen()
+	{
+		using (GameRun run = Home("PastTier2"))
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/WeaponsButton");
+			Assert.Equal("New", run.Find(Shop + "BottomButtons/ShortRangeButton/NewTag/Label").GetComponent<UILabel>().text);
+			Assert.Null(GameObject.Find(Shop + "BottomButtons/MediumRangeButton/NewTag/Label"));
+			run.Tap(Shop + "BottomButtons/ShortRangeButton");
+			Assert.True(Plate(run, "SG_T3_01").newBadge.IsBadgeActive);
+			Assert.False(Plate(run, "SG_T1_01").newBadge.IsBadgeActive);
+			Select(run, "SG_T3_01");
+			Assert.False(Plate(run, "SG_T3_01").newBadge.IsBadgeActive);
+
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			Assert.Null(GameObject.Find(Shop + "BottomButtons/ShortRangeButton/NewTag/Label"));
 		}
 	}
 }
