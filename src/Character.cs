@@ -923,8 +923,8 @@ public class Character
 
                 bool canStartBossCutScene = true;
 
-                // The timeout only gates the check and is never decreased here. While it stays
-                // positive, the method calls itself again at once.
+                // The cut-scene waits out the timeout, then a clear view; each try that fails
+                // comes again the next frame.
                 if (_showBossCutSceneTimeout > 0)
                 {
                     canStartBossCutScene = false;
@@ -938,12 +938,13 @@ public class Character
 
                 if (!canStartBossCutScene)
                 {
-                    ShowBossCutScene();
+                    CharacterData.StartCoroutine(ShowBossCutSceneNextFrame());
                 }
                 else
                 {
                     Scene.MainCamera.gameObject.AddComponent<BulletCamera>().Init(pos,
                                 target, this, 6, 0.125f, 0.25f, 3 / 4f);
+                    MarkCharacterAsBoss();
                 }
             }
             else
@@ -953,6 +954,13 @@ public class Character
                 MarkCharacterAsBoss();
             }
         } 
+    }
+
+    private System.Collections.IEnumerator ShowBossCutSceneNextFrame()
+    {
+        yield return null;
+        _showBossCutSceneTimeout -= Time.deltaTime;
+        ShowBossCutScene();
     }
 
 	virtual public void Destroy()

@@ -1,13 +1,15 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// Bosses, vehicles and turrets as the mission scripts spawn them, played from the start: the
 /// profile BaseUnlocked (saved by the game after Mission01) boots to the home hub, where the map
 /// shows tier 1's last story mission under the boss icon; its script sends a drone, then the
 /// walker tank, the boss, under a time limit. Mission01 (profile PastTutorial) has the squad's
-/// turret.
+/// turret. Tier 2's story mission, whose boss is a plain walker, is started from the debug
+/// mission select.
 /// </summary>
 public class BossTests
 {
@@ -34,6 +36,28 @@ public class BossTests
 		Assert.Equal(BossMission, Singleton<MissionManager>.Instance.CurrentMissionData.id);
 		run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
 		return run;
+	}
+
+	// Tier 2's story mission, started from the debug mission select (tier, group, mission) on a
+	// the profile PastTutorial, the briefing read.
+	private static GameRun PlayTier2Mission()
+	{
+		GameRun run = new GameRun("PastTutorial", "MissionSelect");
+		foreach (string button in new[] { "2", "Group01\n", "T2_Mission01\nloc_mission_mission01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_mission01") })
+		{
+			run.RunUntil(() => Button(button) != null, "the button " + button);
+			run.Tap(Button(button));
+		}
+		run.RunUntil(() => GameObject.Find(Hub + "TutorialInfoPopup(Clone)/Button1") != null, "the mission's briefing");
+		Assert.Equal("T2_Mission01", Singleton<MissionManager>.Instance.CurrentMissionData.id);
+		run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+		return run;
+	}
+
+	private static GameObject Button(string label)
+	{
+		UILabel found = Object.FindObjectsOfType<UILabel>().FirstOrDefault(l => l.text == label && l.gameObject.activeInHierarchy);
+		return found == null ? null : found.transform.parent.gameObject;
 	}
 
 	private static T Spawned<T>(GameRun run, string what) where T : Character
@@ -153,6 +177,35 @@ public class BossTests
 			run.RunUntil(() => target != null, "the turret's hit", 4000);
 			Assert.True(target.IsEnemy());
 			Assert.True(target.health < target.healthTotal);
+		}
+	}
+
+	/// <summary>
+	/// D8: the boss of tier 2's mission is a plain walker; it comes invulnerable, and once its
+	/// delay is out its cut-scene (the bullet camera) plays, which marks it as the boss and opens
+	/// it to fire; held fire kills it, which wins the mission.
+	/// </summary>
+	[Fact]
+	public void APlainEnemyBossGetsItsCutSceneAndIsThenOpenToFire()
+	{
+		using (GameRun run = PlayTier2Mission())
+		{
+			Bot boss = Spawned<Bot>(run, "the boss walker");
+			Assert.True(boss.IsBoss());
+			Assert.True(boss.isInvulnerable);
+			run.RunUntil(() => BulletCamera.isBulletCameraExists, "the boss's cut-scene");
+			Assert.False(boss.isInvulnerable);
+			Assert.NotNull(Scene.MainCamera.GetComponent<BulletCamera>());
+			CharacterStatus.CharInfo info = boss.gameObject.GetComponentInChildren<CharacterStatus.CharInfo>();
+			Assert.Contains(Singleton<HdLocalizationManager>.Instance.Localize("loc_boss"), info.statusLabel.text);
+			run.RunUntil(() => !BulletCamera.isBulletCameraExists, "the cut-scene's end");
+
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => !boss.IsAlive(), "the boss's death");
+			fire.SendMessage("OnPress", false);
+			run.RunUntil(() => Main.Instance.AppGame.lastMissionReward != null, "the mission's end");
+			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 		}
 	}
 }
