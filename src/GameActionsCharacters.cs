@@ -885,6 +885,8 @@ public class PlayerSpawn : HdEventAction
 		playerObject.SetActive(true);
 
 		Player player = new Player(playerObject, null);
+		// The player stands with the spawned characters; the end of a melee puts it back there.
+		player.SetParent(Singleton<MissionManager>.Instance.CurrentSceneInfo.EnemyParent);
 		// The tuning comes from the model's player data once the player exists.
 		player.InitFromData();
 		// The camera turns to the start cover, so the player stands in it first.
