@@ -102,4 +102,36 @@ public class FrontEnd2Tests
 			Assert.Equal(new string[] { grind.preBookend, grind.postBookend }, Main.Instance.PlayerInfo.missions.GetCutscenesShown());
 		}
 	}
+
+	/// <summary>
+	/// E12: each Global Assault mission started costs fury energy (each left by quitting the game);
+	/// once it is spent, a start opens the not-enough-fury popup, whose refill for hard currency
+	/// fills it.
+	/// </summary>
+	[Fact]
+	public void GlobalAssaultStartsSpendFuryUntilTheRefillPopup()
+	{
+		using (GameRun run = LiveOpsTests.OpenGlobalAssault())
+		{
+			const string Popup = Hub + "NotEnoughFuryEnergyPopup(Clone)";
+			for (int played = 0; ; played++)
+			{
+				run.Tap(run.Find(LiveOpsTests.Event + "Left/Missions/Grid").GetComponentInChildren<MissionItemUI>().playButton.gameObject);
+				if (GameObject.Find(Popup) != null)
+				{
+					Assert.Equal(Main.Instance.PlayerInfo.stats.maxFuryEnergy, played * Main.Instance.Settings.GetFloat("fury_per_pve").Value);
+					break;
+				}
+				run.RunUntil(() => Application.loadedLevelName == "Mission01", "the mission's level");
+				Assert.True(run.Restart());
+				LiveOpsTests.OpenEventScreen(run);
+			}
+			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
+			int hard = stats.hardCurrency;
+			run.Tap(Popup + "/Button1");
+			Assert.Null(GameObject.Find(Popup));
+			Assert.Equal(stats.maxFuryEnergy, stats.furyEnergy);
+			Assert.Equal(hard - Main.Instance.Data.common.furyRefillHard, stats.hardCurrency);
+		}
+	}
 }

@@ -14,7 +14,7 @@ public class LiveOpsTests
 {
 	private const string Hub = "Main/UI Root/Camera/";
 
-	private const string Event = Hub + "GlobalAssaultScreen(Clone)/";
+	internal const string Event = Hub + "GlobalAssaultScreen(Clone)/";
 
 	private const string Nick = Hub + "GlobalAssaultNickPopup(Clone)/";
 
@@ -27,14 +27,14 @@ public class LiveOpsTests
 	}
 
 	// The home hub's Global Assault button, shown once the running event is taken up by server time.
-	private static void OpenEventScreen(GameRun run)
+	internal static void OpenEventScreen(GameRun run)
 	{
 		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/GlobalAssault") != null, "the Global Assault button");
 		run.Tap(Hub + "HomeScreen(Clone)/Buttons/GlobalAssault");
 	}
 
 	// Home, the Global Assault button, the nickname registered and the how-to-play popup closed.
-	private static GameRun OpenGlobalAssault()
+	internal static GameRun OpenGlobalAssault()
 	{
 		GameRun run = new GameRun("PastTutorial", online: true);
 		OpenEventScreen(run);
