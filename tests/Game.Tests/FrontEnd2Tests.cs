@@ -24,7 +24,8 @@ public class FrontEnd2Tests
 	private const string Briefing = Hub + "TutorialInfoPopup(Clone)/Button1";
 
 	// Reads the briefing if the mission opens with one, holds the HUD's fire button from the first
-	// wave until the final popup, taps its OK and waits for the Home scene.
+	// wave until the final popup, whose OK is tapped (a trial has none), and waits for the Home
+	// scene.
 	private static void WinTheMission(GameRun run)
 	{
 		Func<bool> wave = () => Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0;
@@ -36,9 +37,13 @@ public class FrontEnd2Tests
 		run.RunUntil(wave, "the mission's first wave", 6000);
 		GameObject fire = run.Find(Hub + "HudScreen(Clone)/BottomRight/FireButton");
 		fire.SendMessage("OnPress", true);
-		run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 6000);
+		const string Ok = Hub + "MissionFinalPopup(Clone)/All/OkButton";
+		run.RunUntil(() => GameObject.Find(Ok) != null || MissionTests.AtHome(), "the mission's end", 6000);
 		fire.SendMessage("OnPress", false);
-		run.Tap(Hub + "MissionFinalPopup(Clone)/All/OkButton");
+		if (GameObject.Find(Ok) != null)
+		{
+			run.Tap(Ok);
+		}
 		run.RunUntil(MissionTests.AtHome, "the Home scene's game mode");
 	}
 
@@ -132,6 +137,39 @@ public class FrontEnd2Tests
 			Assert.Null(GameObject.Find(Popup));
 			Assert.Equal(stats.maxFuryEnergy, stats.furyEnergy);
 			Assert.Equal(hard - Main.Instance.Data.common.furyRefillHard, stats.hardCurrency);
+		}
+	}
+
+	// The server's config turns the second hero on and resets its trial (a newer config_core).
+	private static void PublishTheHeroTrial(string served)
+	{
+		ContentTests.Publish(served, (manifest, root) => ContentTests.ChangeConfigCore(manifest, root, 2, "Assets/Resources/BundleData/Config/Core/Settings.xml",
+			text => text.Replace("<Arnold_enabled>false", "<Arnold_enabled>true").Replace("<arnoldTrialResetIndex>0", "<arnoldTrialResetIndex>1")));
+	}
+
+	/// <summary>
+	/// C6: once the server's config offers the second hero's trial, its map icon opens the trial's
+	/// panel; Play loads the trial mission with the trial's weapons; won through the fire button,
+	/// the way home offers the hero's costume pack in the shop, and the trial's icon is dropped.
+	/// </summary>
+	[Fact]
+	public void TheHeroTrialIsPlayedFromItsIconAndThenItsPackOffered()
+	{
+		using (GameRun run = new GameRun("PastTutorial", online: true, publish: PublishTheHeroTrial))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			OpenMap(run);
+			run.Tap(Map + "Center/Map/MapIcon_ArnoldTrial(Clone)");
+			run.Tap(Map + "TopRight/ArnoldTrialPanel/playButton");
+			run.RunUntil(() => Scene.Exists() && Scene.Player != null, "the trial mission", 6000);
+			Assert.Equal(MissionData.MissionClass.ArnoldTrial, Singleton<MissionManager>.Instance.CurrentMissionData.GetMissionClass());
+			Assert.Equal(Main.Instance.Data.common.ArnoldTrailWeapons, Scene.Player.inventory.weapons.Where(w => !w.isSecondary).Select(w => w.name));
+			WinTheMission(run);
+			run.RunUntil(() => Main.Instance.Nui.screen is ShopScreen, "the shop");
+			CommonShopItemPlate offer = run.Find(Hub + "ShopScreen(Clone)/Bottom/Items/List/Grid").GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.selected);
+			Assert.Equal(ABTestingParameters.ArnoldButtonRedirectToPack, offer.item.id);
+			Assert.Contains(((CostumePackShopItem)offer.item).AllItemsInPack, i => i is CostumeShopItem && ((CostumeShopItem)i).GetCostumeData().IsArnold);
+			Assert.False(Main.Instance.PlayerInfo.stats.show_arnoldTrialIcon);
 		}
 	}
 }
