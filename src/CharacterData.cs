@@ -24,7 +24,8 @@ public class CharacterData : MonoBehaviour
 		HunterKillerMini,
 		HunterKillerTank,
 		MiniTurret,
-		Chicken
+		Chicken,
+		Helicopter
 	}
 
 	public CharacterData.eCharacterType type = CharacterData.eCharacterType.Bot;

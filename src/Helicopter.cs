@@ -134,6 +134,17 @@ public class Helicopter : Character, IShooter
 			Character target = Hive.GetTarget(this);
 			if (target != null)
 			{
+				// With a target it takes off (the pool left its body kinematic, as a ragdoll's) and
+				// flies its route, from the level's place nearest to it that is no other place's
+				// next one.
+				HelicopterPlace start = UnityEngine.Object.FindObjectsOfType<HelicopterPlace>()
+					.Where(p => !p.transform.parent || !p.transform.parent.GetComponent<HelicopterPlace>())
+					.OrderBy(p => Vector3.Distance(p.transform.position, this.transform.position)).FirstOrDefault();
+				if (start)
+				{
+					this.gameObject.rigidbody.isKinematic = false;
+					base.states.Change(new Character.FullState[] { new Helicopter.Fly(start) });
+				}
 			}
 		}
 		else if (this.state is Character.Dying)
@@ -327,6 +338,13 @@ public class Helicopter : Character, IShooter
 			}
 		}
 		base.OnUpdate(this.state);
+	}
+
+	// Its flight is worked out once a frame, as a physics step would.
+	public override void Update()
+	{
+		base.Update();
+		this.FixedUpdate();
 	}
 
 	public virtual Transform GetMuzzle(Weapon weapon, int barrel)

@@ -199,6 +199,10 @@ public class Hive
             {
                 c = new Chicken(o, lodObject);
             }
+            else if (cd.type == CharacterData.eCharacterType.Helicopter)
+            {
+                c = new Helicopter(o, lodObject);
+            }
             else if (cd.type != CharacterData.eCharacterType.Player &&
                      cd.type != CharacterData.eCharacterType.PlayerArnold)
             {

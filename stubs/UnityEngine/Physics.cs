@@ -460,8 +460,25 @@ namespace UnityEngine
 			}
 		}
 
+		private Vector3 m_AngularAcceleration;
+
+		// A torque turns the body as one of unit radius: its angular acceleration is the torque over
+		// the mass.
+		private void AddAngular(Vector3 torque, ForceMode mode)
+		{
+			switch (mode)
+			{
+			case ForceMode.Force: m_AngularAcceleration += torque / mass; break;
+			case ForceMode.Acceleration: m_AngularAcceleration += torque; break;
+			case ForceMode.Impulse: angularVelocity += torque / mass; break;
+			default: angularVelocity += torque; break;
+			}
+		}
+
 		// One physics step of every active rigidbody that moves: gravity, the forces added since the
-		// last step and its constant force change its velocity, drag slows it, and it moves on.
+		// last step and its constant force change its velocity, drag slows it, and it moves on; the
+		// torques likewise change its angular velocity (radians a second, at most
+		// maxAngularVelocity), angular drag slows it, and it turns.
 		internal static void StepAll(float step)
 		{
 			foreach (GameObject go in GameObject.SceneObjects())
@@ -475,28 +492,40 @@ namespace UnityEngine
 				if ((object)constant != null && constant.enabled)
 				{
 					body.m_Acceleration += (constant.force + go.transform.rotation * constant.relativeForce) / body.mass;
+					body.m_AngularAcceleration += (constant.torque + go.transform.rotation * constant.relativeTorque) / body.mass;
 				}
 				Vector3 v = body.velocity + (body.m_Acceleration + (body.useGravity ? Physics.gravity : Vector3.zero)) * step;
 				body.velocity = v * Mathf.Max(0f, 1f - body.drag * step);
 				body.m_Acceleration = Vector3.zero;
 				go.transform.position += body.velocity * step;
+				Vector3 w = (body.angularVelocity + body.m_AngularAcceleration * step) * Mathf.Max(0f, 1f - body.angularDrag * step);
+				body.angularVelocity = Vector3.ClampMagnitude(w, body.maxAngularVelocity);
+				body.m_AngularAcceleration = Vector3.zero;
+				if (body.angularVelocity.sqrMagnitude > 0f)
+				{
+					go.transform.rotation = Quaternion.AngleAxis(body.angularVelocity.magnitude * step * Mathf.Rad2Deg, body.angularVelocity) * go.transform.rotation;
+				}
 			}
 		}
 
 		public void AddTorque(Vector3 torque)
 		{
+			AddAngular(torque, ForceMode.Force);
 		}
 
 		public void AddTorque(Vector3 torque, ForceMode mode)
 		{
+			AddAngular(torque, mode);
 		}
 
 		public void AddRelativeTorque(Vector3 torque)
 		{
+			AddAngular(transform.rotation * torque, ForceMode.Force);
 		}
 
 		public void AddRelativeTorque(Vector3 torque, ForceMode mode)
 		{
+			AddAngular(transform.rotation * torque, mode);
 		}
 
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)

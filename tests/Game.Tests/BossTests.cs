@@ -180,10 +180,21 @@ public class BossTests
 		}
 	}
 
+	// Tier 2's boss walker through its cut-scene, then held fire until it is dead; the fire stays
+	// held.
+	private static GameObject KillTheBossWalker(GameRun run, Bot boss)
+	{
+		run.RunUntil(() => !boss.isInvulnerable && !BulletCamera.isBulletCameraExists, "the boss's cut-scene's end");
+		GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.RunUntil(() => !boss.IsAlive(), "the boss's death");
+		return fire;
+	}
+
 	/// <summary>
 	/// D8: the boss of tier 2's mission is a plain walker; it comes invulnerable, and once its
 	/// delay is out its cut-scene (the bullet camera) plays, which marks it as the boss and opens
-	/// it to fire; held fire kills it, which wins the mission.
+	/// it to fire; held fire kills it.
 	/// </summary>
 	[Fact]
 	public void APlainEnemyBossGetsItsCutSceneAndIsThenOpenToFire()
@@ -198,11 +209,32 @@ public class BossTests
 			Assert.NotNull(Scene.MainCamera.GetComponent<BulletCamera>());
 			CharacterStatus.CharInfo info = boss.gameObject.GetComponentInChildren<CharacterStatus.CharInfo>();
 			Assert.Contains(Singleton<HdLocalizationManager>.Instance.Localize("loc_boss"), info.statusLabel.text);
-			run.RunUntil(() => !BulletCamera.isBulletCameraExists, "the cut-scene's end");
+			KillTheBossWalker(run, boss);
+		}
+	}
 
-			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+	/// <summary>
+	/// D8: when tier 2's boss walker is down, the helicopter comes from its spawn in the air and
+	/// flies its route to the attack point in the player's line of fire, where it shoots the
+	/// player; held fire brings it down, which wins the mission.
+	/// </summary>
+	[Fact]
+	public void TheHelicopterFliesToItsAttackPointFightsAndFallsToThePlayersFire()
+	{
+		using (GameRun run = PlayTier2Mission())
+		{
+			GameObject fire = KillTheBossWalker(run, Spawned<Bot>(run, "the boss walker"));
+			fire.SendMessage("OnPress", false);
+			Helicopter helicopter = Spawned<Helicopter>(run, "the helicopter");
+			Assert.True(Vector3.Distance(GameObject.Find("Boss02_Mission(Clone)/HeliSpawn").transform.position, helicopter.transform.position) < 1f, "the helicopter is not at its spawn");
+			bool hit = false;
+			Main.Instance.Events.onDamage += (source, victim, info) => hit |= source == helicopter && victim == Scene.Player && info.damage > 0f;
+			Transform attackPoint = GameObject.Find("Boss02_Mission(Clone)/HeliStart/HeliAttack").transform;
+			run.RunUntil(() => Vector3.Distance(attackPoint.position, helicopter.transform.position) < 1f, "the helicopter at its attack point");
+			run.RunUntil(() => hit, "the helicopter's hit on the player");
+
 			fire.SendMessage("OnPress", true);
-			run.RunUntil(() => !boss.IsAlive(), "the boss's death");
+			run.RunUntil(() => !helicopter.IsAlive(), "the helicopter's fall");
 			fire.SendMessage("OnPress", false);
 			run.RunUntil(() => Main.Instance.AppGame.lastMissionReward != null, "the mission's end");
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
