@@ -448,15 +448,21 @@ namespace UnityEngine
 			AddForce(force, ForceMode.Force);
 		}
 
-		// A force or acceleration acts over the next step; an impulse or velocity change at once.
 		public void AddForce(Vector3 force, ForceMode mode)
+		{
+			velocity += Add(force, mode, ref m_Acceleration);
+		}
+
+		// A force or acceleration acts over the next step (added to the acceleration); an impulse or
+		// velocity change at once (the change of velocity returned).
+		private Vector3 Add(Vector3 amount, ForceMode mode, ref Vector3 acceleration)
 		{
 			switch (mode)
 			{
-			case ForceMode.Force: m_Acceleration += force / mass; break;
-			case ForceMode.Acceleration: m_Acceleration += force; break;
-			case ForceMode.Impulse: velocity += force / mass; break;
-			default: velocity += force; break;
+			case ForceMode.Force: acceleration += amount / mass; return Vector3.zero;
+			case ForceMode.Acceleration: acceleration += amount; return Vector3.zero;
+			case ForceMode.Impulse: return amount / mass;
+			default: return amount;
 			}
 		}
 
@@ -466,13 +472,7 @@ namespace UnityEngine
 		// the mass.
 		private void AddAngular(Vector3 torque, ForceMode mode)
 		{
-			switch (mode)
-			{
-			case ForceMode.Force: m_AngularAcceleration += torque / mass; break;
-			case ForceMode.Acceleration: m_AngularAcceleration += torque; break;
-			case ForceMode.Impulse: angularVelocity += torque / mass; break;
-			default: angularVelocity += torque; break;
-			}
+			angularVelocity += Add(torque, mode, ref m_AngularAcceleration);
 		}
 
 		// One physics step of every active rigidbody that moves: gravity, the forces added since the
