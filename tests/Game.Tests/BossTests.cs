@@ -180,15 +180,34 @@ public class BossTests
 		}
 	}
 
-	// Tier 2's boss walker through its cut-scene, then held fire until it is dead; the fire stays
-	// held.
-	private static GameObject KillTheBossWalker(GameRun run, Bot boss)
+	// Tier 2's mission, fire held from the end of the boss walker's cut-scene until a T comes; the
+	// fire is then let go.
+	private static T FightTier2To<T>(GameRun run) where T : Character
 	{
+		Bot boss = Spawned<Bot>(run, "the boss walker");
 		run.RunUntil(() => !boss.isInvulnerable && !BulletCamera.isBulletCameraExists, "the boss's cut-scene's end");
 		GameObject fire = run.Find(Hud + "BottomRight/FireButton");
 		fire.SendMessage("OnPress", true);
-		run.RunUntil(() => !boss.IsAlive(), "the boss's death");
-		return fire;
+		T found = Spawned<T>(run, "the " + typeof(T).Name);
+		fire.SendMessage("OnPress", false);
+		return found;
+	}
+
+	// Waits for the character's hit on the player.
+	private static void HitsThePlayer(GameRun run, Character character)
+	{
+		bool hit = false;
+		Main.Instance.Events.onDamage += (source, victim, info) => hit |= source == character && victim == Scene.Player && info.damage > 0f;
+		run.RunUntil(() => hit, "the hit of the " + character.GetType().Name + " on the player");
+	}
+
+	// Held fire until the character is down.
+	private static void FallsToHeldFire(GameRun run, Character character)
+	{
+		GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+		fire.SendMessage("OnPress", true);
+		run.RunUntil(() => !character.IsAlive(), "the " + character.GetType().Name + "'s fall");
+		fire.SendMessage("OnPress", false);
 	}
 
 	/// <summary>
@@ -209,33 +228,45 @@ public class BossTests
 			Assert.NotNull(Scene.MainCamera.GetComponent<BulletCamera>());
 			CharacterStatus.CharInfo info = boss.gameObject.GetComponentInChildren<CharacterStatus.CharInfo>();
 			Assert.Contains(Singleton<HdLocalizationManager>.Instance.Localize("loc_boss"), info.statusLabel.text);
-			KillTheBossWalker(run, boss);
+			FightTier2To<Helicopter>(run);
+			Assert.False(boss.IsAlive());
 		}
 	}
 
 	/// <summary>
 	/// D8: when tier 2's boss walker is down, the helicopter comes from its spawn in the air and
 	/// flies its route to the attack point in the player's line of fire, where it shoots the
-	/// player; held fire brings it down, which wins the mission.
+	/// player; held fire brings it down.
 	/// </summary>
 	[Fact]
 	public void TheHelicopterFliesToItsAttackPointFightsAndFallsToThePlayersFire()
 	{
 		using (GameRun run = PlayTier2Mission())
 		{
-			GameObject fire = KillTheBossWalker(run, Spawned<Bot>(run, "the boss walker"));
-			fire.SendMessage("OnPress", false);
-			Helicopter helicopter = Spawned<Helicopter>(run, "the helicopter");
+			Helicopter helicopter = FightTier2To<Helicopter>(run);
 			Assert.True(Vector3.Distance(GameObject.Find("Boss02_Mission(Clone)/HeliSpawn").transform.position, helicopter.transform.position) < 1f, "the helicopter is not at its spawn");
-			bool hit = false;
-			Main.Instance.Events.onDamage += (source, victim, info) => hit |= source == helicopter && victim == Scene.Player && info.damage > 0f;
 			Transform attackPoint = GameObject.Find("Boss02_Mission(Clone)/HeliStart/HeliAttack").transform;
 			run.RunUntil(() => Vector3.Distance(attackPoint.position, helicopter.transform.position) < 1f, "the helicopter at its attack point");
-			run.RunUntil(() => hit, "the helicopter's hit on the player");
+			HitsThePlayer(run, helicopter);
+			FallsToHeldFire(run, helicopter);
+		}
+	}
 
-			fire.SendMessage("OnPress", true);
-			run.RunUntil(() => !helicopter.IsAlive(), "the helicopter's fall");
-			fire.SendMessage("OnPress", false);
+	/// <summary>
+	/// D8: the spider tank, next, walks from its spawn into its cover in the player's line of fire
+	/// and shoots the player from there; held fire kills it, which wins the mission.
+	/// </summary>
+	[Fact]
+	public void TheSpiderTankWalksToItsCoverFightsAndFallsToThePlayersFire()
+	{
+		using (GameRun run = PlayTier2Mission())
+		{
+			SpiderTank tank = FightTier2To<SpiderTank>(run);
+			Assert.True(Vector3.Distance(GameObject.Find("Boss02_Mission(Clone)/SpiderSpawn").transform.position, tank.transform.position) < 1f, "the spider tank is not at its spawn");
+			Transform cover = GameObject.Find("Boss02_Mission(Clone)/SpiderCover").transform;
+			run.RunUntil(() => Vector3.Distance(cover.position, tank.transform.position) < 1f, "the spider tank in its cover");
+			HitsThePlayer(run, tank);
+			FallsToHeldFire(run, tank);
 			run.RunUntil(() => Main.Instance.AppGame.lastMissionReward != null, "the mission's end");
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 		}
