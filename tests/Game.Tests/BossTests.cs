@@ -233,6 +233,19 @@ public class BossTests
 		}
 	}
 
+	// A T of tier 2's mission comes at its spawn, reaches its place, shoots the player and falls to
+	// held fire (the places are the mission root's).
+	private static void FightsAndFalls<T>(GameRun run, string spawn, string place) where T : Character
+	{
+		T vehicle = FightTier2To<T>(run);
+		string root = "Boss02_Mission(Clone)/";
+		Assert.True(Vector3.Distance(GameObject.Find(root + spawn).transform.position, vehicle.transform.position) < 1f, "the " + typeof(T).Name + " is not at its spawn");
+		Transform to = GameObject.Find(root + place).transform;
+		run.RunUntil(() => Vector3.Distance(to.position, vehicle.transform.position) < 1f, "the " + typeof(T).Name + " at " + place);
+		HitsThePlayer(run, vehicle);
+		FallsToHeldFire(run, vehicle);
+	}
+
 	/// <summary>
 	/// D8: when tier 2's boss walker is down, the helicopter comes from its spawn in the air and
 	/// flies its route to the attack point in the player's line of fire, where it shoots the
@@ -243,12 +256,7 @@ public class BossTests
 	{
 		using (GameRun run = PlayTier2Mission())
 		{
-			Helicopter helicopter = FightTier2To<Helicopter>(run);
-			Assert.True(Vector3.Distance(GameObject.Find("Boss02_Mission(Clone)/HeliSpawn").transform.position, helicopter.transform.position) < 1f, "the helicopter is not at its spawn");
-			Transform attackPoint = GameObject.Find("Boss02_Mission(Clone)/HeliStart/HeliAttack").transform;
-			run.RunUntil(() => Vector3.Distance(attackPoint.position, helicopter.transform.position) < 1f, "the helicopter at its attack point");
-			HitsThePlayer(run, helicopter);
-			FallsToHeldFire(run, helicopter);
+			FightsAndFalls<Helicopter>(run, "HeliSpawn", "HeliStart/HeliAttack");
 		}
 	}
 
@@ -261,12 +269,7 @@ public class BossTests
 	{
 		using (GameRun run = PlayTier2Mission())
 		{
-			SpiderTank tank = FightTier2To<SpiderTank>(run);
-			Assert.True(Vector3.Distance(GameObject.Find("Boss02_Mission(Clone)/SpiderSpawn").transform.position, tank.transform.position) < 1f, "the spider tank is not at its spawn");
-			Transform cover = GameObject.Find("Boss02_Mission(Clone)/SpiderCover").transform;
-			run.RunUntil(() => Vector3.Distance(cover.position, tank.transform.position) < 1f, "the spider tank in its cover");
-			HitsThePlayer(run, tank);
-			FallsToHeldFire(run, tank);
+			FightsAndFalls<SpiderTank>(run, "SpiderSpawn", "SpiderCover");
 			run.RunUntil(() => Main.Instance.AppGame.lastMissionReward != null, "the mission's end");
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 		}
