@@ -81,6 +81,43 @@ public class TutorialTests
 		}
 	}
 
+	/// <summary>
+	/// The resistance base's tutorial, from the message that the base is active (a profile the game
+	/// saved after Mission01): the tip at the base button, the paged popup, the vault, the third
+	/// currency it gives and the vault's first upgrade, finished at once; its state is saved done.
+	/// </summary>
+	[Fact]
+	public void TheResistanceBaseTutorialLeadsFromTheBasesMessageToTheVaultsFirstUpgrade()
+	{
+		using (GameRun run = new GameRun("BaseTutorial", online: true))
+		{
+			const string Base = Hub + "ResistanceBaseScreen(Clone)/";
+			const string Upgrade = Hub + "ResistanceBaseUpgradeScreen(Clone)/";
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the base's message");
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			run.RunUntil(() => Main.Instance.Nui.windowManager.FindActiveWindowOfType<TutorialTip>() != null, "the tip at the base button");
+			Assert.True(Tutorial.IsRunningSpecialTutorial);
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
+			run.Tap(Hub + "BaseTutorialInfoPopup(Clone)/NextButton");
+			Assert.True(run.Find(Hub + "BaseTutorialInfoPopup(Clone)/Page2").activeSelf);
+			run.Tap(Hub + "BaseTutorialInfoPopup(Clone)/CloseButton");
+			run.Tap(Base + "Modules/Vault/Button");
+			run.RunUntil(() => GameObject.Find(Hub + "TutorialInfoPopup(Clone)/Button1") != null, "the gift of third currency");
+			int rp = Main.Instance.PlayerInfo.stats.rp;
+			run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+			Assert.True(Main.Instance.PlayerInfo.stats.rp > rp);
+			// The gift fills the bank: its notice.
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			run.Tap(Upgrade + "Right/UpgradeButton");
+			run.Tap(Upgrade + "Right/FinishButton");
+			Assert.Equal(Tutorial.FinalStateName, Saved(run, "resistanceBaseTutorialState"));
+			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
+			run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+			Assert.False(Tutorial.IsRunningSpecialTutorial);
+			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("VAULT_1"));
+		}
+	}
+
 	private static string Saved(GameRun run, string element)
 	{
 		XmlDocument save = new XmlDocument();
