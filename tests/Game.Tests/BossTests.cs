@@ -262,7 +262,7 @@ public class BossTests
 
 	/// <summary>
 	/// D8: the spider tank, next, walks from its spawn into its cover in the player's line of fire
-	/// and shoots the player from there; held fire kills it, which wins the mission.
+	/// and shoots the player from there; held fire kills it.
 	/// </summary>
 	[Fact]
 	public void TheSpiderTankWalksToItsCoverFightsAndFallsToThePlayersFire()
@@ -270,6 +270,19 @@ public class BossTests
 		using (GameRun run = PlayTier2Mission())
 		{
 			FightsAndFalls<SpiderTank>(run, "SpiderSpawn", "SpiderCover");
+		}
+	}
+
+	/// <summary>
+	/// D8: the hunter-killer tank, next, drives from its spawn into its cover in the player's line
+	/// of fire and shoots the player from there; held fire destroys it, which wins the mission.
+	/// </summary>
+	[Fact]
+	public void TheHunterKillerTankDrivesToItsCoverFightsAndFallsToThePlayersFire()
+	{
+		using (GameRun run = PlayTier2Mission())
+		{
+			FightsAndFalls<HunterKillerTank>(run, "HKTankSpawn", "HKTankCover");
 			run.RunUntil(() => Main.Instance.AppGame.lastMissionReward != null, "the mission's end");
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 		}
