@@ -114,7 +114,9 @@ namespace UnityEngine
 	//       [name <user name>] [duration <seconds, default 0.1>]
 	//
 	// A condition is <parameter> (a true bool or a set trigger, which the transition uses up),
-	// !<parameter>, or <parameter> <op> <number> with op one of < > == !=.
+	// !<parameter>, or <parameter> <op> <number> with op one of < > == !=. A state's event is the
+	// clip's animation event: when the state's time passes it, the function is called on the
+	// Animator's object (as SendMessage does, no receiver needed).
 	public class RuntimeAnimatorController : Object
 	{
 		internal sealed class State
@@ -278,6 +280,9 @@ namespace UnityEngine
 		private Vector3 m_MatchMask;
 		private float m_MatchStart;
 		private float m_MatchEnd;
+		private float m_MatchFromYaw;
+		private float m_MatchYaw;
+		private float m_MatchYawWeight;
 		private readonly List<string> m_Events = new List<string>();
 
 		// A new controller starts each of its layers in its first state.
@@ -425,14 +430,18 @@ namespace UnityEngine
 
 		public bool IsInTransition(int layerIndex) { return layerIndex >= 0 && layerIndex < m_Layers.Count && m_Layers[layerIndex].Transition != null; }
 
-		// The root goes to the target position (on the axes the mask weighs) while the base layer's
-		// state plays from the start to the end normalized time.
+		// The root goes to the target position (on the axes the mask weighs) and turns to the
+		// target's heading (as much as the mask's rotation weight) while the base layer's state
+		// plays from the start to the end normalized time.
 		public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime)
 		{
 			m_Matching = true;
 			m_MatchFrom = transform.position;
 			m_MatchPosition = matchPosition;
 			m_MatchMask = weightMask.positionXYZWeight;
+			m_MatchFromYaw = transform.eulerAngles.y;
+			m_MatchYaw = matchRotation.eulerAngles.y;
+			m_MatchYawWeight = weightMask.rotationWeight;
 			m_MatchStart = startNormalizedTime;
 			m_MatchEnd = targetNormalizedTime;
 		}
@@ -452,6 +461,7 @@ namespace UnityEngine
 			if (m_Matching && completeMatch)
 			{
 				transform.position = Matched(1f);
+				transform.rotation = Quaternion.AngleAxis(MatchedYaw(1f), Vector3.up) * transform.rotation;
 			}
 			m_Matching = false;
 		}
@@ -475,6 +485,12 @@ namespace UnityEngine
 				}
 			}
 			return position;
+		}
+
+		// The turn about the up axis that brings the root to the matched heading at the progress.
+		private float MatchedYaw(float progress)
+		{
+			return Mathf.DeltaAngle(transform.eulerAngles.y, Mathf.LerpAngle(m_MatchFromYaw, m_MatchYaw, progress * m_MatchYawWeight));
 		}
 
 		// The clips pose the model's bones each frame, before the scripts' LateUpdate adds to the
@@ -620,6 +636,7 @@ namespace UnityEngine
 					float time = play.Transition != null ? play.Next.m_Time : play.Current.m_Time;
 					float progress = animator.m_MatchEnd > animator.m_MatchStart ? Mathf.Clamp01((time - animator.m_MatchStart) / (animator.m_MatchEnd - animator.m_MatchStart)) : 1f;
 					animator.m_DeltaPosition = animator.Matched(progress) - go.transform.position;
+					animator.m_DeltaYaw = animator.MatchedYaw(progress);
 					animator.m_Matching = progress < 1f;
 				}
 				bool handled = false;
