@@ -47,24 +47,13 @@ public class LiveOpsTests
 
 	/// <summary>
 	/// The player quits and comes back when the server's clock is the offset past this machine's.
-	/// Other runs on this machine share the time server's port and may answer the time query from
-	/// the real clock, so the start is repeated until the game has the moved clock; the offset is
-	/// taken back at once so that no other run gets it.
 	/// </summary>
 	private static void ComeBackLater(GameRun run, TimeSpan offset)
 	{
-		for (int i = 0; ; i++)
-		{
-			run.TimeServer.Offset = offset;
-			Assert.True(run.Restart());
-			run.RunUntil(() => Util.IsServerTimeAvailable(), "the server time");
-			run.TimeServer.Offset = TimeSpan.Zero;
-			if (Math.Abs((Util.ReliableUtcNow - DateTime.UtcNow - offset).TotalMinutes) < 1)
-			{
-				return;
-			}
-			Assert.True(i < 20, "the time server's answer");
-		}
+		run.TimeServer.Offset = offset;
+		Assert.True(run.Restart());
+		run.RunUntil(() => Util.IsServerTimeAvailable(), "the server time");
+		Assert.True(Math.Abs((Util.ReliableUtcNow - DateTime.UtcNow - offset).TotalMinutes) < 1, "the server's clock");
 	}
 
 	// The daily bonus that a start a day or more after the last one shows first, claimed.
