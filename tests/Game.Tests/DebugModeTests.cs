@@ -36,7 +36,7 @@ public class DebugModeTests
 	[Fact]
 	public void LevelSelectButtonLoadsItsScene()
 	{
-		PickAndPlay("LevelSelect", GameMode.eMode.LevelSelect, "Mission01", (GameRun run) =>
+		PickAndPlay("LevelSelect", GameMode.eMode.LevelSelect, null, (GameRun run) =>
 		{
 			GameObject button = WaitForButton(run, "Mission01");
 			Assert.Null(LabelledButton("Home"));
@@ -69,7 +69,8 @@ public class DebugModeTests
 
 	/// <summary>
 	/// Starts at the debug scene, checks its game mode, picks with the taps given, and waits for the
-	/// mission's level with the game mode that plays it.
+	/// mission's level with the game mode that plays it: the mission picked (a scene's first
+	/// mission when none is named).
 	/// </summary>
 	private static void PickAndPlay(string scene, GameMode.eMode mode, string mission, Action<GameRun> pick)
 	{
@@ -78,7 +79,8 @@ public class DebugModeTests
 			Assert.Equal(mode, Main.Instance.CurrentGameMode.Mode);
 			pick(run);
 			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.MainGame, "the mission's level");
-			Assert.Equal(mission, Singleton<MissionManager>.Instance.CurrentMissionData.id);
+			MissionData current = Singleton<MissionManager>.Instance.CurrentMissionData;
+			Assert.Equal(mission ?? Main.Instance.Data.missions.Values.First((MissionData m) => m.scene_name == "Mission01").id, current.id);
 		}
 	}
 

@@ -118,6 +118,38 @@ public class TutorialTests
 		}
 	}
 
+	/// <summary>
+	/// The upgrade tutorial, from a mission that wants a stronger weapon (profile BaseUnlocked, past
+	/// Mission01): its panel's upgrade button under the tip, the upgrade tree's popup, the first
+	/// node and its purchase; the tutorial is saved done.
+	/// </summary>
+	[Fact]
+	public void TheUpgradeTutorialLeadsFromAMissionWantingAStrongerWeaponToAnUpgradeBought()
+	{
+		using (GameRun run = new GameRun("BaseUnlocked", online: true))
+		{
+			const string Upgrades = Hub + "UpgradeScreen(Clone)/";
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the base's message");
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			Assert.NotEqual(Tutorial.FinalStateName, Main.Instance.PlayerInfo.stats.upgradeTutorialState);
+			run.Tap(Map + "Center/Map/MapIcon(Clone)");
+			Assert.True(Tutorial.IsRunningSpecialTutorial);
+			Assert.NotNull(Main.Instance.Nui.windowManager.FindActiveWindowOfType<TutorialTip>());
+			run.Tap(Map + "TopRight/InfoPanel/UpgradeButton");
+			run.RunUntil(() => GameObject.Find(Hub + "TutorialInfoPopup(Clone)/Button1") != null, "the upgrade tree's popup");
+			run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
+			int soft = Main.Instance.PlayerInfo.stats.softCurrency;
+			run.Tap(Upgrades + "Center/NodeRoot/List/Node(Clone)/Button");
+			run.RunUntil(() => Main.Instance.Nui.windowManager.FindActiveWindowOfType<TutorialTip>() != null, "the tip at the buy button");
+			run.Tap(Upgrades + "Bottom/Buttons/Button1");
+			Assert.True(Main.Instance.PlayerInfo.stats.softCurrency < soft);
+			Assert.False(Tutorial.IsRunningSpecialTutorial);
+			Assert.Equal(Tutorial.FinalStateName, Saved(run, "upgradeTutorialState"));
+		}
+	}
+
 	private static string Saved(GameRun run, string element)
 	{
 		XmlDocument save = new XmlDocument();
