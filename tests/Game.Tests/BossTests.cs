@@ -8,8 +8,9 @@ using Object = UnityEngine.Object;
 /// profile BaseUnlocked (saved by the game after Mission01) boots to the home hub, where the map
 /// shows tier 1's last story mission under the boss icon; its script sends a drone, then the
 /// walker tank, the boss, under a time limit. Mission01 (profile PastTutorial) has the squad's
-/// turret. Tier 2's story mission, whose boss is a plain walker, is started from the debug
-/// mission select.
+/// turret. Tier 2's story mission, started from the debug mission select, sends a boss that is a
+/// plain walker, then the helicopter, the spider tank, the hunter-killer tank and the enemy turret,
+/// each when the one before is down.
 /// </summary>
 public class BossTests
 {
@@ -180,17 +181,26 @@ public class BossTests
 		}
 	}
 
-	// Tier 2's mission, fire held from the end of the boss walker's cut-scene until a T comes; the
-	// fire is then let go.
+	// Tier 2's mission, fire held from the end of the boss walker's cut-scene until a T comes (the
+	// HUD hidden for a kill cam lets the button go: it is pressed again after); the fire is then let
+	// go.
 	private static T FightTier2To<T>(GameRun run) where T : Character
 	{
 		Bot boss = Spawned<Bot>(run, "the boss walker");
 		run.RunUntil(() => !boss.isInvulnerable && !BulletCamera.isBulletCameraExists, "the boss's cut-scene's end");
 		GameObject fire = run.Find(Hud + "BottomRight/FireButton");
-		fire.SendMessage("OnPress", true);
-		T found = Spawned<T>(run, "the " + typeof(T).Name);
+		bool cam = true;
+		run.RunUntil(() =>
+		{
+			if (cam && !BulletCamera.isBulletCameraExists)
+			{
+				fire.SendMessage("OnPress", true);
+			}
+			cam = BulletCamera.isBulletCameraExists;
+			return Scene.Enemies.OfType<T>().Any();
+		}, "the " + typeof(T).Name, 4000);
 		fire.SendMessage("OnPress", false);
-		return found;
+		return Scene.Enemies.OfType<T>().Single();
 	}
 
 	// Waits for the character's hit on the player.
@@ -275,7 +285,7 @@ public class BossTests
 
 	/// <summary>
 	/// D8: the hunter-killer tank, next, drives from its spawn into its cover in the player's line
-	/// of fire and shoots the player from there; held fire destroys it, which wins the mission.
+	/// of fire and shoots the player from there; held fire destroys it.
 	/// </summary>
 	[Fact]
 	public void TheHunterKillerTankDrivesToItsCoverFightsAndFallsToThePlayersFire()
@@ -283,6 +293,19 @@ public class BossTests
 		using (GameRun run = PlayTier2Mission())
 		{
 			FightsAndFalls<HunterKillerTank>(run, "HKTankSpawn", "HKTankCover");
+		}
+	}
+
+	/// <summary>
+	/// D9: last, the script sets the enemy turret at its place and wakes it; it aims at the player
+	/// and shoots, held fire destroys it, which wins the mission.
+	/// </summary>
+	[Fact]
+	public void TheEnemyTurretWokenByTheScriptFightsAndFallsToThePlayersFire()
+	{
+		using (GameRun run = PlayTier2Mission())
+		{
+			FightsAndFalls<Turret>(run, "TurretPlace", "TurretPlace");
 			run.RunUntil(() => Main.Instance.AppGame.lastMissionReward != null, "the mission's end");
 			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
 		}
