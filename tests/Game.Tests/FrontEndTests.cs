@@ -234,7 +234,7 @@ public class FrontEndTests
 		using (GameRun run = new GameRun(AwayProfile))
 		{
 			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus screen");
-			Assert.InRange((Util.ReliableUtcNow - DateTime.UtcNow).TotalSeconds, -5, 5);
+			Assert.InRange((Util.ReliableUtcNow - run.Now).TotalSeconds, -5, 5);
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			int soft = stats.softCurrency;
 			int count = stats.DailyBonusRewardCount;

@@ -36,6 +36,12 @@ public sealed class GameRun : IDisposable
 
 	private readonly SntpServer m_TimeServer;
 
+	// The time server's clock when a run starts, whatever this machine's date: just after the
+	// times that the saved profiles hold.
+	public static readonly DateTime Started = new DateTime(2026, 12, 14, 6, 0, 0, DateTimeKind.Utc);
+
+	private readonly TimeSpan m_Clock;
+
 	private readonly string m_Scene;
 
 	public GameRun(string profile = null, string scene = Program.FirstScene, string debugSettings = null, bool online = false, Action<string> publish = null, bool timeServer = true)
@@ -59,6 +65,8 @@ public sealed class GameRun : IDisposable
 			// The run's own time server (started unless the run goes without one, as when it does
 			// not answer), on a port of its own that the package's settings name.
 			m_TimeServer = new SntpServer(0);
+			m_TimeServer.Offset = Started - DateTime.UtcNow;
+			m_Clock = m_TimeServer.Offset;
 			if (timeServer)
 			{
 				m_TimeServer.Start();
@@ -93,6 +101,12 @@ public sealed class GameRun : IDisposable
 	public SntpServer TimeServer
 	{
 		get { return m_TimeServer; }
+	}
+
+	// The run's clock: Started and the time since, before the time server's clock is moved on.
+	public DateTime Now
+	{
+		get { return DateTime.UtcNow + m_Clock; }
 	}
 
 	// The content server's folder (online runs).

@@ -46,14 +46,14 @@ public class LiveOpsTests
 	}
 
 	/// <summary>
-	/// The player quits and comes back when the server's clock is the offset past this machine's.
+	/// The player quits and comes back when the server's clock is the offset past the run's.
 	/// </summary>
 	private static void ComeBackLater(GameRun run, TimeSpan offset)
 	{
-		run.TimeServer.Offset = offset;
+		run.TimeServer.Offset = run.Now - DateTime.UtcNow + offset;
 		Assert.True(run.Restart());
 		run.RunUntil(() => Util.IsServerTimeAvailable(), "the server time");
-		Assert.True(Math.Abs((Util.ReliableUtcNow - DateTime.UtcNow - offset).TotalMinutes) < 1, "the server's clock");
+		Assert.True(Math.Abs((Util.ReliableUtcNow - run.Now - offset).TotalMinutes) < 1, "the server's clock");
 	}
 
 	// The daily bonus that a start a day or more after the last one shows first, claimed.
@@ -220,7 +220,7 @@ public class LiveOpsTests
 			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
 			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen, "the event screen", 4000);
 
-			ComeBackLater(run, Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"].EndDate.AddHours(1) - DateTime.UtcNow);
+			ComeBackLater(run, Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"].EndDate.AddHours(1) - run.Now);
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			ClaimTheDailyBonusIfDue(run);
 			// The milestone reached in the mission is given first.
@@ -274,7 +274,7 @@ public class LiveOpsTests
 			GlobalAssaultEventData ga = Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"];
 			DateTime start = ga.StartDate;
 			DateTime end = ga.EndDate;
-			ComeBackLater(run, end.AddDays(3) - DateTime.UtcNow);
+			ComeBackLater(run, end.AddDays(3) - run.Now);
 			ga = Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"];
 			run.RunUntil(() => ga.StartDate != start, "the event's next cycle");
 			TimeSpan cycle = ga.StartDate - start;
@@ -399,7 +399,7 @@ public class LiveOpsTests
 		using (GameRun run = OpenBase())
 		{
 			run.Tap(Base + "Resources/ClaimButton");
-			ComeBackLater(run, new DateTime(2031, 1, 10, 0, 0, 0, DateTimeKind.Utc) - DateTime.UtcNow);
+			ComeBackLater(run, new DateTime(2031, 1, 10, 0, 0, 0, DateTimeKind.Utc) - run.Now);
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			ClaimTheDailyBonusIfDue(run);
 			run.RunUntil(() => GameObject.Find(Hub + "HomeScreen(Clone)/Buttons/TierSpender") != null && stats.currency3SupplyValue >= 40, "the VIP event's button");
@@ -436,7 +436,7 @@ public class LiveOpsTests
 	{
 		GameRun run = new GameRun("BaseInvaded", online: true);
 		TimeSpan cycle = TimeSpan.FromHours(12);
-		TimeSpan elapsed = DateTime.UtcNow - DateTime.Parse(Main.Instance.PlayerInfo.stats.InvasionSystemStartTime);
+		TimeSpan elapsed = run.Now - DateTime.Parse(Main.Instance.PlayerInfo.stats.InvasionSystemStartTime);
 		ComeBackLater(run, TimeSpan.FromHours(9) - TimeSpan.FromTicks(elapsed.Ticks % cycle.Ticks) + cycle + TimeSpan.FromDays(days));
 		ClaimTheDailyBonusIfDue(run);
 		return run;
