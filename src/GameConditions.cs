@@ -101,9 +101,10 @@ public class EnemyCount : HdEventCondition
 }
 
 /// <summary>
-/// Editor-side data for the alive enemy count condition: "count" and "comparison".
+/// Editor-side data shared by the conditions that compare a number against a count: "count" and
+/// "comparison".
 /// </summary>
-public class EnemyCountData : HdEventConditionData
+public abstract class CountConditionData : HdEventConditionData
 {
 	[SerializeField]
 	private int m_count;
@@ -111,25 +112,8 @@ public class EnemyCountData : HdEventConditionData
 	[SerializeField]
 	private HdMaths.Comparison m_comparison;
 
-	public static string TypeName { get { return "EnemyCount"; } }
-	public override string Type    { get { return TypeName; } }
-
 	public int                Count      { get { return m_count; } }
 	public HdMaths.Comparison Comparison { get { return m_comparison; } }
-
-	public EnemyCountData()
-	{
-	}
-
-	public static EnemyCountData Creator()
-	{
-		return ScriptableObject.CreateInstance<EnemyCountData>();
-	}
-
-	public override HdEventCondition CreateRunTimeEntity()
-	{
-		return new EnemyCount(this);
-	}
 
 	public override void ParseNode(XmlNode node)
 	{
@@ -147,10 +131,33 @@ public class EnemyCountData : HdEventConditionData
 
 		return node;
 	}
+}
+
+/// <summary>
+/// Editor-side data for the alive enemy count condition: "count" and "comparison".
+/// </summary>
+public class EnemyCountData : CountConditionData
+{
+	public static string TypeName { get { return "EnemyCount"; } }
+	public override string Type    { get { return TypeName; } }
+
+	public EnemyCountData()
+	{
+	}
+
+	public static EnemyCountData Creator()
+	{
+		return ScriptableObject.CreateInstance<EnemyCountData>();
+	}
+
+	public override HdEventCondition CreateRunTimeEntity()
+	{
+		return new EnemyCount(this);
+	}
 
 	public override string GetDebugText()
 	{
-		return string.Format("Enemies {0} {1}", m_comparison, m_count);
+		return string.Format("Enemies {0} {1}", Comparison, Count);
 	}
 }
 
@@ -597,39 +604,6 @@ public class EnemyCountByTypeData : HdEventConditionData
 }
 
 /// <summary>
-/// Editor-side data shared by the conditions that compare one mission statistic against a count:
-/// "count" and "comparison".
-/// </summary>
-public abstract class MissionStatisticCountData : HdEventConditionData
-{
-	[SerializeField]
-	private int m_count;
-
-	[SerializeField]
-	private HdMaths.Comparison m_comparison;
-
-	public int                Count      { get { return m_count; } }
-	public HdMaths.Comparison Comparison { get { return m_comparison; } }
-
-	public override void ParseNode(XmlNode node)
-	{
-		base.ParseNode(node);
-		m_count = HdXmlUtils.GetInt(node, "count", 0);
-		EnumUtils.stringToEnum(HdXmlUtils.GetString(node, "comparison", HdMaths.Comparison.EqualTo.ToString()), out m_comparison);
-	}
-
-	public override XmlNode EmitXml(XmlDocument xmlDoc)
-	{
-		XmlNode node = EmitXmlCommon(xmlDoc);
-
-		HdXmlUtils.AddItem(node, xmlDoc, "count", m_count.ToString());
-		HdXmlUtils.AddItem(node, xmlDoc, "comparison", m_comparison.ToString());
-
-		return node;
-	}
-}
-
-/// <summary>
 /// Compares the mission's head shots against the configured count.
 /// </summary>
 public class HeadShotCounter : MissionStatisticCondition
@@ -651,7 +625,7 @@ public class HeadShotCounter : MissionStatisticCondition
 /// <summary>
 /// Editor-side data for the head shot condition: "count" and "comparison".
 /// </summary>
-public class HeadShotCounterData : MissionStatisticCountData
+public class HeadShotCounterData : CountConditionData
 {
 	public static string TypeName { get { return "HeadShotCounter"; } }
 	public override string Type    { get { return TypeName; } }
@@ -784,7 +758,7 @@ public class ExplosionKillCount : MissionStatisticCondition
 /// <summary>
 /// Editor-side data for the explosion kill condition: "count" and "comparison".
 /// </summary>
-public class ExplosionKillCountData : MissionStatisticCountData
+public class ExplosionKillCountData : CountConditionData
 {
 	public static string TypeName { get { return "ExplosionKillCount"; } }
 	public override string Type    { get { return TypeName; } }
@@ -920,7 +894,7 @@ public class DismemberCount : MissionStatisticCondition
 /// <summary>
 /// Editor-side data for the dismember condition: "count" and "comparison".
 /// </summary>
-public class DismemberCountData : MissionStatisticCountData
+public class DismemberCountData : CountConditionData
 {
 	public static string TypeName { get { return "DismemberCount"; } }
 	public override string Type    { get { return TypeName; } }
