@@ -60,7 +60,7 @@ public class InitCharacterPool : HdEventAction
 				continue;
 			}
 
-			foreach (WeaponData weapon in Weapons(characterData))
+			foreach (WeaponData weapon in Weapons(characterData).Where(w => Singleton<CharacterPool>.Instance.GetLoadedItem(w.id) == null))
 			{
 				LoadShared(weapon.id + "_Item", weapon.modelPath + ".fbx", CharacterPool.AssetLoader.AssetType.Item);
 			}
@@ -120,13 +120,11 @@ public class InitCharacterPool : HdEventAction
 	}
 
 	/// <summary>
-	/// Asks once for an asset that characters share, unless the pool holds it already.
+	/// Asks once for an asset that characters share and the pool does not hold.
 	/// </summary>
 	private void LoadShared(string key, string path, CharacterPool.AssetLoader.AssetType type)
 	{
-		CharacterPool pool = Singleton<CharacterPool>.Instance;
-		bool pooled = type == CharacterPool.AssetLoader.AssetType.Item ? pool.GetLoadedItem(key.Substring(0, key.Length - "_Item".Length)) != null : pool.GetLoadedController(key) != null;
-		if (pooled || mSharedLoads.ContainsKey(key))
+		if (mSharedLoads.ContainsKey(key))
 		{
 			return;
 		}
@@ -173,7 +171,10 @@ public class InitCharacterPool : HdEventAction
 			if (loaded != null && loaded.GetComponent<Animator>() != null)
 			{
 				string controller = loaded.GetComponent<CharacterData>().type + "Controller";
-				LoadShared(controller, string.Format(ControllerPath, controller), CharacterPool.AssetLoader.AssetType.AnimController);
+				if (Singleton<CharacterPool>.Instance.GetLoadedController(controller) == null)
+				{
+					LoadShared(controller, string.Format(ControllerPath, controller), CharacterPool.AssetLoader.AssetType.AnimController);
+				}
 			}
 		}
 		else if (loaded != null)
