@@ -1,11 +1,11 @@
 // Stand-in for the game engine's animation types (4.x scripting API). Nothing is drawn and no clip is
 // read. The Animator runs its controller's layers (the states, tags and transitions of a controller
 // file, see RuntimeAnimatorController) on its parameters once a frame after Update, each state's time
-// running on in game time at the Animator's speed, and poses the bones as the model first had them; its
-// root motion is a target match, else the travel
-// of the navigation agent beside it that leaves the position to it, applied or handed to the scripts'
-// OnAnimatorMove. The legacy Animation keeps its states, which play for their clip's length in game
-// time. A state that no clip backs gets a blank clip.
+// running on in game time at the Animator's speed, and poses the bones as the model first had them;
+// its root motion is a target match, else the travel of the navigation agent beside it that leaves
+// the position to it, applied or handed to the scripts' OnAnimatorMove. The legacy Animation keeps
+// its states, which play for their clip's length in game time. A state that no clip backs gets a
+// blank clip.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -607,11 +607,11 @@ namespace UnityEngine
 			}
 		}
 
-		// One frame of every playing Animator: its layers (then the animation events they passed), then its root motion (a target match,
-		// else the travel of the navigation agent beside it that leaves the position to it, and the
-		// turn of the base layer's state). The
-		// object's scripts that take OnAnimatorMove read the motion from rootPosition and place the
-		// object; without them it is applied when applyRootMotion is set.
+		// One frame of every playing Animator: its layers (then the animation events they passed),
+		// then its root motion (a target match, else the travel of the navigation agent beside it
+		// that leaves the position to it, and the turn of the base layer's state). The object's
+		// scripts that take OnAnimatorMove read the motion from rootPosition and place the object;
+		// without them it is applied when applyRootMotion is set.
 		internal static void StepAll(float deltaTime)
 		{
 			foreach (GameObject go in GameObject.SceneObjects())

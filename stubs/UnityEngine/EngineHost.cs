@@ -151,8 +151,6 @@ namespace UnityEngine
 			Application.RunPendingLoad();
 		}
 
-		// Sends OnApplicationPause(paused) and OnApplicationFocus(!paused), as the device does when
-		// the game goes to the background and back.
 		// A press of a device key (the Android back key is Escape): down in the next frame, up in
 		// the one after.
 		public static void PressKey(KeyCode key)
@@ -160,6 +158,8 @@ namespace UnityEngine
 			Input.s_Pressed.Add(key);
 		}
 
+		// Sends OnApplicationPause(paused) and OnApplicationFocus(!paused), as the device does when
+		// the game goes to the background and back.
 		public static void ApplicationPause(bool paused)
 		{
 			SendToAll("OnApplicationPause", paused);
