@@ -10,6 +10,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -355,6 +356,20 @@ public sealed class GameRun : IDisposable
 		GameObject go = GameObject.Find(path);
 		Assert.True(go != null, "no active object " + path);
 		return go;
+	}
+
+	// The text of the label at the path.
+	public string Text(string path)
+	{
+		return Find(path).GetComponent<UILabel>().text;
+	}
+
+	// The text of the first element of that name in the saved profile.
+	public string Saved(string element)
+	{
+		XmlDocument save = new XmlDocument();
+		save.Load(Path.Combine(PersistentFolder, Const.SaveFileName));
+		return save.GetElementsByTagName(element)[0].InnerText;
 	}
 
 	/// <summary>

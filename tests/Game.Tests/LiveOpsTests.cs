@@ -76,11 +76,6 @@ public class LiveOpsTests
 		fire.SendMessage("OnPress", false);
 	}
 
-	private static string Text(GameRun run, string path)
-	{
-		return run.Find(path).GetComponent<UILabel>().text;
-	}
-
 	/// <summary>
 	/// C8: the event screen lists the event's two missions (easy and normal, with their victory
 	/// points); Play on one charges the fury energy a Global Assault mission costs and loads its
@@ -107,9 +102,9 @@ public class LiveOpsTests
 			Assert.Equal("1", Singleton<MissionManager>.Instance.CurrentMissionData.diffID);
 
 			WinTheMission(run);
-			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
-			Assert.Equal("X 1", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Streak"));
-			Assert.Equal("15", Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total"));
+			run.RunUntil(() => run.Text(Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			Assert.Equal("X 1", run.Text(Hub + "EventMissionFinalPopUp(Clone)/Streak"));
+			Assert.Equal("15", run.Text(Hub + "EventMissionFinalPopUp(Clone)/Total"));
 			Assert.Equal(15, stats.victoryPointPerEvent);
 			Assert.Equal(1, stats.pveWinningStreak);
 
@@ -189,17 +184,17 @@ public class LiveOpsTests
 
 			run.Tap(Event + "Right/Tabs/leaderboard");
 			run.RunUntil(() => GameObject.Find(Event + "Right/TopRanker") != null, "the leaderboard");
-			Assert.Equal("Sarge", Text(run, Event + "Right/TopRanker/Name"));
-			Assert.Equal("120", Text(run, Event + "Right/TopRanker/VP"));
+			Assert.Equal("Sarge", run.Text(Event + "Right/TopRanker/Name"));
+			Assert.Equal("120", run.Text(Event + "Right/TopRanker/VP"));
 			Assert.Equal(1, Main.Instance.PlayerInfo.stats.GetGlobalAssaultRank());
 			LeaderboardItemUI own = run.Find(Event + "Right/Leaderboard/Grid").GetComponentsInChildren<LeaderboardItemUI>().Single();
 			Assert.Equal(new[] { "2", "Rambo" }, new[] { own.ranklabel.text, own.namelabel.text });
 
 			run.Tap(Event + "Right/TopRanker/InfoButton");
 			run.RunUntil(() => GameObject.Find(Hub + "UserLeaderboardInfoPopup(Clone)/Grid") != null, "the player's info");
-			Assert.Equal("Sarge", Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Name"));
+			Assert.Equal("Sarge", run.Text(Hub + "UserLeaderboardInfoPopup(Clone)/Name"));
 			Assert.Null(GameObject.Find(Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon1"));
-			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon("SR_T1_DU_SRT1DU").name, Text(run, Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon3/Name"));
+			Assert.Equal(Main.Instance.ShopData.GetWeaponShopItemByWeapon("SR_T1_DU_SRT1DU").name, run.Text(Hub + "UserLeaderboardInfoPopup(Clone)/Grid/Weapon3/Name"));
 		}
 	}
 
@@ -216,7 +211,7 @@ public class LiveOpsTests
 			run.Tap(easy.playButton.gameObject);
 			run.RunUntil(() => Application.loadedLevelName == "Mission01" && Scene.Exists() && Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
 			WinTheMission(run);
-			run.RunUntil(() => Text(run, Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
+			run.RunUntil(() => run.Text(Hub + "EventMissionFinalPopUp(Clone)/Total") != "", "the victory points");
 			run.Tap(Hub + "EventMissionFinalPopUp(Clone)/ContinueButton");
 			run.RunUntil(() => Main.Instance.Nui.screen is GlobalAssaultScreen, "the event screen", 4000);
 
@@ -228,7 +223,7 @@ public class LiveOpsTests
 			run.Tap(Hub + "TierSpenderLevelUp(Clone)/OkButton");
 			int hard = stats.hardCurrency;
 			run.RunUntil(() => GameObject.Find(Hub + "PVERewardsScreen(Clone)/OkButton") != null, "the event's rewards");
-			Assert.Equal("10", Text(run, Hub + "PVERewardsScreen(Clone)/VictoryPoints"));
+			Assert.Equal("10", run.Text(Hub + "PVERewardsScreen(Clone)/VictoryPoints"));
 			Assert.Equal(hard + 100, stats.hardCurrency);
 			Assert.Equal(5, stats.pveRankQueryState);
 			Assert.Equal("", stats.PveEventName);
@@ -269,7 +264,7 @@ public class LiveOpsTests
 
 			stats.pveWinningStreak = 5;
 			run.Tap(Hub + "HomeScreen(Clone)/Buttons/GlobalAssault");
-			Assert.Equal("3", Text(run, Event + "Left/Multiplier"));
+			Assert.Equal("3", run.Text(Event + "Left/Multiplier"));
 
 			GlobalAssaultEventData ga = Main.Instance.Data.globalAssaultEventData["GA_EVENT_01"];
 			DateTime start = ga.StartDate;
@@ -320,10 +315,10 @@ public class LiveOpsTests
 		using (GameRun run = OpenBase())
 		{
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
-			Assert.Contains("0 loc_rb_of 2", Text(run, Base + "Modules/Barracks/Level"));
-			Assert.Equal("50 loc_max", Text(run, Base + "Resources/Max"));
-			Assert.Equal("60", Text(run, Base + "Resources/PerHour"));
-			Assert.Equal("loc_progression 0/6", Text(run, Base + "Tier/Progression"));
+			Assert.Contains("0 loc_rb_of 2", run.Text(Base + "Modules/Barracks/Level"));
+			Assert.Equal("50 loc_max", run.Text(Base + "Resources/Max"));
+			Assert.Equal("60", run.Text(Base + "Resources/PerHour"));
+			Assert.Equal("loc_progression 0/6", run.Text(Base + "Tier/Progression"));
 
 			int vault = (int)stats.currency3SupplyValue;
 			run.Tap(Base + "Resources/ClaimButton");
@@ -331,7 +326,7 @@ public class LiveOpsTests
 			Assert.True(stats.currency3SupplyValue < 1);
 
 			run.Tap(Base + "Tier/UpgradeButton");
-			Assert.Equal("LOC_CANT_CONSTRUCT_TITLE", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal("LOC_CANT_CONSTRUCT_TITLE", run.Text(Hub + "InfoPopup(Clone)/Title"));
 			Assert.Equal(1, Main.Instance.PlayerInfo.baseDefenseUpgrades.GetCurrentBaseLevel());
 		}
 	}
@@ -352,17 +347,17 @@ public class LiveOpsTests
 			UpgradeBarracks(run);
 			int rp = stats.rp;
 			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("BARRACKS_1"));
-			Assert.StartsWith("00:00:04:", Text(run, Upgrade + "Right/Timer"));
+			Assert.StartsWith("00:00:04:", run.Text(Upgrade + "Right/Timer"));
 
 			run.Tap(Upgrade + "Right/FinishButton");
 			Assert.Equal(hard - 10, stats.hardCurrency);
-			Assert.Equal("loc_barracks_upgraded", Text(run, Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/Title"));
+			Assert.Equal("loc_barracks_upgraded", run.Text(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/Title"));
 			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
 			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("BARRACKS_1"));
 			Assert.Equal(2, Main.Instance.PlayerInfo.collectables.GetCollectableCount("scrap_metal_1"));
 
 			run.Tap(Upgrade + "Center/NextButton");
-			Assert.Equal("2[ffff00]/2", Text(run, Upgrade + "Right/Requirements/Count"));
+			Assert.Equal("2[ffff00]/2", run.Text(Upgrade + "Right/Requirements/Count"));
 
 			// An hour later the vault has refilled: claimed, it pays the second upgrade.
 			ComeBackLater(run, TimeSpan.FromHours(1));
@@ -371,7 +366,7 @@ public class LiveOpsTests
 			run.Tap(Hub + "HomeScreen(Clone)/Buttons/3cCurrency/ClaimButton");
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
 			run.Tap(Base + "Modules/Barracks/Button");
-			Assert.Contains("[ffb900]2[-]", Text(run, Upgrade + "Center/Level"));
+			Assert.Contains("[ffb900]2[-]", run.Text(Upgrade + "Center/Level"));
 			rp = stats.rp;
 			run.Tap(Upgrade + "Right/UpgradeButton");
 			Assert.Equal(rp - 40, stats.rp);
@@ -407,11 +402,11 @@ public class LiveOpsTests
 			const string Vip = Hub + "TierSpenderScreen(Clone)/";
 			TierSpenderRewardItemUI[] tiers = run.Find(Vip + "Rewards/Grid").GetComponentsInChildren<TierSpenderRewardItemUI>();
 			Assert.Equal(new[] { "10", "30" }, tiers.Select(t => t.amount.text).OrderBy(a => a.Length).ThenBy(a => a));
-			Assert.Equal("10", Text(run, Vip + "Progress/Required"));
+			Assert.Equal("10", run.Text(Vip + "Progress/Required"));
 			run.Tap(Vip + "TopLeft/DetailButton");
 			run.Tap(Hub + "VIPEventDetailPopUp(Clone)/OkButton");
 			run.Tap(run.Find(Vip + "Rewards/Grid").GetComponentInChildren<UIImageButton>().gameObject);
-			Assert.Equal("loc_weapon_ar_t1_01", Text(run, Hub + "TierSpenderDetailPopUp(Clone)/WeaponName"));
+			Assert.Equal("loc_weapon_ar_t1_01", run.Text(Hub + "TierSpenderDetailPopUp(Clone)/WeaponName"));
 			run.Tap(Hub + "TierSpenderDetailPopUp(Clone)/OkButton");
 
 			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
@@ -494,7 +489,7 @@ public class LiveOpsTests
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
 			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
 			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)/Button1") != null, "the penalty");
-			Assert.Equal("LOC_PENALTY", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal("LOC_PENALTY", run.Text(Hub + "InfoPopup(Clone)/Title"));
 			int rp = stats.rp;
 			float vault = stats.currency3SupplyValue;
 			run.Tap(Hub + "InfoPopup(Clone)/Button1");
@@ -518,14 +513,14 @@ public class LiveOpsTests
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
 			run.RunUntil(() => stats.currency3SupplyValue > 0, "the vault's fill");
 			Assert.Equal(400, Main.Instance.perkManager.rpMax);
-			Assert.EndsWith(" 400", Text(run, Hub + "HomeOverlay(Clone)/TopRight/Stats/RPMaxLabel"));
-			Assert.EndsWith("/80", Text(run, Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
+			Assert.EndsWith(" 400", run.Text(Hub + "HomeOverlay(Clone)/TopRight/Stats/RPMaxLabel"));
+			Assert.EndsWith("/80", run.Text(Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
 
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/BaseDefenseButton");
 			run.Tap(Base + "Modules/Barracks/Button");
 			Assert.Equal(10, Main.Instance.perkManager.GetStat(PerkPropsTableData.ePerkTypes.SQUAD_MATE_DAMAGE));
 			Assert.Equal(20, Main.Instance.perkManager.GetStat(PerkPropsTableData.ePerkTypes.SQUAD_MATE_HEALTH));
-			Assert.Equal(new[] { "10", "20" }, new[] { Text(run, Upgrade + "Right/Stats/Stat1/ValLabel"), Text(run, Upgrade + "Right/Stats/Stat2/ValLabel") });
+			Assert.Equal(new[] { "10", "20" }, new[] { run.Text(Upgrade + "Right/Stats/Stat1/ValLabel"), run.Text(Upgrade + "Right/Stats/Stat2/ValLabel") });
 			Assert.Equal(1, Singleton<InvasionManager>.Instance.GetSquadMatesForCurrentLevel());
 
 			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
@@ -563,10 +558,10 @@ public class LiveOpsTests
 			run.Tap(Upgrade + "Right/FinishButton");
 			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
 			run.Tap(Upgrade + "Center/NextButton");
-			Assert.Equal("0[ffff00]/1", Text(run, Upgrade + "Right/Requirements/Count"));
+			Assert.Equal("0[ffff00]/1", run.Text(Upgrade + "Right/Requirements/Count"));
 			int rp = stats.rp;
 			run.Tap(Upgrade + "Right/UpgradeButton");
-			Assert.Equal("LOC_FROM_SGT_MARIAM", Text(run, Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal("LOC_FROM_SGT_MARIAM", run.Text(Hub + "InfoPopup(Clone)/Title"));
 			Assert.Equal(rp, stats.rp);
 			Assert.False(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("FORTIFICATION_2"));
 
@@ -575,7 +570,7 @@ public class LiveOpsTests
 			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && stats.currency3SupplyValue > 0, "the vault's fill");
 			run.Frames(60);
 			Assert.Equal(50, stats.currency3SupplyValue);
-			Assert.Equal("50/50", Text(run, Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
+			Assert.Equal("50/50", run.Text(Hub + "HomeScreen(Clone)/Buttons/3cCurrency/VaultStatusTxt"));
 		}
 	}
 }

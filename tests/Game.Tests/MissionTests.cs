@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -38,13 +37,6 @@ public class MissionTests
 	internal static bool AtHome()
 	{
 		return Application.loadedLevelName == "Home" && Main.Instance.CurrentGameMode != null && Main.Instance.CurrentGameMode.Mode == GameMode.eMode.FrontEnd;
-	}
-
-	private static string Saved(GameRun run, string element)
-	{
-		XmlDocument save = new XmlDocument();
-		save.Load(Path.Combine(run.PersistentFolder, Const.SaveFileName));
-		return save.GetElementsByTagName(element)[0].InnerText;
 	}
 
 	/// <summary>
@@ -98,8 +90,8 @@ public class MissionTests
 			Assert.Equal(softCurrency + mission.rewardSc_[0], stats.softCurrency);
 			Assert.Equal(xp + mission.rewardXp_[0], stats.xp);
 			Assert.True(Main.Instance.PlayerInfo.missions.IsMissionCompleted("Mission01"));
-			Assert.Equal(stats.softCurrency.ToString(), Saved(run, "softCurrency"));
-			Assert.Equal(stats.xp.ToString(), Saved(run, "xp"));
+			Assert.Equal(stats.softCurrency.ToString(), run.Saved("softCurrency"));
+			Assert.Equal(stats.xp.ToString(), run.Saved("xp"));
 
 			// The video offer of a mission's end, declined, then the promotion on the map.
 			run.Tap(Hub + "CVAInfoPopupNew(Clone)/CloseButton");

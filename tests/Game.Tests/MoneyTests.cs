@@ -23,11 +23,6 @@ public class MoneyTests
 		return run;
 	}
 
-	private static string Text(GameRun run, string path)
-	{
-		return run.Find(path).GetComponent<UILabel>().text;
-	}
-
 	private static string Localize(string key)
 	{
 		return Singleton<HdLocalizationManager>.Instance.Localize(key);
@@ -59,7 +54,7 @@ public class MoneyTests
 
 			run.Tap(plates[0].gameObject);
 			run.Frames(3);
-			Assert.Equal(Localize("loc_you_purchase_failed"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(Localize("loc_you_purchase_failed"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(hc, HardCurrency);
 			run.Tap(Hub + "InfoPopup(Clone)/Button1");
 			run.Frames(3);
@@ -67,9 +62,9 @@ public class MoneyTests
 			AInAppPurchase.TestCompletesPurchases = true;
 			run.Tap(plates[1].gameObject);
 			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the bought popup");
-			Assert.Contains("550", Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Contains("550", run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(hc + 550, HardCurrency);
-			Assert.Equal((hc + 550).ToString(), Text(run, Hub + "HomeOverlay(Clone)/TopRight/Stats/HCLabel"));
+			Assert.Equal((hc + 550).ToString(), run.Text(Hub + "HomeOverlay(Clone)/TopRight/Stats/HCLabel"));
 
 			// The game writes its save on the next frame.
 			run.Frames(1);
@@ -101,7 +96,7 @@ public class MoneyTests
 		{
 			int hc = HardCurrency;
 			run.Tap(Bank + "Bottom/WatchVideoButton");
-			Assert.Equal(Localize("loc_video_ads_message"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(Localize("loc_video_ads_message"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(hc, HardCurrency);
 		}
 	}
@@ -126,7 +121,7 @@ public class MoneyTests
 		using (GameRun run = Home())
 		{
 			run.Tap(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGoldButton");
-			Assert.Equal(Localize("popupNoInternetConnectionText"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(Localize("popupNoInternetConnectionText"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 		}
 	}
 
@@ -296,12 +291,12 @@ public class MoneyTests
 			Assert.False(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.UserQuit, mission));
 			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.FailurePlayerKilled, mission));
 			run.Frames(1);
-			Assert.Equal(Localize("loc_cva_text"), Text(run, Offer + "TopText"));
+			Assert.Equal(Localize("loc_cva_text"), run.Text(Offer + "TopText"));
 			run.Tap(Offer + "CloseButton");
 			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
 			run.Frames(1);
 			run.Tap(Offer + "OkButton");
-			Assert.Equal(Localize("loc_video_ads_message"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(Localize("loc_video_ads_message"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			StatsSave.CVAPlacementInfo info = Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END");
 			Assert.Equal(1, info.shown);
 			Assert.False(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
@@ -332,7 +327,7 @@ public class MoneyTests
 			Assert.Equal(interstitials + 1, Interstitials);
 			Assert.True(Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END").triggered);
 			run.Tap(Hub + "CVAInfoPopupNew(Clone)/OkButton");
-			Assert.Equal(Localize("popupNoInternetConnectionText"), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(Localize("popupNoInternetConnectionText"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(1, Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END").shown);
 		}
 	}
@@ -405,7 +400,7 @@ public class MoneyTests
 			run.Servers.SetAttribute("com.example.t5-and", SystemInfo.deviceUniqueIdentifier, "ccch", "yes");
 			Assert.True(run.Restart());
 			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the gift");
-			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("customer_care_gift_text", UIUtil.FormatHcCurrencyString(25, true)), Text(run, Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("customer_care_gift_text", UIUtil.FormatHcCurrencyString(25, true)), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(hc + 25, HardCurrency);
 			Assert.True(Singleton<PluginManager>.Instance.AttributeManager.IsCheater());
 

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -32,7 +30,7 @@ public class TutorialTests
 			Trainee player = new Trainee(run);
 			player.Follow(() => Application.loadedLevelName == "Tutorial02", "Tutorial02", 6000);
 			Assert.True(Main.Instance.PlayerInfo.missions.IsMissionCompleted("Tutorial01"));
-			Assert.Equal(Tutorial.ThirdStateName, Saved(run, "tutorialState"));
+			Assert.Equal(Tutorial.ThirdStateName, run.Saved("tutorialState"));
 
 			Assert.True(run.Restart());
 			Assert.Equal("Tutorial02", Application.loadedLevelName);
@@ -40,7 +38,7 @@ public class TutorialTests
 			player.Follow(() => !Tutorial.IsRunning(), "the tutorial's end", 6000);
 			Assert.NotNull(Main.Instance.Nui.windowManager.FindActiveWindowOfType<PackPopup>());
 			Assert.True(Main.Instance.PlayerInfo.missions.IsMissionCompleted("Tutorial02"));
-			Assert.Equal(Tutorial.FinalStateName, Saved(run, "tutorialState"));
+			Assert.Equal(Tutorial.FinalStateName, run.Saved("tutorialState"));
 		}
 	}
 
@@ -110,7 +108,7 @@ public class TutorialTests
 			run.Tap(Hub + "InfoPopup(Clone)/Button1");
 			run.Tap(Upgrade + "Right/UpgradeButton");
 			run.Tap(Upgrade + "Right/FinishButton");
-			Assert.Equal(Tutorial.FinalStateName, Saved(run, "resistanceBaseTutorialState"));
+			Assert.Equal(Tutorial.FinalStateName, run.Saved("resistanceBaseTutorialState"));
 			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
 			run.Tap(Hub + "TutorialInfoPopup(Clone)/Button1");
 			Assert.False(Tutorial.IsRunningSpecialTutorial);
@@ -146,15 +144,8 @@ public class TutorialTests
 			run.Tap(Upgrades + "Bottom/Buttons/Button1");
 			Assert.True(Main.Instance.PlayerInfo.stats.softCurrency < soft);
 			Assert.False(Tutorial.IsRunningSpecialTutorial);
-			Assert.Equal(Tutorial.FinalStateName, Saved(run, "upgradeTutorialState"));
+			Assert.Equal(Tutorial.FinalStateName, run.Saved("upgradeTutorialState"));
 		}
-	}
-
-	private static string Saved(GameRun run, string element)
-	{
-		XmlDocument save = new XmlDocument();
-		save.Load(Path.Combine(run.PersistentFolder, Const.SaveFileName));
-		return save.GetElementsByTagName(element)[0].InnerText;
 	}
 
 	/// <summary>
