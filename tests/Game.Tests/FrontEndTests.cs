@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -292,15 +293,83 @@ public class FrontEndTests
 		}
 	}
 
-	private static void PlayTheLimitedTimeMission(GameRun run)
+	// Home, the map (on the tier before the one it opens on, when asked) and its limited-time icon:
+	// the panel.
+	private static LTMInfoPanel OpenTheLimitedTimePanel(GameRun run, bool tierBefore = false)
 	{
 		// Energy spent before the time server's first answer would not be stamped with its time.
 		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Util.IsServerTimeAvailable(), "the home screen with the server's time");
 		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+		if (tierBefore)
+		{
+			run.Tap(Map + "Left/PrevButton");
+		}
 		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
 		run.Tap(Map + "Center/Map/MapIcon_LTM(Clone)");
-		Assert.Equal("LTM_CHALLENGE1_01", run.Find(Map + "TopRight/LTMPanel").GetComponent<LTMInfoPanel>().SelectedMission.id);
+		return run.Find(Map + "TopRight/LTMPanel").GetComponent<LTMInfoPanel>();
+	}
+
+	private static void PlayTheLimitedTimeMission(GameRun run)
+	{
+		Assert.Equal("LTM_CHALLENGE1_01", OpenTheLimitedTimePanel(run).SelectedMission.id);
 		run.Tap(Map + "TopRight/LTMPanel/Play/PlayButton");
+	}
+
+	// The panel's tab and Play, up to the mission's level, then a new start: the mission played.
+	private static string PlayTheLimitedTimeTab(GameRun run, string tab, bool tierBefore)
+	{
+		LTMInfoPanel panel = OpenTheLimitedTimePanel(run, tierBefore);
+		run.Tap(Map + "TopRight/LTMPanel/" + tab);
+		string id = panel.SelectedMission.id;
+		run.Tap(Map + "TopRight/LTMPanel/Play/PlayButton");
+		run.RunUntil(InTheMission, "the mission's level");
+		Assert.True(run.Restart());
+		return id;
+	}
+
+	/// <summary>
+	/// C3: each limited-time mission of the table opens its panel and plays as the game draws it:
+	/// tier 1's draw, then the panel's paid refresh draws the other challenges (a challenge is not
+	/// drawn twice in a row); past the story of tiers 1 and 2, tier 3 (its pack downloaded) and 2.
+	/// </summary>
+	[Fact]
+	public void EveryLimitedTimeMissionOpensItsPanelAndPlays()
+	{
+		string[] tabs = { "ChallengeButton1", "ChallengeButton2", "RareButton" };
+		HashSet<string> played = new HashSet<string>();
+		using (GameRun run = new GameRun(Profile))
+		{
+			for (int draw = 0; draw < 2; draw++)
+			{
+				if (draw > 0)
+				{
+					OpenTheLimitedTimePanel(run);
+					run.Tap(Map + "TopRight/LTMPanel/RefreshButton");
+					run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+					Assert.True(run.Restart());
+				}
+				foreach (string tab in tabs)
+				{
+					played.Add(PlayTheLimitedTimeTab(run, tab, false));
+				}
+			}
+		}
+		using (GameRun run = new GameRun("PastTier2", online: true))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.Tap(Map + "Center/LockIcon/DownloadButton");
+			run.RunUntil(() => !Singleton<PackageDataManager>.Instance.IsDownloadingPackage, "the tier pack's download");
+			Assert.True(run.Restart());
+			foreach (bool tierBefore in new[] { false, true })
+			{
+				foreach (string tab in tabs)
+				{
+					played.Add(PlayTheLimitedTimeTab(run, tab, tierBefore));
+				}
+			}
+			Assert.Equal(Main.Instance.Data.LTMMissionsOfTier(-1).Select(m => m.id).OrderBy(id => id), played.OrderBy(id => id));
+		}
 	}
 
 	/// <summary>
