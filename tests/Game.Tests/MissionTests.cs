@@ -45,7 +45,7 @@ public class MissionTests
 	/// sits in its cell; holding the HUD's fire button (it covers the player out) takes down
 	/// both waves that the script spawns, the hostage walks out; the mission ends in success, the result and final popups
 	/// pay the mission's reward, which PlayerInfo saves, and the Home scene's game mode comes up,
-	/// where the map promotes the player for the XP.
+	/// where the map promotes the player for the XP; the promotion's OK closes it.
 	/// </summary>
 	[Fact]
 	public void AStoryMissionWonThroughTheFireButtonPaysItsRewardAndGoesHome()
@@ -97,6 +97,9 @@ public class MissionTests
 			run.Tap(Hub + "CVAInfoPopupNew(Clone)/CloseButton");
 			run.RunUntil(() => GameObject.Find(Hub + "PlayerLevelUp(Clone)") != null, "the promotion");
 			Assert.Equal(2, stats.level);
+			run.RunUntil(() => GameObject.Find(Hub + "PlayerLevelUp(Clone)/OkButton") != null, "the promotion's OK");
+			run.Tap(Hub + "PlayerLevelUp(Clone)/OkButton");
+			run.RunUntil(() => GameObject.Find(Hub + "PlayerLevelUp(Clone)") == null, "the promotion's close");
 		}
 	}
 
