@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// Brings a part of a screen in and dismisses it. The moves are the UIAnimations on the same object
 /// with the id "BringIn" or "Dismiss"; the state becomes Active or NotActive when the longest of
-/// them ends, at once when there are none.
+/// them ends, at once when there are none. A part that its screen activates before BringIn
+/// (deactivateOnDismiss set in the view) is inactive once dismissed.
 /// </summary>
 public class ControlStateController : MonoBehaviour
 {
@@ -18,6 +19,8 @@ public class ControlStateController : MonoBehaviour
 	public const string BringInAnimationId = "BringIn";
 
 	public const string DismissAnimationId = "Dismiss";
+
+	public bool deactivateOnDismiss;
 
 	private ControlState _state;
 
@@ -55,7 +58,7 @@ public class ControlStateController : MonoBehaviour
 	public void DismissImmediate()
 	{
 		_animations.StopAndClear();
-		_state = ControlState.NotActive;
+		End(ControlState.NotActive);
 	}
 
 	private void Play(ControlState state, string animationId, ControlState endState)
@@ -71,14 +74,23 @@ public class ControlStateController : MonoBehaviour
 		UIAnimation longest = _animations.GetLongest();
 		if (longest == null)
 		{
-			_state = endState;
+			End(endState);
 			return;
 		}
 		longest.onFinish = delegate
 		{
 			_animations.Clear();
-			_state = endState;
+			End(endState);
 		};
 		_animations.Play();
+	}
+
+	private void End(ControlState state)
+	{
+		_state = state;
+		if (state == ControlState.NotActive && deactivateOnDismiss)
+		{
+			gameObject.SetActive(false);
+		}
 	}
 }

@@ -478,11 +478,11 @@ public class FrontEndTests
 			BackKey(run);
 			Assert.Equal(ControlStateController.ControlState.NotActive, panel.State);
 			Assert.True(Main.Instance.Nui.screen is MissionsScreen);
-			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
-			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
 			BackKey(run);
 			Assert.True(Main.Instance.Nui.screen is HomeScreen);
 			Assert.Equal(1, AJavaTools.UI.ExitPromptsShown);
+			BackKey(run);
+			Assert.Equal(2, AJavaTools.UI.ExitPromptsShown);
 
 			int session = Main.Instance.PlayerInfo.statistics.globalStatistics.sessionId;
 			EngineHost.ApplicationPause(true);
