@@ -160,8 +160,9 @@ public static class Program
 
 	// Scenes are not written: the first scene's objects are made here. Main (kept across scenes)
 	// holds the UI root with NUI (its effects, colours and map icon settings), its orthographic
-	// camera and one anchor per side, and the bundle manager; Bootup_Root runs the boot (Main makes
-	// it itself when the first scene is another). Another level gets the objects of its layout prefab
+	// camera and one anchor per side, and the bundle manager; Bootup_Root runs the boot with Boot,
+	// the boot scene's driver (timers, App, the A/B testing parameters; Main makes a Bootup_Root
+	// alone when the first scene is another). Another level gets the objects of its layout prefab
 	// (Resources/Levels/<level>) when there is one, and its scene's root object, which the game
 	// mode looks up by the level's name: for a mission scene (mode MainGame in SceneData.xml) the
 	// mission level layout shared by the mission scenes. Levels loaded after boot get theirs the
@@ -201,7 +202,9 @@ public static class Program
 		main.SetActive(true);
 		if (levelName == FirstScene)
 		{
-			new GameObject("Bootup_Root").AddComponent<Bootup_Root>();
+			GameObject bootup = new GameObject("Bootup_Root");
+			bootup.AddComponent<Boot>();
+			bootup.AddComponent<Bootup_Root>();
 		}
 	}
 

@@ -103,6 +103,26 @@ public class ContentTests
 		}
 	}
 
+	/// <summary>
+	/// A/B testing by progress: the server's decision table puts a player past a story mission in
+	/// group B. Boot gives the A/B testing the story missions that the last session saved, so the
+	/// profile saved after Mission01 boots in group B (the debug overlay shows it), one with none
+	/// saved in A.
+	/// </summary>
+	[Fact]
+	public void TheDecisionTablesGroupFollowsTheProfilesStoryMissions()
+	{
+		foreach (string profile in new[] { "BaseTutorial", "PastTutorial" })
+		{
+			using (GameRun run = new GameRun(profile, debugSettings: DebugModeTests.SwitchesOn, online: true, publish: served => Publish(served, (manifest, root) => ChangeConfigCore(manifest, root, 2,
+				"Assets/Resources/BundleData/Config/Core/DecisionTable.xml", text => text.Replace("value=\"A\" />", "value=\"A\"><When parameter=\"__StoryMissionsCompleted\" min=\"1\" value=\"B\" /></Entry>")))))
+			{
+				run.Frames(1);
+				Assert.Contains("AB Group :" + (profile == "BaseTutorial" ? "B" : "A"), string.Join("\n", EngineHost.GuiText));
+			}
+		}
+	}
+
 	private const string Map = "Main/UI Root/Camera/MissionsScreen(Clone)/";
 
 	/// <summary>

@@ -10,7 +10,7 @@ using Xunit;
 /// </summary>
 public class DebugModeTests
 {
-	private const string SwitchesOn = "<settings><ShowFps>true</ShowFps><ShowMemory>true</ShowMemory><ShowDebugInfo>true</ShowDebugInfo>"
+	internal const string SwitchesOn = "<settings><ShowFps>true</ShowFps><ShowMemory>true</ShowMemory><ShowDebugInfo>true</ShowDebugInfo>"
 		+ "<ShowConsole>false</ShowConsole><ShowCurrentLanguage>true</ShowCurrentLanguage></settings>";
 
 	[Fact]
