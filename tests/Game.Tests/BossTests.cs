@@ -44,7 +44,7 @@ public class BossTests
 	private static GameRun PlayTier2Mission()
 	{
 		GameRun run = new GameRun("PastTutorial", "MissionSelect");
-		foreach (string button in new[] { "2", "Group01\n", "T2_Mission01\nloc_mission_mission01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_mission01") })
+		foreach (string button in new[] { "2", "Group01\n", "T2_Mission01\nloc_mission_mission01:The square" })
 		{
 			run.RunUntil(() => Button(button) != null, "the button " + button);
 			run.Tap(Button(button));
@@ -122,7 +122,7 @@ public class BossTests
 			Assert.True(boss.IsBoss());
 			Assert.False(boss.isInvulnerable);
 			CharacterStatus.CharInfo info = boss.gameObject.GetComponentInChildren<CharacterStatus.CharInfo>();
-			Assert.Contains(Singleton<HdLocalizationManager>.Instance.Localize("loc_boss"), info.statusLabel.text);
+			Assert.Contains("Boss[-], [FF0000]Danger!", info.statusLabel.text);
 			run.RunUntil(() => info.healthBar.sliderValue < 1f, "the boss's health bar going down");
 			run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 4000);
 			fire.SendMessage("OnPress", false);
@@ -237,7 +237,7 @@ public class BossTests
 			Assert.False(boss.isInvulnerable);
 			Assert.NotNull(Scene.MainCamera.GetComponent<BulletCamera>());
 			CharacterStatus.CharInfo info = boss.gameObject.GetComponentInChildren<CharacterStatus.CharInfo>();
-			Assert.Contains(Singleton<HdLocalizationManager>.Instance.Localize("loc_boss"), info.statusLabel.text);
+			Assert.Contains("Boss[-], [FF0000]Danger!", info.statusLabel.text);
 			FightTier2To<Helicopter>(run);
 			Assert.False(boss.IsAlive());
 		}

@@ -51,7 +51,7 @@ public class DebugModeTests
 		{
 			run.Tap(WaitForButton(run, "1"));
 			run.Tap(WaitForButton(run, "Group01\n"));
-			run.Tap(WaitForButton(run, "Mission01\nloc_mission_mission01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_mission01")));
+			run.Tap(WaitForButton(run, "Mission01\nloc_mission_mission01:The square"));
 		});
 	}
 
@@ -61,8 +61,8 @@ public class DebugModeTests
 		PickAndPlay("LTMMissionSelect", GameMode.eMode.LTMMissionSelect, "LTM_RARE_01", (GameRun run) =>
 		{
 			run.Tap(WaitForButton(run, "1", "LTMTierGrid"));
-			GameObject rare = WaitForButton(run, "LTM_RARE_01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_ltm_rare_01"));
-			Assert.Null(LabelledButton("GRIND_SHORT_01:" + Singleton<HdLocalizationManager>.Instance.Localize("loc_mission_grind_short_01")));
+			GameObject rare = WaitForButton(run, "LTM_RARE_01:Rare mission");
+			Assert.Null(LabelledButton("GRIND_SHORT_01:Spec ops: short range"));
 			run.Tap(rare);
 		});
 	}

@@ -204,11 +204,11 @@ public class FrontEndTests
 		using (GameRun run = OpenSettings(true))
 		{
 			run.Tap(Menu + "IapRestoreButton");
-			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_iap_restoring_msg"), run.Find(Hub + "IAPRestorePopup(Clone)/Text").GetComponent<UILabel>().text);
+			Assert.Equal("Restoring your purchases...", run.Find(Hub + "IAPRestorePopup(Clone)/Text").GetComponent<UILabel>().text);
 			Assert.True(run.Find(Menu + "IapRestoreButton").GetComponent<UIMainButton>().isDisabled);
 			int frames = (int)(Singleton<PluginManager>.Instance.Iap.RestoreTimeout * 60f / EngineHost.FrameTime) + 30;
 			run.RunUntil(() => GameObject.Find(Hub + "IAPRestorePopup(Clone)/Button1") != null, "the restore's result", frames);
-			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_iap_restore_timedout"), run.Find(Hub + "IAPRestorePopup(Clone)/Text").GetComponent<UILabel>().text);
+			Assert.Equal("The store did not answer in time. Please try again.", run.Find(Hub + "IAPRestorePopup(Clone)/Text").GetComponent<UILabel>().text);
 			Assert.False(Main.Instance.PlayerInfo.stats.IapItemsRestored);
 			Assert.False(run.Find(Menu + "IapRestoreButton").GetComponent<UIMainButton>().isDisabled);
 		}

@@ -315,10 +315,10 @@ public class LiveOpsTests
 		using (GameRun run = OpenBase())
 		{
 			StatsSave.Controller stats = Main.Instance.PlayerInfo.stats;
-			Assert.Contains("0 loc_rb_of 2", run.Text(Base + "Modules/Barracks/Level"));
-			Assert.Equal("50 loc_max", run.Text(Base + "Resources/Max"));
+			Assert.Contains("0 of 2", run.Text(Base + "Modules/Barracks/Level"));
+			Assert.Equal("50 Max", run.Text(Base + "Resources/Max"));
 			Assert.Equal("60", run.Text(Base + "Resources/PerHour"));
-			Assert.Equal("loc_progression 0/6", run.Text(Base + "Tier/Progression"));
+			Assert.Equal("Progress 0/6", run.Text(Base + "Tier/Progression"));
 
 			int vault = (int)stats.currency3SupplyValue;
 			run.Tap(Base + "Resources/ClaimButton");
@@ -326,7 +326,7 @@ public class LiveOpsTests
 			Assert.True(stats.currency3SupplyValue < 1);
 
 			run.Tap(Base + "Tier/UpgradeButton");
-			Assert.Equal("LOC_CANT_CONSTRUCT_TITLE", run.Text(Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal("CAN'T BUILD YET", run.Text(Hub + "InfoPopup(Clone)/Title"));
 			Assert.Equal(1, Main.Instance.PlayerInfo.baseDefenseUpgrades.GetCurrentBaseLevel());
 		}
 	}
@@ -351,7 +351,7 @@ public class LiveOpsTests
 
 			run.Tap(Upgrade + "Right/FinishButton");
 			Assert.Equal(hard - 10, stats.hardCurrency);
-			Assert.Equal("loc_barracks_upgraded", run.Text(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/Title"));
+			Assert.Equal("Barracks upgraded", run.Text(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/Title"));
 			run.Tap(Hub + "BaseDefenseNodeUpgradeInfoPopup(Clone)/ContinueButton");
 			Assert.True(Main.Instance.PlayerInfo.baseDefenseUpgrades.HasUpgradeNodeID("BARRACKS_1"));
 			Assert.Equal(2, Main.Instance.PlayerInfo.collectables.GetCollectableCount("scrap_metal_1"));
@@ -406,7 +406,7 @@ public class LiveOpsTests
 			run.Tap(Vip + "TopLeft/DetailButton");
 			run.Tap(Hub + "VIPEventDetailPopUp(Clone)/OkButton");
 			run.Tap(run.Find(Vip + "Rewards/Grid").GetComponentInChildren<UIImageButton>().gameObject);
-			Assert.Equal("loc_weapon_ar_t1_01", run.Text(Hub + "TierSpenderDetailPopUp(Clone)/WeaponName"));
+			Assert.Equal("Assault rifle", run.Text(Hub + "TierSpenderDetailPopUp(Clone)/WeaponName"));
 			run.Tap(Hub + "TierSpenderDetailPopUp(Clone)/OkButton");
 
 			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
@@ -489,7 +489,7 @@ public class LiveOpsTests
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
 			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
 			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)/Button1") != null, "the penalty");
-			Assert.Equal("LOC_PENALTY", run.Text(Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal("PENALTY", run.Text(Hub + "InfoPopup(Clone)/Title"));
 			int rp = stats.rp;
 			float vault = stats.currency3SupplyValue;
 			run.Tap(Hub + "InfoPopup(Clone)/Button1");
@@ -561,7 +561,7 @@ public class LiveOpsTests
 			Assert.Equal("0[ffff00]/1", run.Text(Upgrade + "Right/Requirements/Count"));
 			int rp = stats.rp;
 			run.Tap(Upgrade + "Right/UpgradeButton");
-			Assert.Equal("LOC_FROM_SGT_MARIAM", run.Text(Hub + "InfoPopup(Clone)/Title"));
+			Assert.Equal("FROM SGT. MARIAM", run.Text(Hub + "InfoPopup(Clone)/Title"));
 			Assert.Equal(rp, stats.rp);
 			Assert.False(Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating("FORTIFICATION_2"));
 

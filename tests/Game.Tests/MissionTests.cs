@@ -63,7 +63,7 @@ public class MissionTests
 			Weapon weapon = Scene.Player.inventory.weapon;
 			HudAmmoClip clip = run.Find(Hud + "TopRight/AmmoClipRoot").GetComponentsInChildren<HudAmmoClip>().Single(c => c.WeaponId == weapon.name);
 			Assert.Equal(weapon.GetAmmoInClip().ToString("000"), clip.transform.Find("TotalAmmo").GetComponent<UILabel>().text);
-			run.RunUntil(() => run.Find(Hud + "TopLeft/Objective/ObjectiveInfo/Text").GetComponent<UILabel>().text == Singleton<HdLocalizationManager>.Instance.Localize(mission.stage1), "the objective on the HUD");
+			run.RunUntil(() => run.Find(Hud + "TopLeft/Objective/ObjectiveInfo/Text").GetComponent<UILabel>().text == "Destroy all the walkers", "the objective on the HUD");
 
 			// The time limit counts down on the HUD.
 			Assert.True(run.Find(Hud + "Top/TimerBlock").activeInHierarchy);

@@ -23,11 +23,6 @@ public class MoneyTests
 		return run;
 	}
 
-	private static string Localize(string key)
-	{
-		return Singleton<HdLocalizationManager>.Instance.Localize(key);
-	}
-
 	private static int HardCurrency
 	{
 		get { return Main.Instance.PlayerInfo.stats.hardCurrency; }
@@ -54,7 +49,7 @@ public class MoneyTests
 
 			run.Tap(plates[0].gameObject);
 			run.Frames(3);
-			Assert.Equal(Localize("loc_you_purchase_failed"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal("Your purchase failed.", run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(hc, HardCurrency);
 			run.Tap(Hub + "InfoPopup(Clone)/Button1");
 			run.Frames(3);
@@ -96,7 +91,7 @@ public class MoneyTests
 		{
 			int hc = HardCurrency;
 			run.Tap(Bank + "Bottom/WatchVideoButton");
-			Assert.Equal(Localize("loc_video_ads_message"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal("No video is available right now. Please try again later.", run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(hc, HardCurrency);
 		}
 	}
@@ -121,7 +116,7 @@ public class MoneyTests
 		using (GameRun run = Home())
 		{
 			run.Tap(Hub + "HomeOverlay(Clone)/Left/Objects/GetMoreGoldButton");
-			Assert.Equal(Localize("popupNoInternetConnectionText"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal("No internet connection. Please check your connection and try again.", run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 		}
 	}
 
@@ -291,12 +286,12 @@ public class MoneyTests
 			Assert.False(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.UserQuit, mission));
 			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.FailurePlayerKilled, mission));
 			run.Frames(1);
-			Assert.Equal(Localize("loc_cva_text"), run.Text(Offer + "TopText"));
+			Assert.Equal("Watch a video for a reward?", run.Text(Offer + "TopText"));
 			run.Tap(Offer + "CloseButton");
 			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
 			run.Frames(1);
 			run.Tap(Offer + "OkButton");
-			Assert.Equal(Localize("loc_video_ads_message"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal("No video is available right now. Please try again later.", run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			StatsSave.CVAPlacementInfo info = Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END");
 			Assert.Equal(1, info.shown);
 			Assert.False(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
@@ -327,7 +322,7 @@ public class MoneyTests
 			Assert.Equal(interstitials + 1, Interstitials);
 			Assert.True(Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END").triggered);
 			run.Tap(Hub + "CVAInfoPopupNew(Clone)/OkButton");
-			Assert.Equal(Localize("popupNoInternetConnectionText"), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal("No internet connection. Please check your connection and try again.", run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(1, Main.Instance.PlayerInfo.stats.GetCVAInfo("CVA_MISSION_END").shown);
 		}
 	}
@@ -400,7 +395,7 @@ public class MoneyTests
 			run.Servers.SetAttribute("com.example.t5-and", SystemInfo.deviceUniqueIdentifier, "ccch", "yes");
 			Assert.True(run.Restart());
 			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the gift");
-			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("customer_care_gift_text", UIUtil.FormatHcCurrencyString(25, true)), run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
+			Assert.Equal("Customer care sent you " + UIUtil.FormatHcCurrencyString(25, true) + ".", run.Text(Hub + "InfoPopup(Clone)/TextLabel"));
 			Assert.Equal(hc + 25, HardCurrency);
 			Assert.True(Singleton<PluginManager>.Instance.AttributeManager.IsCheater());
 

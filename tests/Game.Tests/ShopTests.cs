@@ -119,7 +119,7 @@ public class ShopTests
 		using (GameRun run = WeaponsOfRange("Short", "SG_T1_03"))
 		{
 			run.Tap(BuyButton(run, 0).gameObject);
-			Assert.Equal("loc_not_enough_hard_currency", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
+			Assert.Equal("Not enough " + UIUtil.FormatCurrencyIconFromFont("hard") + ". Get more?", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
 			run.Tap(NoCurrency + "CancelButton");
 			Assert.Null(GameObject.Find(NoCurrency));
 			Assert.Equal(50, Stats.hardCurrency);
@@ -146,10 +146,10 @@ public class ShopTests
 			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
 			Select(run, "SG_T1_01");
 			UIMainButton equip = BuyButton(run, 0);
-			Assert.Equal("loc_equip", equip.label1.text);
+			Assert.Equal("Equip", equip.label1.text);
 			run.Tap(equip.gameObject);
-			Assert.Equal("loc_equipped", Plate(run, "SG_T1_01").statusLabel.text);
-			Assert.Equal("loc_owned", Plate(run, "SG_T1_02").statusLabel.text);
+			Assert.Equal("Equipped", Plate(run, "SG_T1_01").statusLabel.text);
+			Assert.Equal("Owned", Plate(run, "SG_T1_02").statusLabel.text);
 
 			// The app's suspend saves the profile.
 			EngineHost.ApplicationPause(true);
@@ -177,7 +177,7 @@ public class ShopTests
 			int medkits = Main.Instance.PlayerInfo.consumables.GetConsumableCount("medkit");
 
 			run.Tap(packs[1].GetComponentInChildren<UIMainButton>().gameObject);
-			Assert.Equal("loc_not_enough_hard_currency", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
+			Assert.Equal("Not enough " + UIUtil.FormatCurrencyIconFromFont("hard") + ". Get more?", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
 			run.Tap(NoCurrency + "CancelButton");
 
 			UIMainButton buy = packs[0].GetComponentInChildren<UIMainButton>();
@@ -259,7 +259,7 @@ public class ShopTests
 			Assert.Equal("x2", run.Find(Suits + "PackInfo/Consumables/Item1/count").GetComponent<UILabel>().text);
 			run.RunUntil(() => !run.Find(Suits + "Buttons/BuyButton").GetComponent<UIMainButton>().isDisabled, "the pack's model");
 			run.Tap(Suits + "Buttons/BuyButton");
-			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_message_network_required"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.Equal("This needs an internet connection. Please connect and try again.", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
 			Assert.False(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
 			Assert.Equal(50, Stats.hardCurrency);
 		}
@@ -282,7 +282,7 @@ public class ShopTests
 			Assert.Equal("4.99", run.Find(SpecialPack + "Button1/Label2").GetComponent<UILabel>().text);
 			run.Tap(SpecialPack + "Button1");
 			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the store's answer");
-			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_you_purchase_failed"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.Equal("Your purchase failed.", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
 			Assert.False(Main.Instance.PlayerInfo.weapons.HasWeapon("AR_T1_03"));
 			Assert.Equal(50, Stats.hardCurrency);
 
@@ -307,7 +307,7 @@ public class ShopTests
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
 			Assert.Equal(new[] { 10, 40, 70 }.Select(p => UIUtil.FormatHcCurrencyString(p, true)), new[] { "SpinOnceButton", "SpinFiveTimesButton", "SpinTenTimesButton" }.Select(b => run.Find(Box + "Bottom/" + b + "/Label2").GetComponent<UILabel>().text));
 			run.Tap(Box + "Bottom/SpinTenTimesButton");
-			Assert.Equal("loc_not_enough_hard_currency", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
+			Assert.Equal("Not enough " + UIUtil.FormatCurrencyIconFromFont("hard") + ". Get more?", run.Find(NoCurrency + "Message").GetComponent<UILabel>().text);
 			run.Tap(NoCurrency + "CancelButton");
 
 			run.Tap(Box + "Bottom/SpinOnceButton");
@@ -404,7 +404,7 @@ public class ShopTests
 				run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the box ready to spin again");
 			}
 			Assert.Equal(20, Stats.hardCurrency);
-			Assert.Equal("loc_received_all_weapon_parts", run.Find(Reward + "Title").GetComponent<UILabel>().text);
+			Assert.Equal("You have all the weapon parts!", run.Find(Reward + "Title").GetComponent<UILabel>().text);
 			run.Tap(Reward + "CraftButton");
 
 			run.RunUntil(() => ((ShopScreen)Main.Instance.Nui.screen).IsWeaponLoaded(), "the weapon's model");
@@ -497,7 +497,7 @@ public class ShopTests
 				System.Threading.Thread.Sleep(10);
 				return GameObject.Find(Hub + "InfoPopup(Clone)") != null;
 			}, "the upgrade's end");
-			Assert.Equal("loc_weapon_upgrade_complete_message", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
+			Assert.Equal("Your weapon upgrade is complete.", run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
 			Assert.True(Main.Instance.PlayerInfo.upgrades.IsUpgraded("SG_T1_01", Main.Instance.Data.upgradeTrees["SG_T1_01"].GetNode("1")));
 		}
 	}
@@ -518,7 +518,7 @@ public class ShopTests
 			run.Tap(Upgrades + "Bottom/AmmoButton");
 			Assert.Equal("150", run.Find(Ammo + "RPButton/Label2").GetComponent<UILabel>().text);
 			run.Tap(Ammo + "RPButton");
-			Assert.Equal(Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_vault_upgrade_req_message", 100, 150), run.Find(Hub + "VaultUpgradeRequiredPopup(Clone)/Message").GetComponent<UILabel>().text);
+			Assert.Equal("Your vault holds only 100 plasma cells, but this costs 150. Upgrade the vault at the base first.", run.Find(Hub + "VaultUpgradeRequiredPopup(Clone)/Message").GetComponent<UILabel>().text);
 			run.Tap(Hub + "VaultUpgradeRequiredPopup(Clone)/CloseButton");
 			Assert.Equal(100, Stats.rp);
 
@@ -574,9 +574,9 @@ public class ShopTests
 		using (GameRun run = Home())
 		{
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
-			Assert.Equal("loc_equipped", run.Find(Suits + "Buttons/EquipButton/Label1").GetComponent<UILabel>().text);
+			Assert.Equal("Equipped", run.Find(Suits + "Buttons/EquipButton/Label1").GetComponent<UILabel>().text);
 			run.Tap(Suits + "AvatarInfo/NextButton");
-			Assert.Equal("loc_suit_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("Combat suit", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
 			Assert.Equal("40", run.Find(Suits + "Buttons/Button1/Label2").GetComponent<UILabel>().text);
 			run.Tap(Suits + "Buttons/Button1");
 			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
@@ -590,7 +590,7 @@ public class ShopTests
 
 			run.Tap(Suits + "SwitchGroup/SwitchButton");
 			run.Tap(Suits + "AvatarInfo/NextButton");
-			Assert.Equal("loc_helmet_player_02", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("Combat helmet", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
 			run.Tap(Suits + "Buttons/Button1");
 			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
 			Assert.Equal(0, Stats.hardCurrency);
@@ -614,7 +614,7 @@ public class ShopTests
 			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
 			run.Tap(Suits + "AvatarInfo/NextButton");
 			run.Tap(Suits + "AvatarInfo/NextButton");
-			Assert.Equal("loc_suit_player_03", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
+			Assert.Equal("Forged suit", run.Find(Suits + "AvatarInfo/AttachmentName").GetComponent<UILabel>().text);
 			Assert.Equal("0 / 3", run.Find(Suits + "PartsInfo/Count").GetComponent<UILabel>().text);
 			run.Tap(Suits + "Buttons/MysteryBoxButton");
 			Assert.Equal("BOX_ARMOR", Main.Instance.Nui.windowManager.FindActiveWindowOfType<MysteryBoxPopup>().BoxName);
