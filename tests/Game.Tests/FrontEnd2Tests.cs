@@ -48,15 +48,16 @@ public class FrontEnd2Tests
 	}
 
 	/// <summary>
-	/// C5: online, the running event's weapon is tried from the map's trial icon: Play loads the
-	/// trial mission with the weapon in place of the equipped one of its range; won through the
-	/// fire button, the offer of the weapon at the sale's price follows on the map, and buying it
-	/// there gives it for that price (and the event's weapon held, the map drops its trial).
+	/// C5 (profile HeroTrialWon: the map shows the hero's trial until it is won): online, the
+	/// running event's weapon is tried from the map's trial icon: Play loads the trial mission
+	/// with the weapon in place of the equipped one of its range; won through the fire button, the
+	/// offer of the weapon at the sale's price follows on the map, and buying it there gives it for
+	/// that price (and the event's weapon held, the map drops its trial).
 	/// </summary>
 	[Fact]
 	public void TheWeaponTrialIsPlayedAndThenItsWeaponOffered()
 	{
-		using (GameRun run = new GameRun("PastTutorial", online: true))
+		using (GameRun run = new GameRun("HeroTrialWon", online: true))
 		{
 			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Main.Instance.PlayerInfo.stats.PveEventName != string.Empty, "the event");
 			string weapon = Singleton<MissionManager>.Instance.GetSavedPVEEventData().eventWeapon;
@@ -140,22 +141,16 @@ public class FrontEnd2Tests
 		}
 	}
 
-	// The server's config turns the second hero on and resets its trial (a newer config_core).
-	private static void PublishTheHeroTrial(string served)
-	{
-		ContentTests.Publish(served, (manifest, root) => ContentTests.ChangeConfigCore(manifest, root, 2, "Assets/Resources/BundleData/Config/Core/Settings.xml",
-			text => text.Replace("<Arnold_enabled>false", "<Arnold_enabled>true").Replace("<arnoldTrialResetIndex>0", "<arnoldTrialResetIndex>1")));
-	}
-
 	/// <summary>
-	/// C6: once the server's config offers the second hero's trial, its map icon opens the trial's
-	/// panel; Play loads the trial mission with the trial's weapons; won through the fire button,
-	/// the way home offers the hero's costume pack in the shop, and the trial's icon is dropped.
+	/// C6: the second hero's trial, on as the shipped settings have it: the map's icon opens the
+	/// trial's panel; Play loads the trial mission with the trial's weapons; won through the fire
+	/// button, the way home offers the hero's costume pack in the shop, and the trial's icon is
+	/// dropped.
 	/// </summary>
 	[Fact]
 	public void TheHeroTrialIsPlayedFromItsIconAndThenItsPackOffered()
 	{
-		using (GameRun run = new GameRun("PastTutorial", online: true, publish: PublishTheHeroTrial))
+		using (GameRun run = new GameRun("PastTutorial"))
 		{
 			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
 			OpenMap(run);

@@ -67,8 +67,8 @@ public class FrontEndTests
 	}
 
 	/// <summary>
-	/// B3: the map opens on the story tier with its story, grind and limited-time icons; the next
-	/// tier is locked and says why (the first tier's story is not done).
+	/// B3: the map opens on the story tier with its story, grind, limited-time and hero trial
+	/// icons; the next tier is locked and says why (the first tier's story is not done).
 	/// </summary>
 	[Fact]
 	public void TheMissionMapShowsTheStoryTierAndSaysWhyTheNextIsLocked()
@@ -76,7 +76,7 @@ public class FrontEndTests
 		using (GameRun run = OpenMap())
 		{
 			Assert.Equal(1, MissionsScreen.CurrentTier);
-			Assert.Equal(new string[] { "Grind", "LTM", "Story" }, Icons(run).Select(i => i.missionClass).OrderBy(c => c));
+			Assert.Equal(new string[] { "ArnoldTrial", "Grind", "LTM", "Story" }, Icons(run).Select(i => i.missionClass).OrderBy(c => c));
 			Assert.Equal("Mission01", Icons(run).Single(i => i.missionClass == "Story").missionId);
 			Assert.Equal("First Region", run.Find(Map + "Top/MissionInfoLabel").GetComponent<UILabel>().text);
 
@@ -429,12 +429,13 @@ public class FrontEndTests
 
 	/// <summary>
 	/// C5: online, the running event's weapon, which the player does not own, is offered for a
-	/// trial: its map icon opens the weapon trial panel with the weapon and the trial's bonus.
+	/// trial once the hero's trial is won (profile HeroTrialWon): its map icon opens the weapon
+	/// trial panel with the weapon and the trial's bonus.
 	/// </summary>
 	[Fact]
 	public void TheEventWeaponsTrialIsOfferedOnTheMap()
 	{
-		using (GameRun run = new GameRun(Profile, online: true))
+		using (GameRun run = new GameRun("HeroTrialWon", online: true))
 		{
 			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Main.Instance.PlayerInfo.stats.PveEventName != string.Empty, "the event");
 			GlobalAssaultEventData running = Singleton<MissionManager>.Instance.GetSavedPVEEventData();

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Zenmetor.Plugins.AInAppPurchase;
 
 /// <summary>
 /// The shop and the upgrade trees as a player past the tutorial reaches them from the home hub
@@ -262,6 +263,63 @@ public class ShopTests
 			Assert.Equal(Singleton<HdLocalizationManager>.Instance.Localize("loc_message_network_required"), run.Find(Hub + "InfoPopup(Clone)/TextLabel").GetComponent<UILabel>().text);
 			Assert.False(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
 			Assert.Equal(50, Stats.hardCurrency);
+		}
+	}
+
+	// Online, the suits' page with the pack's plate selected, once its model has loaded.
+	private static GameRun SuitPack(string pack)
+	{
+		GameRun run = new GameRun(Profile, online: true);
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+		run.Tap(Plate(run, pack).gameObject);
+		run.RunUntil(() => !run.Find(Suits + "Buttons/BuyButton").GetComponent<UIMainButton>().isDisabled, "the pack's model");
+		return run;
+	}
+
+	/// <summary>
+	/// E5: online, the suit pack's Buy reaches the store, which answers unpaid (its popup, nothing
+	/// given); a purchase the store completes gives the pack's suit, as the next start finds it.
+	/// </summary>
+	[Fact]
+	public void ASuitPackBoughtOnlineEndsUnpaidUnlessTheStoreCompletesIt()
+	{
+		using (GameRun run = SuitPack("PACK_SUIT_01"))
+		{
+			run.Tap(Suits + "Buttons/BuyButton");
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the store's answer");
+			Assert.False(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal(50, Stats.hardCurrency);
+			run.Tap(Hub + "InfoPopup(Clone)/Button1");
+
+			AInAppPurchase.TestCompletesPurchases = true;
+			run.Tap(Suits + "Buttons/BuyButton");
+			run.RunUntil(() => Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"), "the pack's delivery");
+			run.Frames(1);
+			Assert.True(run.Restart());
+			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_02"));
+			Assert.Equal(100, Stats.hardCurrency);
+		}
+	}
+
+	/// <summary>
+	/// The second hero's pack is sold through the store too: a purchase the store completes gives
+	/// and dresses the hero's costume (the bought popup), and the next start reaches home.
+	/// </summary>
+	[Fact]
+	public void TheHerosPackIsBoughtThroughTheStoreAndItsCostumeStartsHome()
+	{
+		using (GameRun run = SuitPack("PACK_ARNOLD_01"))
+		{
+			AInAppPurchase.TestCompletesPurchases = true;
+			run.Tap(Suits + "Buttons/BuyButton");
+			run.RunUntil(() => GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the bought popup");
+			Assert.Equal("Arnold_Level1", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+			Assert.Equal(50, Stats.hardCurrency);
+			run.Frames(1);
+			Assert.True(run.Restart());
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			Assert.Equal("Arnold_Level1", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
 		}
 	}
 

@@ -31,6 +31,8 @@ namespace Zenmetor.Plugins.AInAppPurchase
 			{ "hc_pack_01", "$0.99" },
 			{ "hc_pack_02", "$4.99" },
 			{ "pack_special_01", "$4.99" },
+			{ "pack_suit_01", "$2.99" },
+			{ "pack_arnold_01", "$2.99" },
 		};
 
 		// The purchase tokens the store issued, with the product of each.
