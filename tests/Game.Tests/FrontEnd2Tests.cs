@@ -6,8 +6,8 @@ using Xunit;
 
 /// <summary>
 /// The rest of the front end's jobs as a player past the tutorial gets them (profile PastTutorial,
-/// saved by the game): the weapon trial and its offer, the hero trial, the cutscene after a
-/// mission, the time server's silence, and the fury energy refill.
+/// saved by the game; HeroTrialWon for the weapon trial): the weapon trial and its offer, the hero
+/// trial, the cutscene after a mission, the time server's silence, and the fury energy refill.
 /// </summary>
 public class FrontEnd2Tests
 {
