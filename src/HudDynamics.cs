@@ -93,7 +93,7 @@ public class HudDynamics : HudComponent
     _explosionTime += Time.deltaTime;
 
     // Clamped to 180 so a fast flick cannot push HUD elements far off screen.
-    var speed = Scene.Exists() && Scene.Camera.enabled ? Vector2.ClampMagnitude(Scene.Camera._currentRotationSpeed, 180f) : Vector2.zero;
+    var speed = Scene.Exists() && Scene.Camera != null && Scene.Camera.enabled ? Vector2.ClampMagnitude(Scene.Camera._currentRotationSpeed, 180f) : Vector2.zero;
     _rotationSpeedSmoothed = Vector2.Lerp(_rotationSpeedSmoothed, speed, Time.deltaTime * intertiaDamping);
 
     for (int i = 0; i < _objects.Count; i++)

@@ -85,6 +85,20 @@ public class FrontEnd2Tests
 		}
 	}
 
+	// Home, the map's grind icon (its first-time tip left open) and Play, the intro skipped; the
+	// grind that the panel showed.
+	private static MissionData PlayTheGrind(GameRun run)
+	{
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		OpenMap(run);
+		run.Tap(Map + "Center/Map/MapIcon_Grind(Clone)");
+		MissionData grind = run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission;
+		run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
+		run.RunUntil(() => ((CutsceneScreen)Main.Instance.Nui.screen).IsPlaying(), "the intro cutscene");
+		run.Tap(Hub + "CenterAnchor/CutsceneScreen(Clone)/skipButton");
+		return grind;
+	}
+
 	/// <summary>
 	/// C2: a grind mission won through the fire button plays its closing cutscene on the way home
 	/// (after its intro, skipped), marked shown in the profile; the map comes after it.
@@ -94,17 +108,29 @@ public class FrontEnd2Tests
 	{
 		using (GameRun run = new GameRun("PastTutorial"))
 		{
-			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
-			OpenMap(run);
-			run.Tap(Map + "Center/Map/MapIcon_Grind(Clone)");
-			MissionData grind = run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission;
-			run.Tap(Map + "TopRight/InfoPanel/Play/PlayButton");
-			run.RunUntil(() => ((CutsceneScreen)Main.Instance.Nui.screen).IsPlaying(), "the intro cutscene");
-			run.Tap(Hub + "CenterAnchor/CutsceneScreen(Clone)/skipButton");
+			MissionData grind = PlayTheGrind(run);
 			WinTheMission(run);
 			run.RunUntil(() => Main.Instance.Nui.screen is CutsceneScreen, "the closing cutscene");
 			run.RunUntil(() => Main.Instance.Nui.screen is MissionsScreen, "the map after the cutscene");
 			Assert.Equal(new string[] { grind.preBookend, grind.postBookend }, Main.Instance.PlayerInfo.missions.GetCutscenesShown());
+		}
+	}
+
+	/// <summary>
+	/// C4: the grind's first-time tip, left open under the map's Play and the skipped intro, closed
+	/// once the mission's level is in (before its scene has the camera) shows the HUD, which runs
+	/// on without a script throwing until the first wave.
+	/// </summary>
+	[Fact]
+	public void TheGrindTipClosedAsTheMissionLoadsLeavesTheHudRunning()
+	{
+		using (GameRun run = new GameRun("PastTutorial"))
+		{
+			PlayTheGrind(run);
+			run.RunUntil(() => Scene.Exists(), "the mission's scene");
+			run.Tap(Briefing);
+			run.Find(Hub + "HudScreen(Clone)");
+			run.RunUntil(() => Scene.Player != null && Scene.Enemies.Count > 0, "the mission's first wave", 6000);
 		}
 	}
 
