@@ -109,14 +109,15 @@ namespace UnityEngine
 	//
 	//   layer <name>
 	//   state <name> [tag <tag>] [length <seconds, default 1>] [turn <degrees the root turns about
-	//       the up axis over the state's length>] [event <normalized time> <function>]...
+	//       the up axis over the state's length>] [event <normalized time> <function>[(<string>)]]...
 	//   <from state, or any> -> <to state> [when <condition>, ...] [exit [<normalized time, default 1>]]
 	//       [name <user name>] [duration <seconds, default 0.1>]
 	//
 	// A condition is <parameter> (a true bool or a set trigger, which the transition uses up),
 	// !<parameter>, or <parameter> <op> <number> with op one of < > == !=. A state's event is the
 	// clip's animation event: when the state's time passes it, the function is called on the
-	// Animator's object (as SendMessage does, no receiver needed).
+	// Animator's object (as SendMessage does, no receiver needed), with the event's string
+	// parameter when one is written in parentheses.
 	public class RuntimeAnimatorController : Object
 	{
 		internal sealed class State
@@ -624,7 +625,8 @@ namespace UnityEngine
 				animator.Evaluate(deltaTime);
 				foreach (string function in animator.m_Events.ToArray())
 				{
-					go.SendMessage(function, SendMessageOptions.DontRequireReceiver);
+					int open = function.IndexOf('(');
+					go.SendMessage(open < 0 ? function : function.Substring(0, open), open < 0 ? null : function.Substring(open + 1).TrimEnd(')'), SendMessageOptions.DontRequireReceiver);
 				}
 				animator.m_Events.Clear();
 				animator.Pose();
