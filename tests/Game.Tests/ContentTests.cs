@@ -201,13 +201,19 @@ public class ContentTests
 		File.WriteAllText(Path.Combine(root, "manifest_version.json"), "{\"version\": " + version + ", \"time\": 0, \"bundle_version\": \"3.0.0\"}");
 	}
 
-	// Puts config_core with a start balance of 1234 on the server as the given version, with its
-	// manifest entry (digest and size of the new file).
+	// Puts config_core with a start balance of 1234 on the server as the given version.
 	private static void ChangeStartSoft(CacheManifest manifest, string root, int version)
+	{
+		ChangeConfigCore(manifest, root, version, CommonEntry, text => text.Replace("startSoft=\"1000\"", "startSoft=\"1234\""));
+	}
+
+	// Puts config_core with one of its files changed on the server as the given version, with its
+	// manifest entry (digest and size of the new file).
+	private static void ChangeConfigCore(CacheManifest manifest, string root, int version, string entry, Func<string, string> change)
 	{
 		string files = Path.Combine(root, "files", "bundles", "local");
 		byte[] packed = GameRun.ChangeEntry(File.ReadAllBytes(Path.Combine(files, "config_core_v1.zip")), "config_core.bundle",
-			inner => GameRun.ChangeEntry(inner, CommonEntry, data => Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(data).Replace("startSoft=\"1000\"", "startSoft=\"1234\""))));
+			inner => GameRun.ChangeEntry(inner, entry, data => Encoding.UTF8.GetBytes(change(Encoding.UTF8.GetString(data)))));
 		File.WriteAllBytes(Path.Combine(files, "config_core_v" + version + ".zip"), packed);
 		manifest.AddFileInfo(new FileInfoInManifest("bundles/local/config_core.zip", GameRun.Digest(packed), version, 0, packed.Length));
 	}
