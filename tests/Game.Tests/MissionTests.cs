@@ -18,11 +18,11 @@ public class MissionTests
 
 	private const string PauseMenu = Hub + "PausePopup/SettingsContainer/PauseScreen(Clone)/Right/";
 
-	// Boots to the home hub, plays Mission01 from the map and reads the briefing the story mission
-	// opens with, then the game runs on.
-	internal static GameRun PlayMission01()
+	// Boots to the home hub (profile PastTutorial, unless a run is given), plays Mission01 from the
+	// map and reads the briefing the story mission opens with, then the game runs on.
+	internal static GameRun PlayMission01(GameRun run = null)
 	{
-		GameRun run = new GameRun("PastTutorial");
+		run = run ?? new GameRun("PastTutorial");
 		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
 		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
 		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");

@@ -302,12 +302,16 @@ public class ShopTests
 		}
 	}
 
+	private const string HeroHud = Hub + "HudScreenArnold(Clone)/";
+
 	/// <summary>
 	/// The second hero's pack is sold through the store too: a purchase the store completes gives
-	/// and dresses the hero's costume (the bought popup), and the next start reaches home.
+	/// and dresses the hero's costume (the bought popup), and the next start reaches home. Mission01
+	/// played in the costume opens the hero's HUD, whose side bar's arrows play as the hero covers
+	/// out to fire; held fire wins it and the game goes home.
 	/// </summary>
 	[Fact]
-	public void TheHerosPackIsBoughtThroughTheStoreAndItsCostumeStartsHome()
+	public void TheHerosPackIsBoughtThroughTheStoreAndItsCostumeStartsHomeAndWinsAMission()
 	{
 		using (GameRun run = SuitPack("PACK_ARNOLD_01"))
 		{
@@ -320,6 +324,17 @@ public class ShopTests
 			Assert.True(run.Restart());
 			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
 			Assert.Equal("Arnold_Level1", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
+
+			MissionTests.PlayMission01(run);
+			run.RunUntil(() => Scene.Player != null && Scene.Enemies.Count > 0, "the first wave");
+			GameObject fire = run.Find(HeroHud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => run.Find(HeroHud + "Left/SideBarLeft/SideBarLeftArrow1").GetComponent<UIAnimation>().isPlaying, "the side bar's arrows");
+			run.RunUntil(() => GameObject.Find(Hub + "MissionFinalPopup(Clone)/All/OkButton") != null, "the mission's end", 4000);
+			fire.SendMessage("OnPress", false);
+			Assert.Equal(Mission1.ExitReason.Success, Main.Instance.AppGame.lastMissionReward.reason);
+			run.Tap(Hub + "MissionFinalPopup(Clone)/All/OkButton");
+			run.RunUntil(MissionTests.AtHome, "the Home scene's game mode");
 		}
 	}
 
