@@ -14,19 +14,14 @@ public class MeleeTests
 
 	private const string Map = Hub + "MissionsScreen(Clone)/";
 
-	// Home, the map's limited-time icon, (its first challenge tab,) its rare tab and Play, the
-	// briefing closed.
-	private static GameRun PlayTheRareMission(bool challengeFirst = false)
+	// Home, the map's limited-time icon, its rare tab and Play, the briefing closed.
+	private static GameRun PlayTheRareMission()
 	{
 		GameRun run = new GameRun("PastTutorial");
 		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && Util.IsServerTimeAvailable(), "the home screen with the server's time");
 		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
 		run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
 		run.Tap(Map + "Center/Map/MapIcon_LTM(Clone)");
-		if (challengeFirst)
-		{
-			run.Tap(Map + "TopRight/LTMPanel/ChallengeButton1");
-		}
 		run.Tap(Map + "TopRight/LTMPanel/RareButton");
 		Assert.Equal("LTM_RARE_01", run.Find(Map + "TopRight/LTMPanel").GetComponent<LTMInfoPanel>().SelectedMission.id);
 		run.Tap(Map + "TopRight/LTMPanel/Play/PlayButton");
@@ -64,21 +59,21 @@ public class MeleeTests
 	}
 
 	/// <summary>
-	/// A walker that the fire button leaves alive (the challenge tab looked at first) strikes from
-	/// its cover by the player: the player held in first person with an empty clip is not left
-	/// there, the melee ends with the mission.
+	/// A walker that the player leaves alive (the fire button not pressed) strikes from its cover
+	/// by the player until the player is killed: the melee ends with the player's death, out of
+	/// the camera's hands, and the mission is lost.
 	/// </summary>
 	[Fact]
 	public void AMeleeWalkerLeftAliveStrikesUntilTheMeleeEnds()
 	{
-		using (GameRun run = PlayTheRareMission(true))
+		using (GameRun run = PlayTheRareMission())
 		{
 			run.RunUntil(() => Scene.Exists() && Scene.Player != null && Scene.Player.IsFirstPerson, "the player's melee in first person");
 			Player player = Scene.Player;
-			run.Find(Hud + "BottomRight/FireButton").SendMessage("OnPress", true);
 			run.RunUntil(() => Main.Instance.AppGame.lastMissionReward != null, "the mission's end");
+			Assert.Equal(Mission1.ExitReason.FailurePlayerKilled, Main.Instance.AppGame.lastMissionReward.reason);
 			Assert.False(player.IsInMelee);
-			Assert.Contains(Main.Instance.AppGame.lastMissionReward.reason, new[] { Mission1.ExitReason.Success, Mission1.ExitReason.FailurePlayerKilled });
+			Assert.NotEqual(Scene.Camera.transform, player.transform.parent);
 		}
 	}
 }
