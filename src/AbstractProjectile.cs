@@ -301,7 +301,7 @@ public class AbstractProjectile : MonoBehaviourExt
         } // end if
 
         // Fast collision detection again, but using velocity predictions.
-        if (Active && prevColl > _numCollisions && Vector3.Dot(_rigidbody.velocity, _prevVel) < 0)
+        if (Active && prevColl == _numCollisions && Vector3.Dot(_rigidbody.velocity, _prevVel) < 0)
         {
             // Casts backwards from the current position along the reversed velocity.
             Ray ray = new Ray(transform.position, -_rigidbody.velocity.normalized);
