@@ -102,12 +102,12 @@ public class App : MonoBehaviour
         Debug.Log( "Social authentication: " + success );
     }
 
-    void OnApplicationPause()
+    void OnApplicationPause( bool pauseStatus )
     {
-        // Pause state is tracked by toggling rather than from the pause argument. This assumes
-        // pause and resume calls always alternate; a repeated call in the same direction inverts
-        // every later suspend and restore.
-        _suspended = !_suspended;
+        // Pause state is taken from the pause argument. A repeated call in the same direction,
+        // such as the not-paused call at startup, is ignored.
+        if( _suspended == pauseStatus ) return;
+        _suspended = pauseStatus;
 
         // Notifications are cleared on both suspend and resume. On suspend this runs before
         // OnSuspend schedules new ones, so the old ones are gone first.
