@@ -281,9 +281,9 @@ public class AppGame
     {
         if ( Mission.IsSuccess( reason ) || Mission.IsFailure( reason ) )
         {
-            // A reward is built only for success or failure exits. It uses the stored last mission
-            // and difficulty, not the parameters passed in.
-            this.lastMissionReward = new MissionReward( reason, this.lastMission, this.lastDifficulty );
+            // A reward is built only for success or failure exits. It uses the mission and
+            // difficulty passed in.
+            this.lastMissionReward = new MissionReward( reason, mission, difficulty );
         }
         else
         {
