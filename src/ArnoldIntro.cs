@@ -52,7 +52,7 @@ public class ArnoldIntro : MonoBehaviour
             if (mRocket != null && mTarget != null)
                 UpdateRocket(deltaTime);
 
-            if (!mControllerChanged)
+            if (!mControllerChanged && mArnoldControllerResource != null)
             {
                 foreach (Character chara in Scene.Friends) 
                 {
