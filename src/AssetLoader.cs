@@ -199,10 +199,11 @@ public class AssetLoader : MonoBehaviour
 			yield return null;
 		}
 
-		// Another load may have finished while waiting; that path calls onComplete without adding
-		// a reference for this handle.
+		// Another load may have finished while waiting; that path adds a reference for this handle
+		// and calls onComplete.
 		if (mAssetBundleDataByBundleName.ContainsKey(bundleName))
 		{
+			bundleHandle.AddRef(mAssetBundleDataByBundleName[bundleName]);
 			onComplete();
 			yield break;
 		}
