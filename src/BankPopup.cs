@@ -134,6 +134,7 @@ public class BankPopup : NUIPopup {
 
 	private void Populate() {
 		Clear();
+		_selectedPlate = null;
         // The shared subscription list is rebuilt on every populate, so it holds only the
         // duplicates currently shown.
         ShopData.m_subList.Clear();
