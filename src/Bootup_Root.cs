@@ -410,7 +410,7 @@ public class Bootup_Root : MonoBehaviour {
 		string currentVersion = HdBuildInfo.kVersion.Replace(".", string.Empty);
 		System.Int32 currentVer = int.Parse(currentVersion);
 
-		Main.Instance.IsVersionUptoDate = (storeVersion == currentVer);
+		Main.Instance.IsVersionUptoDate = (currentVer >= storeVersion);
 		sUseCloudFront = Main.Instance.Settings.GetBool("use_cloud_front").Value;
 
 		if(Main.Instance.IsVersionUptoDate)

@@ -32,7 +32,7 @@ public static class ForcedUpdate
 	}
 
 	/// <summary>
-	/// True when this build is not the version the settings require.
+	/// True when this build is older than the version the settings require.
 	/// </summary>
 	public static bool NeedToUpdate()
 	{
