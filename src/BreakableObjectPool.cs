@@ -70,7 +70,13 @@ using UnityEngine;
 
                 // With a maximum of 0 and no instances, the assert fires before indexing at -1.
                 HdDebug.Assert(mInstances.Count > 0, string.Format("No instances for {0}", enemyData.name));
-                return mInstances[mInstances.Count-1].lodObject;
+                LODObject oldest = mInstances[mInstances.Count-1];
+                oldest.lodObject.transform.position = position;
+                oldest.lodObject.transform.rotation = quaternion;
+                oldest.ResetRagDoll();
+                // Deactivated so that the caller's activation restarts its timer and material.
+                oldest.lodObject.SetActive(false);
+                return oldest.lodObject;
             }
 
             /// <summary>
