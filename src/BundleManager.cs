@@ -173,7 +173,7 @@ public class HdBundleMapData
 	public	string	GetBundlePath( string bundleName )
 	{
 		string bundlePath = null;
-		if( !mBundlePathDict.TryGetValue(bundleName, out bundlePath ) )
+		if( !mBundlePathDict.TryGetValue(bundleName.ToLower(), out bundlePath ) )
 		{
 			return null;
 		}
@@ -269,7 +269,7 @@ public class HdBundleMapData
 		foreach( KeyValuePair<string, System.Object> entry in paths ) 
 		{
 			// There is no duplicate check here, so the same lower-cased bundle name twice makes
-			// Add throw. Lookups in GetBundlePath do not lower-case the name.
+			// Add throw. Lookups in GetBundlePath lower-case the name.
 			mBundlePathDict.Add( entry.Key.ToLower(), entry.Value.ToString() );
 		}
 		
