@@ -95,6 +95,7 @@ public class TimeControl {
 		set {
 			_physicsFixedTimestep = value;
 			_updateScale = true;
+			_updateFixedDeltaTime = true;
 		}
 	}
 
@@ -712,6 +713,14 @@ public class CameraFollower : MonoBehaviourExt
 		}
 	}
 
+	private void OnDestroy()
+	{
+		if (_hasRegisteredInCamera && Main.Exists && Main.Instance.Events != null)
+		{
+			Main.Instance.Events.onCameraLateUpdate -= this.OnLateUpdate;
+		}
+	}
+
 	private void OnLateUpdate()
 	{
 		if(FollowTarget == null)
@@ -915,9 +924,6 @@ public class CameraPathBehaviour
 		System.Action callback = m_camPathFinishedCallback;
 		m_camPathFinishedCallback = null; // Clear callback in case Stop is called when Update calls the callback
 
-		if (callback != null)
-			callback();
-
 		m_blendingIntoCamPath = false;
 
 		if (m_camPath != null) {
@@ -931,6 +937,9 @@ public class CameraPathBehaviour
 		}
 		
 		Scene.Camera.OnCameraPathEnded();
+
+		if (callback != null)
+			callback();
 	}
 }
 public abstract class CharacterCamera : MonoBehaviour
