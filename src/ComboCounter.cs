@@ -40,6 +40,10 @@ public class ComboCounter : MonoBehaviour
 	{
 		if ( !timer.IsRunning() )
 			counter = 0;
+	}
+
+	void OnGUI()
+	{
 		if ( counter > 0 )
 		{
 			// Bar of up to 20 stars for the time left. Example: progress 0.5 shows 10.
