@@ -50,6 +50,7 @@ public class CostumePackShopItem : PackShopItem
         {
             if (this.id != costumePackItems[i].id &&
                 !costumePackItems[i].IsHavingUniqueShopItem() &&
+                costumePackItems[i].DeafultIAP != null && this.DeafultIAP != null &&
                 costumePackItems[i].DeafultIAP.defaultPrice < this.DeafultIAP.defaultPrice)
             {
                 // When this pack has a variant, only cheaper packs in the active A/B variant are
