@@ -62,7 +62,7 @@ public class Cover : Locator
 
   public bool IsFullyBroken()
   {
-    return destructibles.Count == 0;
+    return GetDestructibles().Count == 0;
   }
 
   public void SetNavMeshObstaclesStatus(bool enabled)
@@ -399,7 +399,8 @@ public class Cover : Locator
   public void OnInstantlyDestroyed(Destructible destructible)
   {
     // destructibles is null for uncovered points.
-    destructibles.Remove(destructible);
+    if (destructibles != null)
+      destructibles.Remove(destructible);
   }
 
   //---
