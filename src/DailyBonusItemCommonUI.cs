@@ -246,9 +246,9 @@ public class DailyBonusItemCommonUI : MonoBehaviour
             }
         }
 
-        // The count is used in the caption even when it is zero, for example "0 <parts of>", with
-        // the weapon name as the second line.
-        _rewardText1 = String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of"));
+        // A positive count is used in the caption, for example "3 <parts of>", with the weapon
+        // name as the second line. A zero count grants the whole item, so only the name is shown.
+        _rewardText1 = rewardData.rewardCount > 0 ? String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of")) : String.Empty;
         _rewardText2 = mWeaponNameText.text;
     }
     private void SetCostumeReward(DailyBonusData rewardData)
@@ -271,7 +271,7 @@ public class DailyBonusItemCommonUI : MonoBehaviour
             }
         }
 
-        _rewardText1 = String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of"));
+        _rewardText1 = rewardData.rewardCount > 0 ? String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of")) : String.Empty;
         _rewardText2 = mConsumableText.text;
         // The amount label is cleared because a costume shows its count on the parts badge
         // instead.
@@ -296,7 +296,7 @@ public class DailyBonusItemCommonUI : MonoBehaviour
                 mPartsCount.text = "x" + rewardData.rewardCount.ToString();
             }
         }
-        _rewardText1 = String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of"));
+        _rewardText1 = rewardData.rewardCount > 0 ? String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of")) : String.Empty;
         _rewardText2 = mConsumableText.text;
         mConsumableAmount.text = String.Empty;
     }
