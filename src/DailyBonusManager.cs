@@ -43,7 +43,10 @@ public class DailyBonusManager : MonoBehaviour
 
     void OnDestroy()
     {
-        sInstance = null;
+        if (sInstance == this)
+        {
+            sInstance = null;
+        }
     }
 
     public bool CheckForDailyBonus()
