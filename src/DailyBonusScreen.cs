@@ -68,6 +68,7 @@ public sealed class DailyBonusScreen : BaseHomeScreen
         // Remembers whether the shop overlay was already hidden, so that closing this screen only
         // restores the overlay if it had been visible.
         ShopOverlay shopOverlay = Main.Instance.Nui.ShopOverlayScreen;
+        _ShowShopOverlayAfterClose = true;
         if(shopOverlay != null && !shopOverlay.gameObject.activeSelf)
         {
             _ShowShopOverlayAfterClose = false;
@@ -279,11 +280,11 @@ public sealed class DailyBonusScreen : BaseHomeScreen
             System.DateTime expiryDate = lastRewaredDate + addThisTime;
             System.TimeSpan remainingRewardTime = expiryDate - currentDate;
             string timerText;
-            // The remaining time is turned into a DateTime only to format it as
-            // hours:minutes:seconds. "H" wraps every 24 hours and cannot show days, and a negative
-            // span makes the DateTime constructor throw.
-            System.DateTime remainingDate = new System.DateTime(remainingRewardTime.Ticks);
-            timerText = remainingDate.ToString("H:mm:ss");
+            // The remaining time is formatted as total hours:minutes:seconds, and a negative
+            // span is shown as zero.
+            if (remainingRewardTime < System.TimeSpan.Zero)
+                remainingRewardTime = System.TimeSpan.Zero;
+            timerText = string.Format("{0}:{1:00}:{2:00}", (int)remainingRewardTime.TotalHours, remainingRewardTime.Minutes, remainingRewardTime.Seconds);
             mTimer.text = timerText;
             
             isRewardItemActivated = false;
