@@ -252,7 +252,7 @@ public partial class Data
 	/// </summary>
 	private void ChackForEnergyRequirement(Dictionary<string, MissionData> _missions)
 	{
-		if (Main.Instance.Data.common == null || Main.Instance.Data.common.enabledEnergy)
+		if (_missions == null || Main.Instance.Data.common == null || Main.Instance.Data.common.enabledEnergy)
 		{
 			return;
 		}
@@ -789,9 +789,9 @@ public partial class Data
 		// A null or empty entityId refreshes every weapon, every costume and the player stats.
 		bool refreshAll = String.IsNullOrEmpty(entityId);
 
-		// A weapon id is looked up in weapons and throws if absent, so a costume id or
-		// StatsEntityId passed here would fail before the costume and stats branches are reached.
-		string weaponTreeId = String.IsNullOrEmpty(entityId) ? null : Main.Instance.Data.weapons[entityId].upgradeTreeId;
+		// A weapon id is looked up in weapons; a costume id or StatsEntityId gives no weapon tree
+		// and goes on to the costume and stats branches.
+		string weaponTreeId = String.IsNullOrEmpty(entityId) || !Main.Instance.Data.weapons.ContainsKey(entityId) ? null : Main.Instance.Data.weapons[entityId].upgradeTreeId;
 
 		foreach (KeyValuePair<string, WeaponData> weaponKVP in weapons)
 		{
@@ -1113,11 +1113,12 @@ public partial class Data
 		// Reset before summing, so the health bonus reflects only the current contents of the
 		// stats tree.
 		healthUpgradesTotalBonus = 0;
+		suitBTNodesCount = 0;
 
 		foreach (UpgradeTreeData.NodeData node in statsTree.GetAllNodes())
 		{
-			// suitBTNodesCount is never reset here, so each refresh adds the stats tree's
-			// break-through nodes again and healthTotalBonus grows with every call.
+			// suitBTNodesCount is reset above, so it counts the stats tree's break-through nodes
+			// once per refresh.
 			if(node.GetUpgradeType() == UpgradeTreeData.UpgradeType.BreakThrough)
 			{
 				++suitBTNodesCount;
