@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Reflection;
@@ -68,9 +69,9 @@ public class DataLoader
 
                     if ( fieldInfo.FieldType == typeof( float ) )
                     {
-                        // Parsing uses the current culture and throws on bad text, which aborts
+                        // Parsing uses the invariant culture and throws on bad text, which aborts
                         // the whole load.
-                        fieldInfo.SetValue( item, float.Parse( data ) );
+                        fieldInfo.SetValue( item, float.Parse( data, CultureInfo.InvariantCulture ) );
                     }
                     else if ( fieldInfo.FieldType == typeof( string ) )
                     {
@@ -78,19 +79,19 @@ public class DataLoader
                     }
                     else if ( fieldInfo.FieldType == typeof( int ) )
                     {
-                        fieldInfo.SetValue( item, int.Parse( data ) );
+                        fieldInfo.SetValue( item, int.Parse( data, CultureInfo.InvariantCulture ) );
                     }
                     else if ( fieldInfo.FieldType == typeof( long ) )
                     {
-                        fieldInfo.SetValue( item, long.Parse( data ) );
+                        fieldInfo.SetValue( item, long.Parse( data, CultureInfo.InvariantCulture ) );
                     }
                     else if ( fieldInfo.FieldType == typeof( decimal ) )
                     {
-                        fieldInfo.SetValue( item, decimal.Parse( data ) );
+                        fieldInfo.SetValue( item, decimal.Parse( data, CultureInfo.InvariantCulture ) );
                     }
                     else if ( fieldInfo.FieldType == typeof( double ) )
                     {
-                        fieldInfo.SetValue( item, double.Parse( data ) );
+                        fieldInfo.SetValue( item, double.Parse( data, CultureInfo.InvariantCulture ) );
                     }
                     else if ( fieldInfo.FieldType == typeof( bool ) )
                     {
