@@ -116,7 +116,7 @@ public class DebugLog : Singleton<DebugLog>
             InternalPrint(logDebugType, logString, false);
         }
         
-        if (type == LogType.Assert || type == LogType.Error || type == LogType.Exception)
+        if (type == LogType.Assert || type == LogType.Exception)
         {
             Application.Quit();
         }
