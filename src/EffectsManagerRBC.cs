@@ -1127,7 +1127,6 @@ public class EffectsManagerRBC : MonoBehaviour
         PlayCachedSound("Gre_explosion", position);
     }
 
-    private List<int> _decalIndexBuffer = new List<int>();
     /// <summary>
     /// Decals found directly under a child are returned to the cache. Children that are not decals
     /// are searched recursively, so decals on any descendant are freed too.
@@ -1136,20 +1135,25 @@ public class EffectsManagerRBC : MonoBehaviour
     {
         int childCount = parent.transform.childCount;
         // get indices of the decals
-        _decalIndexBuffer.Clear();
+        List<int> decalIndexBuffer = new List<int>();
         for (int i = 0; i < childCount; i++)
         {
             GameObject child = parent.transform.GetChild(i).gameObject;
             int decalIndex = GetDecalIndex(child);
             if (decalIndex >= 0)
-                _decalIndexBuffer.Add(decalIndex);
+                decalIndexBuffer.Add(decalIndex);
             else
                 HideDecals(child);
         }
 
         // free the decals
-        foreach (int decalIndex in _decalIndexBuffer)
+        foreach (int decalIndex in decalIndexBuffer)
+        {
             ReuseDecal(_decals[decalIndex].prefab, _decals[decalIndex].gameObject);
+            _decals[decalIndex].prefab = null;
+            _decals[decalIndex].gameObject = null;
+            _decals[decalIndex].exclusive = false;
+        }
     }
 
     public void Kill(Rigidbody body, Action<Rigidbody> callback)
