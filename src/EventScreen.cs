@@ -188,9 +188,22 @@ public class EventScreen : BaseHomeScreen
 			Util.SetLocal(_finalMissionRewardPlate.cachedTransform, 175f, -250f, 0f);
 			_finalMissionRewardPlate.Init(missionReward, true);
 		}
-		// The array has one entry per event mission but its elements stay null here; Update,
+		// The array has one entry per event mission, each a clone of the template; Update,
 		// CorrectDragInput and OnDeactivate all read through them.
 		_missionRewardItems = new MissionRewardItem[enumerable.Count()];
+		int slotIndex = 0;
+		bool reachedCurrent = false;
+		foreach (MissionData eventMission in enumerable)
+		{
+			bool isCurrentSlot = eventMission == _mission;
+			if (isCurrentSlot)
+			{
+				reachedCurrent = true;
+			}
+			_missionRewardItems[slotIndex] = new MissionRewardItem(_missionRewardItemTemplate);
+			_missionRewardItems[slotIndex].Init(slotIndex, new MissionReward(Mission1.ExitReason.Success, eventMission, Mission.Difficulty.Easy), !reachedCurrent, isCurrentSlot, slotIndex == _missionRewardItems.Length - 1);
+			slotIndex++;
+		}
 		_firstTimeMode = false;
 		if (_firstTimeMode)
 		{
