@@ -16,12 +16,12 @@ public static class EventUtils
 	}
 
 	/// <summary>
-	/// Returns null for a null list. Otherwise picks at random, either from the whole list or only
+	/// Returns null for a null or empty list. Otherwise picks at random, either from the whole list or only
 	/// from locators whose Stage equals the current mission stage.
 	/// </summary>
 	public static T GetRandomLocator<T>(List<T> list, bool useGlobalTags) where T : Locator
 	{
-		if (list == null)
+		if (list == null || list.Count == 0)
 		{
 			return null;
 		}
@@ -50,8 +50,11 @@ public static class EventUtils
 			ms_idBuffer[numOfValidPos++] = i;
 		}
 
-		// With no locators on the current stage, numOfValidPos is 0, so Range returns 0 and reads
-		// a leftover buffer entry.
+		// With no locators on the current stage there is nothing to pick from.
+		if (numOfValidPos == 0)
+		{
+			return null;
+		}
 		int randomid = UnityEngine.Random.Range(0, numOfValidPos);
 		int index = ms_idBuffer[randomid];
 
