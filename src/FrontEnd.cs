@@ -302,7 +302,7 @@ public class FrontEnd : GameMode
 			playerStorePath = "PlayerArnoldStoreController";
 			controllerPath = string.Format("BundleData/Animations/Controllers/{0}/{0}.prefab", playerStorePath);
 			BundleHandle handle2 = new BundleHandle(playerStorePath);
-			BundleManager.Instance.LoadAssetAsync(controllerPath, OnStoreAssetLoaded, handle, BundleJob.AssetType.Anim);
+			BundleManager.Instance.LoadAssetAsync(controllerPath, OnStoreAssetLoaded, handle2, BundleJob.AssetType.Anim);
 			mBundleHandleDict.Add(playerStorePath, handle2);
 		}
 
