@@ -977,12 +977,12 @@ public static class GameAnalytics
             int currentsStep = Main.Instance.PlayerInfo.statistics.globalStatistics.lastTutorialStepId;
             string currentFullStep = currentsStep.ToString("D3");
             // Ids of 100 and up stand for steps after PacksPopUpTutorialStart. They are decoded
-            // here as start plus (id - 100).
+            // here as start plus 1 plus (id - 100).
             if (Main.Instance.PlayerInfo.statistics.globalStatistics.lastTutorialStepId >= 100)
             {
                 int start = (int)Tutorial.Step.PacksPopUpTutorialStart;
                 int step = Main.Instance.PlayerInfo.statistics.globalStatistics.lastTutorialStepId - 100;
-                currentsStep = start + step;
+                currentsStep = start + 1 + step;
             }
 
             Tutorial.Step currStep = currentsStep.intToEnum<Tutorial.Step>();
