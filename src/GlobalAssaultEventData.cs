@@ -158,13 +158,13 @@ public class GlobalAssaultEventData : BaseDataWithDLC
     }
 
     /// <summary>
-    /// Dates are parsed with the current culture and converted to UTC.
+    /// Dates are parsed with the invariant culture and converted to UTC.
     /// </summary>
     public void updateDateData()
     {
         DateTimeStyles dateTimeStyle = DateTimeStyles.AdjustToUniversal;
-        this._startDate = DateTime.Parse(this.startDate, null, dateTimeStyle);
-        this._endDate = DateTime.Parse(this.endDate, null, dateTimeStyle);
+        this._startDate = DateTime.Parse(this.startDate, CultureInfo.InvariantCulture, dateTimeStyle);
+        this._endDate = DateTime.Parse(this.endDate, CultureInfo.InvariantCulture, dateTimeStyle);
     }
 
     public DateTime StartDate
