@@ -27,7 +27,7 @@ public class GlobalFog : MonoBehaviour
 		}
 		// Seeds the cache with values that differ from the current settings, so the first
 		// LateUpdate pushes every fog value. Example: fogEndDistance 50 is cached as -50.
-		_lastFogColor = Color.white - RenderSettings.fogColor;
+		_lastFogColor = new Color(float.NaN, float.NaN, float.NaN, float.NaN);
 		_lastFogDistance = 0f - RenderSettings.fogEndDistance;
 	}
 
