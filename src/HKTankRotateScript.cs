@@ -50,15 +50,15 @@ public class HKTankRotateScript : MonoBehaviour
 		for (int i = 0; i < (int)transformArray.Length; i++)
 		{
 			Transform transform = transformArray[i];
-			// Rotate adds to the current rotation, so each frame turns the wheel by the
-			// accumulated angle, not by this frame's step.
-			transform.Rotate(single3 * transform.right, this.mSmallAngle, Space.World);
+			// Rotate adds to the current rotation, so each frame turns the wheel by
+			// this frame's step.
+			transform.Rotate(single3 * transform.right, single2, Space.World);
 		}
 		Transform[] transformArray1 = this.m_bigWheels;
 		for (int j = 0; j < (int)transformArray1.Length; j++)
 		{
 			Transform transform1 = transformArray1[j];
-			transform1.Rotate(single3 * transform1.right, this.mBigAngle, Space.World);
+			transform1.Rotate(single3 * transform1.right, single1, Space.World);
 		}
 		// Track scroll follows the big wheel's step, scaled by 1.03/100, so about 99.6 degrees
 		// adds roughly 1.03 to the offset. It is kept below 2.
