@@ -49,18 +49,18 @@ public class HdFadeInOut : MonoBehaviour
 	
 	public void Update()
 	{
-		// Dividing by timeScale undoes game-time scaling, so a fade runs in real seconds even when
-		// the game is slowed. A timeScale of zero would divide by zero.
-		float deltaTime = Time.deltaTime * 1.0f / Time.timeScale;
+		// Unscaled frame time ignores game-time scaling, so a fade runs in real seconds even when
+		// the game is slowed or paused.
+		float deltaTime = Time.unscaledDeltaTime;
 		if (mCurrentScreenOverlayColor != mTargetScreenOverlayColor)
 		{
 			if (mSprite != null)
 			{
 				mSprite.enabled = true;
 			}
-			// Snaps to the target once the remaining alpha gap is smaller than this frame's step.
-			// Only alpha is compared, so the step size must be driven by alpha.
-			if (Mathf.Abs(mCurrentScreenOverlayColor.a - mTargetScreenOverlayColor.a) < Mathf.Abs(mDeltaColor.a) * deltaTime)
+			// Snaps to the target once the remaining gap is smaller than this frame's step: the
+			// largest channel gap is compared against the largest channel step.
+			if (MaxChannel(mTargetScreenOverlayColor - mCurrentScreenOverlayColor) < MaxChannel(mDeltaColor) * deltaTime)
 			{
 				mCurrentScreenOverlayColor = mTargetScreenOverlayColor;
 				SetScreenOverlayColor(mCurrentScreenOverlayColor);
@@ -140,6 +140,11 @@ public class HdFadeInOut : MonoBehaviour
 		CreateFadeInSprite();		
 	}
 	
+	private static float MaxChannel(Color c)
+	{
+		return Mathf.Max(Mathf.Max(Mathf.Abs(c.r), Mathf.Abs(c.g)), Mathf.Max(Mathf.Abs(c.b), Mathf.Abs(c.a)));
+	}
+	
 	private void OnFadeComplete()
 	{
 		setIdle();
@@ -171,13 +176,13 @@ public class HdFadeInOut : MonoBehaviour
 	{
 		SetScreenOverlayColor(oldColor);
 
-		// A zero or negative duration jumps straight to the end colour. It goes Idle without
-		// calling the finish callback, so that callback stays pending.
+		// A zero or negative duration jumps straight to the end colour, goes Idle and
+		// calls the finish callback.
 		if (fadeDuration <= 0.0f)
 		{
 			SetScreenOverlayColor(newColor); 
 	        mTargetScreenOverlayColor = newColor;
-			mState = eState.Idle;
+			OnFadeComplete();
 		}
 		else
 		{
