@@ -222,6 +222,11 @@ public class HdPen : Locator
             // update corner points 
             mCornerPoints = null;
             HdPenManager.GenerateCornerPoints(gameObject);
+            // rebuild slots at the new location, keeping the characters already placed
+            CharacterPoint[] oldPoints = mCharactersPoints;
+            Init();
+            for (int i = 0; oldPoints != null && i < oldPoints.Length && i < mCharactersPoints.Length; i++)
+                mCharactersPoints[i].Character = oldPoints[i].Character;
         }
     }
 
