@@ -86,7 +86,10 @@ public class HdVersion
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        unchecked
+        {
+            return ((mMajor * 397) ^ mMinor) * 397 ^ mMicro;
+        }
     }
 
     public override string ToString()
@@ -156,10 +159,18 @@ public class HdVersion
     }
     public static bool operator ==(HdVersion left, HdVersion right)
     {
+        if (ReferenceEquals(left, right))
+        {
+            return true;
+        }
+        if ((object)left == null || (object)right == null)
+        {
+            return false;
+        }
         return compare(left, right) == 0;
     }
     public static bool operator !=(HdVersion left, HdVersion right)
     {
-        return compare(left, right) != 0;
+        return !(left == right);
     }
 }
