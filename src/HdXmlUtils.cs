@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Static helpers that read typed values from child elements of an XML node and write them back. A
@@ -29,7 +30,7 @@ public static class HdXmlUtils
     }
 
     /// <summary>
-    /// Returns the first matching child's inner XML. An empty element gives an empty string, not
+    /// Returns the first matching child's inner text. An empty element gives an empty string, not
     /// the default.
     /// </summary>
     public static string GetString(XmlNode node, string key, string defaultValue = null)
@@ -40,9 +41,8 @@ public static class HdXmlUtils
         {
             if (child.Name == key)
             {
-                // InnerXml is returned, so any markup or entity text inside the element comes back
-                // raw rather than decoded.
-                return child.InnerXml;
+                // InnerText is returned, so entity text inside the element comes back decoded.
+                return child.InnerText;
             }
             child = child.NextSibling;
         }
@@ -351,7 +351,7 @@ public static class HdXmlUtils
 
         for (int i = 0; i < numParts; i++)
         {
-            if (float.TryParse(parts[i], out vals[i]) == false)
+            if (float.TryParse(parts[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i]) == false)
             {
                 HdDebug.Assert(false, string.Format("Could not parse float {0}.", parts[i]));
                 return defValue;
@@ -480,7 +480,7 @@ public static class HdXmlUtils
     /// </summary>
     public static XmlNode AddItem(XmlNode parent, XmlDocument xmlDoc, string key, Vector2 val)
     {
-        return AddItem(parent, xmlDoc, key, String.Format("{0}, {1}", val.x, val.y));
+        return AddItem(parent, xmlDoc, key, String.Format(CultureInfo.InvariantCulture, "{0}, {1}", val.x, val.y));
     }
 
     public static XmlNode AddItem(XmlNode parent, XmlDocument xmlDoc, string key, Vector3 val)
