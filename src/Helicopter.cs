@@ -153,7 +153,7 @@ public class Helicopter : Character, IShooter
 			// spiral down. The state duration is reset to 5 every step.
 			this.state.duration = 5f;
 			this._constantForce.relativeTorque = new Vector3(0f, 30f, 0f);
-			this._constantForce.relativeForce = new Vector3(0f, 11f, 0f);
+			this._constantForce.relativeForce = new Vector3(0f, 9f, 0f);
 			this.gameObject.rigidbody.angularDrag = 0.25f;
 			this.gameObject.rigidbody.drag = 1f;
 		}
