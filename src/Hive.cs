@@ -322,8 +322,8 @@ public class Hive
         if(spawn == null)
         {
             // Only spawn points without their own cover list qualify; the mission and enemy mods
-            // then narrow this set. If nothing matches, RandomFrom gets an empty sequence and the
-            // spawn used below has no checked value.
+            // then narrow this set. If nothing matches, no character is spawned and null is
+            // returned.
             IEnumerable<Spawn> all = Singleton<MissionManager>.Instance.CurrentSceneInfo.SpawnPoints.Where(s => s.covers.Count == 0);
 
             // Onslaught missions take precedence over every enemy mod, so a drone or helicopter
@@ -369,6 +369,11 @@ public class Hive
                     all = all.Where(s => s.jump);
                 }
                 else all = all.Where(s => !s.jump && !s.drone && !s.onslaught && !s.chicken && !s.helicopter && !(s is DroneSpawn));
+            }
+
+            if (!all.Any())
+            {
+                return null;
             }
 
             spawn = all.RandomFrom();
