@@ -32,6 +32,7 @@ public class Home : MonoBehaviourExt
 		// character.
 		robocopView.gameObject.SetActive(view == Views.Robocop || view == Views.OnlyBack);
 		robocopView.ShowRobocop(view == Views.Robocop);
+		mapView.gameObject.SetActive(view == Views.Map);
 		// The back panel is only refreshed while the view is active.
 		if (robocopView.gameObject.activeSelf)
 		{
