@@ -610,7 +610,7 @@ public class HomeOverlay : NUIWindow {
 		// Both numbers are floored, so 4.9 of 10 shows 4/10 while the bar shows 0.49.
 		_energyLabel.text = string.Format("{0:0}/{1}", UnityEngine.Mathf.FloorToInt(energy), UnityEngine.Mathf.FloorToInt(maxEnergy));
 		_energyBar.progressValue = energy / maxEnergy;
-		_maxEnergyBar.progressValue = maxEnergy / maxEnergy;
+		_maxEnergyBar.progressValue = maxEnergy / maxPossibleEnergy;
 	}
 
 	private void UpdateEnergyTimerText() {
