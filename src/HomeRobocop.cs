@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -132,7 +133,7 @@ public class HomeRobocop : MonoBehaviour
 			string[] mselected = Util.Split (d.modelGlowColor, new string[] { ","});
 			if (mselected.Length == 4)
 			{
-				Color matSelectedColor = new Color((float)Convert.ToDouble(mselected[0]), (float)Convert.ToDouble(mselected[1]), (float)Convert.ToDouble(mselected[2]), (float)Convert.ToDouble(mselected[3]));
+				Color matSelectedColor = new Color((float)Convert.ToDouble(mselected[0], CultureInfo.InvariantCulture), (float)Convert.ToDouble(mselected[1], CultureInfo.InvariantCulture), (float)Convert.ToDouble(mselected[2], CultureInfo.InvariantCulture), (float)Convert.ToDouble(mselected[3], CultureInfo.InvariantCulture));
 				mat.SetColor("_Color", matSelectedColor);
 				// The shop light takes the weapon's glow color, so the last renderer processed
 				// decides it.
