@@ -692,6 +692,10 @@ public class HomeScreen : BaseHomeScreen
 			List<TierSpenderData> rewardsList = vipEventData.GetAllRewards().Values.ToList();
 			
 			int nextTargetHC = 1;
+			if (rewardsList.Count > 0)
+			{
+				nextTargetHC = Mathf.Max(1, currentHC < rewardsList[0].targetHC ? rewardsList[0].targetHC : rewardsList[rewardsList.Count - 1].targetHC);
+			}
 			// Stops at Count-1 because each step compares tier i with tier i+1. This assumes the
 			// dictionary values come out ordered by ascending targetHC. Example: targets 100, 500
 			// and 1000 with 320 spent give a next target of 500, a bar of 0.64 and 180 to go.
@@ -704,11 +708,11 @@ public class HomeScreen : BaseHomeScreen
 				}
 			}
 			
-			// nextTargetHC starts at 1 so the division never hits zero. If currentHC fits no tier
-			// band, for example below the first target or at or above the last one, the bar shows
-			// currentHC / 1 and the label shows 1 - currentHC.
-			mProgressBar.sliderValue = ((float)currentHC) / nextTargetHC;
-			mHCToReachTarget.text = (nextTargetHC - currentHC). ToString();
+			// nextTargetHC is at least 1 so the division never hits zero. If currentHC fits no tier
+			// band, the first target is used below it and the last target at or above the last one;
+			// the bar is clamped and the label never goes below 0.
+			mProgressBar.sliderValue = Mathf.Clamp01(((float)currentHC) / nextTargetHC);
+			mHCToReachTarget.text = Mathf.Max(0, nextTargetHC - currentHC). ToString();
 			
 			mAuxTextForReward.text = Singleton<HdLocalizationManager>.Instance.Localize("vip_to_reward"); //HC to go to reach next tier !!
 			
@@ -958,7 +962,7 @@ public class HomeScreen : BaseHomeScreen
 			
 			var costumeTree = string.IsNullOrEmpty(costumeData.upgradeTreeId) ? null : Main.Instance.Data.upgradeTrees[costumeData.upgradeTreeId];
 			UpgradeTreeData.NodeData costumeUpgrade = costumeTree == null ? null : costumeTree.GetAvailableForBuyUpgradeNode(costumeData.id);
-			if (costumeUpgrade != null)
+			if (costumeUpgrade != null && costume != null)
 			{
 				show = true;
 				
@@ -1017,7 +1021,7 @@ public class HomeScreen : BaseHomeScreen
 					
 					var weaponTree = Main.Instance.Data.upgradeTrees[weaponData.upgradeTreeId];
 					UpgradeTreeData.NodeData weaponUpgrade = weaponTree == null ? null : weaponTree.GetAvailableForBuyUpgradeNode(weaponData.id);
-					if (weaponUpgrade != null)
+					if (weaponUpgrade != null && weapon != null)
 					{
 						show = true;
 						
