@@ -144,6 +144,8 @@ public class HomeScreenCostume : MonoBehaviour
 				mBundleHandleDict.Remove(filePath);
 			}
 
+			if(_isLoadingItems == 0 && _currentWeaponData != null)
+				gameObject.SetActive(true);
 			return;
 		}
 
@@ -272,6 +274,8 @@ public class HomeScreenCostume : MonoBehaviour
 				mBundleHandleDict.Remove(filePath);
 			}
 
+			if(_isLoadingItems == 0 && _currentHelmetData != null)
+				gameObject.SetActive(true);
 			return;
 		}
 
