@@ -45,12 +45,14 @@ public class HudDynamics : HudComponent
 
         _initialized = true;
 
-        // Both pulses start hidden and white until a pulse is played.
+        // Both pulses start hidden until a pulse is played; the heart starts in its NORMAL state
+        // colour.
         _pulseHeart.enabled = false;
         _pulseDamage.enabled = false;
 
         _pulseHeart.SetWhite();
         _pulseDamage.SetWhite();
+        _pulseHeart.color = PULSE_NORMAL;
 
         // Needs _hudTouch from Awake, so Init must run after Awake.
         _hudTouch.OnDirectionalZonePressed += OnDirectionalZonePressed;
