@@ -64,6 +64,7 @@ public sealed class HudHealthBar : HudComponent
       // Leaving low health resets the phase so the next blink starts from zero.
       _blinkTime = -Mathf.PI / 2;
       alpha = 1f;
+      Scene.PostEffects.SetLowHealthColorCorrectionFactor(0);
     }
 
     _bar.bar.alpha = alpha;
