@@ -351,9 +351,9 @@ public class HudCrossHair : HudComponent
 
         if (arrowShowTimer > 0.0f)
         {
-            // Dividing by timeScale makes the arrow timer run in real time, so slow motion does
+            // Unscaled time makes the arrow timer run in real time, so slow motion does
             // not keep the arrows up longer.
-            arrowShowTimer -= Time.deltaTime / Time.timeScale;
+            arrowShowTimer -= Time.unscaledDeltaTime;
         }
         else if (arrowShowTimer <= 0.0f)
         {
@@ -553,6 +553,10 @@ public class HudCrossHair : HudComponent
     /// </summary>
     private void AnimateCrossHair() {
         Weapon weapon = _player.inventory.weapon;
+        if (weapon == null)
+        {
+            return;
+        }
 
         // where it starts
         float offsetPixel = Main.Instance.Data.common.crossHairRecoilDistance;
