@@ -109,6 +109,7 @@ public class HudInfo : HudComponent
     // one is passed.
     _killCount.text = string.Format("0 / {0}", goalCount);
 
+    UIUtil.SetActive(_killCountDisplayLabel, true);
     UIUtil.SetActive(_killCount, true);
   }
 
