@@ -380,7 +380,7 @@ public class HudScan : HudComponent
 		var m              = Mathf.Clamp01((distance - ScanDistance0) / (ScanDistance1 - ScanDistance0));
 		var scanTime       = ScanTime0 * (1.00f - m) + ScanTime1 * m;
 
-		if (target is Character)
+		if (target is CharacterData)
 		{
 			// The target is a CharacterData here, because both scan loops and the add handlers
 			// pass CharacterData, and the scanner is bound to its Owner.
@@ -392,9 +392,9 @@ public class HudScan : HudComponent
 
 			// During the tutorial a Chicken target gets a second label that points at its weak
 			// spot.
-			if (Tutorial.IsRunning() && target is Chicken)
+			if (Tutorial.IsRunning() && character is Chicken)
 			{
-				_activeScanners.Add(new WeakSpotScanner(target as Character), GetCachedScanInfo());
+				_activeScanners.Add(new WeakSpotScanner(character), GetCachedScanInfo());
 			}
 		}
 		else if (target is Destructible)
