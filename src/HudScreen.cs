@@ -1529,7 +1529,10 @@ public class HudScreen : NUIScreen
                 UpdateState();
             }
         }
-        SetSecondaryWeaponAmmoText();
+        if (_player.GetCurrentSecondaryWeapon() != null)
+        {
+            SetSecondaryWeaponAmmoText();
+        }
     }
     /// <summary>
     /// A double tap during a switch asks the player to skip one more weapon.
