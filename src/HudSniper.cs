@@ -305,6 +305,7 @@ public class HudSniper : HudComponent
     /// </summary>
     public void SetScopeVisibility (bool visible, WeaponData.AmmoType ammoType)
     {
+        bool wasShown = mCanShowScope;
         mCanShowScope = visible;
         mScopeObject.SetActive(mCanShowScope);
         mBorderObject.SetActive (mCanShowScope);
@@ -328,7 +329,7 @@ public class HudSniper : HudComponent
         
         if (mCanShowScope)
         {
-            if (mAmmoType != ammoType)
+            if (mAmmoType != ammoType || !wasShown)
             {
                 // The cases here must match the BringIn switch below, or the old sight stays up
                 // after a change. Ammo types with no case go to the DU sight.
