@@ -228,7 +228,7 @@ public class HudTouchZone : MonoBehaviour
         }
         else
         {
-            if (_isTapping)
+            if (_isTapping && GetPressDuration () < MaxPressDurationToLookLikeTap)
             {
                 if (onTap != null)
                 {
