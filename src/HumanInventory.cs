@@ -81,8 +81,12 @@ public class HumanInventory
 				}
 				else 
 				{
-					Main.Instance.PlayerInfo.weapons.EquipWeapon(weaponName, costumeData.CostumeType);
-					SetCurrentWeapon(weaponName);
+					WeaponData ownedData = Main.Instance.Data.weapons.ContainsKey(weaponName) ? Main.Instance.Data.weapons[weaponName] : null;
+					if(ownedData != null && ownedData.GetRange() == range)
+					{
+						Main.Instance.PlayerInfo.weapons.EquipWeapon(weaponName, costumeData.CostumeType);
+						SetCurrentWeapon(weaponName);
+					}
 				}
 			}
 		}
@@ -102,7 +106,7 @@ public class HumanInventory
 			{
 				// Shop items are matched by shop id; names without a shop item are looked up in
 				// the weapon data by name.
-				if (item.id == _currentWeapon.data.id) 
+				if (_currentWeapon != null && item.id == _currentWeapon.data.id)
 				{
 					break;
 				}
@@ -111,7 +115,7 @@ public class HumanInventory
 			{
 				WeaponData weaponData = Main.Instance.Data.weapons[weaponName];
 				
-				if(weaponData != null && weaponData.id == _currentWeapon.data.id)
+				if(weaponData != null && _currentWeapon != null && weaponData.id == _currentWeapon.data.id)
 				{
 					break;
 				}
