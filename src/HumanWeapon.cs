@@ -441,6 +441,7 @@ public class HumanWeapon
     if (_weaponModel2)
     {
       UnityEngine.Object.Destroy(_weaponModel2.gameObject);
+      _weaponModel2 = null;
     }
 
     if (_magazineModel1)
