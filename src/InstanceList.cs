@@ -146,7 +146,7 @@ public class InstanceList
             {
                 if (pause == true)
                     particleArray[j].Pause(true);
-                else
+                else if (particleArray[j].IsAlive(true))
                     particleArray[j].Play(true);
             }
         }
@@ -158,7 +158,7 @@ public class InstanceList
         {
             if (pause == true)
                 mObjectInstances[i].Pause();
-            else
+            else if (mObjectInstances[i].IsAlive())
                 mObjectInstances[i].Play();
         }
     }    
