@@ -251,7 +251,7 @@ public partial class InvasionManager : Singleton<InvasionManager> {
     }
 
     public bool IsUntimedPrepActive() {
-        return (mInvasionState == eInvasionManagerState.Disabled);
+        return (mInvasionState == eInvasionManagerState.UnTimedPrep);
     }
 
     public bool IsInvasionActive() {
