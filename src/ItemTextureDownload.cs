@@ -217,9 +217,9 @@ public class ItemTextureDownload : MonoBehaviour
 	
 	void OnDownloadCompleted(string path)
 	{
-		// Only weapons retry SetTexture after the download; other item kinds drop the widget
-		// without showing their texture.
-		if (this.mItem != null && this.mUITexture != null && this.mItem is WeaponShopItem) {
+		// The four shop item kinds retry SetTexture after the download; anything else drops the
+		// widget without showing its texture.
+		if (this.mItem != null && this.mUITexture != null && (this.mItem is WeaponShopItem || this.mItem is HelmetShopItem || this.mItem is CollectableShopItem || this.mItem is CostumeShopItem)) {
 			SetTexture (this.mItem);
 		}else {
 			DestroyObject();
