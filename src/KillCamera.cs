@@ -23,8 +23,8 @@ public class KillCamera : MonoBehaviour
     void Update()
     {
         // Dividing by timeScale gives real-time steps, so slow motion does not slow the camera. A
-        // timeScale of zero makes this infinite or NaN.
-        _dt = Time.deltaTime / Time.timeScale;
+        // timeScale of zero gives a step of zero.
+        _dt = Time.timeScale > 0.0f ? Time.deltaTime / Time.timeScale : 0.0f;
     }
     
     void LateUpdate()
