@@ -162,7 +162,7 @@ public class LTMInfoPanel : MonoBehaviour
         challengeMissionTab1.SetDelegateForButtonClicked(OnPressTab, challengeMissionTab1.gameObject.name);
         challengeMissionTab2.SetDelegateForButtonClicked(OnPressTab, challengeMissionTab2.gameObject.name);
         weaponButton.gameObject.SetActive(false);
-        // Reset runs before Init, so mPreviousTab starts as challengeMissionTab1.
+        // Reset runs before Init, so mPreviousTab starts empty and the first tab press always applies.
         Reset();
         // Screen height in inches (pixels / dpi). On tall screens over 2.7 in, the background is
         // stretched vertically so it covers the panel.
@@ -391,8 +391,8 @@ public class LTMInfoPanel : MonoBehaviour
         mPreviousButton = playButton;
         playButtonLabel.color = Main.Instance.Nui.colors.activeColor;
         refreshTimerLabel.color = Main.Instance.Nui.colors.activeColor;
-        rareMissionTab.Selected = true;
-        mPreviousTab = challengeMissionTab1;
+        rareMissionTab.Selected = false;
+        mPreviousTab = null;
         challengeMissionTab1.Selected = false;
         challengeMissionTab2.Selected = false;
     }
@@ -837,11 +837,11 @@ public class LTMInfoPanel : MonoBehaviour
             // default and shown only when a part reward exists.
             Util.GetParent(parent).SetActive(false);
         }
-        // Any currency text set in slot 2 above is cleared here. A weapon-part reward then
-        // replaces it with "xN". Without a part reward, the slot stays active and empty.
-        rewardInfo2.text = string.Empty;
+        // A weapon-part reward clears any currency text set in slot 2 above and replaces it with
+        // "xN". Without a part reward, the currency text stays.
         if (!string.IsNullOrEmpty(mSelectedMission.rewardItem) && mSelectedMission != null && mSelectedMission.weaponPart > 0)
         {
+            rewardInfo2.text = string.Empty;
             // This uses Util.GetParent(parent) without the null check done above. It relies on the
             // texture having a parent.
             Util.GetParent(parent).SetActive(true);
