@@ -97,19 +97,19 @@ public class LightProbeSampler
         _x2 = Vector3.zero;
         _x3 = Vector3.zero;
 
-        // Vector3.Dot drops the w term, so the constant band held in SHA*.w is not added here.
-        _x1.x = Vector3.Dot(SHAr, normal);
-        _x1.y = Vector3.Dot(SHAg, normal);
-        _x1.z = Vector3.Dot(SHAb, normal);
+        // The normal is extended with w = 1, so the constant band held in SHA*.w is added here.
+        _x1.x = Vector4.Dot(SHAr, new Vector4(normal.x, normal.y, normal.z, 1f));
+        _x1.y = Vector4.Dot(SHAg, new Vector4(normal.x, normal.y, normal.z, 1f));
+        _x1.z = Vector4.Dot(SHAb, new Vector4(normal.x, normal.y, normal.z, 1f));
 
         _vB.x = normal.x * normal.y;
         _vB.y = normal.y * normal.z;
         _vB.z = normal.z * normal.z;
         _vB.w = normal.z * normal.x;
 
-        _x2.x = Vector3.Dot(SHBr, _vB);
-        _x2.y = Vector3.Dot(SHBg, _vB);
-        _x2.z = Vector3.Dot(SHBb, _vB);
+        _x2.x = Vector4.Dot(SHBr, _vB);
+        _x2.y = Vector4.Dot(SHBg, _vB);
+        _x2.z = Vector4.Dot(SHBb, _vB);
 
         _vC = normal.x * normal.x - normal.y * normal.y;
         _x3 = SHC * _vC;
