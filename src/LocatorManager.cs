@@ -78,7 +78,7 @@ public class LocatorManager
 		}
 		else if(locator is EnvironmentEffect)
 		{
-			type = eType.Dummy;			
+			type = eType.EnvironmentEffect;			
 		}
 		else if(locator is DummyLocator)
 		{
