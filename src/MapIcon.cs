@@ -581,9 +581,12 @@ public class MapIcon : NUIElement
         int currentHardAmount = Main.Instance.PlayerInfo.stats.hardCurrencySpend;
         VIPEventData vipEvent = MissionManager.Instance.GetCurrentActiveVIPEventData();
         List<TierSpenderData> vipTierSpendsList = vipEvent.GetAllRewards().Values.ToList<TierSpenderData>();
-        // Stays 1 unless the amount spent lies between two consecutive tier targets; the list is
-        // taken in dictionary order, which is assumed to rise.
-        int nextTierTargetHardCurrency = 1;
+        // Is the first tier target below it, the next tier target between two consecutive
+        // targets, or the amount spent itself once past the last; the list is taken in dictionary
+        // order, which is assumed to rise.
+        int nextTierTargetHardCurrency = currentHardAmount;
+        if (vipTierSpendsList.Count > 0 && currentHardAmount < vipTierSpendsList[0].targetHC)
+            nextTierTargetHardCurrency = vipTierSpendsList[0].targetHC;
         for (int vipIdx = 0; vipIdx < vipTierSpendsList.Count - 1; vipIdx++)
         {
             if (currentHardAmount >= vipTierSpendsList[vipIdx].targetHC && currentHardAmount < vipTierSpendsList[vipIdx + 1].targetHC)
