@@ -34,8 +34,8 @@ public class MasteryConditionKillWithWeaponUpgrade : MasteryCondition
     }
 
     /// <summary>
-    /// Checks only the weapon that is active at the player's first kill. The result is kept for the
-    /// whole mission, so later weapon switches are ignored.
+    /// Checks the weapon that is active at the time of the player's kill. It is called again for
+    /// every kill, so weapon switches are taken into account.
     /// </summary>
     void VerifyUpgrade(Player player)
     {
@@ -58,7 +58,9 @@ public class MasteryConditionKillWithWeaponUpgrade : MasteryCondition
 
         if(damager is Player)
         {
-            // Verification runs once; every later kill reuses the same outcome.
+            // Verification runs for every kill against the weapon active at that moment.
+            _upgradeIsVerified = false;
+            _upgradeIsConfirment = false;
             if(!_upgradeIsVerified)
                 VerifyUpgrade(damager as Player);
 
