@@ -249,7 +249,9 @@ public class MeshFilterUtils {
 
 
                 for (int j = 0; j < meshFilter.mesh.tangents.Length; j++) {
-                    tangents.Add(meshFilter.mesh.tangents[j]);
+                    UnityEngine.Vector4 tangent = meshFilter.mesh.tangents[j];
+                    UnityEngine.Vector3 worldTangent = objectList[i].transform.TransformDirection(new UnityEngine.Vector3(tangent.x, tangent.y, tangent.z));
+                    tangents.Add(new UnityEngine.Vector4(worldTangent.x, worldTangent.y, worldTangent.z, tangent.w));
                 }
 
                 //textures
