@@ -356,9 +356,8 @@ public class MiniTurret : Character, IShooter
             int shots = 1;
             float rpm = (float)mWeapon.rateOfFire;
             // Shots in the shoot phase, doubled. With tShoot 2 and rateOfFire 5: floor(2 / 0.2) *
-            // 2 = 20. A rate of zero makes 1/rpm infinite, so shots becomes 0 and dpsFlat divides
-            // by zero.
-            shots = Mathf.FloorToInt(mData.tShoot / (1.0f / rpm)) * 2;
+            // 2 = 20. At least one shot is counted before doubling, so shots is never 0.
+            shots = Mathf.Max(1, Mathf.FloorToInt(mData.tShoot / (1.0f / rpm))) * 2;
 
             // Spreads the damage of a whole cycle over its shots: damage per shot = dps * cycle
             // length / shots.
