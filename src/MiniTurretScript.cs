@@ -20,7 +20,7 @@ public class MiniTurretScript : MonoBehaviour
     {
 		// Clears every child at runtime so the placed turret replaces the editor preview; each
 		// child is detached first so childCount drops and the loop ends.
-		while(gameObject.transform.childCount > 0) //We make sure to destory all children at runtime to avoid conflicts in replacing the turret
+		while(Application.isPlaying && gameObject.transform.childCount > 0) //We make sure to destory all children at runtime to avoid conflicts in replacing the turret
 		{
 			Transform oldTurretTransform = gameObject.transform.GetChild(0);
 			oldTurretTransform.parent = null;
