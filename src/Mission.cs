@@ -1454,12 +1454,13 @@ public class Mission : MonoBehaviourExt
     {
         var covers = GetCovers(filter);
         prevCovers = !covers.Any() ? prevCovers : covers;
+        covers = prevCovers ?? covers;
         var res = Vector3.zero;
         for (int i = 0; i < covers.Count; ++i)
         {
             res += covers[i].inside.position;
         }
-        return res / covers.Count;
+        return covers.Count > 0 ? res / covers.Count : res;
     }
 
     public bool IsRobotMission()
