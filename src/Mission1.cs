@@ -108,7 +108,8 @@ public class Mission1 {
 
         if (!(character is Human)) { Main.Instance.Visual.HideOverlaysCharacter(character); }
 
-        if (character is Player) {
+        if (character is Player && !_alreadySetPVE) {
+            _alreadySetPVE = true;
             mExitReason = ExitReason.FailurePlayerKilled;
             App.Instance.PlayStinger("STING_failure", 4f, 0.5f, 0.5f);
             Main.Instance.Events.onMissionCompleted(mExitReason, mMissionData, MissionDataAndEventInfo.Difficulty.Easy);
@@ -173,6 +174,7 @@ public class Mission1 {
         Main.Instance.PlayerInfo.SaveImmediate();
         mExitReason = ExitReason.UserQuit;
         Main.Instance.Events.onMissionCompleted(mExitReason, mMissionData, MissionDataAndEventInfo.Difficulty.Easy);
+        Main.Instance.Events.onVideoDone -= HandleCVA;
         GoToRootScreen();
     }
 
@@ -265,15 +267,16 @@ public class Mission1 {
 
         //01.29.12 - Prevent the mission from starting with blank cover data
         mPrevCovers = !covers.Any() ? mPrevCovers : covers;
+        covers = mPrevCovers ?? covers;
 
         Vector3 pos = Vector3.zero;
         for (int i = 0; i < covers.Count; i++) {
             pos = pos + covers[i].inside.position;
         }
 
-        // With an empty list this divides a zero vector by 0. Every filter except Player uses the
-        // enemy covers.
-        return pos / covers.Count;
+        // With no covers now and none saved before this returns the zero vector. Every filter
+        // except Player uses the enemy covers.
+        return covers.Count > 0 ? pos / covers.Count : pos;
     }
     #endregion
 
@@ -514,9 +517,9 @@ public class Mission1 {
             Main.Instance.PlayerInfo.SaveImmediate();
             Main.Instance.AppGame.GoToHome();
         } else {
-            // This repeats the earlier check, so a UserQuit is not a failure here. It takes the
-            // success branch for voice lines and the ending flow.
-            bool failed = IsFailure(exitReason);
+            // Every reason other than Success counts as failed here, so a UserQuit takes the
+            // failure branch for voice lines and the ending flow.
+            bool failed = !IsSuccess(exitReason);
 
             Main.Instance.StartCoroutine(MissionEndingShow(failed));
 
@@ -1013,9 +1016,9 @@ public class Mission1 {
     private float mEnemyDamageModifier = 1f;
     private float mEnemyAccuracyModifier = 1f;
     /// <summary>
-    /// Unlike the enemy modifier, this starts at 0 until Restart or GoToRootScreen sets it to 1.
+    /// Like the enemy modifier, this starts at 1, and Restart and GoToRootScreen set it back to 1.
     /// </summary>
-    private float mPlayerAccuracyModifier;
+    private float mPlayerAccuracyModifier = 1f;
     private bool mUpdateSessionTimer = false;
     /// <summary>
     /// The field is static, so the popup reference is shared across Mission1 instances.
