@@ -899,6 +899,10 @@ public class MissionData : BaseDataWithDLC
                 CostumeData cd = Main.Instance.PlayerInfo.costumes.GetEquippedCostumeData();
                 weaponName = Main.Instance.PlayerInfo.weapons.GetWeaponNameAccordingToRange(needsRange, cd.CostumeType);  // Overwrite gun name
             }
+            if (string.IsNullOrEmpty(weaponName))
+            {
+                return true;
+            }
 
             WeaponData weapon = null;
             Main.Instance.Data.weapons.TryGetValue(weaponName, out weapon);
