@@ -41,11 +41,13 @@ public class MissionDataAndEventInfo
         mMissionId = HdXmlUtils.GetString(node, "id", string.Empty);
         mSceneName = HdXmlUtils.GetString(node, "scene", string.Empty);
         // Unknown is the fallback when the type attribute is missing or doesn't name a Type
-        // member, assuming stringToEnum leaves the value untouched on failure.
+        // member; the parsed value is only kept when stringToEnum reports success.
         mType = Type.Unknown;
 
         string type = HdXmlUtils.GetString(node, "type", string.Empty);
-        HdUtils.stringToEnum<Type>(type, out mType);
+        Type parsedType;
+        if (HdUtils.stringToEnum<Type>(type, out parsedType))
+            mType = parsedType;
         
         // Throws if the node has no "event" child or that child has no "events" child, since the
         // indexer returns null.
