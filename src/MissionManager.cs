@@ -239,7 +239,7 @@ public class MissionManager : Singleton<MissionManager>
         List<MissionData> midrangeList = new List<MissionData>(grindList.Where(mission => mission.missionType == "MidRange"));
         List<MissionData> longrangeList = new List<MissionData>(grindList.Where(mission => mission.missionType == "LongRange"));
 		// We pick 1 Random from each mission type till we reach grind stack size.
-        while (grindList.Count > 0 && grindSize > 0) { 
+        while (grindList.Count > 0 && (shortrangeList.Count > 0 || midrangeList.Count > 0 || longrangeList.Count > 0) && grindSize > 0) { 
             if (shortrangeList.Count > 0 && grindSize > 0)
             {
                 // Random.Range with int arguments excludes its upper bound. The clamp keeps the
@@ -319,19 +319,19 @@ public class MissionManager : Singleton<MissionManager>
 
         // Each class draws its configured count without replacement, removing each pick from its
         // list.
-        for (int i = 0; i < ltmSize; i++) {
+        for (int i = 0; i < ltmSize && rareList.Count > 0; i++) {
             int random = Mathf.Clamp(UnityEngine.Random.Range(0, rareList.Count), 0, rareList.Count - 1);
             Main.Instance.PlayerInfo.missions.AddToSpecialMissionsList(rareList[random]);
             rareList.RemoveAt(random);
         }
 
-        for (int i = 0; i < challenge1Size; i++) {
+        for (int i = 0; i < challenge1Size && Challenge1List.Count > 0; i++) {
             int random = Mathf.Clamp(UnityEngine.Random.Range(0, Challenge1List.Count), 0, Challenge1List.Count - 1);
             Main.Instance.PlayerInfo.missions.AddToSpecialMissionsList(Challenge1List[random]);
             Challenge1List.RemoveAt(random);
         }
 
-        for (int i = 0; i < challenge2Size; i++) {
+        for (int i = 0; i < challenge2Size && Challenge2List.Count > 0; i++) {
             int random = Mathf.Clamp(UnityEngine.Random.Range(0, Challenge2List.Count), 0, Challenge2List.Count - 1);
             Main.Instance.PlayerInfo.missions.AddToSpecialMissionsList(Challenge2List[random]);
             Challenge2List.RemoveAt(random);
