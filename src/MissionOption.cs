@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 /// <summary>
 /// Global mission tuning read from named option rows. The values are static, so the last row
@@ -24,35 +25,35 @@ public class MissionOption : BaseOption
         switch (name)
         {
             case "powerRatios":
-                // Values are parsed with float.Parse, which uses the current culture's decimal
+                // Values are parsed with float.Parse using the invariant culture's decimal
                 // separator.
                 powerRatios = Util.HumanListToList(value).Select(
-                    s => { return float.Parse(s); }
+                    s => { return float.Parse(s, CultureInfo.InvariantCulture); }
                 ).ToList();
                 break;
             case "durationPenalties":
                 durationPenalties = Util.HumanListToList(value).Select(
-                    s => { return float.Parse(s); }
+                    s => { return float.Parse(s, CultureInfo.InvariantCulture); }
                 ).ToList();
                 break;
             case "intensityMods":
                 intensityMods = Util.HumanListToList(value).Select(
-                    s => { return int.Parse(s); }
+                    s => { return int.Parse(s, CultureInfo.InvariantCulture); }
                 ).ToList();
                 break;
             case "healthMods":
                 healthMods = Util.HumanListToList(value).Select(
-                    s => { return float.Parse(s); }
+                    s => { return float.Parse(s, CultureInfo.InvariantCulture); }
                 ).ToList();
                 break;
             case "tPreShootMod":
                 tPreShootMod = Util.HumanListToList(value).Select(
-                    s => { return float.Parse(s); }
+                    s => { return float.Parse(s, CultureInfo.InvariantCulture); }
                 ).ToList();
                 break;
             case "tSniperPreShootMod":
                 tSniperPreShootMod = Util.HumanListToList(value).Select(
-                    s => { return float.Parse(s); }
+                    s => { return float.Parse(s, CultureInfo.InvariantCulture); }
                 ).ToList();
                 break;
             case "modCapFrom":
