@@ -457,9 +457,10 @@ public class MissionsSave : BaseSave<MissionsSave, MissionsSave.Controller> {
         /// <param name="id">mission id</param>
         public void RemoveFromFinishedGlobalAssaultMissionsList(string id)
         {
-            // This removes every completion record with this id, but leaves missionsCompletedCache
-            // untouched until Refresh or CheckPersistence runs.
+            // This removes every completion record with this id, and clears missionsCompletedCache
+            // so it is rebuilt on the next read.
             _save.missionsCompleted.RemoveAll(m => m.id == id);
+            missionsCompletedInternal = null;
         }
 
         public void AddToPrevSpecialMissionList(MissionData mission)
@@ -751,9 +752,9 @@ public class MissionsSave : BaseSave<MissionsSave, MissionsSave.Controller> {
             // if that mission was a story one, and we completed it, we need to refresh the lot for
             // a particular tier
             if (mission.missionClass == "Story") {
-                // Calling the getter first ensures the -1 sentinel has been replaced by the real
-                // count before it is incremented.
-                completedStoryMissions++;
+                // The count is taken again from the completed set, so it matches the distinct
+                // completed story missions.
+                completedStoryMissions = CompletedOf("Story").Count();
             }
             // A new story tier clears pooled missions that belong to other tiers and rebuilds the
             // cache.
