@@ -294,7 +294,7 @@ public sealed class MissionsScreen : BaseHomeScreen
         // Half of the extra map width beyond the screen is the furthest the map may slide.
         // Example: a 5112-wide map on a 960-wide screen gives 2076.
         _mapRestrictWidthLeft = (_mapWidth - _mapScreenWidth) / 2f;
-        _mapRestrictWidthRight = (_mapHeight / 2f) - _mapRestrictWidthLeft;
+        _mapRestrictWidthRight = -_mapRestrictWidthLeft;
         // Vertical pan limit, symmetric around 0. Example: (3408 - 640) / 2 = 1384.
         _mapRestrictHeight = (_mapHeight - _mapScreenHeight) / 2f;
 
