@@ -404,7 +404,7 @@ public class MysteryBoxPopup : NUIPopup
 		// A set item whose parts are all collected gets weight 0 before the reel is built. This
 		// keeps it from being chosen by weight, though it is still shown.
 		IEnumerable<BoxData> items = BoxData.AllInBox( _boxName );
-		_numMysteryBoxItems = items.Count();
+		_numMysteryBoxItems = items.Count(b => b.VisibleForCurrentTier());
 		 
 		foreach( BoxData bData in items )
 		{
@@ -452,8 +452,8 @@ public class MysteryBoxPopup : NUIPopup
 				}
 			}
 			
-			// _numMysteryBoxItems counts every box entry, including hidden ones. The centre-index
-			// and wrap maths assume all of them were added.
+			// _numMysteryBoxItems counts only the entries visible for the current tier. The
+			// centre-index and wrap maths assume all of them were added.
 			if(bData.VisibleForCurrentTier())
 			{
 				AddMysteryBoxItem( bData, true );
@@ -636,7 +636,7 @@ public class MysteryBoxPopup : NUIPopup
 		{
 			WeaponData weaponWinningItem = Main.Instance.Data.weapons[winningItemData.item];
 			int partscollected = Main.Instance.PlayerInfo.weapons.GetWeaponPartsCollected(winningItemData.item);
-			if (weaponWinningItem.weaponParts == partscollected)
+			if (weaponWinningItem.weaponParts > 0 && weaponWinningItem.weaponParts == partscollected)
 			{
 				Respin();
 				yield break;
