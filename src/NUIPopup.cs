@@ -42,6 +42,10 @@ public abstract class NUIPopup : NUIWindow
             // screen while the popup scales up from 0.01. For a 1024x768 screen the sprite is
             // 3172x2404.
             int bgScale = 3;
+            if (m_WhiteSprite != null)
+            {
+                Destroy(m_WhiteSprite);
+            }
             UITexture t = AttachPrefab<UITexture>("WhiteSprite", transform);
             m_WhiteSprite = t.gameObject;
             t.color = bgTintColor;
