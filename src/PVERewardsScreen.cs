@@ -822,7 +822,7 @@ public class PVERewardsScreen : NUIPopup
         ImageData textureImageData = mAllItemImages.Find(
             delegate(ImageData m)
             {
-                return item.imageTexturePath.Contains(m.imagePath);
+                return !string.IsNullOrEmpty(m.imagePath) && item.imageTexturePath.Contains(m.imagePath);
             });
 
 		if (textureImageData != null)
@@ -855,7 +855,7 @@ public class PVERewardsScreen : NUIPopup
         ImageData imageData = mAllItemImages.Find(
             delegate(ImageData m)
             {
-                return filePath.Contains(m.imagePath);
+                return !string.IsNullOrEmpty(m.imagePath) && filePath.Contains(m.imagePath);
             });
 
         if (imageData != null && imageData.currentGameObject != null)
