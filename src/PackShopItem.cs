@@ -58,7 +58,7 @@ public class PackShopItem : CommonShopItem
     {
         base.Override(other);
         // Assumes other is a PackShopItem; any other type throws on the first assignment.
-        // timerInMinutes, iapProductId, _justOnStart and packsImage are not copied.
+        // timerInMinutes, iapProductId, _justOnStart and packsImage are copied as well.
         var pOther = other as PackShopItem;
 
         pOther.saleDescription = saleDescription;
@@ -70,6 +70,10 @@ public class PackShopItem : CommonShopItem
         pOther.iapId = iapId;
         pOther.startDate = startDate;
         pOther.endDate = endDate;
+        pOther.timerInMinutes = timerInMinutes;
+        pOther.iapProductId = iapProductId;
+        pOther._justOnStart = _justOnStart;
+        pOther.packsImage = packsImage;
     }
 
     public override bool readyToShow
