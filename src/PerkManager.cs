@@ -12,13 +12,14 @@ public class PerkManager
     /// </summary>
     public virtual void ReInit()
     {
+        m_perkInventory.Clear();
         foreach (string key in Main.Instance.Data.perkPropsTableData.Keys)
         {
             PerkPropsTableData perkInfo = Main.Instance.Data.perkPropsTableData[key];
             int count = Main.Instance.PlayerInfo.perks.GetPerkCount(perkInfo.id);
 
-            // Perk instances are created only once; repeated ReInit calls keep existing objects,
-            // so modifiers are applied again on top of them.
+            // Perk instances are created once per ReInit; the inventory is cleared first,
+            // so modifiers start from fresh objects.
             if (!m_perkInventory.ContainsKey(perkInfo.PerkType))
             {
                 m_perkInventory[perkInfo.PerkType] = GetPerkInstance(perkInfo.PerkType);
