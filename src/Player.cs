@@ -873,6 +873,12 @@ public class Player : Human
         this.groundTrigger = data.groundTrigger;
         this.leftFootCollider = data.leftFootCollider;
         this.rightFootCollider = data.rightFootCollider;
+        if (groundTrigger && leftFootCollider && rightFootCollider)
+        {
+            Physics.IgnoreCollision(gameObject.collider, groundTrigger.collider);
+            Physics.IgnoreCollision(gameObject.collider, leftFootCollider.collider);
+            Physics.IgnoreCollision(gameObject.collider, rightFootCollider.collider);
+        }
         this.rearLightFlare = data.rearLightFlare;
         this.rearLightBrightnessFrom = data.rearLightBrightnessFrom;
         this.rearLightBrightnessTo = data.rearLightBrightnessTo;
@@ -3656,7 +3662,7 @@ public class Player : Human
         }
 
         // Opt 2: random rocket drop at enemy cover
-        for (int k = 0; k < rocketsLaunchedToCover; k++)
+        for (int k = 0; k < rocketsLaunchedToCover && enemyCovers.Count > 0; k++)
         {
             LaunchRocket(playerDrones[k % playerDronesCount].transform.position, enemyCovers[k % enemyCovers.Count].transform, launcherData, baseDamage);
         }
