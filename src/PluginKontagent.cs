@@ -82,7 +82,7 @@ public class PluginKontagent : PluginBase
 		{
 			return;
 		}
-		Log(eventType, st1, null, null, null, null, null);
+		Log(st1, null, null, eventType, null, null, null);
 	}
 	
 	public void Log(string st1, string st2, string st3, string name, int? val, int? level)
@@ -91,7 +91,7 @@ public class PluginKontagent : PluginBase
 		{
 			return;
 		}
-		Log(name, st1, st2, st3, level, val, null);
+		Log(st1, st2, st3, name, val, level, null);
 	}	
 	
 	public void Log(string st1, string st2, string st3, string name, int? val, int? level, Dictionary<string, object> data)
