@@ -115,7 +115,7 @@ public class PluginMopub : PluginBase
 
         }
 
-        if (placementStr != null)
+        if (placementStr != null && CanShowInterstitial())
         {
             Zenmetor.Plugins.AAds.Advertising.ShowInterstitial(placementStr);
         }
