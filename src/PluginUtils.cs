@@ -60,8 +60,9 @@ public static class PluginUtils
                 // Suppress all mission placements
                 int prefixCount = kMissionPrefix.Length;
                 // A name shorter than the prefix, for example "end" (3 characters against 7),
-                // makes Substring throw.
-                if (placementName.Substring(0, prefixCount) == kMissionPrefix)
+                // is not a mission placement.
+                if (placementName.Length >= prefixCount &&
+                    placementName.Substring(0, prefixCount) == kMissionPrefix)
                 {
                     return;
                 }
