@@ -545,7 +545,10 @@ public class PluginZenmetorRDS : PluginBase
 
     ~PluginZenmetorRDS()
     {
-        instance = null;
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
 
     #region IPLUGIN_IMPLEMENTATION
