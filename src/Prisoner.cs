@@ -56,13 +56,13 @@ public class Prisoner : Human
 
     /// <summary>
     /// A behaviour string selects idle pose rules or a frozen static pose; the die timer only
-    /// starts when canDie is set and the behaviour is "static".
+    /// starts when canDie is set and the behaviour is one of the static poses.
     /// </summary>
     public void SetBehaviour(string behaviour, bool canDie, float dieDelay)
     {
         this.mBehaviour = behaviour;
         this.mCanDie = canDie;
-        if (this.mCanDie && this.mBehaviour == "static")
+        if (this.mCanDie && (this.mBehaviour == "staticsit" || this.mBehaviour == "staticstand" || this.mBehaviour == "staticdie"))
         {
             this.mDieTimer = new CountdownTimer(dieDelay);
             this.mDieTimer.Run(dieDelay);
@@ -79,7 +79,7 @@ public class Prisoner : Human
     public void MoveToLocation(GameObject targetLocation, float moveSpeed, bool dieUponReaching, float destroyTime)
     {
         // Static prisoners never walk.
-        if (this.mBehaviour == "static")
+        if (this.mBehaviour == "staticsit" || this.mBehaviour == "staticstand" || this.mBehaviour == "staticdie")
         {
             return;
         }
@@ -238,8 +238,8 @@ public class Prisoner : Human
                 break;
         }
 
-        // Only applies when canDie was set; the timer itself exists only for the "static"
-        // behaviour or is cleared by Kill and arrival.
+        // Only applies when canDie was set; the timer itself exists only for the static
+        // behaviours or is cleared by Kill and arrival.
         if (this.mCanDie == true)
         {
             if (this.mDieTimer != null && this.mDieTimer.IsRunning() == false)
