@@ -1,5 +1,6 @@
 using Zenmetor.SoundManager;
 using System.Linq;
+using System.Globalization;
 using UnityEngine;
 
 public partial class ProjectileManager : MonoBehaviour
@@ -45,6 +46,7 @@ public partial class ProjectileManager : MonoBehaviour
     private ISoundEffect _zipSoundEffects;
     private float _currentGrenadeBeaconMaterialOffset = 1f;
     private float mSecondaryDamageMultiplier = 1f;
+    private MaterialPropertyBlock _projectileTintBlock;
 
     public Projectile GetProjectileById(int id)
     {
@@ -80,6 +82,7 @@ public partial class ProjectileManager : MonoBehaviour
         // GameObject, mesh and line renderer for the whole session, and later shots reuse them in
         // ring order.
         _projectiles = new Projectile[MaxProjectiles];
+        _projectileTintBlock = new MaterialPropertyBlock();
         for (var i = 0; i < MaxProjectiles; ++i)
         {
             _projectiles[i].gameObject = new GameObject(string.Format("Projectile_{0}", i));
@@ -156,7 +159,7 @@ public partial class ProjectileManager : MonoBehaviour
         string secondaryDamageMultipliers = Main.Instance.Data.common.secondaryDamageMultipliers;
         string[] secondaryDamageMultiplierStrings = secondaryDamageMultipliers.Split(new char[] { ',' });
         int secondaryTier = Mathf.Clamp(Main.Instance.PlayerInfo.missions.storyTier, 1, secondaryDamageMultiplierStrings.Length);
-        mSecondaryDamageMultiplier = float.Parse(secondaryDamageMultiplierStrings[(secondaryTier - 1)]);
+        mSecondaryDamageMultiplier = float.Parse(secondaryDamageMultiplierStrings[(secondaryTier - 1)], CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -383,6 +386,7 @@ public partial class ProjectileManager : MonoBehaviour
                 _projectiles[_nextProjectileID].enabled = true;
                 _projectiles[_nextProjectileID].meshRenderer.enabled = isVisible;
                 _projectiles[_nextProjectileID].meshRenderer.material = projectileMaterial;
+                _projectileTintBlock.Clear();
 
                 // The test is > 0, so the AmmoMaterials entry at index 0 never gets a muzzle
                 // colour tint even when it matched.
@@ -396,8 +400,9 @@ public partial class ProjectileManager : MonoBehaviour
                     {
                         muzzleColor = AmmoMaterials[ammoIndex].trailColorMultiplierForPlayer;
                     }
-                    _projectiles[_nextProjectileID].meshRenderer.material.color = muzzleColor;
+                    _projectileTintBlock.SetColor("_Color", muzzleColor);
                 }
+                _projectiles[_nextProjectileID].meshRenderer.SetPropertyBlock(_projectileTintBlock);
                 if (isVisible && trailMaterial)
                 {
                     _trailLengths[_nextProjectileID] = 0;
@@ -408,6 +413,10 @@ public partial class ProjectileManager : MonoBehaviour
                         _projectiles[_nextProjectileID].lineRenderer.enabled = true;
                         _projectiles[_nextProjectileID].meshRenderer.enabled = false;
 
+                        if (_projectiles[_nextProjectileID].dynamicComponent != null)
+                        {
+                            DestroyImmediate(_projectiles[_nextProjectileID].dynamicComponent);
+                        }
                         if (!string.IsNullOrEmpty(AmmoMaterials[ammoIndex].dynamicAddComponent))
                         {
                             _projectiles[_nextProjectileID].dynamicComponent = _projectiles[_nextProjectileID].gameObject.AddComponent(AmmoMaterials[ammoIndex].dynamicAddComponent) as MonoBehaviour;

@@ -93,6 +93,23 @@ namespace UnityEngine
 				m_Materials[i] = m;
 			}
 		}
+
+		// Values drawn over the shared materials without copying them; kept, not drawn.
+		public void SetPropertyBlock(MaterialPropertyBlock properties)
+		{
+			propertyBlock = properties;
+		}
+
+		internal MaterialPropertyBlock propertyBlock { get; private set; }
+	}
+
+	public class MaterialPropertyBlock
+	{
+		private Dictionary<string, object> m_Values = new Dictionary<string, object>();
+
+		public void Clear() { m_Values.Clear(); }
+
+		public void SetColor(string name, Color value) { m_Values[name] = value; }
 	}
 
 	public class MeshRenderer : Renderer
