@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Base class for typed properties. Every accessor asserts and returns a default, and each subclass
@@ -37,7 +38,7 @@ public class HdEventProperty
 			case eType.Float:
 			{
 				float temp = 0;
-				if(float.TryParse(value, out temp) == false)
+				if(float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp) == false)
 				{
 					HdDebug.Assert(false, string.Format("Property '{0}' set: cannot convert '{1}' to an {2}.", 
 						Name, value, eType.Float));
@@ -96,7 +97,7 @@ public class HdEventProperty
 			case eType.Float:
 			{
 				float temp = 0;
-				if(float.TryParse(rhs, out temp) == false)
+				if(float.TryParse(rhs, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp) == false)
 				{
 					HdDebug.Assert(false, string.Format("Property '{0}' compare: cannot convert '{1}' to a {2}.", 
 						Name, rhs, eType.Float));
@@ -222,7 +223,7 @@ public class HdEventPropertyFloat : HdEventProperty
 	public override void Increment(string value)
 	{
 		float temp = 0;
-		if(float.TryParse(value, out temp) == false)
+		if(float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp) == false)
 		{
 			HdDebug.Assert(false, string.Format("Property '{0}' increment: cannot convert '{1}' to an float.", Name, value));
 		}
@@ -238,7 +239,7 @@ public class HdEventPropertyFloat : HdEventProperty
 	public override void Decrement(string value)
 	{
 		float temp = 0;
-		if(float.TryParse(value, out temp) == false)
+		if(float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temp) == false)
 		{
 			HdDebug.Assert(false, string.Format("Property '{0}' decrement: cannot convert '{1}' to an float.", Name, value));
 		}
