@@ -126,6 +126,8 @@ public class ResistanceBaseUpgradeScreen : BaseHomeScreen
 
             //update the compensation HC
             int hcRequired = HdUtils.GetInstantHCforTime(interval.TotalSeconds);
+            mCostOfUpgradeHC = hcRequired;
+            buttonUpgradeHardCurrency.label1.text = UIUtil.FormatHcCurrencyString(mCostOfUpgradeHC, true);
         }
     }
 
@@ -240,7 +242,7 @@ public class ResistanceBaseUpgradeScreen : BaseHomeScreen
             else
             {
                 // When not owned, the hard-currency button only speeds up a running timer.
-                // mCostOfUpgradeHC was set from the remaining time in RefreshButtons.
+                // mCostOfUpgradeHC follows the remaining time (RefreshButtons, then Update).
                 if (Main.Instance.PlayerInfo.baseDefenseUpgrades.IsUpdating(mCurrentModuleUpgradeNode.id))
                 {
                     //player wants to accelerate.
