@@ -28,12 +28,12 @@ public class RewardBlock : MonoBehaviour
 		}
 		else if (_reward.xp > 0)
 		{	// XP
-			// XP has no currency layout and no item, so isCurrency stays false and neither display
-			// branch below runs; the text built here is never shown.
+			// XP has no layout of its own and no item, so it is shown in the currency layout.
 			string goldColor = UIUtil.ToNGUIString(Main.Instance.Nui.colors.fontGold);
 			string fontColor = UIUtil.ToNGUIString(Main.Instance.Nui.colors.fontText);
 			outText = goldColor + Singleton<HdLocalizationManager>.Instance.Localize("loc_xp") + fontColor + " " + reward.xp.ToString();
 			gotReward = true;
+			isCurrency = true;
 		}
 		else if (_reward.rp > 0)
 		{	// RP
