@@ -105,7 +105,7 @@ public class RobocopDocumentationPlate : NUIElement
 
     public void PlayAnimations(bool show)
     {
-        _showAndUpdate = false;
+        _showAndUpdate = show;
     }
 
     private void PlayTextAnimationsForPlate(Transform plate)
