@@ -251,7 +251,7 @@ public class SceneParser
 
         HdDebug.Assert(!string.IsNullOrEmpty(enemySpawnRoot), string.Format("Provide valid Enemy Spawn Root"));
 
-        GameObject enemyRootObject = GameObject.Find(enemySpawnRoot);
+        GameObject enemyRootObject = FindIncludingInactive(enemySpawnRoot);
         GameObject playerDroneRootObject = GameObject.Find(playerDroneSpwan);
 
         HdDebug.Assert( enemyRootObject != null, string.Format("{0} is not present in scene", enemySpawnRoot));
@@ -297,6 +297,19 @@ public class SceneParser
         {
             mSpawnHostages.Add(hostages[i]);
         }
+    }
+
+    private static GameObject FindIncludingInactive(string path)
+    {
+        GameObject found = GameObject.Find(path);
+        int slash = path.LastIndexOf('/');
+        if (found != null || slash < 0)
+        {
+            return found;
+        }
+        GameObject parent = GameObject.Find(path.Substring(0, slash));
+        Transform child = parent != null ? parent.transform.Find(path.Substring(slash + 1)) : null;
+        return child != null ? child.gameObject : null;
     }
 
     /// <summary>
