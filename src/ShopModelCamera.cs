@@ -546,6 +546,8 @@ public class ShopModelCamera : MonoBehaviour
         }
         if (_model2 != null)
         {
+            Util.SetParentAndReset(_model2.transform, place);
+            Util.SetAngle(_model2.transform, modelRot.x,modelRot.y,modelRot.z);
             _model2LR = _model2.transform.localRotation;
 		}
 
@@ -958,7 +960,7 @@ public class ShopModelCamera : MonoBehaviour
         HomeScreenCostume[] costumeHomeScreens = go.GetComponentsInChildren<HomeScreenCostume>();
         // Weapon ids are comma-separated, one per figure in hierarchy order. With "a,,b" the
         // second figure gets no weapon, and figures past the list get none.
-        string[] weaponIds = mCurrentModelData.weaponId.Split(',');
+        string[] weaponIds = string.IsNullOrEmpty(mCurrentModelData.weaponId) ? new string[0] : mCurrentModelData.weaponId.Split(',');
 
         for (int i = 0; i < costumeHomeScreens.Length; i++)
         {
@@ -1007,6 +1009,12 @@ public class ShopModelCamera : MonoBehaviour
         ClearModel();
 
         DestroyDownloadUI();
+
+        foreach (BundleHandle handle in mBundleHandleDict.Values)
+        {
+            handle.Release();
+        }
+        mBundleHandleDict.Clear();
 
         mCurrentModelData = null;
         mLoadingItemData = null;
