@@ -62,6 +62,8 @@ public class ShopPackData : BaseData
 		}
 		
 		CommonShopItem storeItem = Main.Instance.ShopData.GetStoreItem(item.item) as CommonShopItem;
+		if (storeItem == null)
+			return;
 		// Common items are given one at a time, amount times, with one analytics event per unit.
 		for(int i = 0; i < item.amount; ++i)
 		{//not numeric, common item
@@ -86,7 +88,7 @@ public class ShopPackData : BaseData
 				ShopPackData aData = tmpData[i];
 				if (!numerics.Contains(aData.item))
 				{
-					// Ids that aren't CommonShopItem are skipped here, unlike GivePackItem.
+					// Ids that aren't CommonShopItem are skipped here, as in GivePackItem.
 					CommonShopItem storeItem = Main.Instance.ShopData.GetStoreItem(aData.item) as CommonShopItem;
 					if (storeItem != null)
 						reCommonItems.Add(storeItem);
