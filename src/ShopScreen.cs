@@ -1567,7 +1567,7 @@ public sealed class ShopScreen : BaseHomeScreen
 						continue;
 					}
 
-					if (!pack.IsActivePackVariant())
+					if (pack != null && !pack.IsActivePackVariant())
 					{
 						continue;
 					}
@@ -1875,13 +1875,15 @@ public sealed class ShopScreen : BaseHomeScreen
 	private void Clear()
 	{
 		List<StoreConfigGroupItem> consumables = Main.Instance.ShopData.storeConfig.FindGroupItems("consumables").ToList();
-		CommonShopItemPlate activePlate = base.GetComponentInChildren<CommonShopItemPlate>();
-		if (activePlate != null && activePlate.item is ConsumableShopItem)
+		foreach (CommonShopItemPlate activePlate in base.GetComponentsInChildren<CommonShopItemPlate>(true))
 		{
-			var consumabelGroupItem = consumables.FindAll(a => a.item is ConsumableShopItem && (a.item as ConsumableShopItem).consumable == (activePlate.item as ConsumableShopItem).consumable);
-			for (int i = 0; i < consumabelGroupItem.Count; i++)
+			if (activePlate != null && activePlate.item is ConsumableShopItem)
 			{
-				consumabelGroupItem[i].item.onStateChange -= activePlate.RefreshState;
+				var consumabelGroupItem = consumables.FindAll(a => a.item is ConsumableShopItem && (a.item as ConsumableShopItem).consumable == (activePlate.item as ConsumableShopItem).consumable);
+				for (int i = 0; i < consumabelGroupItem.Count; i++)
+				{
+					consumabelGroupItem[i].item.onStateChange -= activePlate.RefreshState;
+				}
 			}
 		}
 		_panelOffscreenDisabler.Clear();
