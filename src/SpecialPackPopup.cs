@@ -66,6 +66,7 @@ public class SpecialPackPopup : NUIPopup
 			return;
 		}
 		this.m_isLoadingCompleted = false;
+		this.mIsLoading = true;
 		string text = "BundleData/UI/Packs/starter_pack/starter_pack_popup";
 		this.mBundleHandle = new BundleHandle(text);
 		BundleManager.Instance.LoadAssetAsync(text + ".png", new BundleManager.LoadAssetCallback(this.OnAssetLoaded), this.mBundleHandle, BundleJob.AssetType.Item);
