@@ -527,14 +527,14 @@ public class SpiderBomb : Character
         if (cover != null)
         {
             forwardToRotateTo = cover.outside.forward;
-            leftRotatePoint = forwardToRotateTo + cover.outside.position + Quaternion.Euler(0, 60, 0) * Vector3.forward * radius;
-            rightRotatePoint = forwardToRotateTo + cover.outside.position + Quaternion.Euler(0, -60, 0) * Vector3.forward * radius;
+            leftRotatePoint = forwardToRotateTo + cover.outside.position + Quaternion.Euler(0, 60, 0) * forwardToRotateTo * radius;
+            rightRotatePoint = forwardToRotateTo + cover.outside.position + Quaternion.Euler(0, -60, 0) * forwardToRotateTo * radius;
         }
         else
         {
             forwardToRotateTo = target.transform.forward;
-            leftRotatePoint = forwardToRotateTo + target.transform.position + Quaternion.Euler(0, 60, 0) * Vector3.forward * radius;
-            rightRotatePoint = forwardToRotateTo + target.transform.position + Quaternion.Euler(0, -60, 0) * Vector3.forward * radius;
+            leftRotatePoint = forwardToRotateTo + target.transform.position + Quaternion.Euler(0, 60, 0) * forwardToRotateTo * radius;
+            rightRotatePoint = forwardToRotateTo + target.transform.position + Quaternion.Euler(0, -60, 0) * forwardToRotateTo * radius;
         }
 
         // For maxLength 10, count is 8 or 9 since the upper bound is exclusive.
