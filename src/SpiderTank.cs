@@ -127,9 +127,13 @@ public class SpiderTank : Character, IShooter
                 Character target = Hive.GetTargetPlayers(this, mTargetOverrridePercentage);
                 // IsNeckAwayFromTarget changes state itself when it returns true, so returning
                 // here skips planning the shoot and wait states.
-                if (target != mTarget && IsNeckAwayFromTarget())
+                if (target != null && target != mTarget)
                 {
-                    return;
+                    mTarget = target;
+                    if (IsNeckAwayFromTarget())
+                    {
+                        return;
+                    }
                 }
             }
 
