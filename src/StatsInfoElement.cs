@@ -97,6 +97,8 @@ public class StatsInfoElement : NUIElement {
 		if (mode == Mode.Secondary) {
 			UIUtil.SetActive(_valLabel, false);
 
+		} else {
+			UIUtil.SetActive(_valLabel, true);
 		}
 	}
 
