@@ -67,9 +67,9 @@ public class StopParticleOnDestroyObject : MonoBehaviour
 		{
 			for (int i = 0; i < _activeObjectsList.Count; i++)
 			{
-				// The lifetime is the time already spent, shockDuration minus timeLeft, so the new
-				// particles look as old as the ones that were cleared.
-				EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, _activeObjectsList[i].shockDuration - _activeObjectsList[i].timeLeft, _activeObjectsList[i].numParticles);
+				// The lifetime is the time still left, timeLeft, so the new
+				// particles end together with their shock.
+				EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, _activeObjectsList[i].timeLeft, _activeObjectsList[i].numParticles);
 			}
 		}
 		else
