@@ -256,7 +256,7 @@ public class Task : MonoBehaviourExt
         Subscribe(false);
     }
 
-    private void OnDestory()
+    private void OnDestroy()
     {
         Subscribe(false);
     }
