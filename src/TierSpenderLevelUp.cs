@@ -219,9 +219,9 @@ public class TierSpenderLevelUp : PlayerLevelUp
                     currentObject.transform.localPosition = rewardPosition;
                     currentObject.transform.localScale = UnityEngine.Vector3.one;
                     if(setTexture) {
-                        // Event rewards always pass 1 as the amount, so the count shown is x1
-                        // regardless of the reward value.
-                        SetTextureAndAmount(currentObject, item, 1);
+                        // Event rewards pass the reward value as the amount, so the count shown
+                        // matches the reward value.
+                        SetTextureAndAmount(currentObject, item, reward.Value);
                     }
                 }
             }
