@@ -156,7 +156,7 @@ public class Turret : Character, IShooter
         {
             // An aim type with no behaviour entry falls back to the DoSweep behaviour, so
             // mTurretBehaviour is never left null here.
-            Main.Instance.Data.turretBehaviourData.TryGetValue(mSpawnedTurretData.AimType, out mTurretBehaviour);
+            Main.Instance.Data.turretBehaviourData.TryGetValue(mAimType.ToString(), out mTurretBehaviour);
             if (mTurretBehaviour == null)
             {
                 mTurretBehaviour = Main.Instance.Data.turretBehaviourData[SpawnTurretData.eAimType.DoSweep.ToString()];
@@ -975,6 +975,7 @@ public class Turret : Character, IShooter
         else
         {
             List<Character> activeNpcs = Scene.Friends.FindAll(c => c is GenericFighter);
+            mTargetedCharacter = null;
             for (int i = 0; i < activeNpcs.Count; i++)
             {
                 GenericFighter fighter = activeNpcs[i] as GenericFighter;
