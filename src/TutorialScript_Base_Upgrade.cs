@@ -63,6 +63,7 @@ public abstract class TutorialScript_Base_Upgrade<T> : TutorialScript where T : 
 						GameAnalytics.LogTutorialStepCompleted(GetTutorialStep().Value);
 					}
 					Next<T>();
+					return;
 				}
 			}
 		}
@@ -116,6 +117,7 @@ public abstract class TutorialScript_Base_Upgrade<T> : TutorialScript where T : 
 				{
 					Main.Instance.Tutorial.tip.Hide();
 					Next<T>();
+					return;
 				}
 			}
 
