@@ -22,10 +22,10 @@ public class TutorialScript_HowToUseMenuNew_MissionButtonClick : TutorialScript
         }
         if (Main.Instance.Nui.ShopOverlayScreen != null)
         {           
-            Main.Instance.Nui.ShopOverlayScreen.SetMissionButtonDisabledStatus(true);
+            Main.Instance.Nui.ShopOverlayScreen.SetMissionButtonDisabledStatus(false);
             Main.Instance.Nui.ShopOverlayScreen.SetWeaponButtonDisabledStatus(true);
             Main.Instance.Nui.ShopOverlayScreen.SetSpecialsButtonDisabledStatus(true);
-            // Only the base button stays enabled here; missions, weapons, specials and skins are
+            // Only the mission and base buttons stay enabled here; weapons, specials and skins are
             // locked until the mission button is clicked.
             Main.Instance.Nui.ShopOverlayScreen.SetBaseButtonDisabledStatus(false);
             Main.Instance.Nui.ShopOverlayScreen.SetSkinsButtonDisabledStatus(true);
