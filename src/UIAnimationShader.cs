@@ -70,8 +70,10 @@ public abstract class UIAnimationShader : UIAnimation {
     /// nothing to revert.
     /// </summary>
     protected override void OnStop() {
-        foreach (var e in _changeShaders) {
-            e.Revert();
+        if (_changeShaders != null) {
+            foreach (var e in _changeShaders) {
+                e.Revert();
+            }
         }
 
         materials = null;
