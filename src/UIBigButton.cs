@@ -80,15 +80,12 @@ public class UIBigButton : UIBaseButton
         GetComponent(ref _saleLine, "SaleLine");
         GetComponent(ref _tiles, "Tiles");
 
-        SetSize(width, height);
-        SetStyle(defaultStyle);    
-    }
-
-    void Start()
-    {
         // Each button gets its own material copy so the _Scale set in SetSize does not change
         // other buttons sharing the material.
         _tiles.material = new Material(_tiles.material);
+
+        SetSize(width, height);
+        SetStyle(defaultStyle);    
     }
 
     public void SetStyle(Style style)
