@@ -232,6 +232,10 @@ public class UILandingDownloadGlowButton : UILandingGlowButton
                 // again.
                 base.isDisabled = true;
                 StartDownload();
+                if (!mIsDownloading)
+                {
+                    base.isDisabled = false;
+                }
             }
         }
     }
