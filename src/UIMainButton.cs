@@ -443,20 +443,20 @@ public class UIMainButton : UIBaseButton
 		
 		else if (mOuterline.pivot == UIWidget.Pivot.Right)
 		{
-			center.x = scale.x / 2 - pos.x;
+			center.x = pos.x - scale.x / 2;
 			center.y = pos.y ;	
 		}
 
 		else if (mOuterline.pivot == UIWidget.Pivot.TopLeft)
 		{
 			center.x = scale.x / 2 + pos.x;
-			center.y = scale.y / 2 - pos.y;
+			center.y = pos.y - scale.y / 2;
 		}
 
 		else if (mOuterline.pivot == UIWidget.Pivot.TopRight)
 		{
-			center.x = scale.x / 2 - pos.x;
-			center.y = scale.y / 2 - pos.y;
+			center.x = pos.x - scale.x / 2;
+			center.y = pos.y - scale.y / 2;
 		}
 		
 		else if (mOuterline.pivot == UIWidget.Pivot.BottomLeft)
