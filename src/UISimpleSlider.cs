@@ -115,9 +115,9 @@ public class UISimpleSlider : MonoBehaviour
 	{
 		if (IsDamping() || force)
 		{
-			// Dividing by timeScale keeps easing speed independent of game slow motion; at 60 fps
+			// Unscaled frame time keeps easing speed independent of game slow motion; at 60 fps
 			// with damping 5 one frame closes about 8% of the gap.
-			float num = Time.deltaTime / Time.timeScale * damping;
+			float num = Time.unscaledDeltaTime * damping;
 			if (_dragging)
 			{
 				num *= 2f;
