@@ -445,9 +445,9 @@ public sealed class UpgradeScreen : BaseHomeScreen
 							component.UpgradeNodeID = keyValuePair.Value[i].id;
 						}
 						// component is used here without the null guard above, so both prefabs
-						// must carry UpgradeTreeNode. _weaponItem must also be set, even for
-						// costume and stats trees.
-						component.Init(keyValuePair.Value[i], this._weaponItem.GetUpgradeTreeEntity());
+						// must carry UpgradeTreeNode. The entity comes from the open weapon or
+						// costume, or is "player" for the stats tree.
+						component.Init(keyValuePair.Value[i], (this._weaponItem != null) ? this._weaponItem.GetUpgradeTreeEntity() : ((this._costumeItem != null) ? this._costumeItem.GetUpgradeTreeEntity() : "player"));
 						this.upgradeIcons.Add(gameObject);
 						Vector3 vector;
 						vector.x = num;
@@ -1251,8 +1251,11 @@ public sealed class UpgradeScreen : BaseHomeScreen
 			this._statsGrid.height = 191f;
 			Util.SetLocal(this._statsGrid.transform, 145f, -430f, 0f);
 		}
-		// Reads _weaponItem unconditionally, so it is null on costume and stats trees.
-		this.SetPower(this._weaponItem.attackPower, this._weaponItem.powerMax);
+		// Power is shown only when a weapon tree is open.
+		if (this._weaponItem != null)
+		{
+			this.SetPower(this._weaponItem.attackPower, this._weaponItem.powerMax);
+		}
 		this.RefreshPanel();
 		this._button1.PlayAppearAnimation(0f);
 		this._button2.PlayAppearAnimation(0.2f);
@@ -1351,6 +1354,11 @@ public sealed class UpgradeScreen : BaseHomeScreen
 
 	private void SetBulletIcon()
 	{
+		if (this._weaponItem == null)
+		{
+			UIUtil.SetActive(this._tierIcon, false);
+			return;
+		}
 		this.SetBulletIcon(this._tierIcon, this._weaponItem.GetWeaponData());
 	}
 
