@@ -125,7 +125,7 @@ public class UpgradeTreeBranch : NUIElement
             return;
         // Runs on a 1000-unit cycle at 300 units per second, about 3.3 s. The branch's X offset
         // sets its phase, so runners fire as a sweep moves across the tree.
-        var p = cachedTransform.localPosition.x % 1000;
+        var p = Mathf.Repeat(cachedTransform.localPosition.x, 1000);
         var t = (Time.time * 300) % 1000;
         // Rearms once per cycle while t is below the phase point and fires once after it passes.
         // When t equals p, neither branch runs.
