@@ -95,8 +95,7 @@ public class UpgradeTreeData
 	{
 		if (Main.Instance.PlayerInfo.upgrades.GetUpgradesInProcessCount(itemId) > 0)
 			return null;
-		// Zero means no candidate yet; any positive price passes the hc >= minHC test on the first
-		// match.
+		// Zero means no candidate yet; the first match with a positive price sets the minimum.
 		int minHC = 0;
 		List<NodeData> fittingNodes = new List<NodeData>();
 		
@@ -114,12 +113,12 @@ public class UpgradeTreeData
 			// comparison is strict, so a price equal to the current balance is skipped. Example:
 			// balance 500, prices 100, 100, 300 and 500 leave only the two 100 nodes as
 			// candidates.
-			if (hc > 0 && hc >= minHC && hc < Main.Instance.PlayerInfo.stats.softCurrency)
+			if (hc > 0 && (minHC == 0 || hc <= minHC) && hc < Main.Instance.PlayerInfo.stats.softCurrency)
 			{
-				// A price above the current minimum replaces the candidates, so the list ends up
-				// holding the highest affordable price rather than the lowest. Example: prices
-				// 100, 100, 300 with balance 500 end with only the 300 node.
-				if (hc > minHC)
+				// A price below the current minimum replaces the candidates, so the list ends up
+				// holding the lowest affordable price. Example: prices
+				// 100, 100, 300 with balance 500 end with the two 100 nodes.
+				if (hc < minHC)
 					fittingNodes.Clear();
 				minHC = hc;
 				fittingNodes.Add(node);
@@ -250,12 +249,13 @@ public class UpgradeTreeData
         /// <summary>
         /// node_ must be a WeaponNodeData, otherwise the cast yields null and the first field read
         /// throws. ammunitionModifier is overwritten rather than added, so the last summed node
-        /// wins, even when its value is null or empty.
+        /// with a non-empty value wins.
         /// </summary>
         public override void Sum(NodeData node_)
         {
             WeaponNodeData node = node_ as WeaponNodeData;
-            ammunitionModifier = node.ammunitionModifier;
+            if (!string.IsNullOrEmpty(node.ammunitionModifier))
+                ammunitionModifier = node.ammunitionModifier;
             reloadingTimeAdd += node.reloadingTimeAdd;
             criticalDamageAdd += node.criticalDamageAdd;
             criticalDamageProbabilityAdd += node.criticalDamageProbabilityAdd;
