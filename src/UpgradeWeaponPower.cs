@@ -24,9 +24,10 @@ public class UpgradeWeaponPower : MonoBehaviour
 		else
 		{
 			this.PlayUnlockAnimation();
+			this._missionUnlocked = true;
 		}
-		// Back only works after the unlock has happened through OnWeaponPowerUpgrade; Init alone
-		// leaves _missionUnlocked false even when power is already enough.
+		// Back only works once the mission is unlocked, either here in Init or later through
+		// OnWeaponPowerUpgrade.
 		this._backButton.onClick = delegate()
 		{
 			if (this._currentPower >= this._requiredPower && this._missionUnlocked)
