@@ -169,10 +169,10 @@ public class UpgradesSave : BaseSave<UpgradesSave, UpgradesSave.Controller>
 			{
 				return 0;
 			}
-			// The Max compares strings, not numbers, so "9" ranks above "10" before parsing.
+			// Each id is parsed before the Max, so ids compare as numbers.
 			// int.Parse throws on an id that is not numeric.
-			return int.Parse(Enumerable.Max(from m in _save.upgrades[treeId].Values
-				select m.id));
+			return Enumerable.Max(from m in _save.upgrades[treeId].Values
+				select int.Parse(m.id));
 		}
 
 		public int GetMaxItemNodeNumberOfUpgradeTree(string treeId)
@@ -181,8 +181,8 @@ public class UpgradesSave : BaseSave<UpgradesSave, UpgradesSave.Controller>
 			{
 				return 0;
 			}
-			return int.Parse(Enumerable.Max(from m in _save.upgrades[treeId].Values
-				select m.nodeId));
+			return Enumerable.Max(from m in _save.upgrades[treeId].Values
+				select int.Parse(m.nodeId));
 		}
 
 		public Upgrade GetJustCompletedUpgrade(ref string entityId)
