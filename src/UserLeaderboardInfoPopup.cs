@@ -117,9 +117,8 @@ public class UserLeaderboardInfoPopup: NUIPopup
         }
         else
         {
-            // On failure the localized text is not assigned anywhere, and the loading indicator
-            // stays visible.
-            HdLocalizationManager.Instance.Localize("loc_pve_cannot_connect_to_server");
+            // On failure the loading indicator stays visible and shows the localized error text.
+            mLoadingText.text = HdLocalizationManager.Instance.Localize("loc_pve_cannot_connect_to_server");
         }
     }
 
