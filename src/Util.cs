@@ -126,8 +126,8 @@ public static class Util
 
     public static Rect ToScreenSpace(this Bounds bounds, Camera camera)
     {
-        var min = Camera.main.WorldToScreenPoint(bounds.min);
-        var max = Camera.main.WorldToScreenPoint(bounds.max);
+        var min = camera.WorldToScreenPoint(bounds.min);
+        var max = camera.WorldToScreenPoint(bounds.max);
         // Flips Y from screen space, where Y points up, to GUI space, where Y points down.
         return new Rect(min.x, Screen.height - min.y, max.x - min.x, min.y - max.y);
     }
@@ -597,7 +597,7 @@ public static class Util
 
     public static T RandomFrom<T>(int seed, IEnumerable<T> en)
     {
-        return RandomFrom(en.ToArray());
+        return RandomFrom(seed, en.ToArray());
     }
 
     public static T RandomFrom<T>(int seed, params T[] array)
@@ -946,7 +946,7 @@ public static class Util
 
     public static GameObject CreateGameObject(string fileName, string path)
     {
-        return Util.CreateGameObject(path + "/" + fileName + ".prefab", true);
+        return Util.CreateGameObject(path + "/" + fileName, true);
     }
 
     public static T CreateGameObjectFromResourcesOrBundles<T>(string folder, string path) where T : Component
