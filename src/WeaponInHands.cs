@@ -33,14 +33,14 @@ public class WeaponInHands : MonoBehaviour
 			var secWeaponModel = Util.FindChildInHierarchy(weapon,"weapon2");
 			var secMagModel = Util.FindChildInHierarchy(weapon,"magazine2");
 			var secParent = Util.FindChildInHierarchy(gameObject,"weapon2");
-			if(secParent)
+			if(secParent && secWeaponModel)
 			{
 				secWeaponModel.transform.position = secParent.transform.position;
 				secWeaponModel.transform.eulerAngles = secParent.transform.eulerAngles;
 				secWeaponModel.transform.parent = secParent.transform;
 			}
 			secParent = Util.FindChildInHierarchy(gameObject,"magazine2");
-			if(secParent)
+			if(secParent && secMagModel)
 			{
 				secMagModel.transform.position = secParent.transform.position;
 				secMagModel.transform.eulerAngles = secParent.transform.eulerAngles;
