@@ -55,15 +55,15 @@ public class WeaponsSave : BaseSave<WeaponsSave, WeaponsSave.Controller>
 			CommonData common = Main.Instance.Data.common;
 			// A start weapon already owned is skipped, so removing it from a skin's loadout is not
 			// undone on every load.
-			if (!_save.weapons.ContainsKey(common.startShortRangeWeapon) && !string.IsNullOrEmpty(common.startShortRangeWeapon))
+			if (!string.IsNullOrEmpty(common.startShortRangeWeapon) && !_save.weapons.ContainsKey(common.startShortRangeWeapon))
 			{
 				AddWeaponToInventory(common.startShortRangeWeapon, CostumeData.eCostumeType.Player);
 			}
-			if (!_save.weapons.ContainsKey(common.startMediumRangeWeapon) && !string.IsNullOrEmpty(common.startMediumRangeWeapon))
+			if (!string.IsNullOrEmpty(common.startMediumRangeWeapon) && !_save.weapons.ContainsKey(common.startMediumRangeWeapon))
 			{
 				AddWeaponToInventory(common.startMediumRangeWeapon, CostumeData.eCostumeType.Player);
 			}
-			if (!_save.weapons.ContainsKey(common.startLongRangeWeapon) && !string.IsNullOrEmpty(common.startLongRangeWeapon))
+			if (!string.IsNullOrEmpty(common.startLongRangeWeapon) && !_save.weapons.ContainsKey(common.startLongRangeWeapon))
 			{
 				AddWeaponToInventory(common.startLongRangeWeapon, CostumeData.eCostumeType.Player);
 			}
@@ -270,6 +270,10 @@ public class WeaponsSave : BaseSave<WeaponsSave, WeaponsSave.Controller>
 		/// </summary>
 		public void AddWeaponToInventory(string item, CostumeData.eCostumeType skin)
 		{
+			if (string.IsNullOrEmpty(item))
+			{
+				return;
+			}
 			AddWeapon(item);
 			XmlDictionary<string, int> weaponInventoryOfType = GetWeaponInventoryOfType(skin);
 			// A loadout holds at most maxWeaponsEquipped entries; when full, the weapon is owned
