@@ -1123,9 +1123,10 @@ public static void ClearFriends()
             {
                 continue;
             }
-            fl[i].DestroyMyself();
-            RemoveChar(fl[i]);
-            Singleton<CharacterPool>.Instance.DestroyInstance(fl[i].gameObject, fl[i].data.id);
+            var friend = fl[i];
+            friend.DestroyMyself();
+            RemoveChar(friend);
+            Singleton<CharacterPool>.Instance.DestroyInstance(friend.gameObject, friend.data.id);
         }
     }
 }
