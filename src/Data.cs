@@ -514,7 +514,7 @@ public static class ConfigsToData
 
                             if (!isEmptyCondition || !isDataTypeThatTriggersEmptyCondition)
                             {
-                                fieldInfo.SetValue(resultRow, Convert.ChangeType(fieldName, fieldInfo.FieldType));
+                                fieldInfo.SetValue(resultRow, Convert.ChangeType(fieldName, fieldInfo.FieldType, System.Globalization.CultureInfo.InvariantCulture));
                             }
                         }
                     }
