@@ -123,6 +123,20 @@ public class ContentTests
 		}
 	}
 
+	/// <summary>
+	/// The content server's settings require an older game version than the one installed: the
+	/// installed build is up to date, so boot goes on to the first scene's game mode.
+	/// </summary>
+	[Fact]
+	public void ABuildNewerThanTheRequiredVersionBoots()
+	{
+		using (GameRun run = new GameRun(online: true, publish: served => Publish(served, (manifest, root) => ChangeConfigCore(manifest, root, 2,
+			"Assets/Resources/BundleData/Config/Core/Settings.xml", text => text.Replace("<required_game_version>3.0.0<", "<required_game_version>2.9.0<")))))
+		{
+			Assert.True(Main.Instance.IsVersionUptoDate);
+		}
+	}
+
 	private const string Map = "Main/UI Root/Camera/MissionsScreen(Clone)/";
 
 	/// <summary>
