@@ -373,6 +373,25 @@ public class FrontEndTests
 	}
 
 	/// <summary>
+	/// C3: the limited-time panel shows the first challenge's soft currency reward, and its tab,
+	/// tapped, is the one highlighted.
+	/// </summary>
+	[Fact]
+	public void TheLimitedTimePanelShowsTheChallengeRewardAndTab()
+	{
+		using (GameRun run = new GameRun(Profile))
+		{
+			LTMInfoPanel panel = OpenTheLimitedTimePanel(run);
+			Assert.Equal("LTM_CHALLENGE1_01", panel.SelectedMission.id);
+			Assert.True(panel.rewardInfo2.gameObject.activeSelf);
+			Assert.Equal(UIUtil.FormatCurrencyString(int.Parse(panel.SelectedMission.rewardSc), "soft", true), panel.rewardInfo2.text);
+			run.Tap(Map + "TopRight/LTMPanel/ChallengeButton1");
+			Assert.True(panel.challengeMissionTab1.Selected);
+			Assert.False(panel.rareMissionTab.Selected);
+		}
+	}
+
+	/// <summary>
 	/// C3 and E12: the limited-time mission is played from its icon's panel, energy charged; after
 	/// two of them (each left by quitting the game) there is not enough energy for a third: its
 	/// start opens the not-enough-energy popup, whose refill for hard currency fills the energy.
