@@ -359,8 +359,8 @@ public class Turret : Character, IShooter
                         // Shots that fit in the shoot window on one barrel, doubled for two
                         // barrels. For example, tShoot 2 at rate 5 gives 10, so 20 bullets. With
                         // dps 10 and a cycle of 8 seconds, each bullet deals 80 / 20 = 4 before
-                        // healthReduction.
-                        bulletCount = (float)Mathf.FloorToInt(mData.tShoot / (1 / rateOfFire));
+                        // healthReduction. At least one shot is counted, so bulletCount is never 0.
+                        bulletCount = (float)Mathf.Max(1, Mathf.FloorToInt(mData.tShoot / (1 / rateOfFire)));
 
                         bulletCount *= 2;
                         actualDamage = (data.dps * totalTimeDuration) / (bulletCount);                        
