@@ -2765,10 +2765,10 @@ public static class Util
             return (T)(object)int.Parse(str);
 
         if (typeof(T) == typeof(float))
-            return (T)(object)float.Parse(str);
+            return (T)(object)float.Parse(str, CultureInfo.InvariantCulture);
 
         if (typeof(T) == typeof(double))
-            return (T)(object)double.Parse(str);
+            return (T)(object)double.Parse(str, CultureInfo.InvariantCulture);
 
         // Only string, int, float and double are supported; other types throw.
         throw new Exception(string.Format("convertion to '{0}' failed", typeof(T).Name));
