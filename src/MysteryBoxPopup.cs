@@ -484,6 +484,8 @@ public class MysteryBoxPopup : NUIPopup
 			_collider.enabled = false;
 		}
 		
+		if( _fadeSprite != null )
+			Destroy( _fadeSprite.gameObject );
 		_fadeSprite = AttachPrefab<UITexture>( "WhiteSprite", transform );
 		_fadeSprite.color = new Color( 0, 0, 0, 0 );
 		_fadeSprite.depth = -1;
