@@ -425,7 +425,7 @@ public class TierSpenderLevelUp : PlayerLevelUp
         // path, both look-ups return the first object, and the later object never gets its texture
         // or amount.
         ImageData foundImageData = mAllItemImages.Find (delegate (ImageData m) {
-            return item.imageTexturePath.Contains(m.imagePath);
+            return !string.IsNullOrEmpty(m.imagePath) && item.imageTexturePath.Contains(m.imagePath);
         });
 
         if (foundImageData != null) {
@@ -449,7 +449,7 @@ public class TierSpenderLevelUp : PlayerLevelUp
     {
         HdDebug.Assert(asset != null, string.Format("Cannot load object {0}", filePath));
         ImageData foundImageData = mAllItemImages.Find (delegate (ImageData m) {
-            return filePath.Contains(m.imagePath);
+            return !string.IsNullOrEmpty(m.imagePath) && filePath.Contains(m.imagePath);
         });
 
         if (foundImageData != null && foundImageData.currentGameObject != null) {
