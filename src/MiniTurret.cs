@@ -746,8 +746,8 @@ public class MiniTurret : Character, IShooter
             mSpawnedTurretData = value;
 
             // Default kept when AimType fails to parse.
-            mAimType = SpawnTurretData.eAimType.DoSweep;
-            HdUtils.stringToEnum(mSpawnedTurretData.AimType, out mAimType);
+            if (!HdUtils.stringToEnum(mSpawnedTurretData.AimType, out mAimType))
+                mAimType = SpawnTurretData.eAimType.DoSweep;
         }
     }
 
