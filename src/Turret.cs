@@ -875,9 +875,9 @@ public class Turret : Character, IShooter
         set
         {
             mSpawnedTurretData = value;
-            mAimType = SpawnTurretData.eAimType.DoSweep;
-            // DoSweep is preset before the string parse.
-            HdUtils.stringToEnum(mSpawnedTurretData.AimType, out mAimType);
+            // DoSweep is the aim type when the string fails to parse.
+            if (!HdUtils.stringToEnum(mSpawnedTurretData.AimType, out mAimType))
+                mAimType = SpawnTurretData.eAimType.DoSweep;
         }
     }
 
