@@ -126,6 +126,22 @@ public class MissionTests
 	}
 
 	/// <summary>
+	/// C1: time running out while the player's death shows the mission's end does not end it a
+	/// second time: one lost round in the saved counts, and the way home.
+	/// </summary>
+	[Fact]
+	public void TimeRunningOutAfterThePlayersDeathEndsTheMissionOnce()
+	{
+		using (GameRun run = PlayMission01())
+		{
+			run.RunUntil(() => Scene.Player.IsNotAlive(), "the player's death", 6000);
+			Singleton<MissionManager>.Instance.CurrentMission.SetMissionFailure(Mission1.ExitReason.FailureOutOfTime);
+			run.RunUntil(AtHome, "the Home scene's game mode");
+			Assert.Equal(1, Main.Instance.PlayerInfo.missions.GetMissionResultCount("Mission01", MissionEndResult.Failure));
+		}
+	}
+
+	/// <summary>
 	/// C12: the HUD's pause button stops the mission under the pause menu; resume lets it run on.
 	/// </summary>
 	[Fact]
