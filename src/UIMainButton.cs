@@ -467,7 +467,7 @@ public class UIMainButton : UIBaseButton
 
 		else if (mOuterline.pivot == UIWidget.Pivot.BottomRight)
 		{
-			center.x = scale.x / 2 - pos.x;
+			center.x = pos.x - scale.x / 2;
 			center.y = scale.y / 2 + pos.y ;
 		}
  
