@@ -32,6 +32,8 @@ public abstract class UIAnimationShader : UIAnimation {
     /// OnStop reverts; widgets already using it are animated in place.
     /// </summary>
     protected override void OnPlay() {
+        materials = new HashSet<Material>();
+
         if (shader != null) {
             var sharedMaterial = new Material(shader);
 
@@ -40,8 +42,6 @@ public abstract class UIAnimationShader : UIAnimation {
             var widgets = animateChildren ? this.GetComponentsInChildren<UIWidget>(false) : this.GetComponents<UIWidget>();
 
             _changeShaders = new List<NUIChangeShader>(widgets.Length);
-
-            materials = new HashSet<Material>();
 
             foreach (var widget in widgets) {
                 if (widget.material == null) {
