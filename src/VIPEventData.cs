@@ -46,7 +46,7 @@ public class VIPEventData : BaseDataWithDLC
 				}
 				else
 				{
-					_StartDate = DateTime.Parse(this.startDate, null, DateTimeStyles.AdjustToUniversal);
+					_StartDate = DateTime.Parse(this.startDate, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
 				}
 			}
 
@@ -77,7 +77,7 @@ public class VIPEventData : BaseDataWithDLC
 				}
 				else
 				{
-					_EndDate = DateTime.Parse(this.endDate, null, DateTimeStyles.AdjustToUniversal);
+					_EndDate = DateTime.Parse(this.endDate, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
 				}
 			}
 
