@@ -386,7 +386,7 @@ public static class HdXmlUtils
 
         for (int i = 0; i < numParts; i++)
         {
-            if (float.TryParse(parts[i], out vals[i]) == false)
+            if (float.TryParse(parts[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i]) == false)
             {
                 HdDebug.Assert(false, string.Format("Could not parse float {0}.", parts[i]));
                 return defValue;
@@ -421,7 +421,7 @@ public static class HdXmlUtils
 
         for (int i = 0; i < numParts; i++)
         {
-            if (float.TryParse(parts[i], out vals[i]) == false)
+            if (float.TryParse(parts[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i]) == false)
             {
                 HdDebug.Assert(false, string.Format("Could not parse float {0}.", parts[i]));
                 return defValue;
@@ -485,12 +485,12 @@ public static class HdXmlUtils
 
     public static XmlNode AddItem(XmlNode parent, XmlDocument xmlDoc, string key, Vector3 val)
     {
-        return AddItem(parent, xmlDoc, key, String.Format("{0}, {1}, {2}", val.x, val.y, val.z));
+        return AddItem(parent, xmlDoc, key, String.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", val.x, val.y, val.z));
     }
 
     public static XmlNode AddItem(XmlNode parent, XmlDocument xmlDoc, string key, Vector4 val)
     {
-        return AddItem(parent, xmlDoc, key, String.Format("{0}, {1}, {2}, {3}", val.x, val.y, val.z, val.w));
+        return AddItem(parent, xmlDoc, key, String.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", val.x, val.y, val.z, val.w));
     }
 
     /// <summary>
