@@ -1,6 +1,7 @@
 using Zenmetor.SoundManager;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -935,7 +936,7 @@ public abstract class Weapon : Equippable
 			string[] array = Util.Split(this._data.modelGlowColor, separator);
 			if (array.Length == 4)
             {
-				return new Color((float)Convert.ToDouble(array[0]), (float)Convert.ToDouble(array[1]), (float)Convert.ToDouble(array[2]), (float)Convert.ToDouble(array[3]));
+				return new Color((float)Convert.ToDouble(array[0], CultureInfo.InvariantCulture), (float)Convert.ToDouble(array[1], CultureInfo.InvariantCulture), (float)Convert.ToDouble(array[2], CultureInfo.InvariantCulture), (float)Convert.ToDouble(array[3], CultureInfo.InvariantCulture));
 			}
 			UnityEngine.Debug.LogWarning("Wrong color defined (" + this._data.modelGlowColor + ") for weapon " + this._data.modelPath);
 			return Color.white;
