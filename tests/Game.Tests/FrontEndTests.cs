@@ -91,6 +91,19 @@ public class FrontEndTests
 	}
 
 	/// <summary>
+	/// The map shows the Home level's map view (its camera and tiers) in place of the hero's.
+	/// </summary>
+	[Fact]
+	public void TheMissionMapShowsTheMapView()
+	{
+		using (GameRun run = OpenMap())
+		{
+			Assert.True(Home.instance.mapView.gameObject.activeSelf);
+			Assert.False(Home.instance.robocopView.gameObject.activeSelf);
+		}
+	}
+
+	/// <summary>
 	/// From the map into a mission: the story icon's panel, Play, the energy charged and the
 	/// mission's scene with its game mode loaded.
 	/// </summary>
