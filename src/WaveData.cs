@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 public class WaveData : BaseData
@@ -27,8 +28,8 @@ public class WaveData : BaseData
 
 		var dict = Util.HumanModsToDictionary(nextCond);
 		// Only the first value of each "time" or "boss" key is used; a missing key gives 0.
-		nextDelay = dict.ContainsKey("time") ? Single.Parse(dict["time"][0]) : 0.0f;
-		bossHealth = dict.ContainsKey("boss") ? Single.Parse(dict["boss"][0]) : 0.0f;
+		nextDelay = dict.ContainsKey("time") ? Single.Parse(dict["time"][0], CultureInfo.InvariantCulture) : 0.0f;
+		bossHealth = dict.ContainsKey("boss") ? Single.Parse(dict["boss"][0], CultureInfo.InvariantCulture) : 0.0f;
 	}
 
 	public override void Check()
