@@ -153,9 +153,8 @@ public static class HdXmlUtils
                 string value = child.InnerXml;
                 float result = 0;
 
-                // TryParse uses the current culture, so "1.5" can fail where the decimal separator
-                // is a comma.
-                if (float.TryParse(value, out result) == false)
+                // TryParse uses the invariant culture, so "1.5" reads the same on every device.
+                if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result) == false)
                 {
                     return defaultValue;
                 }
