@@ -2315,7 +2315,7 @@ public static class Util
         var list = HumanListToList(text);
         // "2 apple, banana" gives {apple:2, banana:1}. The weight comes before the space, and a
         // repeated name throws.
-        return list.ToDictionary(s => s.Contains(" ") ? s.Split(" ")[1] : s, s => !s.Contains(" ") ? 1.0f : Convert.ToSingle(s.Split(" ")[0]));
+        return list.ToDictionary(s => s.Contains(" ") ? s.Split(" ")[1] : s, s => !s.Contains(" ") ? 1.0f : Convert.ToSingle(s.Split(" ")[0], CultureInfo.InvariantCulture));
     }
 
     public static Dictionary<string, List<string>> HumanModsToDictionary(this string mods)
@@ -2387,7 +2387,7 @@ public static class Util
         {
             float buff = 0.0f;
 
-            if (float.TryParse(str[i], out buff))
+            if (float.TryParse(str[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out buff))
                 res[i] = buff;
             else
             {
