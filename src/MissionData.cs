@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 /// <summary>
@@ -603,7 +604,7 @@ public class MissionData : BaseDataWithDLC
             // list instance, so callers must not modify it.
             return !string.IsNullOrEmpty(powerRatios) ?
                 Util.HumanListToList(powerRatios).Select(
-                    s => { return float.Parse(s); }
+                    s => { return float.Parse(s, CultureInfo.InvariantCulture); }
                 ).ToList() :
                 MissionOption.powerRatios;
         }
