@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using Zenmetor.SoundManager;
@@ -1592,7 +1593,7 @@ public sealed class MissionsScreen : BaseHomeScreen
 
     /// <summary>
     /// Reads the VIP icon position from tierData as an "x,y" string of map coordinates. A missing
-    /// tier falls back to "0,0". float.Parse uses the current culture and throws on malformed text.
+    /// tier falls back to "0,0". float.Parse uses the invariant culture and throws on malformed text.
     /// </summary>
     private Vector2 GetVIPIconPos(int tier)
     {
@@ -1614,11 +1615,11 @@ public sealed class MissionsScreen : BaseHomeScreen
         {
             if (split[0] != null)
             {
-                xVal = float.Parse(split[0]);
+                xVal = float.Parse(split[0], CultureInfo.InvariantCulture);
             }
             if (split[1] != null)
             {
-                yVal = float.Parse(split[1]);
+                yVal = float.Parse(split[1], CultureInfo.InvariantCulture);
             }
         }
 
@@ -1649,11 +1650,11 @@ public sealed class MissionsScreen : BaseHomeScreen
         {
             if (split[0] != null)
             {
-                xVal = float.Parse(split[0]);
+                xVal = float.Parse(split[0], CultureInfo.InvariantCulture);
             }
             if (split[1] != null)
             {
-                yVal = float.Parse(split[1]);
+                yVal = float.Parse(split[1], CultureInfo.InvariantCulture);
             }
         }
 
@@ -1684,11 +1685,11 @@ public sealed class MissionsScreen : BaseHomeScreen
 		{
 			if (split[0] != null)
 			{
-				xVal = float.Parse(split[0]);
+				xVal = float.Parse(split[0], CultureInfo.InvariantCulture);
 			}
 			if (split[1] != null)
 			{
-				yVal = float.Parse(split[1]);
+				yVal = float.Parse(split[1], CultureInfo.InvariantCulture);
 			}
 		}
 		
@@ -1719,11 +1720,11 @@ public sealed class MissionsScreen : BaseHomeScreen
 		{
 			if (split[0] != null)
 			{
-				xVal = float.Parse(split[0]);
+				xVal = float.Parse(split[0], CultureInfo.InvariantCulture);
 			}
 			if (split[1] != null)
 			{
-				yVal = float.Parse(split[1]);
+				yVal = float.Parse(split[1], CultureInfo.InvariantCulture);
 			}
 		}
 		
