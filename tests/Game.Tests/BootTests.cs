@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -23,6 +24,31 @@ public class BootTests
 			Assert.Equal(Main.Instance.Data.common.startGrenades, Main.Instance.PlayerInfo.consumables.GetConsumableCount("LAUNCHER_G52"));
 			Assert.Equal("Tutorial01", Application.loadedLevelName);
 			Assert.Equal(GameMode.eMode.MainGame, Main.Instance.CurrentGameMode.Mode);
+		}
+	}
+
+	/// <summary>
+	/// On a device whose locale writes a decimal comma, the boot still reads the shipped tables'
+	/// dot decimals: the rifle reloads in the table's 1.5 s.
+	/// </summary>
+	[Fact]
+	public void BootOnADecimalCommaLocaleReadsTheTablesDotDecimals()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo threadCulture = CultureInfo.DefaultThreadCurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+			using (GameRun run = new GameRun())
+			{
+				Assert.True(Main.Instance.Data.IsFullyLoaded);
+				Assert.Equal(1.5f, Main.Instance.Data.weapons["AR_T1_01"].reloadingTime);
+			}
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+			CultureInfo.DefaultThreadCurrentCulture = threadCulture;
 		}
 	}
 }
