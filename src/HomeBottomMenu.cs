@@ -54,7 +54,7 @@ public class HomeBottomMenu : NUIElement
 
 	public void PlayAppear(bool expanded, float duration)
 	{
-		float y = (!expanded) ? 0f : 200f;
+		float y = (!expanded) ? 0f : ExpandedY;
 		Vector3 vector = new Vector3(0f, y, 0f);
 		UIAnimation uIAnimation;
 		// With unchanged state the back snaps into place and the whole menu rises from 500 below;
