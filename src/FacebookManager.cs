@@ -147,7 +147,7 @@ public class FacebookManager : MonoBehaviour
 	private void Awake()
 	{
 		_fileHandle = new BundleHandle("FbRewardsHandle");
-		BundleManager.Instance.LoadAssetAsync(HdUtils.GetConfigPath("FbRewards.xml"), OnRewardsDataLoaded, _fileHandle, BundleJob.AssetType.Config);
+		BundleManager.Instance.LoadAssetAsync(HdUtils.GetConfigPath(kFacebookRewardsConfigFile), OnRewardsDataLoaded, _fileHandle, BundleJob.AssetType.Config);
 	}
 
 	public bool WasLoggedIn()
