@@ -211,7 +211,7 @@ public class StoryScreen : BaseHomeScreen
 		// sit at 261 and 803.
 		this._nextItemX += storyBossPlate.width / 2f;
 		Util.SetLocalX(storyBossPlate.cachedTransform, this._nextItemX);
-		this._nextItemX += storyBossPlate.width / 2f + 20f;
+		this._nextItemX += storyBossPlate.width / 2f + platesSpacing;
 		this._plates.Add(storyBossPlate);
 	}
 
