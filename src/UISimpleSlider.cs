@@ -136,7 +136,7 @@ public class UISimpleSlider : MonoBehaviour
 			}
 			// The end sound is re-armed whenever the gap exceeds 0.01 and fires once when easing
 			// settles within it, never on forced snaps.
-			if (Mathf.Abs(_value - _valueSmoothed) > 0.01f)
+			if (Mathf.Abs(_value - _valueSmoothed) > playSoundDamping)
 			{
 				_wasPlayTestSound = false;
 			}
