@@ -232,7 +232,7 @@ public class MissionsSave : BaseSave<MissionsSave, MissionsSave.Controller> {
                     // Counts dailies finished within 23 hours before the newest one. For example,
                     // if the newest is at 20:00 and earlier ones are at 10:00 and 02:00, the gaps
                     // are 10 h and 18 h, so the result is 3.
-                    if((Today - completion.date).TotalHours < 23.0f)
+                    if((Today - completion.date).TotalHours < dailiesDay)
                     {
                         t++;
                     }    
