@@ -674,7 +674,7 @@ public sealed class UpgradeScreen : BaseHomeScreen
 		float num2 = 15f;
 		// Converts screen pixels into UI units for a 2048-wide virtual screen. At Screen.width
 		// 1024 the factor is 2, so a 100 px gap gives an x scale of 200.
-		float num3 = 2048f / (float)Screen.width;
+		float num3 = 2048f / Screen.width;
 		GameObject gameObject = null;
 		if (!leftIsChaseNode && !rightIsChaseNode)
 		{
@@ -784,7 +784,7 @@ public sealed class UpgradeScreen : BaseHomeScreen
 		if (effect != null)
 		{
 			effect.Play(base.transform.position);
-			((IDisposable)effect).Dispose();
+			effect.Dispose();
 		}
 	}
 
