@@ -587,7 +587,7 @@ public class PVERewardsScreen : NUIPopup
         if (congratSFX != null)
         {
             congratSFX.Play();
-            ((IDisposable)congratSFX).Dispose();
+            congratSFX.Dispose();
         }
 
         if (pveEvent == null)
