@@ -1027,7 +1027,7 @@ public class UpgradeTreeData
             if (sEffect != null)
             {
                 sEffect.Play();
-                ((IDisposable)sEffect).Dispose();
+                sEffect.Dispose();
             }
 
             return Main.Instance.PlayerInfo.upgrades.RunUpgrade(weapon, this);
