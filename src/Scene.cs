@@ -620,7 +620,7 @@ System.Collections.IEnumerator FadeInSound()
     yield return new WaitForSeconds(0.5f);
     
     float currentVol = Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds;
-    HdDebug.Log(string.Concat((object)"BEFORE FADE IN - SOUND VOL : ", (object)Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
+    HdDebug.Log(string.Concat("BEFORE FADE IN - SOUND VOL : ", Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
 
     while (currentVol < Main.Instance.RobocopSettings.SoundVolume)
     {
@@ -630,7 +630,7 @@ System.Collections.IEnumerator FadeInSound()
     }
 
     Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds = Main.Instance.RobocopSettings.SoundVolume;
-    HdDebug.Log(string.Concat((object)"AFTER FADE IN - SOUND VOL : ", (object)Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
+    HdDebug.Log(string.Concat("AFTER FADE IN - SOUND VOL : ", Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
     
     PlayArnoldVoiceOverForMissionIntro();
     yield break;
