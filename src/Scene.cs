@@ -312,8 +312,7 @@ ClearAllChar();
 // turn off visual effects
 if (Main.Exists)
 {
-    bool show = false;
-    Main.Instance.Visual.DisableColorCorrection(show);
+    Main.Instance.Visual.DisableColorCorrection(false);
     Main.Instance.TimeControl.StopBulletTime();
     // re-enable UI listener
     if (Main.Instance.Nui.uiCamera != null)
