@@ -12,8 +12,7 @@ where TController : BaseSave<TBaseSave, TController>.BaseController, new()
 		// Each save instance, including one created by the XML deserializer, gets its own
 		// controller tied to that instance.
 		this.controller = new TController();
-		TController con = this.controller;
-		con.SetSave( this as TBaseSave );
+		this.controller.SetSave( this as TBaseSave );
 	}
 	
 	[XmlIgnore] public TController controller { get; private set; }
