@@ -382,12 +382,12 @@ public class Main : MonoBehaviour
 		this.mFrameDeltaTime = new AverageValue();
 		// This is the averaging window, in frames, for the fps readout: 50 on device and 200 in
 		// the editor.
-		int num = 50;
+		int fpsAverageFrames = 50;
 		if (Application.isEditor)
 		{
-			num = 200;
+			fpsAverageFrames = 200;
 		}
-		this.mFrameDeltaTime.Init(num);
+		this.mFrameDeltaTime.Init(fpsAverageFrames);
 		this.mSceneLoader = new SceneLoader();
 		BundleManager.Instance.SetSystemUpdateFinished();
 		this.mWaitForBundleManager = true;
@@ -521,7 +521,7 @@ public class Main : MonoBehaviour
 		// popup, the key pauses a game scene, steps back in the menus, or shows the exit prompt.
 		if (UnityEngine.Input.GetKeyUp(KeyCode.Escape))
 		{
-			bool flag = false;
+			bool backKeyConsumed = false;
 			int activePopupsCount2 = Nui.GetActivePopupsCount();
 			if (activePopupsCount2 > 0)
 			{
@@ -537,13 +537,13 @@ public class Main : MonoBehaviour
 				}
 				// Once a popup is found, the key counts as consumed even when that popup type does
 				// nothing, for example mission results. The pause and exit logic is then skipped.
-				flag = true;
+				backKeyConsumed = true;
 				if (nUIWindow is TutorialInfoPopup)
 				{
-					GameObject gameObject = global::Util.FindChild(nUIWindow.gameObject, "Button1");
-					if (gameObject != null)
+					GameObject button1 = global::Util.FindChild(nUIWindow.gameObject, "Button1");
+					if (button1 != null)
 					{
-						gameObject.GetComponent<UIMainButton>().onClick();
+						button1.GetComponent<UIMainButton>().onClick();
 					}
 				}
 				else if (nUIWindow is NotEnoughCurrencyPopup)
@@ -559,10 +559,10 @@ public class Main : MonoBehaviour
 				{
 					if (nUIWindow is MissionFinalPopup)
 					{
-						GameObject gameObject2 = global::Util.FindChildInHierarchy(nUIWindow.gameObject, "OkButton");
-						if (gameObject2 != null && gameObject2.activeSelf)
+						GameObject okButton = global::Util.FindChildInHierarchy(nUIWindow.gameObject, "OkButton");
+						if (okButton != null && okButton.activeSelf)
 						{
-							gameObject2.GetComponent<UIMainButton>().onClick();
+							okButton.GetComponent<UIMainButton>().onClick();
 						}
 					}
 					else if (nUIWindow is AmmoUpgradePopUp)
@@ -578,20 +578,20 @@ public class Main : MonoBehaviour
 					}
 					else if (nUIWindow is MysteryBoxPopup)
 					{
-						GameObject gameObject3 = global::Util.FindChildInHierarchy(nUIWindow.gameObject, "StopButton");
-						if (gameObject3 != null && gameObject3.activeSelf)
+						GameObject stopButton = global::Util.FindChildInHierarchy(nUIWindow.gameObject, "StopButton");
+						if (stopButton != null && stopButton.activeSelf)
 						{
-							gameObject3.GetComponent<UIMainButton>().onClick();
+							stopButton.GetComponent<UIMainButton>().onClick();
 						}
 						else
 						{
-							GameObject gameObject4 = global::Util.FindChildInHierarchy(nUIWindow.gameObject, "SpinOnceButton");
-							if (gameObject4 != null && gameObject4.activeSelf)
+							GameObject spinOnceButton = global::Util.FindChildInHierarchy(nUIWindow.gameObject, "SpinOnceButton");
+							if (spinOnceButton != null && spinOnceButton.activeSelf)
 							{
 								// During a spin, with the spin-once button showing, the key is not
 								// consumed, so it falls through to the screen-level handling
 								// below.
-								flag = false;
+								backKeyConsumed = false;
 							}
 						}
 					}
@@ -614,7 +614,7 @@ public class Main : MonoBehaviour
 				}
 			}
 			// Screen-level back handling never runs while loading or before any scene data exists.
-			if (!flag && !this.IsShowingLoadingScreen && this.CurrentSceneData != null)
+			if (!backKeyConsumed && !this.IsShowingLoadingScreen && this.CurrentSceneData != null)
 			{
 				if (this.CurrentSceneData.IsGameScene)
 				{
@@ -628,10 +628,10 @@ public class Main : MonoBehaviour
 						if (missionsScreen.IsMissionInfoPanelVisible() || missionsScreen.IsLTMPanelVisible())
 						{
 							missionsScreen.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-							flag = true;
+							backKeyConsumed = true;
 						}
 					}
-					if (!flag)
+					if (!backKeyConsumed)
 					{
 						HomeOverlay homeOverlay = Instance.Nui.windowManager.FindActiveWindowOfType<HomeOverlay>();
 						if (homeOverlay != null && homeOverlay.backButtonTransform.gameObject.activeSelf)
@@ -693,12 +693,12 @@ public class Main : MonoBehaviour
 	{
 		this.SalesItemsRefresh();
 		DateTime dateTime = global::Util.UnReliableUtcNow;
-		long num = dateTime.Minute * 60 + dateTime.Second;
+		long secondsIntoHour = dateTime.Minute * 60 + dateTime.Second;
 		base.CancelInvoke("SalesItemsRefresh");
 		// Aligns the refresh to 5 seconds past each hour. Example: at 12:40:00 the offset is 2400
 		// s, so the first call comes after 3600 - 2400 + 5 = 1205 s, at 13:00:05, then every 3600
 		// s.
-		base.InvokeRepeating("SalesItemsRefresh", (float)(3600L - num + 5L), 3600f);
+		base.InvokeRepeating("SalesItemsRefresh", (float)(3600L - secondsIntoHour + 5L), 3600f);
 	}
 
 	private void SalesItemsRefresh()
@@ -715,50 +715,50 @@ public class Main : MonoBehaviour
 	/// </summary>
 	public void CheckAndUpdateVIPDatesForRepetetion()
 	{
-		DateTime dateTime = global::Util.UnReliableUtcNow;
-		DateTime dateTime2 = DateTime.MaxValue;
-		DateTime dateTime3 = DateTime.MinValue;
+		DateTime now = global::Util.UnReliableUtcNow;
+		DateTime earliestStart = DateTime.MaxValue;
+		DateTime latestEnd = DateTime.MinValue;
 		Dictionary<string, VIPEventData>.ValueCollection values = this.mData.vipEventData.Values;
 		foreach (VIPEventData current in values)
 		{
 			if (!current.IsInstalledEvent)
 			{
-				if (current.StartDate < dateTime2)
+				if (current.StartDate < earliestStart)
 				{
-					dateTime2 = current.StartDate;
+					earliestStart = current.StartDate;
 				}
-				if (current.EndDate > dateTime3)
+				if (current.EndDate > latestEnd)
 				{
-					dateTime3 = current.EndDate;
+					latestEnd = current.EndDate;
 				}
 			}
 		}
 		// Dates shift only when now is past the latest end and the span is positive. An empty set
 		// leaves MaxValue and MinValue, which fails the second test.
-		if (dateTime > dateTime3 && dateTime2 < dateTime3)
+		if (now > latestEnd && earliestStart < latestEnd)
 		{
-			double num = (dateTime3 - dateTime2).TotalHours;
-			long num2 = Convert.ToInt64(num);
-			long num3 = 168L;
+			double spanHours = (latestEnd - earliestStart).TotalHours;
+			long cycleHours = Convert.ToInt64(spanHours);
+			long hoursPerWeek = 168L;
 			// The span in hours is rounded up to the next multiple of 168, one week. A span that
 			// is already an exact multiple grows by a full week. Example: 100 h becomes 168 h, and
 			// 168 h becomes 336 h.
-			num2 += num3 - num2 % num3;
-			DateTime cycleEnd = dateTime2 + new TimeSpan(Convert.ToInt32(num2 / 24L), Convert.ToInt32(num2 % 24L), 0, 0);
-			TimeSpan timeSpan = dateTime - cycleEnd;
-			long num4 = Convert.ToInt64(timeSpan.TotalSeconds);
-			long num5 = num2 * 3600L;
+			cycleHours += hoursPerWeek - cycleHours % hoursPerWeek;
+			DateTime cycleEnd = earliestStart + new TimeSpan(Convert.ToInt32(cycleHours / 24L), Convert.ToInt32(cycleHours % 24L), 0, 0);
+			TimeSpan timeSpan = now - cycleEnd;
+			long secondsSinceCycleEnd = Convert.ToInt64(timeSpan.TotalSeconds);
+			long cycleSeconds = cycleHours * 3600L;
 			// Ceiling division of the seconds since the cycle end by the cycle length. Example:
 			// with a 168 h cycle and now 200 h past its end, 2 cycles, 336 h, are added. Negative
 			// elapsed time truncates to 0, so no shift happens.
-			long num6 = (num4 + (num5 - 1L)) / num5;
-			long num7 = num2 * num6;
+			long cyclesToAdd = (secondsSinceCycleEnd + (cycleSeconds - 1L)) / cycleSeconds;
+			long shiftHours = cycleHours * cyclesToAdd;
 			// Every event moves by the same offset, so their relative order and lengths are kept.
-			TimeSpan value = new TimeSpan(Convert.ToInt32(num7 / 24L), Convert.ToInt32(num7 % 24L), 0, 0);
+			TimeSpan shift = new TimeSpan(Convert.ToInt32(shiftHours / 24L), Convert.ToInt32(shiftHours % 24L), 0, 0);
 			foreach (VIPEventData current2 in values)
 			{
-				current2.StartDate += value;
-				current2.EndDate += value;
+				current2.StartDate += shift;
+				current2.EndDate += shift;
 			}
 		}
 	}
@@ -777,9 +777,9 @@ public class Main : MonoBehaviour
 		// StartSalesItemsRefreshEveryHour.
 		this.CheckAndUpdatePVEDatesForRepetetion();
 		DateTime dateTime = global::Util.UnReliableUtcNow;
-		long num = dateTime.Minute * 60 + dateTime.Second;
+		long secondsIntoHour = dateTime.Minute * 60 + dateTime.Second;
 		base.CancelInvoke("CheckAndUpdatePVEDatesForRepetetion");
-		base.InvokeRepeating("CheckAndUpdatePVEDatesForRepetetion", (float)(3600L - num + 5L), 3600f);
+		base.InvokeRepeating("CheckAndUpdatePVEDatesForRepetetion", (float)(3600L - secondsIntoHour + 5L), 3600f);
 	}
 
 	/// <summary>
@@ -797,37 +797,37 @@ public class Main : MonoBehaviour
 		DateTime reliableUtcNow = global::Util.ReliableUtcNow;
 		this.CheckedPVEDatesWithOnlineTime = true;
 		this.waitTillXMLsAreRefreshed = false;
-		DateTime dateTime = DateTime.MaxValue;
-		DateTime dateTime2 = DateTime.MinValue;
+		DateTime earliestStart = DateTime.MaxValue;
+		DateTime latestEnd = DateTime.MinValue;
 		Dictionary<string, GlobalAssaultEventData>.ValueCollection values = this.mData.globalAssaultEventData.Values;
 		foreach (GlobalAssaultEventData current in values)
 		{
-			if (current.StartDate < dateTime)
+			if (current.StartDate < earliestStart)
 			{
-				dateTime = current.StartDate;
+				earliestStart = current.StartDate;
 			}
-			if (current.EndDate > dateTime2)
+			if (current.EndDate > latestEnd)
 			{
-				dateTime2 = current.EndDate;
+				latestEnd = current.EndDate;
 			}
 		}
-		if (reliableUtcNow > dateTime2 && dateTime < dateTime2)
+		if (reliableUtcNow > latestEnd && earliestStart < latestEnd)
 		{
-			double num = (dateTime2 - dateTime).TotalHours;
-			long num2 = Convert.ToInt64(num);
-			long num3 = 168L;
-			num2 += num3 - num2 % num3;
-			DateTime cycleEnd = dateTime + new TimeSpan(Convert.ToInt32(num2 / 24L), Convert.ToInt32(num2 % 24L), 0, 0);
+			double spanHours = (latestEnd - earliestStart).TotalHours;
+			long cycleHours = Convert.ToInt64(spanHours);
+			long hoursPerWeek = 168L;
+			cycleHours += hoursPerWeek - cycleHours % hoursPerWeek;
+			DateTime cycleEnd = earliestStart + new TimeSpan(Convert.ToInt32(cycleHours / 24L), Convert.ToInt32(cycleHours % 24L), 0, 0);
 			TimeSpan timeSpan = reliableUtcNow - cycleEnd;
-			long num4 = Convert.ToInt64(timeSpan.TotalSeconds);
-			long num5 = num2 * 3600L;
-			long num6 = (num4 + (num5 - 1L)) / num5;
-			long num7 = num2 * num6;
-			TimeSpan value = new TimeSpan(Convert.ToInt32(num7 / 24L), Convert.ToInt32(num7 % 24L), 0, 0);
+			long secondsSinceCycleEnd = Convert.ToInt64(timeSpan.TotalSeconds);
+			long cycleSeconds = cycleHours * 3600L;
+			long cyclesToAdd = (secondsSinceCycleEnd + (cycleSeconds - 1L)) / cycleSeconds;
+			long shiftHours = cycleHours * cyclesToAdd;
+			TimeSpan shift = new TimeSpan(Convert.ToInt32(shiftHours / 24L), Convert.ToInt32(shiftHours % 24L), 0, 0);
 			foreach (GlobalAssaultEventData current2 in values)
 			{
-				current2.StartDate += value;
-				current2.EndDate += value;
+				current2.StartDate += shift;
+				current2.EndDate += shift;
 			}
 		}
 	}
@@ -1259,14 +1259,14 @@ public class Main : MonoBehaviour
 		Dictionary<string, BaseDefenseUpgradeNode> dictionary = source.ToDictionary((KeyValuePair<string, BaseDefenseUpgradeNode> x) => x.Key, (KeyValuePair<string, BaseDefenseUpgradeNode> x) => x.Value);
 		Main.Instance.Data.baseDefenseModuleUpgradesSortedByTier = dictionary;
 		HdDebug.Assert(dictionary != null && dictionary.Count > 0);
-		int num = 0;
-		int num2 = 0;
+		int maxBaseLevel = 0;
+		int previousBaseLevel = 0;
 		foreach (string current in dictionary.Keys)
 		{
 			BaseDefenseUpgradeNode baseDefenseUpgradeNode = dictionary[current];
 			// Levels must start at 1 and never skip. Example: the sorted levels 1,1,2,3 pass, but
 			// 1,3 fails.
-			if (baseDefenseUpgradeNode.baseLevel < 1 || baseDefenseUpgradeNode.baseLevel > num2 + 1)
+			if (baseDefenseUpgradeNode.baseLevel < 1 || baseDefenseUpgradeNode.baseLevel > previousBaseLevel + 1)
 			{
 				HdDebug.Assert(false, "Error is Base defense XML with tiers ");
 			}
@@ -1280,13 +1280,13 @@ public class Main : MonoBehaviour
 				baseDefenseUpgradeNode.SetPreviousNode(baseDefenseUpgradeNode2);
 			}
 			baseDefenseUpgradeNode.Init();
-			num2 = baseDefenseUpgradeNode.baseLevel;
-			if (baseDefenseUpgradeNode.baseLevel > num)
+			previousBaseLevel = baseDefenseUpgradeNode.baseLevel;
+			if (baseDefenseUpgradeNode.baseLevel > maxBaseLevel)
 			{
-				num = baseDefenseUpgradeNode.baseLevel;
+				maxBaseLevel = baseDefenseUpgradeNode.baseLevel;
 			}
 		}
-		this.PlayerInfo.baseDefenseUpgrades.BaseDefenseMaxBaseLevel = num;
+		this.PlayerInfo.baseDefenseUpgrades.BaseDefenseMaxBaseLevel = maxBaseLevel;
 		HdDebug.Assert(this.PlayerInfo.baseDefenseUpgrades.GetCurrentBaseLevel() >= 1 && this.PlayerInfo.baseDefenseUpgrades.GetCurrentBaseLevel() <= this.PlayerInfo.baseDefenseUpgrades.BaseDefenseMaxBaseLevel);
 		foreach (string current2 in this.mData.baseDefenseModules.Keys)
 		{
@@ -1454,7 +1454,7 @@ public class Main : MonoBehaviour
 				this.mLoadingScreen.Visible = true;
 			}
 			this.mLoadingScreen.RefreshData();
-			float num = 1f;
+			float sceneProgress = 1f;
 			// Scene progress is 0 while waiting or unloading, 1 when idle or finished, and the
 			// loader's fraction while loading.
 			switch (this.mSceneLoader.GetLoadState())
@@ -1462,19 +1462,19 @@ public class Main : MonoBehaviour
 			case SceneLoader.eState.WaitingForBunles:
 			case SceneLoader.eState.StartLoading:
 			case SceneLoader.eState.UnloadingCurrentScene:
-				num = 0f;
+				sceneProgress = 0f;
 				break;
 			case SceneLoader.eState.Idle:
 			case SceneLoader.eState.Finished:
-				num = 1f;
+				sceneProgress = 1f;
 				break;
 			case SceneLoader.eState.Loading:
-				num = this.mSceneLoader.GetProgress();
+				sceneProgress = this.mSceneLoader.GetProgress();
 				break;
 			}
 			if (Singleton<AssetValidator>.Instance.State == AssetValidator.eState.Idle && this.mIsLoadingScene)
 			{
-				this.mLoadingScreen.UpdateSceneProgress(num);
+				this.mLoadingScreen.UpdateSceneProgress(sceneProgress);
 			}
 			else
 			{
@@ -1510,7 +1510,7 @@ public class Main : MonoBehaviour
 		this.mCurrentSceneData = Singleton<HdSceneDataManager>.Instance.GetDataById(sceneName);
 		HdDebug.Assert(this.mCurrentSceneData != null, string.Format(" Scendata for {0} scene is null", sceneName));
 		// Every mode runs at 60 fps except MainGame, which runs at 30.
-		int num = 60;
+		int targetFrameRate = 60;
 		switch (this.mCurrentSceneData.Mode)
 		{
 		case GameMode.eMode.FrontEnd:
@@ -1518,7 +1518,7 @@ public class Main : MonoBehaviour
 			break;
 		case GameMode.eMode.MainGame:
 			this.mGameMode = new MainGame();
-			num = 30;
+			targetFrameRate = 30;
 			break;
 		case GameMode.eMode.Store:
 			this.mGameMode = new FrontEndStore();
@@ -1536,7 +1536,7 @@ public class Main : MonoBehaviour
 			HdDebug.Assert(false, "Wrong Game mode");
 			break;
 		}
-		Application.targetFrameRate = num;
+		Application.targetFrameRate = targetFrameRate;
 		HdDebug.Log(" Created GameMode : " + this.mGameMode.Mode.ToString());
 		this.mWaitForBundleManager = true;
 		this.ShowLoadingScreen(true);
