@@ -512,30 +512,30 @@ public sealed class UpgradeScreen : BaseHomeScreen
 		List<UpgradeTreeData.NodeData> list = Main.Instance.Data.nodesList[treeId];
 		// Groups are numbered from 0. Group 0 is treated as roots with no incoming line, so a tree
 		// whose highest group is 0 has no connectors at all.
-		int num = list.Select((UpgradeTreeData.NodeData m) => m.group).Max();
-		if (num == 0)
+		int maxGroup = list.Select((UpgradeTreeData.NodeData m) => m.group).Max();
+		if (maxGroup == 0)
 		{
 			this.ClearConnectors();
 			return;
 		}
-		GameObject gameObject = null;
-		GameObject gameObject2 = null;
-		GameObject gameObject3 = null;
-		GameObject gameObject4 = null;
-		// i runs 0..num-1 and serves group i+1, so every group from 1 up to the highest is
+		GameObject nodeIcon = null;
+		GameObject parent1Icon = null;
+		GameObject parent2Icon = null;
+		GameObject parent3Icon = null;
+		// i runs 0..maxGroup-1 and serves group i+1, so every group from 1 up to the highest is
 		// visited.
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < maxGroup; i++)
 		{
-			List<UpgradeTreeData.NodeData> list2 = (from m in list
+			List<UpgradeTreeData.NodeData> groupNodes = (from m in list
 			where m.@group == i + 1
 			select m).ToList<UpgradeTreeData.NodeData>();
-			for (int j = 0; j < list2.Count; j++)
+			for (int j = 0; j < groupNodes.Count; j++)
 			{
-				if (!list2[j].isBlockNode)
+				if (!groupNodes[j].isBlockNode)
 				{
 					// A plain node links only from parentNode1. parentNode2 and parentNode3 are
 					// read only for block nodes.
-					string parentNode = list2[j].parentNode1;
+					string parentNode = groupNodes[j].parentNode1;
 					bool leftIsChaseNode = false;
 					for (int k = 0; k < list.Count; k++)
 					{
@@ -545,7 +545,7 @@ public sealed class UpgradeScreen : BaseHomeScreen
 							break;
 						}
 					}
-					gameObject = (gameObject2 = (gameObject3 = (gameObject4 = null)));
+					nodeIcon = (parent1Icon = (parent2Icon = (parent3Icon = null)));
 					for (int l = 0; l < this.upgradeIcons.Count; l++)
 					{
 						UpgradeTreeNode component = this.upgradeIcons[l].GetComponent<UpgradeTreeNode>();
@@ -553,84 +553,84 @@ public sealed class UpgradeScreen : BaseHomeScreen
 						{
 							if (component.UpgradeNodeID == parentNode)
 							{
-								gameObject2 = this.upgradeIcons[l];
+								parent1Icon = this.upgradeIcons[l];
 							}
-							if (component.UpgradeNodeID == list2[j].id)
+							if (component.UpgradeNodeID == groupNodes[j].id)
 							{
-								gameObject = this.upgradeIcons[l];
+								nodeIcon = this.upgradeIcons[l];
 							}
 						}
 					}
 					// A line is drawn only when both end plates exist. A third-currency parent has
 					// no plate, so nothing is drawn from it.
-					if (gameObject != null && gameObject2 != null)
+					if (nodeIcon != null && parent1Icon != null)
 					{
-						UpgradeTreeNode component2 = gameObject2.GetComponent<UpgradeTreeNode>();
+						UpgradeTreeNode component2 = parent1Icon.GetComponent<UpgradeTreeNode>();
 						// The line colour reflects whether the parent (left) node is completed,
 						// not the child.
 						bool active = component2.NodeData.IsCompleted(component2.WeaponEntityId);
 						if (!leftIsChaseNode)
 						{
-							this.ConnectNode(gameObject2, gameObject, active, false, false, 0, 0);
+							this.ConnectNode(parent1Icon, nodeIcon, active, false, false, 0, 0);
 						}
-						else if (gameObject2 != null)
+						else if (parent1Icon != null)
 						{
-							component2 = gameObject2.GetComponent<UpgradeTreeNode>();
+							component2 = parent1Icon.GetComponent<UpgradeTreeNode>();
 							bool active2 = component2.NodeData.IsCompleted(component2.WeaponEntityId);
 							// Coming out of a block node, the child's position within its group
 							// (1-based) picks the block's outgoing anchor: 1 = Right, 2 = Right2,
 							// 3 = Right3. Any index above 3 yields no connector.
-							this.ConnectNode(gameObject2, gameObject, active2, true, false, 0, j + 1);
+							this.ConnectNode(parent1Icon, nodeIcon, active2, true, false, 0, j + 1);
 						}
 					}
 				}
 				else
 				{
-					gameObject = (gameObject2 = (gameObject3 = (gameObject4 = null)));
+					nodeIcon = (parent1Icon = (parent2Icon = (parent3Icon = null)));
 					for (int m = 0; m < this.upgradeIcons.Count; m++)
 					{
 						UpgradeTreeNode component3 = this.upgradeIcons[m].GetComponent<UpgradeTreeNode>();
 						if (component3 != null)
 						{
-							if (component3.UpgradeNodeID == list2[j].parentNode1)
+							if (component3.UpgradeNodeID == groupNodes[j].parentNode1)
 							{
-								gameObject2 = this.upgradeIcons[m];
+								parent1Icon = this.upgradeIcons[m];
 							}
-							if (component3.UpgradeNodeID == list2[j].parentNode2)
+							if (component3.UpgradeNodeID == groupNodes[j].parentNode2)
 							{
-								gameObject3 = this.upgradeIcons[m];
+								parent2Icon = this.upgradeIcons[m];
 							}
-							if (component3.UpgradeNodeID == list2[j].parentNode3)
+							if (component3.UpgradeNodeID == groupNodes[j].parentNode3)
 							{
-								gameObject4 = this.upgradeIcons[m];
+								parent3Icon = this.upgradeIcons[m];
 							}
-							if (component3.UpgradeNodeID == list2[j].id)
+							if (component3.UpgradeNodeID == groupNodes[j].id)
 							{
-								gameObject = this.upgradeIcons[m];
+								nodeIcon = this.upgradeIcons[m];
 							}
 						}
 					}
-					if (gameObject != null)
+					if (nodeIcon != null)
 					{
-						if (gameObject2 != null)
+						if (parent1Icon != null)
 						{
-							UpgradeTreeNode component4 = gameObject2.GetComponent<UpgradeTreeNode>();
+							UpgradeTreeNode component4 = parent1Icon.GetComponent<UpgradeTreeNode>();
 							bool active3 = component4.NodeData.IsCompleted(component4.WeaponEntityId);
 							// A block node takes up to three incoming lines. The number passed
 							// picks its entry anchor: Left, Left2 or Left3.
-							this.ConnectNode(gameObject2, gameObject, active3, false, true, 1, 0);
+							this.ConnectNode(parent1Icon, nodeIcon, active3, false, true, 1, 0);
 						}
-						if (gameObject3 != null)
+						if (parent2Icon != null)
 						{
-							UpgradeTreeNode component5 = gameObject3.GetComponent<UpgradeTreeNode>();
+							UpgradeTreeNode component5 = parent2Icon.GetComponent<UpgradeTreeNode>();
 							bool active4 = component5.NodeData.IsCompleted(component5.WeaponEntityId);
-							this.ConnectNode(gameObject3, gameObject, active4, false, true, 2, 0);
+							this.ConnectNode(parent2Icon, nodeIcon, active4, false, true, 2, 0);
 						}
-						if (gameObject4 != null)
+						if (parent3Icon != null)
 						{
-							UpgradeTreeNode component6 = gameObject4.GetComponent<UpgradeTreeNode>();
+							UpgradeTreeNode component6 = parent3Icon.GetComponent<UpgradeTreeNode>();
 							bool active5 = component6.NodeData.IsCompleted(component6.WeaponEntityId);
-							this.ConnectNode(gameObject4, gameObject, active5, false, true, 3, 0);
+							this.ConnectNode(parent3Icon, nodeIcon, active5, false, true, 3, 0);
 						}
 					}
 				}
@@ -639,7 +639,7 @@ public sealed class UpgradeScreen : BaseHomeScreen
 	}
 
 	/// <summary>
-	/// vector/leftPosition is the screen point of the right node's leftAnchorName child.
+	/// leftPosition is the screen point of the right node's leftAnchorName child.
 	/// rightPosition is the screen point of the left node's rightAnchorName child. midPos is their
 	/// midpoint in world space, where the connector sprite is centred.
 	/// </summary>
@@ -648,12 +648,12 @@ public sealed class UpgradeScreen : BaseHomeScreen
 		leftPosition = Vector3.zero;
 		rightPosition = Vector3.zero;
 		midPos = Vector3.zero;
-		GameObject gameObject = HdGameObjectUtils.FindChildRecursively(rightNodeObject, leftAnchorName);
-		GameObject gameObject2 = HdGameObjectUtils.FindChildRecursively(leftNodeObject, rightAnchorName);
-		leftPosition = Main.Instance.Nui.uiCamera.cachedCamera.WorldToScreenPoint(gameObject.transform.position);
-		rightPosition = Main.Instance.Nui.uiCamera.cachedCamera.WorldToScreenPoint(gameObject2.transform.position);
+		GameObject leftAnchor = HdGameObjectUtils.FindChildRecursively(rightNodeObject, leftAnchorName);
+		GameObject rightAnchor = HdGameObjectUtils.FindChildRecursively(leftNodeObject, rightAnchorName);
+		leftPosition = Main.Instance.Nui.uiCamera.cachedCamera.WorldToScreenPoint(leftAnchor.transform.position);
+		rightPosition = Main.Instance.Nui.uiCamera.cachedCamera.WorldToScreenPoint(rightAnchor.transform.position);
 		// World-space midpoint, whereas the two returned positions are in screen pixels.
-		midPos = (gameObject2.transform.position + gameObject.transform.position) / 2f;
+		midPos = (rightAnchor.transform.position + leftAnchor.transform.position) / 2f;
 	}
 
 	/// <summary>
@@ -663,49 +663,49 @@ public sealed class UpgradeScreen : BaseHomeScreen
 	/// </summary>
 	private void ConnectNode(GameObject leftNodeObject, GameObject rightNodeObject, bool active, bool leftIsChaseNode, bool rightIsChaseNode, int leftNodeCount = 0, int rightNodeCount = 0)
 	{
-		Vector3 vector = Vector3.zero;
-		Vector3 vector2 = Vector3.zero;
+		Vector3 leftPosition = Vector3.zero;
+		Vector3 rightPosition = Vector3.zero;
 		Vector3 pos = Vector3.zero;
 		Quaternion rotation = Quaternion.Euler(0f, 0f, 0f);
-		this.CalculatePoints(leftNodeObject, rightNodeObject, "Left", "Right", ref vector, ref vector2, ref pos);
+		this.CalculatePoints(leftNodeObject, rightNodeObject, "Left", "Right", ref leftPosition, ref rightPosition, ref pos);
 		// Horizontal gap in screen pixels; this becomes the sprite's x scale.
-		float num = Math.Abs(vector.x - vector2.x);
+		float gapWidth = Math.Abs(leftPosition.x - rightPosition.x);
 		// Default line thickness for plain-to-plain links.
-		float num2 = 15f;
+		float lineHeight = 15f;
 		// Converts screen pixels into UI units for a 2048-wide virtual screen. At Screen.width
 		// 1024 the factor is 2, so a 100 px gap gives an x scale of 200.
-		float num3 = 2048f / Screen.width;
-		GameObject gameObject = null;
+		float uiScale = 2048f / Screen.width;
+		GameObject connector = null;
 		if (!leftIsChaseNode && !rightIsChaseNode)
 		{
-			gameObject = (UnityEngine.Object.Instantiate(this.simpleConnectedPrefab) as GameObject);
-			gameObject.SetActive(true);
+			connector = (UnityEngine.Object.Instantiate(this.simpleConnectedPrefab) as GameObject);
+			connector.SetActive(true);
 		}
 		if (rightIsChaseNode)
 		{
 			if (leftNodeCount == 1)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
-				gameObject.SetActive(true);
+				connector = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
+				connector.SetActive(true);
 				// A bent connector's height spans the vertical gap between the two anchors,
 				// converted by the same factor.
-				num2 = Math.Abs(vector.y - vector2.y) * num3;
+				lineHeight = Math.Abs(leftPosition.y - rightPosition.y) * uiScale;
 			}
 			if (leftNodeCount == 2)
 			{
 				// The middle parent lines up with the Left2 entry, so a straight 12-unit line is
 				// enough.
-				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left2", "Right", ref vector, ref vector2, ref pos);
-				gameObject = (UnityEngine.Object.Instantiate(this.simpleConnectedPrefab) as GameObject);
-				gameObject.SetActive(true);
-				num2 = 12f;
+				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left2", "Right", ref leftPosition, ref rightPosition, ref pos);
+				connector = (UnityEngine.Object.Instantiate(this.simpleConnectedPrefab) as GameObject);
+				connector.SetActive(true);
+				lineHeight = 12f;
 			}
 			if (leftNodeCount == 3)
 			{
-				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left3", "Right", ref vector, ref vector2, ref pos);
-				gameObject = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
-				gameObject.SetActive(true);
-				num2 = Math.Abs(vector.y - vector2.y) * num3;
+				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left3", "Right", ref leftPosition, ref rightPosition, ref pos);
+				connector = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
+				connector.SetActive(true);
+				lineHeight = Math.Abs(leftPosition.y - rightPosition.y) * uiScale;
 				// The lower parent reuses the bent sprite, flipped about x so the bend runs the
 				// other way.
 				rotation = Quaternion.Euler(180f, 0f, 0f);
@@ -715,32 +715,32 @@ public sealed class UpgradeScreen : BaseHomeScreen
 		{
 			if (rightNodeCount == 1)
 			{
-				gameObject = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
-				gameObject.SetActive(true);
-				num2 = Math.Abs(vector.y - vector2.y) * num3;
+				connector = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
+				connector.SetActive(true);
+				lineHeight = Math.Abs(leftPosition.y - rightPosition.y) * uiScale;
 				// Flipped about y so the bend leaves the block node rather than entering one.
 				rotation = Quaternion.Euler(0f, 180f, 0f);
 			}
 			if (rightNodeCount == 2)
 			{
-				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left", "Right2", ref vector, ref vector2, ref pos);
-				gameObject = (UnityEngine.Object.Instantiate(this.simpleConnectedPrefab) as GameObject);
-				gameObject.SetActive(true);
-				num2 = 12f;
+				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left", "Right2", ref leftPosition, ref rightPosition, ref pos);
+				connector = (UnityEngine.Object.Instantiate(this.simpleConnectedPrefab) as GameObject);
+				connector.SetActive(true);
+				lineHeight = 12f;
 			}
 			if (rightNodeCount == 3)
 			{
-				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left", "Right3", ref vector, ref vector2, ref pos);
-				gameObject = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
-				gameObject.SetActive(true);
-				num2 = Math.Abs(vector.y - vector2.y) * num3;
+				this.CalculatePoints(leftNodeObject, rightNodeObject, "Left", "Right3", ref leftPosition, ref rightPosition, ref pos);
+				connector = (UnityEngine.Object.Instantiate(this.complexConnectedPrefab) as GameObject);
+				connector.SetActive(true);
+				lineHeight = Math.Abs(leftPosition.y - rightPosition.y) * uiScale;
 				// Explicitly unrotated, matching the upper-slot case on the incoming side.
 				rotation = Quaternion.Euler(0f, 0f, 0f);
 			}
 		}
-		if (gameObject != null)
+		if (connector != null)
 		{
-			UISprite component = gameObject.GetComponent<UISprite>();
+			UISprite component = connector.GetComponent<UISprite>();
 			if (active)
 			{
 				component.color = this.settings.connectionActive;
@@ -751,11 +751,11 @@ public sealed class UpgradeScreen : BaseHomeScreen
 			}
 			// Tracked so ClearConnectors can destroy it. The world position is set after parenting
 			// so it is not shifted by the container.
-			this.connectors.Add(gameObject);
-			gameObject.transform.parent = this._treeContainer;
-			gameObject.transform.position = pos;
-			gameObject.transform.localScale = new Vector3(num * num3, num2, 1f);
-			gameObject.transform.localRotation = rotation;
+			this.connectors.Add(connector);
+			connector.transform.parent = this._treeContainer;
+			connector.transform.position = pos;
+			connector.transform.localScale = new Vector3(gapWidth * uiScale, lineHeight, 1f);
+			connector.transform.localRotation = rotation;
 		}
 	}
 
