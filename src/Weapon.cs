@@ -309,7 +309,7 @@ public abstract class Weapon : Equippable
 		if (data.type == WeaponData.Type.Launcher)
 		{
 			string id = data.id;
-			int num = 0;
+			int ownedCount = 0;
 			Dictionary<string, int>.Enumerator enumerator = Main.Instance.PlayerInfo.consumables.GetConsumables().GetEnumerator();
 			try
 			{
@@ -318,7 +318,7 @@ public abstract class Weapon : Equippable
 					KeyValuePair<string, int> current = enumerator.Current;
 					if (current.Key == id)
 					{
-						num += current.Value;
+						ownedCount += current.Value;
 					}
 				}
 			}
@@ -326,7 +326,7 @@ public abstract class Weapon : Equippable
 			{
 				((IDisposable)enumerator).Dispose();
 			}
-			this._ammo += num;
+			this._ammo += ownedCount;
 		}
 		// The reserve starts full, independent of what was loaded into the clip.
 		this._totalAmmo = this.GetMaxAmmo();
