@@ -85,13 +85,13 @@ public class RewardPopup : BasePopup
 	/// </summary>
 	public void OnItemPartAquired(CommonShopItem shopItem, int rewardParts)
 	{
-		int num = 0;
-		int num2 = 0;
+		int partsCollected = 0;
+		int partsRequired = 0;
 		if (shopItem is WeaponShopItem)
 		{
 			WeaponShopItem weaponShopItem = shopItem as WeaponShopItem;
-			num = Main.Instance.PlayerInfo.weapons.GetWeaponPartsCollected(weaponShopItem.GetWeaponData().id);
-			num2 = weaponShopItem.GetWeaponData().weaponParts;
+			partsCollected = Main.Instance.PlayerInfo.weapons.GetWeaponPartsCollected(weaponShopItem.GetWeaponData().id);
+			partsRequired = weaponShopItem.GetWeaponData().weaponParts;
 			this.weaponPartsRewarded = rewardParts;
 			this._WeaponPartOkButton.gameObject.SetActive(false);
 			this._WeaponPartCraftButton.gameObject.SetActive(false);
@@ -101,16 +101,16 @@ public class RewardPopup : BasePopup
 			// through SetCraftButtonAction, or it does nothing but close.
 			if (weaponShopItem.IsAllPartsCollected() && !this.bOverrideCraftMessage)
 			{
-				string text = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_all_weapon_parts");
-				this._WeaponPartsTitle.text = text;
+				string title = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_all_weapon_parts");
+				this._WeaponPartsTitle.text = title;
 				this._WeaponPartCraftButton.gameObject.SetActive(true);
 				this._WeaponPartsIcon.gameObject.SetActive(false);
 				this._WeaponPartsTexture.gameObject.SetActive(true);
 			}
 			else
 			{
-				string text2 = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_weapon_part");
-				this._WeaponPartsTitle.text = text2;
+				string title = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_weapon_part");
+				this._WeaponPartsTitle.text = title;
 				this._WeaponPartsLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_acquired");
 				this._WeaponPartOkButton.gameObject.SetActive(true);
 				this._WeaponPartOkButton.SetText(Singleton<HdLocalizationManager>.Instance.Localize("loc_continue"));
@@ -129,8 +129,8 @@ public class RewardPopup : BasePopup
 		else if (shopItem is HelmetShopItem)
 		{
 			HelmetShopItem helmetShopItem = shopItem as HelmetShopItem;
-			num = Main.Instance.PlayerInfo.helmets.GetHelmetPartsCollected(helmetShopItem.GetHelmetData().id);
-			num2 = helmetShopItem.GetHelmetData().helmetParts;
+			partsCollected = Main.Instance.PlayerInfo.helmets.GetHelmetPartsCollected(helmetShopItem.GetHelmetData().id);
+			partsRequired = helmetShopItem.GetHelmetData().helmetParts;
 			this.weaponPartsRewarded = rewardParts;
 			this._WeaponPartOkButton.gameObject.SetActive(false);
 			this._WeaponPartCraftButton.gameObject.SetActive(false);
@@ -138,16 +138,16 @@ public class RewardPopup : BasePopup
 			this._WeaponTextureTransform.localPosition = new Vector3(0f, this._WeaponTextureTransform.localPosition.y, this._WeaponTextureTransform.localPosition.z);
 			if (helmetShopItem.IsAllPartsCollected() && !this.bOverrideCraftMessage)
 			{
-				string text3 = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_all_weapon_parts");
-				this._WeaponPartsTitle.text = text3;
+				string title = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_all_weapon_parts");
+				this._WeaponPartsTitle.text = title;
 				this._WeaponPartCraftButton.gameObject.SetActive(true);
 				this._WeaponPartsIcon.gameObject.SetActive(false);
 				this._WeaponPartsTexture.gameObject.SetActive(true);
 			}
 			else
 			{
-				string text4 = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_helmet_part");
-				this._WeaponPartsTitle.text = text4;
+				string title = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_helmet_part");
+				this._WeaponPartsTitle.text = title;
 				this._WeaponPartsLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_acquired");
 				this._WeaponPartOkButton.gameObject.SetActive(true);
 				this._WeaponPartOkButton.SetText(Singleton<HdLocalizationManager>.Instance.Localize("loc_continue"));
@@ -166,8 +166,8 @@ public class RewardPopup : BasePopup
 		else if (shopItem is CostumeShopItem)
 		{
 			CostumeShopItem costumeShopItem = shopItem as CostumeShopItem;
-			num = Main.Instance.PlayerInfo.costumes.GetCostumePartsCollected(costumeShopItem.GetCostumeData().id);
-			num2 = costumeShopItem.GetCostumeData().costumeParts;
+			partsCollected = Main.Instance.PlayerInfo.costumes.GetCostumePartsCollected(costumeShopItem.GetCostumeData().id);
+			partsRequired = costumeShopItem.GetCostumeData().costumeParts;
 			this.weaponPartsRewarded = rewardParts;
 			this._WeaponPartOkButton.gameObject.SetActive(false);
 			this._WeaponPartCraftButton.gameObject.SetActive(false);
@@ -175,16 +175,16 @@ public class RewardPopup : BasePopup
 			this._WeaponTextureTransform.localPosition = new Vector3(0f, this._WeaponTextureTransform.localPosition.y, this._WeaponTextureTransform.localPosition.z);
 			if (costumeShopItem.IsAllPartsCollected() && !this.bOverrideCraftMessage)
 			{
-				string text5 = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_all_weapon_parts");
-				this._WeaponPartsTitle.text = text5;
+				string title = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_all_weapon_parts");
+				this._WeaponPartsTitle.text = title;
 				this._WeaponPartCraftButton.gameObject.SetActive(true);
 				this._WeaponPartsIcon.gameObject.SetActive(false);
 				this._WeaponPartsTexture.gameObject.SetActive(true);
 			}
 			else
 			{
-				string text6 = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_armor_part");
-				this._WeaponPartsTitle.text = text6;
+				string title = Singleton<HdLocalizationManager>.Instance.Localize("loc_received_armor_part");
+				this._WeaponPartsTitle.text = title;
 				this._WeaponPartsLabel.text = Singleton<HdLocalizationManager>.Instance.Localize("loc_acquired");
 				this._WeaponPartOkButton.gameObject.SetActive(true);
 				this._WeaponPartOkButton.SetText(Singleton<HdLocalizationManager>.Instance.Localize("loc_continue"));
@@ -201,7 +201,7 @@ public class RewardPopup : BasePopup
 		// Runs after the layout is chosen so every branch shows the item image; the count reads
 		// collected / required, e.g. "3 / 5".
 		ItemTextureDownload.SetTexture(shopItem, this._WeaponPartsTexture, Util.GetParent(this._WeaponPartsTexture.gameObject), false, string.Empty);
-		this._WeaponPartsCount.text = num.ToString() + " / " + num2.ToString();
+		this._WeaponPartsCount.text = partsCollected.ToString() + " / " + partsRequired.ToString();
 	}
 	
 	public void SetCraftButon(string titleText, Action action)
