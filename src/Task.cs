@@ -188,8 +188,8 @@ public class Task : MonoBehaviourExt
         {
           // The arrow goes on the first "Item_" child if there is one, otherwise on the target
           // itself.
-          var obj2 = Util.FindCustomChild(_target, n => n.name.StartsWith("Item_")) ?? _target;
-          HintArrow.Create(obj2);
+          var arrowTarget = Util.FindCustomChild(_target, n => n.name.StartsWith("Item_")) ?? _target;
+          HintArrow.Create(arrowTarget);
         }
         // Picks up the arrow created above or one placed by hand; null if there is neither.
         _hintArrow = GetComponentInChildren<HintArrow>();
@@ -200,9 +200,9 @@ public class Task : MonoBehaviourExt
         }
         else if (type == Type.ActivateItem)
         {
-            var obj2 = Util.FindCustomChild(this, n => n.name.StartsWith("Item_"));
-            if (obj2 != null)
-                Main.Instance.Visual.ShowOutline(obj2, new Color(1.0f, 1.0f, 0.0f), true);
+            var item = Util.FindCustomChild(this, n => n.name.StartsWith("Item_"));
+            if (item != null)
+                Main.Instance.Visual.ShowOutline(item, new Color(1.0f, 1.0f, 0.0f), true);
         }
         else if (type == Type.KillBoss)
         {
@@ -305,9 +305,9 @@ public class Task : MonoBehaviourExt
 
         if (type == Task.Type.GetItem || type == Task.Type.ActivateItem)
         {
-          var obj = Util.FindCustomChild(this, n => n.name.StartsWith("Item_"));
-          if (obj != null)
-            info = string.Format("{0} at {1}", obj.name, obj.transform.position.ToString("0"));
+          var item = Util.FindCustomChild(this, n => n.name.StartsWith("Item_"));
+          if (item != null)
+            info = string.Format("{0} at {1}", item.name, item.transform.position.ToString("0"));
         }
         else if (type == Task.Type.GotoArea)
         {
