@@ -198,10 +198,10 @@ public class CutsceneScreen : BaseHomeScreen
 		// The name is taken off the chain before loading so completion moves on to the next entry.
 		this.custceneChain.Remove(cutsceneName);
 		this.UnloadCurrentCutscene();
-		string value = Main.Instance.Settings.GetString("bookends_path").Value;
-		string text = value + cutsceneName + "/";
+		string bookendsPath = Main.Instance.Settings.GetString("bookends_path").Value;
+		string cutscenePath = bookendsPath + cutsceneName + "/";
 
-		string owningBundle = BundleManager.Instance.GetOwningBundle(text + "Data/data.xml");
+		string owningBundle = BundleManager.Instance.GetOwningBundle(cutscenePath + "Data/data.xml");
 		// A cutscene without data is treated as finished, which moves straight on through the
 		// chain.
 		if (owningBundle == null)
@@ -218,7 +218,7 @@ public class CutsceneScreen : BaseHomeScreen
 		TweenAlpha.Begin(this.screenBG.gameObject, 0.01f, 1f);
 		TweenAlpha.Begin(this.nameSprite.gameObject, 0.01f, 1f);
 		this.subtitleBar.SetActive(false);
-		this.cutscenePath = text;
+		this.cutscenePath = cutscenePath;
 		this.currentCutsceneName = cutsceneName;
 		// Reset per cutscene; channel data may set pressToStart and the loader may set
 		// failToLoadData before the audio step reads them.
@@ -269,20 +269,20 @@ public class CutsceneScreen : BaseHomeScreen
 		}
 		// The audio bundle name is derived from the path, e.g. "BundleData/Intro/" becomes
 		// "audio_intro".
-		string text = this.cutscenePath.Replace("/", "_").ToLower();
-		text = text.Replace("bundledata", "audio").TrimEnd(new char[]
+		string audioBundleName = this.cutscenePath.Replace("/", "_").ToLower();
+		audioBundleName = audioBundleName.Replace("bundledata", "audio").TrimEnd(new char[]
 		{
 			'_'
 		});
-		string bundlePath = BundleManager.Instance.GetBundlePath(text);
+		string bundlePath = BundleManager.Instance.GetBundlePath(audioBundleName);
 		if (!string.IsNullOrEmpty(bundlePath))
 		{
-			this.cutsceneAudioHandle = new BundleHandle(text);
-			BundleManager.Instance.LoadBundleAsync(text, new BundleManager.LoadBundleCallback(this.CutSceneAudioBundleLoaded), this.cutsceneAudioHandle, BundleJob.AssetType.Audio);
+			this.cutsceneAudioHandle = new BundleHandle(audioBundleName);
+			BundleManager.Instance.LoadBundleAsync(audioBundleName, new BundleManager.LoadBundleCallback(this.CutSceneAudioBundleLoaded), this.cutsceneAudioHandle, BundleJob.AssetType.Audio);
 		}
 		else
 		{
-			this.CutSceneAudioBundleLoaded(text);
+			this.CutSceneAudioBundleLoaded(audioBundleName);
 		}
 	}
 	
