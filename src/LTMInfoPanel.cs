@@ -994,31 +994,31 @@ public class LTMInfoPanel : MonoBehaviour
     /// </summary>
     public void SetMissionTypeInfo(string missionType)
     {
-        string text = string.Empty;
-        string text2 = string.Empty;
+        string iconSprite = string.Empty;
+        string typeKey = string.Empty;
         if (missionType.Equals("ShortRange"))
         {
-            text = "mission_shot_gun";
-            text2 = "loc_short_range";
+            iconSprite = "mission_shot_gun";
+            typeKey = "loc_short_range";
         }
         else if (missionType.Equals("MidRange"))
         {
-            text = "mission_mid_gun";
-            text2 = "loc_mid_range";
+            iconSprite = "mission_mid_gun";
+            typeKey = "loc_mid_range";
         }
         else if (missionType.Equals("LongRange"))
         {
-            text = "mission_long_gun";
-            text2 = "loc_long_range";
+            iconSprite = "mission_long_gun";
+            typeKey = "loc_long_range";
         }
         if (mapIcon != null)
         {
-            mapIcon.spriteName = text;
+            mapIcon.spriteName = iconSprite;
             mapIcon.MakePixelPerfect();
         }
         if (typeInfo != null)
         {
-            typeInfo.text = Singleton<HdLocalizationManager>.Instance.Localize(text2);
+            typeInfo.text = Singleton<HdLocalizationManager>.Instance.Localize(typeKey);
         }
     }
 
