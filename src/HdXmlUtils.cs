@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Static helpers that read typed values from child elements of an XML node and write them back. A
@@ -29,7 +30,7 @@ public static class HdXmlUtils
     }
 
     /// <summary>
-    /// Returns the first matching child's inner XML. An empty element gives an empty string, not
+    /// Returns the first matching child's inner text. An empty element gives an empty string, not
     /// the default.
     /// </summary>
     public static string GetString(XmlNode node, string key, string defaultValue = null)
@@ -40,9 +41,8 @@ public static class HdXmlUtils
         {
             if (child.Name == key)
             {
-                // InnerXml is returned, so any markup or entity text inside the element comes back
-                // raw rather than decoded.
-                return child.InnerXml;
+                // InnerText is returned, so entity text inside the element comes back decoded.
+                return child.InnerText;
             }
             child = child.NextSibling;
         }
@@ -153,9 +153,8 @@ public static class HdXmlUtils
                 string value = child.InnerXml;
                 float result = 0;
 
-                // TryParse uses the current culture, so "1.5" can fail where the decimal separator
-                // is a comma.
-                if (float.TryParse(value, out result) == false)
+                // TryParse uses the invariant culture, so "1.5" reads the same on every device.
+                if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result) == false)
                 {
                     return defaultValue;
                 }
@@ -351,7 +350,7 @@ public static class HdXmlUtils
 
         for (int i = 0; i < numParts; i++)
         {
-            if (float.TryParse(parts[i], out vals[i]) == false)
+            if (float.TryParse(parts[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i]) == false)
             {
                 HdDebug.Assert(false, string.Format("Could not parse float {0}.", parts[i]));
                 return defValue;
@@ -386,7 +385,7 @@ public static class HdXmlUtils
 
         for (int i = 0; i < numParts; i++)
         {
-            if (float.TryParse(parts[i], out vals[i]) == false)
+            if (float.TryParse(parts[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i]) == false)
             {
                 HdDebug.Assert(false, string.Format("Could not parse float {0}.", parts[i]));
                 return defValue;
@@ -421,7 +420,7 @@ public static class HdXmlUtils
 
         for (int i = 0; i < numParts; i++)
         {
-            if (float.TryParse(parts[i], out vals[i]) == false)
+            if (float.TryParse(parts[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out vals[i]) == false)
             {
                 HdDebug.Assert(false, string.Format("Could not parse float {0}.", parts[i]));
                 return defValue;
@@ -480,17 +479,17 @@ public static class HdXmlUtils
     /// </summary>
     public static XmlNode AddItem(XmlNode parent, XmlDocument xmlDoc, string key, Vector2 val)
     {
-        return AddItem(parent, xmlDoc, key, String.Format("{0}, {1}", val.x, val.y));
+        return AddItem(parent, xmlDoc, key, String.Format(CultureInfo.InvariantCulture, "{0}, {1}", val.x, val.y));
     }
 
     public static XmlNode AddItem(XmlNode parent, XmlDocument xmlDoc, string key, Vector3 val)
     {
-        return AddItem(parent, xmlDoc, key, String.Format("{0}, {1}, {2}", val.x, val.y, val.z));
+        return AddItem(parent, xmlDoc, key, String.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", val.x, val.y, val.z));
     }
 
     public static XmlNode AddItem(XmlNode parent, XmlDocument xmlDoc, string key, Vector4 val)
     {
-        return AddItem(parent, xmlDoc, key, String.Format("{0}, {1}, {2}, {3}", val.x, val.y, val.z, val.w));
+        return AddItem(parent, xmlDoc, key, String.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", val.x, val.y, val.z, val.w));
     }
 
     /// <summary>

@@ -219,9 +219,9 @@ public class TierSpenderLevelUp : PlayerLevelUp
                     currentObject.transform.localPosition = rewardPosition;
                     currentObject.transform.localScale = UnityEngine.Vector3.one;
                     if(setTexture) {
-                        // Event rewards always pass 1 as the amount, so the count shown is x1
-                        // regardless of the reward value.
-                        SetTextureAndAmount(currentObject, item, 1);
+                        // Event rewards pass the reward value as the amount, so the count shown
+                        // matches the reward value.
+                        SetTextureAndAmount(currentObject, item, reward.Value);
                     }
                 }
             }
@@ -425,7 +425,7 @@ public class TierSpenderLevelUp : PlayerLevelUp
         // path, both look-ups return the first object, and the later object never gets its texture
         // or amount.
         ImageData foundImageData = mAllItemImages.Find (delegate (ImageData m) {
-            return item.imageTexturePath.Contains(m.imagePath);
+            return !string.IsNullOrEmpty(m.imagePath) && item.imageTexturePath.Contains(m.imagePath);
         });
 
         if (foundImageData != null) {
@@ -449,7 +449,7 @@ public class TierSpenderLevelUp : PlayerLevelUp
     {
         HdDebug.Assert(asset != null, string.Format("Cannot load object {0}", filePath));
         ImageData foundImageData = mAllItemImages.Find (delegate (ImageData m) {
-            return filePath.Contains(m.imagePath);
+            return !string.IsNullOrEmpty(m.imagePath) && filePath.Contains(m.imagePath);
         });
 
         if (foundImageData != null && foundImageData.currentGameObject != null) {

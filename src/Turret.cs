@@ -156,7 +156,7 @@ public class Turret : Character, IShooter
         {
             // An aim type with no behaviour entry falls back to the DoSweep behaviour, so
             // mTurretBehaviour is never left null here.
-            Main.Instance.Data.turretBehaviourData.TryGetValue(mSpawnedTurretData.AimType, out mTurretBehaviour);
+            Main.Instance.Data.turretBehaviourData.TryGetValue(mAimType.ToString(), out mTurretBehaviour);
             if (mTurretBehaviour == null)
             {
                 mTurretBehaviour = Main.Instance.Data.turretBehaviourData[SpawnTurretData.eAimType.DoSweep.ToString()];
@@ -359,8 +359,8 @@ public class Turret : Character, IShooter
                         // Shots that fit in the shoot window on one barrel, doubled for two
                         // barrels. For example, tShoot 2 at rate 5 gives 10, so 20 bullets. With
                         // dps 10 and a cycle of 8 seconds, each bullet deals 80 / 20 = 4 before
-                        // healthReduction.
-                        bulletCount = (float)Mathf.FloorToInt(mData.tShoot / (1 / rateOfFire));
+                        // healthReduction. At least one shot is counted, so bulletCount is never 0.
+                        bulletCount = (float)Mathf.Max(1, Mathf.FloorToInt(mData.tShoot / (1 / rateOfFire)));
 
                         bulletCount *= 2;
                         actualDamage = (data.dps * totalTimeDuration) / (bulletCount);                        
@@ -875,9 +875,9 @@ public class Turret : Character, IShooter
         set
         {
             mSpawnedTurretData = value;
-            mAimType = SpawnTurretData.eAimType.DoSweep;
-            // DoSweep is preset before the string parse.
-            HdUtils.stringToEnum(mSpawnedTurretData.AimType, out mAimType);
+            // DoSweep is the aim type when the string fails to parse.
+            if (!HdUtils.stringToEnum(mSpawnedTurretData.AimType, out mAimType))
+                mAimType = SpawnTurretData.eAimType.DoSweep;
         }
     }
 
@@ -975,6 +975,7 @@ public class Turret : Character, IShooter
         else
         {
             List<Character> activeNpcs = Scene.Friends.FindAll(c => c is GenericFighter);
+            mTargetedCharacter = null;
             for (int i = 0; i < activeNpcs.Count; i++)
             {
                 GenericFighter fighter = activeNpcs[i] as GenericFighter;

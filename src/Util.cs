@@ -126,8 +126,8 @@ public static class Util
 
     public static Rect ToScreenSpace(this Bounds bounds, Camera camera)
     {
-        var min = Camera.main.WorldToScreenPoint(bounds.min);
-        var max = Camera.main.WorldToScreenPoint(bounds.max);
+        var min = camera.WorldToScreenPoint(bounds.min);
+        var max = camera.WorldToScreenPoint(bounds.max);
         // Flips Y from screen space, where Y points up, to GUI space, where Y points down.
         return new Rect(min.x, Screen.height - min.y, max.x - min.x, min.y - max.y);
     }
@@ -597,7 +597,7 @@ public static class Util
 
     public static T RandomFrom<T>(int seed, IEnumerable<T> en)
     {
-        return RandomFrom(en.ToArray());
+        return RandomFrom(seed, en.ToArray());
     }
 
     public static T RandomFrom<T>(int seed, params T[] array)
@@ -946,7 +946,7 @@ public static class Util
 
     public static GameObject CreateGameObject(string fileName, string path)
     {
-        return Util.CreateGameObject(path + "/" + fileName + ".prefab", true);
+        return Util.CreateGameObject(path + "/" + fileName, true);
     }
 
     public static T CreateGameObjectFromResourcesOrBundles<T>(string folder, string path) where T : Component
@@ -2315,7 +2315,7 @@ public static class Util
         var list = HumanListToList(text);
         // "2 apple, banana" gives {apple:2, banana:1}. The weight comes before the space, and a
         // repeated name throws.
-        return list.ToDictionary(s => s.Contains(" ") ? s.Split(" ")[1] : s, s => !s.Contains(" ") ? 1.0f : Convert.ToSingle(s.Split(" ")[0]));
+        return list.ToDictionary(s => s.Contains(" ") ? s.Split(" ")[1] : s, s => !s.Contains(" ") ? 1.0f : Convert.ToSingle(s.Split(" ")[0], CultureInfo.InvariantCulture));
     }
 
     public static Dictionary<string, List<string>> HumanModsToDictionary(this string mods)
@@ -2387,7 +2387,7 @@ public static class Util
         {
             float buff = 0.0f;
 
-            if (float.TryParse(str[i], out buff))
+            if (float.TryParse(str[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out buff))
                 res[i] = buff;
             else
             {
@@ -2765,10 +2765,10 @@ public static class Util
             return (T)(object)int.Parse(str);
 
         if (typeof(T) == typeof(float))
-            return (T)(object)float.Parse(str);
+            return (T)(object)float.Parse(str, CultureInfo.InvariantCulture);
 
         if (typeof(T) == typeof(double))
-            return (T)(object)double.Parse(str);
+            return (T)(object)double.Parse(str, CultureInfo.InvariantCulture);
 
         // Only string, int, float and double are supported; other types throw.
         throw new Exception(string.Format("convertion to '{0}' failed", typeof(T).Name));

@@ -1,6 +1,7 @@
 using Zenmetor.SoundManager;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -308,7 +309,7 @@ public abstract class Weapon : Equippable
 		if (data.type == WeaponData.Type.Launcher)
 		{
 			string id = data.id;
-			int num = 0;
+			int ownedCount = 0;
 			Dictionary<string, int>.Enumerator enumerator = Main.Instance.PlayerInfo.consumables.GetConsumables().GetEnumerator();
 			try
 			{
@@ -317,7 +318,7 @@ public abstract class Weapon : Equippable
 					KeyValuePair<string, int> current = enumerator.Current;
 					if (current.Key == id)
 					{
-						num += current.Value;
+						ownedCount += current.Value;
 					}
 				}
 			}
@@ -325,7 +326,7 @@ public abstract class Weapon : Equippable
 			{
 				((IDisposable)enumerator).Dispose();
 			}
-			this._ammo += num;
+			this._ammo += ownedCount;
 		}
 		// The reserve starts full, independent of what was loaded into the clip.
 		this._totalAmmo = this.GetMaxAmmo();
@@ -935,7 +936,7 @@ public abstract class Weapon : Equippable
 			string[] array = Util.Split(this._data.modelGlowColor, separator);
 			if (array.Length == 4)
             {
-				return new Color((float)Convert.ToDouble(array[0]), (float)Convert.ToDouble(array[1]), (float)Convert.ToDouble(array[2]), (float)Convert.ToDouble(array[3]));
+				return new Color((float)Convert.ToDouble(array[0], CultureInfo.InvariantCulture), (float)Convert.ToDouble(array[1], CultureInfo.InvariantCulture), (float)Convert.ToDouble(array[2], CultureInfo.InvariantCulture), (float)Convert.ToDouble(array[3], CultureInfo.InvariantCulture));
 			}
 			UnityEngine.Debug.LogWarning("Wrong color defined (" + this._data.modelGlowColor + ") for weapon " + this._data.modelPath);
 			return Color.white;

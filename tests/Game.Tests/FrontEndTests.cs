@@ -91,6 +91,19 @@ public class FrontEndTests
 	}
 
 	/// <summary>
+	/// The map shows the Home level's map view (its camera and tiers) in place of the hero's.
+	/// </summary>
+	[Fact]
+	public void TheMissionMapShowsTheMapView()
+	{
+		using (GameRun run = OpenMap())
+		{
+			Assert.True(Home.instance.mapView.gameObject.activeSelf);
+			Assert.False(Home.instance.robocopView.gameObject.activeSelf);
+		}
+	}
+
+	/// <summary>
 	/// From the map into a mission: the story icon's panel, Play, the energy charged and the
 	/// mission's scene with its game mode loaded.
 	/// </summary>
@@ -369,6 +382,25 @@ public class FrontEndTests
 				}
 			}
 			Assert.Equal(Main.Instance.Data.LTMMissionsOfTier(-1).Select(m => m.id).OrderBy(id => id), played.OrderBy(id => id));
+		}
+	}
+
+	/// <summary>
+	/// C3: the limited-time panel shows the first challenge's soft currency reward, and its tab,
+	/// tapped, is the one highlighted.
+	/// </summary>
+	[Fact]
+	public void TheLimitedTimePanelShowsTheChallengeRewardAndTab()
+	{
+		using (GameRun run = new GameRun(Profile))
+		{
+			LTMInfoPanel panel = OpenTheLimitedTimePanel(run);
+			Assert.Equal("LTM_CHALLENGE1_01", panel.SelectedMission.id);
+			Assert.True(panel.rewardInfo2.gameObject.activeSelf);
+			Assert.Equal(UIUtil.FormatCurrencyString(int.Parse(panel.SelectedMission.rewardSc), "soft", true), panel.rewardInfo2.text);
+			run.Tap(Map + "TopRight/LTMPanel/ChallengeButton1");
+			Assert.True(panel.challengeMissionTab1.Selected);
+			Assert.False(panel.rareMissionTab.Selected);
 		}
 	}
 

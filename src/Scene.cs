@@ -312,8 +312,7 @@ ClearAllChar();
 // turn off visual effects
 if (Main.Exists)
 {
-    bool show = false;
-    Main.Instance.Visual.DisableColorCorrection(show);
+    Main.Instance.Visual.DisableColorCorrection(false);
     Main.Instance.TimeControl.StopBulletTime();
     // re-enable UI listener
     if (Main.Instance.Nui.uiCamera != null)
@@ -620,7 +619,7 @@ System.Collections.IEnumerator FadeInSound()
     yield return new WaitForSeconds(0.5f);
     
     float currentVol = Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds;
-    HdDebug.Log(string.Concat((object)"BEFORE FADE IN - SOUND VOL : ", (object)Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
+    HdDebug.Log(string.Concat("BEFORE FADE IN - SOUND VOL : ", Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
 
     while (currentVol < Main.Instance.RobocopSettings.SoundVolume)
     {
@@ -630,7 +629,7 @@ System.Collections.IEnumerator FadeInSound()
     }
 
     Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds = Main.Instance.RobocopSettings.SoundVolume;
-    HdDebug.Log(string.Concat((object)"AFTER FADE IN - SOUND VOL : ", (object)Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
+    HdDebug.Log(string.Concat("AFTER FADE IN - SOUND VOL : ", Zenmetor.SoundManager.SoundManager.Instance.VolumeSounds));
     
     PlayArnoldVoiceOverForMissionIntro();
     yield break;
@@ -1123,9 +1122,10 @@ public static void ClearFriends()
             {
                 continue;
             }
-            fl[i].DestroyMyself();
-            RemoveChar(fl[i]);
-            Singleton<CharacterPool>.Instance.DestroyInstance(fl[i].gameObject, fl[i].data.id);
+            var friend = fl[i];
+            friend.DestroyMyself();
+            RemoveChar(friend);
+            Singleton<CharacterPool>.Instance.DestroyInstance(friend.gameObject, friend.data.id);
         }
     }
 }
