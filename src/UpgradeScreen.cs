@@ -311,7 +311,7 @@ public sealed class UpgradeScreen : BaseHomeScreen
 		List<UpgradeTreeData.NodeData> list = Main.Instance.Data.nodesList[treeId];
 		if (list != null)
 		{
-			this.AddNodeTraverse(treeId, list, null);
+			this.AddNodeTraverse(treeId, list, null, entityId);
 		}
 		// Outside the tutorial, default selection waits a moment so plates exist and states are
 		// set. During the tutorial it is called directly. As an iterator method that direct call
@@ -398,10 +398,10 @@ public sealed class UpgradeScreen : BaseHomeScreen
 	}
 
 	/// <summary>
-	/// Builds one plate per displayable node and lays them out in columns by group. The parent
-	/// argument is not used here.
+	/// Builds one plate per displayable node of the entity's tree and lays them out in columns by
+	/// group. The parent argument is not used here.
 	/// </summary>
-	private void AddNodeTraverse(string treeId, List<UpgradeTreeData.NodeData> nodes, UpgradeTreeNodePlate parent)
+	private void AddNodeTraverse(string treeId, List<UpgradeTreeData.NodeData> nodes, UpgradeTreeNodePlate parent, string entityId)
 	{
 		// Nodes are bucketed by group, and each group becomes one column. GroupBy yields groups in
 		// order of first appearance, so the column order follows the order in the node list.
@@ -445,9 +445,8 @@ public sealed class UpgradeScreen : BaseHomeScreen
 							component.UpgradeNodeID = keyValuePair.Value[i].id;
 						}
 						// component is used here without the null guard above, so both prefabs
-						// must carry UpgradeTreeNode. The entity comes from the open weapon or
-						// costume, or is "player" for the stats tree.
-						component.Init(keyValuePair.Value[i], (this._weaponItem != null) ? this._weaponItem.GetUpgradeTreeEntity() : ((this._costumeItem != null) ? this._costumeItem.GetUpgradeTreeEntity() : "player"));
+						// must carry UpgradeTreeNode.
+						component.Init(keyValuePair.Value[i], entityId);
 						this.upgradeIcons.Add(gameObject);
 						Vector3 vector;
 						vector.x = num;
