@@ -48,8 +48,6 @@ public class MasteryConditionKillWithWeaponUpgrade : MasteryCondition
                 _upgradeIsConfirment = true;
             }
         }
-
-        _upgradeIsVerified = true;
     }
 
     protected override void OnKill(Character damager, Character victim, DamageInfo damage)
@@ -59,10 +57,8 @@ public class MasteryConditionKillWithWeaponUpgrade : MasteryCondition
         if(damager is Player)
         {
             // Verification runs for every kill against the weapon active at that moment.
-            _upgradeIsVerified = false;
             _upgradeIsConfirment = false;
-            if(!_upgradeIsVerified)
-                VerifyUpgrade(damager as Player);
+            VerifyUpgrade(damager as Player);
 
             if(_upgradeIsConfirment)
                 _numKills++;
@@ -84,8 +80,6 @@ public class MasteryConditionKillWithWeaponUpgrade : MasteryCondition
 
         base.OnMissionFinished(reason, mission, difficulty);
     }
-
-    private bool _upgradeIsVerified = false;
 
     private bool _upgradeIsConfirment = false;
 
