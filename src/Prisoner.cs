@@ -62,7 +62,7 @@ public class Prisoner : Human
     {
         this.mBehaviour = behaviour;
         this.mCanDie = canDie;
-        if (this.mCanDie && (this.mBehaviour == "staticsit" || this.mBehaviour == "staticstand" || this.mBehaviour == "staticdie"))
+        if (this.mCanDie && IsStatic())
         {
             this.mDieTimer = new CountdownTimer(dieDelay);
             this.mDieTimer.Run(dieDelay);
@@ -76,10 +76,16 @@ public class Prisoner : Human
         this.mTag = tag;
     }
 
+    // One of the frozen static poses: staticsit, staticstand or staticdie.
+    private bool IsStatic()
+    {
+        return this.mBehaviour == "staticsit" || this.mBehaviour == "staticstand" || this.mBehaviour == "staticdie";
+    }
+
     public void MoveToLocation(GameObject targetLocation, float moveSpeed, bool dieUponReaching, float destroyTime)
     {
         // Static prisoners never walk.
-        if (this.mBehaviour == "staticsit" || this.mBehaviour == "staticstand" || this.mBehaviour == "staticdie")
+        if (IsStatic())
         {
             return;
         }
