@@ -1877,7 +1877,7 @@ public sealed class ShopScreen : BaseHomeScreen
 		List<StoreConfigGroupItem> consumables = Main.Instance.ShopData.storeConfig.FindGroupItems("consumables").ToList();
 		foreach (CommonShopItemPlate activePlate in base.GetComponentsInChildren<CommonShopItemPlate>(true))
 		{
-			if (activePlate != null && activePlate.item is ConsumableShopItem)
+			if (activePlate.item is ConsumableShopItem)
 			{
 				var consumabelGroupItem = consumables.FindAll(a => a.item is ConsumableShopItem && (a.item as ConsumableShopItem).consumable == (activePlate.item as ConsumableShopItem).consumable);
 				for (int i = 0; i < consumabelGroupItem.Count; i++)
