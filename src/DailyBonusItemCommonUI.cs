@@ -246,11 +246,17 @@ public class DailyBonusItemCommonUI : MonoBehaviour
             }
         }
 
-        // A positive count is used in the caption, for example "3 <parts of>", with the weapon
-        // name as the second line. A zero count grants the whole item, so only the name is shown.
-        _rewardText1 = rewardData.rewardCount > 0 ? String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of")) : String.Empty;
+        _rewardText1 = PartsCaption(rewardData.rewardCount);
         _rewardText2 = mWeaponNameText.text;
     }
+
+    // A positive count is used in the caption, for example "3 <parts of>", with the item's name as
+    // the second line. A zero count grants the whole item, so only the name is shown.
+    private static string PartsCaption(int count)
+    {
+        return count > 0 ? String.Format("{0} {1}", count.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of")) : String.Empty;
+    }
+
     private void SetCostumeReward(DailyBonusData rewardData)
     {
         mConsumableInfo.SetActive(true);
@@ -271,7 +277,7 @@ public class DailyBonusItemCommonUI : MonoBehaviour
             }
         }
 
-        _rewardText1 = rewardData.rewardCount > 0 ? String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of")) : String.Empty;
+        _rewardText1 = PartsCaption(rewardData.rewardCount);
         _rewardText2 = mConsumableText.text;
         // The amount label is cleared because a costume shows its count on the parts badge
         // instead.
@@ -296,7 +302,7 @@ public class DailyBonusItemCommonUI : MonoBehaviour
                 mPartsCount.text = "x" + rewardData.rewardCount.ToString();
             }
         }
-        _rewardText1 = rewardData.rewardCount > 0 ? String.Format("{0} {1}", rewardData.rewardCount.ToString(), Singleton<HdLocalizationManager>.Instance.Localize("loc_parts_of")) : String.Empty;
+        _rewardText1 = PartsCaption(rewardData.rewardCount);
         _rewardText2 = mConsumableText.text;
         mConsumableAmount.text = String.Empty;
     }
