@@ -94,8 +94,7 @@ public class CVAInfoPopup : NUIPopup
 			}
 		}
 		// Leaving through the close button, or any close of the information variant, fires
-		// onVideoDone here. It fires again unconditionally after Close, so those paths raise it
-		// twice.
+		// onVideoDone here, once; the OK button of an offer does not.
 		if (!m_isClosedFromOkBtn || m_InfoPopup)
 		{
 			Main.Instance.Events.onVideoDone.Invoke();
@@ -105,6 +104,5 @@ public class CVAInfoPopup : NUIPopup
 		// The handlers are cleared so stale delegates cannot fire if this instance is shown again.
 		m_OkButton.onClick = null;
 		m_closeButton.onClick = null;
-		Main.Instance.Events.onVideoDone.Invoke();
 	}
 }

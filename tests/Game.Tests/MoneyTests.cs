@@ -299,6 +299,30 @@ public class MoneyTests
 	}
 
 	/// <summary>
+	/// The video offer declined tells the game once that its video is done (the next end-of-mission
+	/// offer may follow); accepted, it does not, as the video is then playing.
+	/// </summary>
+	[Fact]
+	public void TheVideoOfferReportsTheVideoDoneOnceWhenDeclinedAndNotWhenAccepted()
+	{
+		using (GameRun run = Home())
+		{
+			MissionData mission = Data.Mission("Mission01");
+			const string Offer = Hub + "CVAInfoPopupNew(Clone)/";
+			int done = 0;
+			Main.Instance.Events.onVideoDone += () => done++;
+			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.FailurePlayerKilled, mission));
+			run.Frames(1);
+			run.Tap(Offer + "CloseButton");
+			Assert.Equal(1, done);
+			Assert.True(CVAManager.TryShowCVA(CVAPlacementType.MissionComplete, Mission1.ExitReason.Success, mission));
+			run.Frames(1);
+			run.Tap(Offer + "OkButton");
+			Assert.Equal(1, done);
+		}
+	}
+
+	/// <summary>
 	/// H2 and H4 at a mission's end: Mission01 played from the map and lost (the player never
 	/// fires); back home the failure's interstitial has no fill and the mission-end video offer
 	/// opens, counted as offered; accepted offline, it asks for a connection.
