@@ -199,9 +199,10 @@ public class DailyBonusItemCommonUI : MonoBehaviour
     {
         mCurrencyInfo.SetActive(true);
         mCurrencyAmount.text = rewardData.rewardCount.ToString();
+        mCurrencyIcon.text = UIUtil.FormatCurrencyIconFromFont(rewardData.rewardId);
+        mCurrencyText.text = Singleton<HdLocalizationManager>.Instance.Localize((rewardData.rewardId == "hard" || rewardData.rewardId == "hc") ? "loc_hc" : (rewardData.rewardId == "rp") ? "loc_plasma_cel" : "loc_cash");
              
-        // Builds the caption from the label texts. The currency name comes from the prefab label,
-        // which this code never sets.
+        // Builds the caption from the label texts: the amount and the currency's name.
         _rewardText1 = mCurrencyAmount.text + " " + mCurrencyText.text;
         _rewardText2 = String.Empty;
     }

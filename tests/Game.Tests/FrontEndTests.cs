@@ -275,6 +275,25 @@ public class FrontEndTests
 	}
 
 	/// <summary>
+	/// F1: each currency day of the bonus week names its own currency, with its symbol, under the
+	/// amount (day 3 plasma cells, day 7 gold).
+	/// </summary>
+	[Fact]
+	public void TheDailyBonusCardsNameTheirCurrency()
+	{
+		using (GameRun run = new GameRun(AwayProfile))
+		{
+			run.RunUntil(() => Main.Instance.Nui.screen is DailyBonusScreen, "the daily bonus screen");
+			const string Grid = Hub + "DailyBonusScreen(Clone)/Grid/";
+			Assert.Equal("20", run.Text(Grid + "Day3/CurrencyCard(Clone)/mCurrencyAmount"));
+			Assert.Equal("plasma cells", run.Text(Grid + "Day3/CurrencyCard(Clone)/mCurrencyText"));
+			Assert.Equal(UIUtil.FormatCurrencyIconFromFont("rp"), run.Text(Grid + "Day3/CurrencyCard(Clone)/mCurrencyIcon"));
+			Assert.Equal("gold", run.Text(Grid + "Day7/CurrencyCard(Clone)/mCurrencyText"));
+			Assert.Equal(UIUtil.FormatCurrencyIconFromFont("hc"), run.Text(Grid + "Day7/CurrencyCard(Clone)/mCurrencyIcon"));
+		}
+	}
+
+	/// <summary>
 	/// E12: energy and fury energy spent two days ago have come back in full by the time server's
 	/// clock.
 	/// </summary>
