@@ -625,8 +625,13 @@ public class RDSWrapper : Singleton<RDSWrapper>
                     Dictionary<PluginZenmetorRDS.BaseRequest, object> dict = result as Dictionary<PluginZenmetorRDS.BaseRequest, object>;
                     try
                     {
-                        Dictionary<string, object> retDict = JsonReader.Deserialize<Dictionary<string, object>>(dict[getReq] as string);
-                        retVal = retDict[KEY_PLAYER_IFNO];
+                        Dictionary<string, object> infoDict = new Dictionary<string, object>();
+                        foreach (KeyValuePair<string, object> entry in dict[getReq] as Dictionary<string, object>)
+                        {
+                            Dictionary<string, object> retDict = JsonReader.Deserialize<Dictionary<string, object>>(entry.Value as string);
+                            infoDict.Add(entry.Key, retDict[KEY_PLAYER_IFNO]);
+                        }
+                        retVal = infoDict;
                     }
                     catch (Exception e)
                     {

@@ -74,6 +74,31 @@ public class GameServerTests
 	}
 
 	/// <summary>
+	/// The name service's whole hash through the wrapper: each nickname (upper-cased, as the hash
+	/// keeps it) with the player info stored under it.
+	/// </summary>
+	[Fact]
+	public void AllPlayersInfoIsReadByNickname()
+	{
+		using (GameRun run = new GameRun(online: true))
+		{
+			RDSWrapper rds = Singleton<RDSWrapper>.Instance;
+			int answers = 0;
+			rds.SetPlayerInfo("Rambo", new Dictionary<string, string> { { "ShortRangeWeapon", "SG_T1_01" } }, success => answers++);
+			rds.SetPlayerInfo("Sarge", new Dictionary<string, string> { { "LongRangeWeapon", "SR_T1_DU_SRT1DU" } }, success => answers++);
+			run.RunUntil(() => answers == 2, "the players' info");
+
+			object all = null;
+			rds.GetAllPlayerInfo((success, result) => all = success ? result : "failed");
+			run.RunUntil(() => all != null, "all players' info");
+			Dictionary<string, object> infos = Assert.IsType<Dictionary<string, object>>(all);
+			Assert.Equal(2, infos.Count);
+			Assert.Equal("SG_T1_01", ((Dictionary<string, object>)infos["RAMBO"])["ShortRangeWeapon"]);
+			Assert.Equal("SR_T1_DU_SRT1DU", ((Dictionary<string, object>)infos["SARGE"])["LongRangeWeapon"]);
+		}
+	}
+
+	/// <summary>
 	/// The rules under the nickname and the leaderboard: a name holding a word of ProfaneNames.xml
 	/// is refused by the check the nickname popup runs; with the game servers stopped the wrapper
 	/// reports no connection (the popup's error code path) and the nickname is not saved.
