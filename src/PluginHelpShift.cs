@@ -31,7 +31,7 @@ public class PluginHelpShift : PluginBase
     public override void Initialize()
     {
         // Runs whether or not the plugin is enabled, since Enabled is not checked here.
-        CustomerSupport.Init();
+        CustomerSupport.Init(m_apiKey, m_appId, m_domain);
         CustomerSupport.SetUserId(SystemInfo.deviceUniqueIdentifier);
         CustomerSupport.NotificationReceived += OnCustomerSupportNotificationReceived;
 

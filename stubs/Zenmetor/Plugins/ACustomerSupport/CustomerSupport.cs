@@ -25,6 +25,10 @@ namespace Zenmetor.Plugins.ACustomerSupport
 		{
 		}
 
+		public static void Init(string apiKey, string appId, string domain)
+		{
+		}
+
 		public static void SetUserId(string userId)
 		{
 		}
