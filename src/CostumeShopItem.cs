@@ -156,7 +156,7 @@ public class CostumeShopItem : CommonShopItem
 
     /// <summary>
     /// Returns true only when the costume has parts and the collected count equals the required
-    /// count exactly; part progress is read from the weapons store by costume id.
+    /// count exactly; part progress is read from the costumes store by costume id.
     /// </summary>
     public override bool IsAllPartsCollected()
     {
@@ -164,7 +164,7 @@ public class CostumeShopItem : CommonShopItem
         Main.Instance.Data.costumes.TryGetValue(costume, out data);
         if(data != null)
         {
-            if(data.costumeParts > 0 && Main.Instance.PlayerInfo.weapons.GetWeaponPartsCollected(costume) == data.costumeParts)
+            if(data.costumeParts > 0 && Main.Instance.PlayerInfo.costumes.GetCostumePartsCollected(costume) == data.costumeParts)
             {
                 return true;
             }

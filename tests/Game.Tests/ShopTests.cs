@@ -709,6 +709,26 @@ public class ShopTests
 	}
 
 	/// <summary>
+	/// The armour box bought from the specials shop gives the forged suit all its parts, which its
+	/// shop item then reports as all collected.
+	/// </summary>
+	[Fact]
+	public void TheSuitsPartsFromTheArmourBoxAreAllCollected()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			run.Tap(Plate(run, "BOX_ARMOR").gameObject);
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the armour box");
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+			run.Tap(Box + "Bottom/StopButton");
+			Assert.Equal("3 / 3", run.Find(Reward + "Count").GetComponent<UILabel>().text);
+			Assert.True(((CostumeShopItem)Main.Instance.ShopData.GetStoreItem("SUIT_PLAYER_03")).IsAllPartsCollected());
+		}
+	}
+
+	/// <summary>
 	/// E13: the timed sale that the boot's sale refresh finds running (the second assault rifle,
 	/// 25% off): the hub's weapons button and the medium range button show it, so does its plate;
 	/// its price button shows the price struck and the sale price, which the purchase charges.
