@@ -96,8 +96,8 @@ public class HelmetShopItem : CommonShopItem
         Main.Instance.Data.helmets.TryGetValue(helmet, out data);
         if (data != null)
         {
-            // Helmet part progress is read from the weapons store under the helmet id.
-            if (data.helmetParts > 0 && Main.Instance.PlayerInfo.weapons.GetWeaponPartsCollected(helmet) == data.helmetParts)
+            // Helmet part progress is read from the helmets store under the helmet id.
+            if (data.helmetParts > 0 && Main.Instance.PlayerInfo.helmets.GetHelmetPartsCollected(helmet) == data.helmetParts)
             {
                 return true;
             }

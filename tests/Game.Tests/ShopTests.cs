@@ -729,6 +729,24 @@ public class ShopTests
 	}
 
 	/// <summary>
+	/// The second helmet sold in two parts instead: its parts given one by one, it reports all
+	/// collected with the second.
+	/// </summary>
+	[Fact]
+	public void AHelmetGivenAllItsPartsHasThemAllCollected()
+	{
+		using (GameRun run = Home())
+		{
+			HelmetShopItem item = (HelmetShopItem)Main.Instance.ShopData.GetStoreItem("HELMET_PLAYER_02");
+			item.GetHelmetData().helmetParts = 2;
+			item.GiveItemPart(1);
+			Assert.False(item.IsAllPartsCollected());
+			item.GiveItemPart(1);
+			Assert.True(item.IsAllPartsCollected());
+		}
+	}
+
+	/// <summary>
 	/// E13: the timed sale that the boot's sale refresh finds running (the second assault rifle,
 	/// 25% off): the hub's weapons button and the medium range button show it, so does its plate;
 	/// its price button shows the price struck and the sale price, which the purchase charges.
