@@ -90,8 +90,8 @@ public class CostumePackShopItem : PackShopItem
     }
 
     /// <summary>
-    /// Only the image, weapon, model and second description are copied here; other pack fields keep
-    /// the target's values.
+    /// Only the image, weapon, model, second description and pack variant are copied here; other
+    /// pack fields keep the target's values.
     /// </summary>
     public override void Override( StoreConfigItem other )
     {
@@ -101,6 +101,7 @@ public class CostumePackShopItem : PackShopItem
         o.weaponId = weaponId;
         o.modelPath = modelPath;
         o.description2 = description2;
+        o.packvariant = packvariant;
     }
 
     /// <summary>

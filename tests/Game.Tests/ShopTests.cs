@@ -302,6 +302,30 @@ public class ShopTests
 		}
 	}
 
+	/// <summary>
+	/// With the suit pack's suit bought and the pack made cheaper and of another A/B variant, the
+	/// hero's pack and a copy of it (as a shop override's config copies its items) both sell
+	/// through the hero's pack's first store item.
+	/// </summary>
+	[Fact]
+	public void ACopiedPackSellsThroughTheSameStoreItemAsThePack()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			CostumePackShopItem suitPack = (CostumePackShopItem)Main.Instance.ShopData.GetStoreItem("PACK_SUIT_01");
+			suitPack.packvariant = "B";
+			suitPack.DeafultIAP.defaultPrice = 1.99m;
+			CostumePackShopItem pack = (CostumePackShopItem)Main.Instance.ShopData.GetStoreItem("PACK_ARNOLD_01");
+			StoreConfigItem first = Main.Instance.ShopData.GetStoreItem("PACK_ARNOLD_01_1");
+			Assert.Same(first, pack.GetIAPItem());
+			Assert.Same(first, ((CostumePackShopItem)pack.Clone()).GetIAPItem());
+		}
+	}
+
 	private const string HeroHud = Hub + "HudScreenArnold(Clone)/";
 
 	/// <summary>
