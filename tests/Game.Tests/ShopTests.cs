@@ -302,6 +302,30 @@ public class ShopTests
 		}
 	}
 
+	/// <summary>
+	/// With the suit pack's suit bought and the pack made cheaper and of another A/B variant, the
+	/// hero's pack and a copy of it (as a shop override's config copies its items) both sell
+	/// through the hero's pack's first store item.
+	/// </summary>
+	[Fact]
+	public void ACopiedPackSellsThroughTheSameStoreItemAsThePack()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SkinsButton");
+			run.Tap(Suits + "AvatarInfo/NextButton");
+			run.Tap(Suits + "Buttons/Button1");
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			CostumePackShopItem suitPack = (CostumePackShopItem)Main.Instance.ShopData.GetStoreItem("PACK_SUIT_01");
+			suitPack.packvariant = "B";
+			suitPack.DeafultIAP.defaultPrice = 1.99m;
+			CostumePackShopItem pack = (CostumePackShopItem)Main.Instance.ShopData.GetStoreItem("PACK_ARNOLD_01");
+			StoreConfigItem first = Main.Instance.ShopData.GetStoreItem("PACK_ARNOLD_01_1");
+			Assert.Same(first, pack.GetIAPItem());
+			Assert.Same(first, ((CostumePackShopItem)pack.Clone()).GetIAPItem());
+		}
+	}
+
 	private const string HeroHud = Hub + "HudScreenArnold(Clone)/";
 
 	/// <summary>
@@ -705,6 +729,44 @@ public class ShopTests
 			Assert.True(Main.Instance.PlayerInfo.costumes.HasCostume("SUIT_PLAYER_03"));
 			Assert.Equal("SUIT_PLAYER_03", Main.Instance.PlayerInfo.costumes.GetEquippedCostume());
 			Assert.Equal(40, Stats.hardCurrency);
+		}
+	}
+
+	/// <summary>
+	/// The armour box bought from the specials shop gives the forged suit all its parts, which its
+	/// shop item then reports as all collected.
+	/// </summary>
+	[Fact]
+	public void TheSuitsPartsFromTheArmourBoxAreAllCollected()
+	{
+		using (GameRun run = Home())
+		{
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/SpecialsButton");
+			run.Tap(Plate(run, "BOX_ARMOR").gameObject);
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/SpinOnceButton") != null, "the armour box");
+			run.Tap(Box + "Bottom/SpinOnceButton");
+			run.RunUntil(() => GameObject.Find(Box + "Bottom/StopButton") != null, "the reel stopping");
+			run.Tap(Box + "Bottom/StopButton");
+			Assert.Equal("3 / 3", run.Find(Reward + "Count").GetComponent<UILabel>().text);
+			Assert.True(((CostumeShopItem)Main.Instance.ShopData.GetStoreItem("SUIT_PLAYER_03")).IsAllPartsCollected());
+		}
+	}
+
+	/// <summary>
+	/// The second helmet sold in two parts instead: its parts given one by one, it reports all
+	/// collected with the second.
+	/// </summary>
+	[Fact]
+	public void AHelmetGivenAllItsPartsHasThemAllCollected()
+	{
+		using (GameRun run = Home())
+		{
+			HelmetShopItem item = (HelmetShopItem)Main.Instance.ShopData.GetStoreItem("HELMET_PLAYER_02");
+			item.GetHelmetData().helmetParts = 2;
+			item.GiveItemPart(1);
+			Assert.False(item.IsAllPartsCollected());
+			item.GiveItemPart(1);
+			Assert.True(item.IsAllPartsCollected());
 		}
 	}
 
