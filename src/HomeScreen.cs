@@ -1107,7 +1107,7 @@ public class HomeScreen : BaseHomeScreen
 			dailyPopup.Init(
 				!hasDiscount ? Singleton<HdLocalizationManager>.Instance.Localize("loc_one_time_offer_header")
 					         : Singleton<HdLocalizationManager>.Instance.Localize("loc_one_time_offer_title"),
-				!hasDiscount ? Singleton<HdLocalizationManager>.Instance.LocalizeFormat("oc_one_time_offer_purchase_message", UIUtil.ToNGUIString(Color.yellow) + weaponItemName + UIUtil.ToNGUIString(Color.white))
+				!hasDiscount ? Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_one_time_offer_purchase_message", UIUtil.ToNGUIString(Color.yellow) + weaponItemName + UIUtil.ToNGUIString(Color.white))
 					         : Singleton<HdLocalizationManager>.Instance.LocalizeFormat("loc_one_time_offer_discount_message", UIUtil.ToNGUIString(Color.yellow) + weaponItemName + UIUtil.ToNGUIString(Color.white)),
 				weaponItem,
 				Singleton<HdLocalizationManager>.Instance.Localize("loc_buy"), UIMainButton.Style.Positive, () => {
