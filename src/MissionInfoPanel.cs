@@ -165,9 +165,12 @@ public class MissionInfoPanel : MonoBehaviour
             weaponPower2.text = equippedShopItem.powerMax.ToString();
         }
 
-        // The first argument is true only for PLM or PLP ammunition. This line dereferences
-        // equippedData even after the not-found log above.
-        starRatingScript.SetStarRating(equippedData.ammunition == WeaponData.AmmoType.PLM || equippedData.ammunition == WeaponData.AmmoType.PLP, equippedData.stars);
+        // The first argument is true only for PLM or PLP ammunition. Without weapon data (the
+        // not-found log above) the stars keep their previous rating.
+        if(equippedData != null)
+        {
+            starRatingScript.SetStarRating(equippedData.ammunition == WeaponData.AmmoType.PLM || equippedData.ammunition == WeaponData.AmmoType.PLP, equippedData.stars);
+        }
 
         // The sniper icon is reset first so it shows only for long-range missions.
         sniperIcon.enabled = false;

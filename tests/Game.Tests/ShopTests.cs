@@ -163,6 +163,30 @@ public class ShopTests
 	}
 
 	/// <summary>
+	/// A stronger rifle bought meets the power that the escalation mission wants (profile
+	/// BaseUpgraded, past Mission01): its map icon then opens the mission's panel, with the weapon
+	/// button, in place of the upgrade panel.
+	/// </summary>
+	[Fact]
+	public void AStrongerRifleBoughtOpensTheEscalationMissionsPanel()
+	{
+		using (GameRun run = WeaponsOfRange("Medium", "AR_T1_02", "BaseUpgraded"))
+		{
+			const string Map = Hub + "MissionsScreen(Clone)/";
+			run.Tap(BuyButton(run, 0).gameObject);
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon(Clone)");
+			Assert.Equal("T1_ESC_01", run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission.id);
+			run.Find(Map + "TopRight/InfoPanel/EquippedWeaponButton");
+		}
+	}
+
+	/// <summary>
 	/// E4: the consumables: the secondary fire button lists the medkit's packs; one bought for soft
 	/// currency is confirmed, paid and given; one the profile cannot afford spends nothing.
 	/// </summary>
