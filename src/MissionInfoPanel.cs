@@ -808,7 +808,8 @@ public class MissionInfoPanel : MonoBehaviour
 	
 	/// <summary>
 	/// When the mission lists no needed weapon, the player's weapon for the mission's range is
-	/// used. Otherwise the first listed weapon is used.
+	/// used. Otherwise the first listed weapon is used. When the player has no such weapon, the
+	/// upgrade screen is not opened.
 	/// </summary>
 	private void OpenUpgradeScreen()
 	{
@@ -828,9 +829,9 @@ public class MissionInfoPanel : MonoBehaviour
 			
 		WeaponShopItem weaponShopItem = Main.Instance.ShopData.GetWeaponShopItemByWeapon(weaponName);
 		
-		// When no shop item matches the name, the first needed entry is read as a range name and
-		// the player's weapon for that range is used.
-		if(weaponShopItem == null)
+		// When no shop item matches the name and the mission lists a needed weapon, the first
+		// needed entry is read as a range name and the player's weapon for that range is used.
+		if(weaponShopItem == null && SelectedMission.needWeaponsList.Count > 0)
 		{
 			//if equipped weapon is not the required one, show the best weapon from this range
 			WeaponData.RangeType desiredWeaponRange;
@@ -840,6 +841,11 @@ public class MissionInfoPanel : MonoBehaviour
 		}
 			
 		weaponShopItem = Main.Instance.ShopData.GetWeaponShopItemByWeapon(weaponName);
+		// Without a weapon of that range there is no tree to open.
+		if(weaponShopItem == null)
+		{
+			return;
+		}
 		
 		// The requirement check and needed power come from MissionManager's current mission, not
 		// from SelectedMission. On return, the missions screen reopens and an interstitial is

@@ -8,7 +8,7 @@ using Xunit;
 
 public class ContentTests
 {
-	private const string CommonEntry = "Assets/Resources/BundleData/Config/Core/Common.xml";
+	internal const string CommonEntry = "Assets/Resources/BundleData/Config/Core/Common.xml";
 
 	/// <summary>
 	/// A boot with the content server holding a newer config_core (a changed start balance):
@@ -204,7 +204,7 @@ public class ContentTests
 	/// Publishes the next manifest on the content server as the maker's build does: the latest one
 	/// edited, as manifest_v(N+1).json, and manifest_version.json naming it.
 	/// </summary>
-	private static void Publish(string served, Action<CacheManifest, string> edit)
+	internal static void Publish(string served, Action<CacheManifest, string> edit)
 	{
 		string root = Path.GetDirectoryName(Directory.GetFiles(served, "manifest_version.json", SearchOption.AllDirectories)[0]);
 		int version = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "manifest_version.json"))).RootElement.GetProperty("version").GetInt32() + 1;
@@ -223,7 +223,7 @@ public class ContentTests
 
 	// Puts config_core with one of its files changed on the server as the given version, with its
 	// manifest entry (digest and size of the new file).
-	private static void ChangeConfigCore(CacheManifest manifest, string root, int version, string entry, Func<string, string> change)
+	internal static void ChangeConfigCore(CacheManifest manifest, string root, int version, string entry, Func<string, string> change)
 	{
 		string files = Path.Combine(root, "files", "bundles", "local");
 		byte[] packed = GameRun.ChangeEntry(File.ReadAllBytes(Path.Combine(files, "config_core_v1.zip")), "config_core.bundle",

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Zenmetor.Plugins.AInAppPurchase;
@@ -183,6 +185,39 @@ public class ShopTests
 			run.Tap(Map + "Center/Map/MapIcon(Clone)");
 			Assert.Equal("T1_ESC_01", run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission.id);
 			run.Find(Map + "TopRight/InfoPanel/EquippedWeaponButton");
+		}
+	}
+
+	// A player of tables that start with no medium range weapon (the server's Common.xml names
+	// none) who owns none: online, the profile's rifle taken out of its save, started again.
+	private static GameRun WithoutARifle()
+	{
+		GameRun run = new GameRun(Profile, online: true, publish: served => ContentTests.Publish(served, (manifest, root) => ContentTests.ChangeConfigCore(manifest, root, 2,
+			ContentTests.CommonEntry, text => text.Replace("startMediumRangeWeapon=\"AR_T1_01\"", "startMediumRangeWeapon=\"\""))));
+		string save = Path.Combine(run.PersistentFolder, Const.SaveFileName);
+		File.WriteAllText(save, Regex.Replace(File.ReadAllText(save), @"\s*<item>\s*<key>\s*<string>AR_T1_01</string>[\s\S]*?</item>", string.Empty));
+		Assert.True(run.Restart());
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		Assert.DoesNotContain("AR_T1_01", Main.Instance.PlayerInfo.weapons.EnumerateWeapons());
+		return run;
+	}
+
+	/// <summary>
+	/// The story mission's panel (a medium range mission) for a player without a medium range
+	/// weapon: its weapon button has no upgrade tree to open, and the map stays.
+	/// </summary>
+	[Fact]
+	public void WithoutAWeaponOfItsRangeTheMissionsWeaponButtonOpensNoTree()
+	{
+		using (GameRun run = WithoutARifle())
+		{
+			const string Map = Hub + "MissionsScreen(Clone)/";
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
+			Assert.Equal("Mission01", run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission.id);
+			run.Tap(Map + "TopRight/InfoPanel/EquippedWeaponButton");
+			Assert.True(Main.Instance.Nui.screen is MissionsScreen);
 		}
 	}
 
