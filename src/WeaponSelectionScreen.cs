@@ -268,13 +268,17 @@ public class WeaponSelectionScreen : BaseHomeScreen
 	/// <summary>
 	/// Steps through the unlocked list of a range with wrap-around. With 3 weapons and index 2,
 	/// next gives 0; with index 0, previous gives 2. If the selected id is not found, the index
-	/// counts as 0, so next lands on entry 1. An empty list throws on indexing.
+	/// counts as 0, so next lands on entry 1. A range with no weapon is left as it is.
 	/// </summary>
 	protected void SelectWeaponOfRangeType(WeaponData.RangeType range, bool next)
 	{
 		switch(range)
 		{
 		case WeaponData.RangeType.Short:
+			if(mUnlockedShortRangeWeapons.Count == 0)
+			{
+				break;
+			}
 			int currentShortIndex = 0;
 			for(int i = 0;i<mUnlockedShortRangeWeapons.Count;i++)
 			{
@@ -307,6 +311,10 @@ public class WeaponSelectionScreen : BaseHomeScreen
 			}
 			break;
 		case WeaponData.RangeType.Medium:
+			if(mUnlockedMedRangeWeapons.Count == 0)
+			{
+				break;
+			}
 			int currentMedIndex = 0;
 			for(int i = 0;i<mUnlockedMedRangeWeapons.Count;i++)
 			{
@@ -339,6 +347,10 @@ public class WeaponSelectionScreen : BaseHomeScreen
 
 			break;
 		case WeaponData.RangeType.Long:
+			if(mUnlockedLongRangeWeapons.Count == 0)
+			{
+				break;
+			}
 			int currentLongIndex = 0;
 			for(int i = 0;i<mUnlockedLongRangeWeapons.Count;i++)
 			{

@@ -222,6 +222,24 @@ public class ShopTests
 	}
 
 	/// <summary>
+	/// The weapon selection screen (nothing but its own back action opens it) of a player without a
+	/// medium range weapon: that range's arrows have no weapon to step to, and the loadout stays.
+	/// </summary>
+	[Fact]
+	public void TheWeaponSelectionsArrowsOfARangeWithoutAWeaponChangeNothing()
+	{
+		using (GameRun run = WithoutARifle())
+		{
+			const string Selection = Hub + "WeaponSelectionScreen(Clone)/";
+			Main.Instance.Nui.OpenWeaponSelectionScreen();
+			run.Frames(1);
+			run.Tap(Selection + "MedRangeLeft");
+			run.Tap(Selection + "MedRangeRight");
+			Assert.Equal(new[] { "SG_T1_01", "SR_T1_DU_SRT1DU" }, Main.Instance.PlayerInfo.weapons.EnumerateWeaponsInInventory(CostumeData.eCostumeType.Player).OrderBy(w => w));
+		}
+	}
+
+	/// <summary>
 	/// E4: the consumables: the secondary fire button lists the medkit's packs; one bought for soft
 	/// currency is confirmed, paid and given; one the profile cannot afford spends nothing.
 	/// </summary>
