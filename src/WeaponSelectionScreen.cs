@@ -186,24 +186,34 @@ public class WeaponSelectionScreen : BaseHomeScreen
 
 	/// <summary>
 	/// The upgrade screen gets OnBackButtonPress as its return path. Returning reopens this screen,
-	/// which runs Start again and rebuilds the lists and labels from saved player data.
+	/// which runs Start again and rebuilds the lists and labels from saved player data. A range
+	/// with no weapon has no tree to open.
 	/// </summary>
 	private void UpgradeWeaponOfRange(WeaponData.RangeType range)
 	{
 		if(range == WeaponData.RangeType.Short)
 		{
 			WeaponShopItem weaponShopItem = Main.Instance.ShopData.GetWeaponShopItemByWeapon(_selectedShortRangeWeaponId);
-			Main.Instance.Nui.OpenUpgradeScreen(weaponShopItem, OnBackButtonPress);
+			if(weaponShopItem != null)
+			{
+				Main.Instance.Nui.OpenUpgradeScreen(weaponShopItem, OnBackButtonPress);
+			}
 		}
 		else if(range == WeaponData.RangeType.Medium)
 		{
 			WeaponShopItem weaponShopItem = Main.Instance.ShopData.GetWeaponShopItemByWeapon(_selectedMedRangeWeaponId);
-			Main.Instance.Nui.OpenUpgradeScreen(weaponShopItem, OnBackButtonPress);
+			if(weaponShopItem != null)
+			{
+				Main.Instance.Nui.OpenUpgradeScreen(weaponShopItem, OnBackButtonPress);
+			}
 		}
 		else if(range == WeaponData.RangeType.Long)
 		{
 			WeaponShopItem weaponShopItem = Main.Instance.ShopData.GetWeaponShopItemByWeapon(_selectedLongRangeWeaponId);
-			Main.Instance.Nui.OpenUpgradeScreen(weaponShopItem, OnBackButtonPress);
+			if(weaponShopItem != null)
+			{
+				Main.Instance.Nui.OpenUpgradeScreen(weaponShopItem, OnBackButtonPress);
+			}
 		}
 	}
 

@@ -223,10 +223,11 @@ public class ShopTests
 
 	/// <summary>
 	/// The weapon selection screen (nothing but its own back action opens it) of a player without a
-	/// medium range weapon: that range's arrows have no weapon to step to, and the loadout stays.
+	/// medium range weapon: that range's arrows have no weapon to step to and its upgrade button no
+	/// tree to open; the screen and the loadout stay.
 	/// </summary>
 	[Fact]
-	public void TheWeaponSelectionsArrowsOfARangeWithoutAWeaponChangeNothing()
+	public void TheWeaponSelectionsButtonsOfARangeWithoutAWeaponChangeNothing()
 	{
 		using (GameRun run = WithoutARifle())
 		{
@@ -235,6 +236,8 @@ public class ShopTests
 			run.Frames(1);
 			run.Tap(Selection + "MedRangeLeft");
 			run.Tap(Selection + "MedRangeRight");
+			run.Tap(Selection + "MedRangeUpgrade");
+			Assert.True(Main.Instance.Nui.screen is WeaponSelectionScreen);
 			Assert.Equal(new[] { "SG_T1_01", "SR_T1_DU_SRT1DU" }, Main.Instance.PlayerInfo.weapons.EnumerateWeaponsInInventory(CostumeData.eCostumeType.Player).OrderBy(w => w));
 		}
 	}
