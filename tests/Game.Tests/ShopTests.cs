@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Zenmetor.Plugins.AInAppPurchase;
@@ -159,6 +161,84 @@ public class ShopTests
 			WeaponsSave.Controller weapons = Main.Instance.PlayerInfo.weapons;
 			Assert.True(weapons.IsEquipped("SG_T1_01", CostumeData.eCostumeType.Player));
 			Assert.Equal(new[] { "SG_T1_01", "AR_T1_01", "SR_T1_DU_SRT1DU" }.OrderBy(w => w), weapons.EnumerateWeaponsInInventory(CostumeData.eCostumeType.Player).OrderBy(w => w));
+		}
+	}
+
+	/// <summary>
+	/// A stronger rifle bought meets the power that the escalation mission wants (profile
+	/// BaseUpgraded, past Mission01): its map icon then opens the mission's panel, with the weapon
+	/// button, in place of the upgrade panel.
+	/// </summary>
+	[Fact]
+	public void AStrongerRifleBoughtOpensTheEscalationMissionsPanel()
+	{
+		using (GameRun run = WeaponsOfRange("Medium", "AR_T1_02", "BaseUpgraded"))
+		{
+			const string Map = Hub + "MissionsScreen(Clone)/";
+			run.Tap(BuyButton(run, 0).gameObject);
+			run.Tap(Hub + "ConfirmationPopup/PurchasePopup(Clone)/ConfirmButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.Tap(Hub + "HomeOverlay(Clone)/TopLeft/BackButton");
+			run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon(Clone)");
+			Assert.Equal("T1_ESC_01", run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission.id);
+			run.Find(Map + "TopRight/InfoPanel/EquippedWeaponButton");
+		}
+	}
+
+	// A player of tables that start with no medium range weapon (the server's Common.xml names
+	// none) who owns none: online, the profile's rifle taken out of its save, started again.
+	private static GameRun WithoutARifle()
+	{
+		GameRun run = new GameRun(Profile, online: true, publish: served => ContentTests.Publish(served, (manifest, root) => ContentTests.ChangeConfigCore(manifest, root, 2,
+			ContentTests.CommonEntry, text => text.Replace("startMediumRangeWeapon=\"AR_T1_01\"", "startMediumRangeWeapon=\"\""))));
+		string save = Path.Combine(run.PersistentFolder, Const.SaveFileName);
+		File.WriteAllText(save, Regex.Replace(File.ReadAllText(save), @"\s*<item>\s*<key>\s*<string>AR_T1_01</string>[\s\S]*?</item>", string.Empty));
+		Assert.True(run.Restart());
+		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen, "the home screen");
+		Assert.DoesNotContain("AR_T1_01", Main.Instance.PlayerInfo.weapons.EnumerateWeapons());
+		return run;
+	}
+
+	/// <summary>
+	/// The story mission's panel (a medium range mission) for a player without a medium range
+	/// weapon: its weapon button has no upgrade tree to open, and the map stays.
+	/// </summary>
+	[Fact]
+	public void WithoutAWeaponOfItsRangeTheMissionsWeaponButtonOpensNoTree()
+	{
+		using (GameRun run = WithoutARifle())
+		{
+			const string Map = Hub + "MissionsScreen(Clone)/";
+			run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
+			run.RunUntil(() => !((MissionsScreen)Main.Instance.Nui.screen).IsWalkingThrough(), "the walk through");
+			run.Tap(Map + "Center/Map/MapIcon_Story(Clone)");
+			Assert.Equal("Mission01", run.Find(Map + "TopRight/InfoPanel").GetComponent<MissionInfoPanel>().SelectedMission.id);
+			run.Tap(Map + "TopRight/InfoPanel/EquippedWeaponButton");
+			Assert.True(Main.Instance.Nui.screen is MissionsScreen);
+		}
+	}
+
+	/// <summary>
+	/// The weapon selection screen (nothing but its own back action opens it) of a player without a
+	/// medium range weapon: that range's arrows have no weapon to step to and its upgrade button no
+	/// tree to open; the screen and the loadout stay.
+	/// </summary>
+	[Fact]
+	public void TheWeaponSelectionsButtonsOfARangeWithoutAWeaponChangeNothing()
+	{
+		using (GameRun run = WithoutARifle())
+		{
+			const string Selection = Hub + "WeaponSelectionScreen(Clone)/";
+			Main.Instance.Nui.OpenWeaponSelectionScreen();
+			run.Frames(1);
+			run.Tap(Selection + "MedRangeLeft");
+			run.Tap(Selection + "MedRangeRight");
+			run.Tap(Selection + "MedRangeUpgrade");
+			Assert.True(Main.Instance.Nui.screen is WeaponSelectionScreen);
+			Assert.Equal(new[] { "SG_T1_01", "SR_T1_DU_SRT1DU" }, Main.Instance.PlayerInfo.weapons.EnumerateWeaponsInInventory(CostumeData.eCostumeType.Player).OrderBy(w => w));
 		}
 	}
 
