@@ -75,16 +75,16 @@ public sealed class HudTouch : HudComponent
 		return result;
     }
     
-	// is the user has their finger on the left hand size
+	// is the user has their finger on the right hand size
     public bool IsRightZonePressed()
     {
-        return _leftTouchZone.IsPressed ();
+        return _rightTouchZone.IsPressed ();
     }
     
-	// is the user has their finger on the right hand size
+	// is the user has their finger on the left hand size
     public bool IsLeftZonePressed ()
     {
-        return _rightTouchZone.IsPressed ();
+        return _leftTouchZone.IsPressed ();
     }
     
 

@@ -104,6 +104,24 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// A finger on the right touch zone alone is a press of the right zone, not of the left.
+	/// </summary>
+	[Fact]
+	public void AFingerOnTheRightTouchZoneIsARightZonePress()
+	{
+		using (GameRun run = Fight())
+		{
+			HudTouch touch = run.Find(Hud).GetComponent<HudTouch>();
+			GameObject right = run.Find(Hud + "Right/RightTouchZone");
+			right.SendMessage("OnPress", true);
+			run.Frames(1);
+			Assert.True(touch.IsRightZonePressed());
+			Assert.False(touch.IsLeftZonePressed());
+			right.SendMessage("OnPress", false);
+		}
+	}
+
+	/// <summary>
 	/// D2: the clip's button reloads a clip that is not full from the reserve, the player ducking
 	/// into cover for it; the switch button puts the loadout's next weapon in the hands.
 	/// </summary>
