@@ -335,17 +335,14 @@ public abstract class Weapon : Equippable
 
 	/// <summary>
 	/// Player shots use the player-specific sound if one is set; squad mates share one fixed
-	/// effect; any other owner uses the data's shot sound. The reload sound is set up for every
-	/// owner.
+	/// effect; any other shot, a player's without a sound of its own too, uses the data's shot
+	/// sound. The reload sound is set up for every owner.
 	/// </summary>
 	private void SetupSound()
 	{
-		if ((object)this.owner is Player)
+		if ((object)this.owner is Player && !string.IsNullOrEmpty(this._data.playerWeaponShotSound))
 		{
-			if (!string.IsNullOrEmpty(this._data.playerWeaponShotSound))
-			{
-				this._shotEffect = SoundManager.Instance.GetEffect(this._data.playerWeaponShotSound);
-			}
+			this._shotEffect = SoundManager.Instance.GetEffect(this._data.playerWeaponShotSound);
 		}
 
         else if ((object)this.owner is GenericFighter)

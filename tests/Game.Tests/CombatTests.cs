@@ -174,6 +174,26 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// A player's weapon whose ammunition has no sound of the player's own (the rifle's plain
+	/// rounds) fires with the shot sound of its data.
+	/// </summary>
+	[Fact]
+	public void APlayersWeaponWithoutItsOwnShotSoundTakesItsDatasShotSound()
+	{
+		using (GameRun run = new GameRun("PastTutorial"))
+		{
+			WeaponData data = Main.Instance.Data.weapons["AR_T1_01"];
+			Assert.Equal(string.Empty, data.playerWeaponShotSound);
+			data.shotSound = "AR_T1_Shot";
+			MissionTests.PlayMission01(run);
+			run.RunUntil(() => Scene.Player != null && Scene.Player.inventory.weapon != null, "the player with the rifle");
+			Weapon rifle = Scene.Player.inventory.weapon;
+			Assert.Equal("AR_T1_01", rifle.name);
+			Assert.Same(Zenmetor.SoundManager.SoundManager.Instance.GetEffect("AR_T1_Shot"), rifle.shotEffect);
+		}
+	}
+
+	/// <summary>
 	/// The shotgun heats with each shot: held down, the fire button fires until the gun overheats
 	/// and then not at all until it has cooled down.
 	/// </summary>
