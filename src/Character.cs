@@ -1316,9 +1316,11 @@ public class Character
 			}
 			if (state is Dying)
 			{
-				// The death type is chosen on entering Dying, so it overwrites the Surrender type
-				// set earlier.
-				_deathType = HeadShot ? DeathType.HeadShot : DeathType.Casual;
+				// The death type is chosen on entering Dying, unless Surrender set it earlier.
+				if (_deathType != DeathType.Surrender)
+				{
+					_deathType = HeadShot ? DeathType.HeadShot : DeathType.Casual;
+				}
                 SetDamageIntensity(true);
 
 				if (this is Chicken)

@@ -223,6 +223,28 @@ public class CombatTests
 		}
 	}
 
+	/// <summary>
+	/// A walker that surrenders (as the others do when the last boss falls) dies as one who
+	/// surrendered: its animator gets the surrender's death type, not a plain death's.
+	/// </summary>
+	[Fact]
+	public void ASurrenderingWalkerDiesWithTheSurrendersDeathType()
+	{
+		using (GameRun run = Fight())
+		{
+			Character walker = Nearest();
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => walker.health < walker.healthTotal, "a hit on the walker");
+			fire.SendMessage("OnPress", false);
+			walker.Surrender();
+			run.RunUntil(() => !walker.IsAlive(), "the surrender");
+			run.Frames(2);
+			// 1: the surrender's death type.
+			Assert.Equal(1, walker.gameObject.GetComponent<Animator>().GetInteger("deathType"));
+		}
+	}
+
 	// A press on the fire button held for a frame (a launcher fires on the press).
 	private static void Launch(GameRun run)
 	{
