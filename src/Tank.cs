@@ -732,7 +732,7 @@ public class Chicken : Character, IShooter
             _aimPointSmoothed = Vector3.Lerp(_aimPointSmoothed, (Vector3)_aimPoint, Time.deltaTime * 5);
         }
 
-        if (state is PreShoot && _aimPoint != null)
+        if (state is PreShoot && _aimPoint != null && target != null)
         {
             // adding random waving
             Vector3 ampl = (1.0f - state.progress) * 0.5f * (Quaternion.LookRotation(target.Center() - Center()) * new Vector3(Mathf.Sin(5.0f * Time.time / 0.75f + Mathf.PI * 0.5f), Mathf.Cos(4.0f * Time.time / 0.75f))); 
@@ -792,7 +792,7 @@ public class Chicken : Character, IShooter
 							shootingTo = (target as Player).GetCover().GetDestructibles().First().GetBounds().center;
 						}
 					}
-				} else {
+				} else if (target != null) {
 					shootingTo = target.Center();
 					if (target is Player && (target as Player).IsCoveredIn())
 					{

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -22,11 +24,11 @@ public class BossTests
 
 	private const string BossMission = "T1_PC01_Med02_Normal_02";
 
-	// Home past Mission01, the base's message closed, the map's boss icon and Play, the briefing
-	// read.
-	private static GameRun PlayBossMission()
+	// Home past Mission01 (unless a run is given), the base's message closed, the map's boss icon
+	// and Play, the briefing read.
+	private static GameRun PlayBossMission(GameRun run = null)
 	{
-		GameRun run = new GameRun("BaseUnlocked");
+		run = run ?? new GameRun("BaseUnlocked");
 		run.RunUntil(() => Main.Instance.Nui.screen is HomeScreen && GameObject.Find(Hub + "InfoPopup(Clone)") != null, "the base's message");
 		run.Tap(Hub + "InfoPopup(Clone)/Button1");
 		run.Tap(Hub + "ShopOverlay(Clone)/Bottom/root/MissionsButton");
@@ -97,6 +99,47 @@ public class BossTests
 			fire.SendMessage("OnPress", true);
 			run.RunUntil(() => !tank.IsAlive(), "the walker tank's destruction");
 			fire.SendMessage("OnPress", false);
+		}
+	}
+
+	// The boss mission's script with the walker tank alone, sent non-aggressive, and the time limit.
+	private const string NonAggressiveTank = "<mission><id>Boss01</id><scene>Mission01</scene><type>Story</type><event><events><event>"
+		+ "<action><type>InitBotPool</type><ids>Chicken1</ids><count>1</count><count_high>0</count_high></action><events><event>"
+		+ "<action><type>PlayerSpawn</type></action><events>"
+		+ "<event><action><type>MissionTimer</type><time>90</time></action></event>"
+		+ "<event><action><type>SpawnEnemies</type><enemies>Chicken1</enemies><count>1</count><interval>0</interval><spawn_tags>tank_spawn</spawn_tags><cover_tags>tank_cover</cover_tags><use_global_tags>False</use_global_tags><character_tags>boss</character_tags><target_percentage>100</target_percentage><non_aggressive>True</non_aggressive></action></event>"
+		+ "</events></event></events></event></events></event></mission>";
+
+	// Puts config_missions with the boss mission's script as given on the content server, as its
+	// version 2.
+	private static void PublishBossScript(string served, string script)
+	{
+		ContentTests.Publish(served, (manifest, root) =>
+		{
+			string files = Path.Combine(root, "files", "bundles", "local");
+			byte[] packed = GameRun.ChangeEntry(File.ReadAllBytes(Path.Combine(files, "config_missions_v1.zip")), "config_missions.bundle",
+				inner => GameRun.ChangeEntry(inner, "Assets/Resources/BundleData/Config/Missions/Boss01/Boss01.xml", data => Encoding.UTF8.GetBytes(script)));
+			File.WriteAllBytes(Path.Combine(files, "config_missions_v2.zip"), packed);
+			manifest.AddFileInfo(new FileInfoInManifest("bundles/local/config_missions.zip", GameRun.Digest(packed), 2, 0, packed.Length));
+		});
+	}
+
+	/// <summary>
+	/// A walker tank that the boss mission's script sends non-aggressive, with no enemy there to
+	/// fight (the content server holds that script), has no target: it walks to its place and goes
+	/// through its shots all the same.
+	/// </summary>
+	[Fact]
+	public void ANonAggressiveWalkerTankWithNoEnemyToFightGoesThroughItsShots()
+	{
+		using (GameRun run = PlayBossMission(new GameRun("BaseUnlocked", online: true, publish: served => PublishBossScript(served, NonAggressiveTank))))
+		{
+			Chicken tank = null;
+			run.RunUntil(() => (tank = Scene.CharsAll.OfType<Chicken>().FirstOrDefault()) != null, "the walker tank");
+			Assert.True(tank.IsNonAggressive());
+			run.RunUntil(() => tank.IsActuallyShooting(null), "the walker tank's shot");
+			Assert.Null(Hive.GetTarget(tank));
+			run.RunUntil(() => !tank.IsActuallyShooting(null), "the shot's end");
 		}
 	}
 

@@ -204,7 +204,7 @@ public class ContentTests
 	/// Publishes the next manifest on the content server as the maker's build does: the latest one
 	/// edited, as manifest_v(N+1).json, and manifest_version.json naming it.
 	/// </summary>
-	private static void Publish(string served, Action<CacheManifest, string> edit)
+	internal static void Publish(string served, Action<CacheManifest, string> edit)
 	{
 		string root = Path.GetDirectoryName(Directory.GetFiles(served, "manifest_version.json", SearchOption.AllDirectories)[0]);
 		int version = JsonDocument.Parse(File.ReadAllText(Path.Combine(root, "manifest_version.json"))).RootElement.GetProperty("version").GetInt32() + 1;
