@@ -104,6 +104,24 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// A finger on the right touch zone alone is a press of the right zone, not of the left.
+	/// </summary>
+	[Fact]
+	public void AFingerOnTheRightTouchZoneIsARightZonePress()
+	{
+		using (GameRun run = Fight())
+		{
+			HudTouch touch = run.Find(Hud).GetComponent<HudTouch>();
+			GameObject right = run.Find(Hud + "Right/RightTouchZone");
+			right.SendMessage("OnPress", true);
+			run.Frames(1);
+			Assert.True(touch.IsRightZonePressed());
+			Assert.False(touch.IsLeftZonePressed());
+			right.SendMessage("OnPress", false);
+		}
+	}
+
+	/// <summary>
 	/// D2: the clip's button reloads a clip that is not full from the reserve, the player ducking
 	/// into cover for it; the switch button puts the loadout's next weapon in the hands.
 	/// </summary>
@@ -156,6 +174,26 @@ public class CombatTests
 	}
 
 	/// <summary>
+	/// A player's weapon whose ammunition has no sound of the player's own (the rifle's plain
+	/// rounds) fires with the shot sound of its data.
+	/// </summary>
+	[Fact]
+	public void APlayersWeaponWithoutItsOwnShotSoundTakesItsDatasShotSound()
+	{
+		using (GameRun run = new GameRun("PastTutorial"))
+		{
+			WeaponData data = Main.Instance.Data.weapons["AR_T1_01"];
+			Assert.Equal(string.Empty, data.playerWeaponShotSound);
+			data.shotSound = "AR_T1_Shot";
+			MissionTests.PlayMission01(run);
+			run.RunUntil(() => Scene.Player != null && Scene.Player.inventory.weapon != null, "the player with the rifle");
+			Weapon rifle = Scene.Player.inventory.weapon;
+			Assert.Equal("AR_T1_01", rifle.name);
+			Assert.Same(Zenmetor.SoundManager.SoundManager.Instance.GetEffect("AR_T1_Shot"), rifle.shotEffect);
+		}
+	}
+
+	/// <summary>
 	/// The shotgun heats with each shot: held down, the fire button fires until the gun overheats
 	/// and then not at all until it has cooled down.
 	/// </summary>
@@ -182,6 +220,28 @@ public class CombatTests
 			Assert.Equal(shots, Shots(shotgun.name));
 			run.RunUntil(() => Shots(shotgun.name) > shots, "a shot once cool");
 			fire.SendMessage("OnPress", false);
+		}
+	}
+
+	/// <summary>
+	/// A walker that surrenders (as the others do when the last boss falls) dies as one who
+	/// surrendered: its animator gets the surrender's death type, not a plain death's.
+	/// </summary>
+	[Fact]
+	public void ASurrenderingWalkerDiesWithTheSurrendersDeathType()
+	{
+		using (GameRun run = Fight())
+		{
+			Character walker = Nearest();
+			GameObject fire = run.Find(Hud + "BottomRight/FireButton");
+			fire.SendMessage("OnPress", true);
+			run.RunUntil(() => walker.health < walker.healthTotal, "a hit on the walker");
+			fire.SendMessage("OnPress", false);
+			walker.Surrender();
+			run.RunUntil(() => !walker.IsAlive(), "the surrender");
+			run.Frames(2);
+			// 1: the surrender's death type.
+			Assert.Equal(1, walker.gameObject.GetComponent<Animator>().GetInteger("deathType"));
 		}
 	}
 
